@@ -1,0 +1,17 @@
+using Grasshopper.Kernel;
+using Rhino.Geometry;
+
+namespace CurveTools
+{
+    /// <summary>
+    /// Mutable value type, so copies made by assignment or passing are independent and a default
+    /// instance reads as not valid.
+    /// </summary>
+    public struct PoseSample
+    {
+        public bool IsValid;
+        public Vector3d Velocity;
+        public double Elapsed;
+        public Point3d Position;
+    }
+}

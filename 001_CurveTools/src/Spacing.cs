@@ -1,0 +1,14 @@
+using Grasshopper.Kernel;
+using Rhino.Geometry;
+
+namespace CurveTools
+{
+    /// <summary>
+    /// Default instance has zero length and zero count; fields carry no range checks.
+    /// </summary>
+    public struct Spacing
+    {
+        public double Length;
+        public int Count;
+    }
+}
