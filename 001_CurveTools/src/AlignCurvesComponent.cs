@@ -297,6 +297,11 @@ namespace CurveTools
                     else
                     {
                         polyLine.AddIndex(indices[0]);
+                        // A single id is also the last step, so its group is added here.
+                        if (i == sortedNames.Count - 1)
+                        {
+                            AlignCurvesComponent.TextLabels.Add(polyLine);
+                        }
                     }
                 }
 
@@ -546,11 +551,15 @@ namespace CurveTools
                 // Rotate towards the end point
                 Vector3d targetDirection = endPoint - startPoint;
                 double angle = Vector3d.VectorAngle(curveDirection, targetDirection);
+                // VectorAngle has no sign, so a target clockwise from the chord (negative Z of the
+                // cross product) gets a negative angle and the copy turns clockwise about world Z.
+                if (Vector3d.CrossProduct(curveDirection, targetDirection).Z < 0.0)
+                {
+                    angle = -angle;
+                }
                 // Skip the rotation when the angle between the original chord and the target
                 // direction is small, so near-aligned copies only get scaled and moved.
-                // VectorAngle returns radians in [0, π] with no sign, so the copy is always turned
-                // counter-clockwise about world Z, whichever side the target lies on.
-                if (angle > 0.08726003490401396)
+                if (Math.Abs(angle) > 0.08726003490401396)
                 {
                     // Rotation is about the start point, which the translation has already placed
                     // on startPoint, so the start stays fixed while the end swings towards

@@ -61,11 +61,8 @@ namespace CurveTools
             set { is_Start = value; }
             }
 
-        public bool IsEnd
-            {
-            get { return is_End; }
-            set { is_End = value; }
-            }
+        public bool IsEnd() { return is_End; }
+        public void IsEnd(bool value) { is_End = value; }
 
         public bool IsClosed
             {
@@ -127,11 +124,8 @@ namespace CurveTools
             set { is_Valid = value; }
             }
 
-        public bool IsSelected
-            {
-            get { return is_Selected; }
-            set { is_Selected = value; }
-            }
+        public bool IsSelected() { return is_Selected; }
+        public void IsSelected(bool value) { is_Selected = value; }
 
         public CurveItem(Curve line)
             {
@@ -143,7 +137,7 @@ namespace CurveTools
         /// Chooses a colour from the flags and adds the curve to the active document only when the
         /// chosen branch allows it. On success ObjectId is set to the new object's id.
         /// </summary>
-        public void AddWithColor()
+        public void Refresh()
             {
             //Get Doc into which to bake in
             RhinoDoc activeDoc = RhinoDoc.ActiveDoc;
@@ -156,7 +150,7 @@ namespace CurveTools
 
             // This green is always overwritten by the chain below, but the flag it sets still
             // counts for Marked and Conflict, which clear it.
-            if (IsClosed || IsEnd)
+            if (IsClosed || IsEnd())
                 {
                 attr.ObjectColor = Color.FromArgb(255, 0, 255, 0);
                 okToUpdateView = true;
@@ -164,7 +158,7 @@ namespace CurveTools
 
             // Order sets priority: Selected wins over Marked, then Conflict, Merged, Flagged,
             // Invalid and Valid. A curve that is both Selected and Marked is added in white.
-            if (IsSelected)
+            if (IsSelected())
                 {
                 attr.ObjectColor = Color.FromArgb(255, 255, 255, 255);
                 okToUpdateView = true;

@@ -31,7 +31,8 @@ namespace CurveTools
             set { isClosed = value; }
         }
 
-        public Brep Body { get { return body; } set { body = value; } }
+        public Brep Body() { return body; }
+        public void Body(Brep value) { body = value; }
         public List<Curve> Outline { get { return outline; } set { outline = value; } }
         public Point3d Center { get { return center; } set { center = value; } }
         public Point3d PointA { get { return pointA; } set { pointA = value; } }
@@ -48,7 +49,8 @@ namespace CurveTools
             get { return segments; }
             set { segments = value; }
         }
-        public List<CurveItem2> CurveItems { get { return curveItems; } set { curveItems = value; } }
+        public List<CurveItem2> CurveItems() { return curveItems; }
+        public void CurveItems(List<CurveItem2> value) { curveItems = value; }
         public List<Curve> ExtraCurves { get { return extraCurves; } set { extraCurves = value; } }
         public List<Curve> TrimCurves { get { return trimCurves; } set { trimCurves = value; } }
         public BrepProfile(Brep brep)
@@ -63,7 +65,7 @@ namespace CurveTools
             // The center is the middle of the bounding box in X and Y, but at the box's minimum Z.
             // GetBoundsCenter instead uses the true middle in all three axes.
             Center = brep.GetBoundingBox(false).PointAt(0.5, 0.5, 0);
-            Body = brep;
+            Body(brep);
             // Only vertices that are not smooth are stored as VertexPoints.
             FindVertexPoints();
 
@@ -74,7 +76,7 @@ namespace CurveTools
         /// </summary>
         public void Translate3(double dx, double dy)
         {
-            if (Body != null) Body.Translate(dx, dy, 0f);
+            if (Body() != null) Body().Translate(dx, dy, 0f);
             for (int i = 0; i < Outline.Count; i++)
             {
                 Outline[i].Translate(dx, dy, 0f);
@@ -109,11 +111,11 @@ namespace CurveTools
                     TrimCurves[i].Translate(dx, dy, 0f);
                 }
             }
-            if (CurveItems != null)
+            if (CurveItems() != null)
             {
-                for (int i = 0; i < this.CurveItems.Count; i++)
+                for (int i = 0; i < this.CurveItems().Count; i++)
                 {
-                    CurveItems[i].Curve.Translate(dx, dy, 0f);
+                    CurveItems()[i].Curve().Translate(dx, dy, 0f);
                 }
             }
         }
@@ -123,7 +125,7 @@ namespace CurveTools
         /// </summary>
         public void Rotate2(double angle, Point3d origin)
         {
-            Body.Rotate(angle, new Vector3d(0f, 0f, 1f), origin);
+            Body().Rotate(angle, new Vector3d(0f, 0f, 1f), origin);
             for (int i = 0; i < this.Outline.Count; i++)
             {
                 Outline[i].Rotate(angle, new Vector3d(0f, 0f, 1f), origin);
@@ -137,9 +139,9 @@ namespace CurveTools
             {
                 NearPoints[i] = rotation * NearPoints[i];
             }
-            for (int i = 0; i < this.CurveItems.Count; i++)
+            for (int i = 0; i < this.CurveItems().Count; i++)
             {
-                CurveItems[i].Curve.Rotate(angle, new Vector3d(0f, 0f, 1f), origin);
+                CurveItems()[i].Curve().Rotate(angle, new Vector3d(0f, 0f, 1f), origin);
             }
         }
         public void CollectNearPoints(List<Curve> curves)
@@ -167,7 +169,7 @@ namespace CurveTools
             {
                 // Curves are pulled onto the first face only. The pieces are appended to Outline,
                 // so existing outline curves are kept.
-                Curve[] pulled = curves[c].PullToBrepFace(Body.Faces[0], this.Tolerance);
+                Curve[] pulled = curves[c].PullToBrepFace(Body().Faces[0], this.Tolerance);
                 for (int i = 0; i < pulled.Length; i++)
                 {
                     Curve curve = pulled[i];
@@ -177,10 +179,10 @@ namespace CurveTools
         }
         private void FindVertexPoints()
         {
-            foreach (var vertex in Body.Vertices)
+            foreach (var vertex in Body().Vertices)
             {
                 vertex.EdgeIndices();
-                if (!IsSmoothVertex(vertex, Body)) VertexPoints.Add(vertex.Location);
+                if (!IsSmoothVertex(vertex, Body())) VertexPoints.Add(vertex.Location);
             }
         }
         private bool IsSmoothVertex(BrepVertex vertex, Brep brep)
@@ -266,7 +268,7 @@ namespace CurveTools
                     // side becomes a trim curve and which becomes an extra curve.
                     UnrollApi.OffsetCurves(Segments[i].Geometry, out List<Curve> positive, 0.5, offset);
                     UnrollApi.OffsetCurves(Segments[i].Geometry, out List<Curve> negative, 0.5, -offset);
-                    if (CurveHelpers.CompareCurveLengthsOnBrep(positive, negative, Body))
+                    if (CurveHelpers.CompareCurveLengthsOnBrep(positive, negative, Body()))
                     {
                         trimmed.AddRange(negative);
                         extra.AddRange(positive);
@@ -286,7 +288,7 @@ namespace CurveTools
 
         public Point3d GetBoundsCenter()
         {
-            return Body.GetBoundingBox(true).PointAt(0.5, 0.5, 0.5);
+            return Body().GetBoundingBox(true).PointAt(0.5, 0.5, 0.5);
         }
     }
 
@@ -308,8 +310,10 @@ namespace CurveTools
         /// 頂点が隣接しているか(線の中挿に点があるか)
         /// </summary>
         private bool isConnected;
-        public Point3d StartPoint { get { return startPoint; } set { startPoint = value; } }
-        public Point3d EndPoint { get { return endPoint; } set { endPoint = value; } }
+        public Point3d StartPoint() { return startPoint; }
+        public void StartPoint(Point3d value) { startPoint = value; }
+        public Point3d EndPoint() { return endPoint; }
+        public void EndPoint(Point3d value) { endPoint = value; }
         public bool IsConnected { get { return isConnected; } private set { isConnected = value; } }
         /// <summary>
         /// （切断された）主線の集合線
@@ -329,20 +333,20 @@ namespace CurveTools
         /// </summary>
         public EdgeSegment(Point3d start, Point3d end)
         {
-            StartPoint = start; EndPoint = end;
-            Length = StartPoint.DistanceTo(EndPoint);
+            StartPoint(start); EndPoint(end);
+            Length = StartPoint().DistanceTo(EndPoint());
         }
         /// <summary>
         /// コンストラクタ
         /// </summary>
         public EdgeSegment(Point3d start, Point3d end, List<Curve> curveList)
         {
-            StartPoint = start; EndPoint = end;
-            Length = StartPoint.DistanceTo(EndPoint);
+            StartPoint(start); EndPoint(end);
+            Length = StartPoint().DistanceTo(EndPoint());
             Curves = curveList;
             // IsConnected is true only when both ends lie within 0.1 of some curve. Each end may
             // match a different curve.
-            if (IsEndNearCurve(StartPoint, 0) == true && IsEndNearCurve(EndPoint, 1) == true) IsConnected = true;
+            if (IsEndNearCurve(StartPoint(), 0) == true && IsEndNearCurve(EndPoint(), 1) == true) IsConnected = true;
         }
         /// <summary>
         /// frmから送信された頂点１の接続があるのかを取得し、条件によって接続がるの場合はtureして返す。接続がない場合はfalseして返す。
@@ -383,23 +387,14 @@ namespace CurveTools
         private bool isPaired;
         private bool isHidden;
 
-        public Curve Curve
-        {
-            get { return curve; }
-            set { curve = value; }
-        }
+        public Curve Curve() { return curve; }
+        public void Curve(Curve value) { curve = value; }
 
-        public double Offset
-        {
-            get { return offset; }
-            set { offset = value; }
-        }
+        public double Offset() { return offset; }
+        public void Offset(double value) { offset = value; }
 
-        public bool IsFlagged
-        {
-            get { return isFlagged; }
-            set { isFlagged = value; }
-        }
+        public bool IsFlagged() { return isFlagged; }
+        public void IsFlagged(bool value) { isFlagged = value; }
         public bool IsSelected
         {
             get { return isSelected; }
@@ -421,7 +416,7 @@ namespace CurveTools
         {
             // The curve is duplicated, so moving or rotating this item leaves the source curve
             // unchanged.
-            Curve = source.DuplicateCurve();
+            Curve(source.DuplicateCurve());
         }
     }
 }

@@ -46,11 +46,11 @@ namespace CurveTools
             DataAccess = da;
             Input = pu;
 
-            SetSourceCurves(pu.AllCurves());
-            SetProfiles(pu.PrimaryCurves());
-            SetSections(pu.SecondaryCurves());
-            SetPanels(pu.ValuedCurves());
-            SetResults(pu.ExtraCurves());
+            SetSourceCurves(pu.AllCurves);
+            SetProfiles(pu.PrimaryCurves);
+            SetSections(pu.SecondaryCurves);
+            SetSegments(pu.ValuedCurves);
+            SetResults(pu.ExtraCurves);
 
             SetHeights(heights);
             if (heights.Count > 0)
@@ -435,7 +435,7 @@ namespace CurveTools
                         if (CurveHelpers.HasOverlapLength(ex, cutt, tol, overlap))
                         {
                             serialNumber = new CurveItem2(ex);
-                            serialNumber.IsSelected(true);
+                            serialNumber.IsSelected = true;
                             serialNumber.IsFlagged(true);
                             // Side edges take the spacing from the first height, or 0 when no
                             // heights were given.
@@ -452,7 +452,7 @@ namespace CurveTools
                             if (CurveHelpers.HasOverlapLength(ex, enc, tol, overlap))
                             {
                                 serialNumber = new CurveItem2(ex);
-                                serialNumber.IsHidden(true);
+                                serialNumber.IsHidden = true;
                                 serialNumber.IsFlagged(false);
                                 serialNumber.Offset(0d);
                                 break;
@@ -467,7 +467,7 @@ namespace CurveTools
                             if (CurveHelpers.HasOverlapLength(ex, serial.Curve(), tol, overlap))
                             {
                                 serialNumber = new CurveItem2(ex);
-                                serialNumber.IsPaired(true);
+                                serialNumber.IsPaired = true;
                                 serialNumber.IsFlagged(true);
                                 serialNumber.Offset(serial.Offset());
                                 break;
@@ -623,7 +623,7 @@ namespace CurveTools
             for (int i = 0; i < resultCurves.Count; i++)
             {
                 CurveItem item = new CurveItem(resultCurves[i]);
-                item.IsConflict(true);
+                item.IsConflict = true;
                 teizutei.Add(item);
             }
 
@@ -669,9 +669,9 @@ namespace CurveTools
             List<Curve> shitaCurve = new List<Curve>();
             for (int i = 0; i < GetPieces().Count; i++)
             {
-                for (int j = 0; j < GetPieces()[i].Outline().Count; j++)
+                for (int j = 0; j < GetPieces()[i].Outline.Count; j++)
                 {
-                    shitaCurve.Add(GetPieces()[i].Outline()[j]);
+                    shitaCurve.Add(GetPieces()[i].Outline[j]);
                 }
             }
             return shitaCurve;
@@ -733,7 +733,7 @@ namespace CurveTools
                 // them go to the winning piece.
                 foreach (var joinedCurve in Curve.JoinCurves(edgesOnZero))
                 {
-                    GetPieces()[maxIndex].Outline().Add(joinedCurve);
+                    GetPieces()[maxIndex].Outline.Add(joinedCurve);
                 }
             }
         }
@@ -760,7 +760,7 @@ namespace CurveTools
 
             for (int i = 1; i < GetPieces().Count; i++)
             {
-                PoseSample result = CalculateLineIntersection(GetPieces()[i].VertexPoints(), GetPieces()[i - 1].VertexPoints()); // find move
+                PoseSample result = CalculateLineIntersection(GetPieces()[i].VertexPoints, GetPieces()[i - 1].VertexPoints); // find move
                 siteMoveXY.Add(result);
             }
 
@@ -835,7 +835,7 @@ namespace CurveTools
             {
                 for (int i = 1; i < GetPieces().Count; i++)
                 {
-                    List<EdgeSegment> crosses = BuildSegments(GetPieces()[i].VertexPoints(), GetPieces()[i - 1].VertexPoints());
+                    List<EdgeSegment> crosses = BuildSegments(GetPieces()[i].VertexPoints, GetPieces()[i - 1].VertexPoints);
                     EdgeSegment max, min;
                     GetMaxAndMinCrossPoints(crosses, out max, out min);
                     // One connecting line per neighbouring pair, from the start of the higher
@@ -872,7 +872,7 @@ namespace CurveTools
             int secondIndex = -1;
             for (int i = 0; i < crosses.Count; i++)
             {
-                if (crosses[i].IsConnected())
+                if (crosses[i].IsConnected)
                 {
                     if (firstIndex == -1)
                     {
@@ -1044,11 +1044,11 @@ namespace CurveTools
             this.SetHasEnd(false);
             // A first piece with fewer than four vertices sets HasEnd, and a last piece with fewer
             // than four sets HasStart.
-            if (GetPieces()[0].VertexPoints().Count < 4)
+            if (GetPieces()[0].VertexPoints.Count < 4)
             {
                 this.SetHasEnd(true);
             }
-            if (GetPieces()[GetPieces().Count - 1].VertexPoints().Count < 4)
+            if (GetPieces()[GetPieces().Count - 1].VertexPoints.Count < 4)
             {
                 this.SetHasStart(true);
             }
@@ -1121,12 +1121,12 @@ namespace CurveTools
                 Point3d leftmostPoint = new Point3d();
                 double minX = Double.MaxValue;
 
-                for (int i = 0; i < GetPieces()[0].VertexPoints().Count; i++)
+                for (int i = 0; i < GetPieces()[0].VertexPoints.Count; i++)
                 {
-                    if (GetPieces()[0].VertexPoints()[i].X < minX)
+                    if (GetPieces()[0].VertexPoints[i].X < minX)
                     {
-                        minX = GetPieces()[0].VertexPoints()[i].X;
-                        leftmostPoint = GetPieces()[0].VertexPoints()[i];
+                        minX = GetPieces()[0].VertexPoints[i].X;
+                        leftmostPoint = GetPieces()[0].VertexPoints[i];
                     }
                 }
 
@@ -1138,12 +1138,12 @@ namespace CurveTools
                 Point3d rightmostPoint = new Point3d();
                 double maxX = double.MinValue;
 
-                for (int i = 0; i < GetPieces()[GetPieces().Count - 1].VertexPoints().Count; i++)
+                for (int i = 0; i < GetPieces()[GetPieces().Count - 1].VertexPoints.Count; i++)
                 {
-                    if (GetPieces()[GetPieces().Count - 1].VertexPoints()[i].X > maxX)
+                    if (GetPieces()[GetPieces().Count - 1].VertexPoints[i].X > maxX)
                     {
-                        maxX = GetPieces()[GetPieces().Count - 1].VertexPoints()[i].X;
-                        rightmostPoint = GetPieces()[GetPieces().Count - 1].VertexPoints()[i];
+                        maxX = GetPieces()[GetPieces().Count - 1].VertexPoints[i].X;
+                        rightmostPoint = GetPieces()[GetPieces().Count - 1].VertexPoints[i];
                     }
                 }
 

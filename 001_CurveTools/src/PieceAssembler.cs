@@ -338,7 +338,7 @@ namespace CurveTools
             AssignNearPoints();
             // Edges are tested against all curves before the valued curves. An edge that overlaps
             // both gets the selected flag with Tolerance2 as its offset, never the valued offset.
-            ClassifyEdges(Pieces2(), Source.ValuedCurves(), Source.AllCurves());
+            ClassifyEdges(Pieces2(), Source.ValuedCurves, Source.AllCurves);
             JoinPieces();
             return true;
         }
@@ -368,7 +368,7 @@ namespace CurveTools
                         if (CurveHelpers.HasOverlapLength(edge, candidate, minLength, maxDistance))
                         {
                             item = new CurveItem2(edge);
-                            item.IsSelected(true);
+                            item.IsSelected = true;
                             item.IsFlagged(true);
                             item.Offset(Tolerance2());
                             // This runs once for each edge that matches, so a profile with several
@@ -384,7 +384,7 @@ namespace CurveTools
                             if (CurveHelpers.HasOverlapLength(edge, valued.Curve(), minLength, maxDistance))
                             {
                                 item = new CurveItem2(edge);
-                                item.IsPaired(true);
+                                item.IsPaired = true;
                                 item.IsFlagged(true);
                                 item.Offset(valued.Offset());
                                 break;
@@ -416,14 +416,14 @@ namespace CurveTools
             bool overlaps = false;
             for (int i = 0; i < curves.Count; i++)
             {
-                Rhino.Geometry.Intersect.CurveIntersections intersections = Rhino.Geometry.Intersect.Intersection.CurveCurve(item.Geometry(), curves[i], 0.3, 0.3);
-                if (intersections != null && intersections.Count > 0 && intersections[0].IsOverlap && item.Geometry().GetLength(intersections[0].OverlapA) > 20.0)
+                Rhino.Geometry.Intersect.CurveIntersections intersections = Rhino.Geometry.Intersect.Intersection.CurveCurve(item.Geometry, curves[i], 0.3, 0.3);
+                if (intersections != null && intersections.Count > 0 && intersections[0].IsOverlap && item.Geometry.GetLength(intersections[0].OverlapA) > 20.0)
                 {
                     overlaps = true;
                 }
             }
-            item.IsFlagged(overlaps);
-            item.EndParameter(Spacing2());
+            item.IsFlagged = overlaps;
+            item.EndParameter = Spacing2();
             return overlaps;
         }
 
@@ -437,22 +437,22 @@ namespace CurveTools
             bool overlaps = false;
             for (int i = 0; i < boundary.Count; i++)
             {
-                Rhino.Geometry.Intersect.CurveIntersections intersections = Rhino.Geometry.Intersect.Intersection.CurveCurve(item.Geometry(), boundary[i], 0.3, 0.3);
-                if (intersections != null && intersections.Count > 0 && intersections[0].IsOverlap && item.Geometry().GetLength(intersections[0].OverlapA) > 20.0)
+                Rhino.Geometry.Intersect.CurveIntersections intersections = Rhino.Geometry.Intersect.Intersection.CurveCurve(item.Geometry, boundary[i], 0.3, 0.3);
+                if (intersections != null && intersections.Count > 0 && intersections[0].IsOverlap && item.Geometry.GetLength(intersections[0].OverlapA) > 20.0)
                 {
                     overlaps = true;
                 }
             }
             for (int j = 0; j < inner.Count; j++)
             {
-                Rhino.Geometry.Intersect.CurveIntersections intersections = Rhino.Geometry.Intersect.Intersection.CurveCurve(item.Geometry(), inner[j], 0.3, 0.3);
-                if (intersections != null && intersections.Count > 0 && intersections[0].IsOverlap && item.Geometry().GetLength(intersections[0].OverlapA) > 20.0)
+                Rhino.Geometry.Intersect.CurveIntersections intersections = Rhino.Geometry.Intersect.Intersection.CurveCurve(item.Geometry, inner[j], 0.3, 0.3);
+                if (intersections != null && intersections.Count > 0 && intersections[0].IsOverlap && item.Geometry.GetLength(intersections[0].OverlapA) > 20.0)
                 {
                     overlaps = true;
                 }
             }
-            item.IsMerged(overlaps);
-            item.StartParameter(Tolerance2());
+            item.IsMerged = overlaps;
+            item.StartParameter = Tolerance2();
             return overlaps;
         }
 
@@ -461,9 +461,9 @@ namespace CurveTools
             List<Curve> result = new List<Curve>();
             for (int i = 0; i < Pieces2().Count; i++)
             {
-                for (int j = 0; j < Pieces2()[i].Outline().Count; j++)
+                for (int j = 0; j < Pieces2()[i].Outline.Count; j++)
                 {
-                    result.Add(Pieces2()[i].Outline()[j]);
+                    result.Add(Pieces2()[i].Outline[j]);
                 }
             }
             return result;
@@ -479,7 +479,7 @@ namespace CurveTools
             for (int i = 0; i < SourceBreps().Count; i++)
             {
                 BrepProfile profile = new BrepProfile(SourceBreps()[i]);
-                profile.IsClosed(true);
+                profile.IsClosed = true;
                 Pieces2().Add(profile);
             }
             for (int c = 0; c < ProjectionCurves2().Count; c++)
@@ -489,7 +489,7 @@ namespace CurveTools
                     // A pull may return no curves. AddRange then adds nothing, so a piece can end
                     // up with no outline curves.
                     Curve[] pulled = ProjectionCurves2()[c].PullToBrepFace(Pieces2()[p].Body().Faces[0], 0.01);
-                    Pieces2()[p].Outline().AddRange(pulled);
+                    Pieces2()[p].Outline.AddRange(pulled);
                 }
             }
         }
@@ -534,7 +534,7 @@ namespace CurveTools
             List<PoseSample> poses = new List<PoseSample>();
             for (int i = 1; i < Pieces2().Count; i++)
             {
-                PoseSample pose = ComputePose(Pieces2()[i].VertexPoints(), Pieces2()[i - 1].VertexPoints());
+                PoseSample pose = ComputePose(Pieces2()[i].VertexPoints, Pieces2()[i - 1].VertexPoints);
                 poses.Add(pose);
             }
             ApplyPoses(poses);
@@ -689,7 +689,7 @@ namespace CurveTools
             {
                 // Naked edges are first joined into loops at 0.1, then reduced by the piece's near
                 // points. This means CollectNearPoints has to run before this call.
-                List<Curve> unique = CurveHelpers.ExtractUniqueCurves(new List<Curve>(Curve.JoinCurves(Pieces2()[i].Body().DuplicateNakedEdgeCurves(true, false), 0.1)), Pieces2()[i].NearPoints());
+                List<Curve> unique = CurveHelpers.ExtractUniqueCurves(new List<Curve>(Curve.JoinCurves(Pieces2()[i].Body().DuplicateNakedEdgeCurves(true, false), 0.1)), Pieces2()[i].NearPoints);
                 result.AddRange(unique);
                 for (int j = 0; j < unique.Count; j++)
                 {
@@ -700,7 +700,7 @@ namespace CurveTools
                     {
                         CheckOuterOverlap(OuterCurves2(), item);
                     }
-                    Pieces2()[i].Segments().Add(item);
+                    Pieces2()[i].Segments.Add(item);
                 }
                 Pieces2()[i].OffsetBoundaryCurves(Tolerance2(), Spacing2());
             }
@@ -803,7 +803,7 @@ namespace CurveTools
                     ProjectionCurves2().Add((Curve)doc.Objects.FindId(new Guid(value)).Geometry);
                     values.Add(value);
                 }
-                ProjectionCurves2().AddRange(Source.ResultCurves());
+                ProjectionCurves2().AddRange(Source.ResultCurves);
                 return true;
             }
             catch

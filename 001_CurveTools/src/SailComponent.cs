@@ -112,6 +112,12 @@ namespace CurveTools
         List<Point3d> AttachmentBoomPoints = new List<Point3d>();
         if (!DA.GetDataList(StringTable.GetCachedString209(), AttachmentDeckPoints)) return;
         if (!DA.GetDataList(StringTable.GetCachedString212(), AttachmentBoomPoints)) return;
+        // Foot extension from the sock end, as in SailComponent2.ComputeClewPoint (084 length, 082 angle)
+        double FootExtensionLength = 0, FootExtensionAngle = 0;
+        DA.GetData(StringTable.GetCachedString084(), ref FootExtensionLength);
+        DA.GetData(StringTable.GetCachedString082(), ref FootExtensionAngle);
+        new FootExtensionSolver(AttachmentDeckPoints, AttachmentBoomPoints, FootExtensionLength, FootExtensionAngle).TryGetFootExtension(out Point3d FootExtendedPoint);
+        DA.SetData(3, FootExtendedPoint);
         
         bool builtOk = false;
         // The seam, tangent, rotation and offset lists are handed to the builder as they stand,
@@ -202,7 +208,7 @@ namespace CurveTools
         DA.SetData(8, BottomSleeveCurve);
         DA.SetDataList(9, OutBoundPt);
         DA.SetDataList(10, SeamCurveList);
-        DA.SetDataList(StringTable.GetCachedString273(), rotateAndTranslateInstance.Seams());
+        DA.SetDataList(StringTable.GetCachedString273(), rotateAndTranslateInstance.Seams);
         // Batten end points and offsets are produced only on a recalculation run; on other runs
         // outputs 11 and 12 are left untouched.
         if (recalcOnly)

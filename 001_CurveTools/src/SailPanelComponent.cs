@@ -431,7 +431,7 @@ namespace CurveTools
                 bendSock = sailData.BendSock;
                 boomHeight = sailData.BoomHeight;
                 boomCutout = sailData.BoomCutout;
-                luffFlatteners = sailData.LuffEdgeFlatteners;
+                luffDepths = sailData.LuffEdgeFlatteners;
                 dataAccess.GetDataList(StringTable.GetCachedString342(), LeadingEdgeCurves);
                 dataAccess.GetDataList(StringTable.GetCachedString344(), LeadingEdgePoints);
                 dataAccess.GetDataList(StringTable.GetCachedString346(), UserLineTensions);
@@ -455,8 +455,8 @@ namespace CurveTools
                     }
                 }
                 ProfileBuilder profile = new ProfileBuilder(sectionCount);
-                profile.LeadingEdgeCurves = LeadingEdgeCurves;
-                profile.LeadingEdgePoints = LeadingEdgePoints;
+                profile.Curves = LeadingEdgeCurves;
+                profile.Points = LeadingEdgePoints;
                 profile.Initialize();
                 profile.BuildProfile();
                 ProfileCurves = new List<Curve>();
@@ -1018,7 +1018,7 @@ namespace CurveTools
             }
 
             /// <summary>
-            /// Groups every sampler entry by its SectionIndex into the matching input. Points are
+            /// Groups every sampler entry by its Count into the matching input. Points are
             /// added in sampler order, then entry order, and earlier points are cleared.
             /// </summary>
             private void CollectSectionPoints()
@@ -1030,9 +1030,9 @@ namespace CurveTools
                     {
                         for (int k = 0; k < samplers[j].Entries.Count; k++)
                         {
-                            if (samplers[j].Entries[k].SectionIndex == i)
+                            if (samplers[j].Entries[k].Count == i)
                             {
-                                Point3d point = samplers[j].Curve.PointAtLength(samplers[j].Entries[k].Distance);
+                                Point3d point = samplers[j].Curve.PointAtLength(samplers[j].Entries[k].Length);
                                 unrollInputs[i].Points.Add(point);
                             }
                         }
@@ -2043,12 +2043,12 @@ namespace CurveTools
                 {
                     unfolder.BendRules = unrollInputs;
                     unfolder.SetParts(panelBuilders);
-                    unfolder.SetVerticalSeams(VerticalSeams);
-                    unfolder.SetSectionFlags(sectionFlags);
-                    unfolder.SetBendSock(bendSock);
+                    unfolder.SetAngles(VerticalSeams);
+                    unfolder.SetSelectionMask(sectionFlags);
+                    unfolder.SetSourceValues(bendSock);
                     unfolder.SetDiameter(boomCutout);
                     unfolder.SetSpacing(boomHeight);
-                    unfolder.SetPanelWidths(PanelWidths);
+                    unfolder.SetFlangeWidths(PanelWidths);
                     unfolder.Unfold();
                 }
                 return true;

@@ -123,7 +123,7 @@ namespace CurveTools
                     var item = new CurveItem2(curve1);
                     item.IsPaired = true;
                     double value = Double.Parse(curve1.GetUserString(StringTable.GetCachedString472()));
-                    item.Offset = value;
+                    item.Offset(value);
                     ValuedCurves.Add(item);
                     // MarkedCurves is never reset, so repeated loads append duplicates.
                     if (curve1.GetUserString(StringTable.GetCachedString473()) == StringTable.GetCachedString474())
@@ -186,7 +186,7 @@ namespace CurveTools
         {
             PieceAssembler piece = new PieceAssembler(this);
             // Each piece is built from the ids of one section group.
-            piece.Tolerance2 = 0.0;
+            piece.Tolerance2(0.0);
             piece.LoadAll(ids, default(Color));
             piece.Build();
             return piece;
@@ -331,19 +331,19 @@ namespace CurveTools
 
                         Point3d boundaryPoint = Point3d.Unset;
                         Curve boundaryCrv = null;
-                        if (j < piece.BoundaryCurves2.Count)
+                        if (j < piece.BoundaryCurves2().Count)
                         {
-                            boundaryCrv = piece.BoundaryCurves2[i];
+                            boundaryCrv = piece.BoundaryCurves2()[i];
                             // Takes the upper end, by Y, of the boundary curve.
                             boundaryPoint = boundaryCrv.PointAtStart.Y > boundaryCrv.PointAtEnd.Y ? boundaryCrv.PointAtStart : boundaryCrv.PointAtEnd;
                         }
 
                         Curve currentCrv = null;
                         Point3d topleft = Point3d.Unset;
-                        if (j < piece.InnerCurves2.Count)
+                        if (j < piece.InnerCurves2().Count)
                         {
                             //next contour 
-                            currentCrv = piece.InnerCurves2[j];
+                            currentCrv = piece.InnerCurves2()[j];
                             topleft = currentCrv.PointAtStart.Y > currentCrv.PointAtEnd.Y ? currentCrv.PointAtStart : currentCrv.PointAtEnd;
                         }
                         Point3d position;
@@ -375,23 +375,23 @@ namespace CurveTools
                             position = ClosestEdgePoint(position, piece.JoinedBreps[0]);
                         }
 
-                        var boundaryHigh = piece.BoundaryCurves2[i].PointAtEnd;
-                        var boundaryLow = piece.BoundaryCurves2[i].PointAtStart;
+                        var boundaryHigh = piece.BoundaryCurves2()[i].PointAtEnd;
+                        var boundaryLow = piece.BoundaryCurves2()[i].PointAtStart;
 
                         //order endpoints so the higher Y point comes first
                         if (boundaryHigh.Y < boundaryLow.Y)
                         {
-                            boundaryHigh = piece.BoundaryCurves2[i].PointAtStart;
-                            boundaryLow = piece.BoundaryCurves2[i].PointAtEnd;
+                            boundaryHigh = piece.BoundaryCurves2()[i].PointAtStart;
+                            boundaryLow = piece.BoundaryCurves2()[i].PointAtEnd;
                         }
 
-                        var innerHigh = piece.InnerCurves2[j].PointAtEnd;
-                        var innerLow = piece.InnerCurves2[j].PointAtStart;
+                        var innerHigh = piece.InnerCurves2()[j].PointAtEnd;
+                        var innerLow = piece.InnerCurves2()[j].PointAtStart;
 
                         if (innerHigh.Y < innerLow.Y)
                         {
-                            innerHigh = piece.InnerCurves2[j].PointAtStart;
-                            innerLow = piece.InnerCurves2[j].PointAtEnd;
+                            innerHigh = piece.InnerCurves2()[j].PointAtStart;
+                            innerLow = piece.InnerCurves2()[j].PointAtEnd;
                         }
 
                         var vector1 = boundaryHigh - boundaryLow; //first contour
@@ -419,17 +419,17 @@ namespace CurveTools
 
                         //pull the direction line onto each piece face
 
-                        for (int k = 0; k < piece.Pieces2.Count; k++)
+                        for (int k = 0; k < piece.Pieces2().Count; k++)
                         {
-                            if (piece.Pieces2[k].Brep.Faces.Count > 0)
+                            if (piece.Pieces2()[k].Body().Faces.Count > 0)
                             {
                                 // Only the first face of each sub-brep is used, with a pull
                                 // tolerance of 0.01. Only the first pulled segment is kept, on the
                                 // piece and in the result.
-                                var pulled = Curve.PullToBrepFace(directionLine, piece.Pieces2[k].Brep.Faces[0], .01);
+                                var pulled = Curve.PullToBrepFace(directionLine, piece.Pieces2()[k].Body().Faces[0], .01);
                                 if (pulled.Length > 0)
                                 {
-                                    piece.Pieces2[k].Curves.Add(pulled[0]);
+                                    piece.Pieces2()[k].Outline.Add(pulled[0]);
                                     dividers.Add(pulled[0]);
                                 }
 

@@ -22,7 +22,7 @@ namespace CurveTools {
       /// <summary>
       /// Stays null until Build has run.
       /// </summary>
-      public System.Collections.Generic.List<CurveItem> Outlines() { return this.outlines; }
+      public System.Collections.Generic.List<CurveItem> Outlines { get { return this.outlines; } }
 
       private void SetOutlines(System.Collections.Generic.List<CurveItem> _items) { this.outlines = _items; }
 
@@ -164,7 +164,7 @@ namespace CurveTools {
                   else
                      _plainCurves.Add(_curveItem.Curve());
                }
-               else if (!_curveItem.IsHidden())
+               else if (!_curveItem.IsHidden)
                {
                   var _item = new CurveItem(_curveItem.Curve()); _item.IsEnd(true);
                   _result.Add(_item);
@@ -193,7 +193,7 @@ namespace CurveTools {
             {
                var _item = new CurveItem(_seam);
                // Here the joined seams are tagged primary; the profile version adds them untagged.
-               _item.IsPrimary(true);
+               _item.IsPrimary = true;
                _result.Add(_item);
 
                if (_offset != 0)
@@ -214,19 +214,19 @@ namespace CurveTools {
          var _processed = CurveHelpers.ProcessCurves(_joined, 400, true);
          for (var i = 0; i < _processed.Count; i++)
          {
-            var _item = new CurveItem(_processed[i]); _item.IsInvalid(true);
+            var _item = new CurveItem(_processed[i]); _item.IsInvalid = true;
             _result.Add(_item);
          }
 
          for (var i = 0; i < _outerOffsets.Count; i++)
          {
-            var _item = new CurveItem(_outerOffsets[i]); _item.IsValid(true);
+            var _item = new CurveItem(_outerOffsets[i]); _item.IsValid = true;
             _result.Add(_item);
          }
 
          foreach (var _profile in _panel.GetPieces())
          {
-            foreach (var _curve in _profile.Outline())
+            foreach (var _curve in _profile.Outline)
             {
                var _item = new CurveItem(_curve); _item.IsEnd(true);
                _result.Add(_item);
@@ -480,17 +480,17 @@ namespace CurveTools {
          var _processed = CurveHelpers.ProcessCurves(_joined, 400, true);
          for (var i = 0; i < _processed.Count; i++)
          {
-            var _item = new CurveItem(_processed[i]); _item.IsInvalid(true);
+            var _item = new CurveItem(_processed[i]); _item.IsInvalid = true;
             _result.Add(_item);
          }
 
          for (var i = 0; i < _outerOffsets.Count; i++)
          {
-            var _item = new CurveItem(_outerOffsets[i]); _item.IsValid(true);
+            var _item = new CurveItem(_outerOffsets[i]); _item.IsValid = true;
             _result.Add(_item);
          }
 
-         foreach (var _curve in _profile.Outline())
+         foreach (var _curve in _profile.Outline)
          {
             var _item = new CurveItem(_curve); _item.IsEnd(true);
             _result.Add(_item);
@@ -511,7 +511,7 @@ namespace CurveTools {
       {
          _first = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
          _second = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
-         var _center = _profile.Center();
+         var _center = _profile.Center;
          UnrollApi.OffsetCurves(_seam, out var _plus, 0.5, _distance);
          UnrollApi.OffsetCurves(_seam, out var _minus, 0.5, -_distance);
          var _noBody = false;

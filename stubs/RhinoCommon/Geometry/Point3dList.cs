@@ -1,0 +1,32 @@
+// Stand-in for the CAD program's point list (Rhino.Collections.Point3dList), written from the plug-in's calls.
+using System.Collections.Generic;
+using Rhino.Geometry;
+
+namespace Rhino.Collections
+{
+    public partial class Point3dList : List<Point3d>
+    {
+        public Point3dList() { }
+        public Point3dList(IEnumerable<Point3d> points) : base(points) { }
+
+        public BoundingBox BoundingBox => new BoundingBox(this);
+
+        public int ClosestIndex(Point3d point) => ClosestIndexInList(this, point);
+
+        public static int ClosestIndexInList(IList<Point3d> list, Point3d point)
+        {
+            int best = -1;
+            double bd = double.MaxValue;
+            for (int i = 0; i < list.Count; i++)
+            {
+                double d = list[i].DistanceToSquared(point);
+                if (d < bd)
+                {
+                    bd = d;
+                    best = i;
+                }
+            }
+            return best;
+        }
+    }
+}

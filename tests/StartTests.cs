@@ -1,0 +1,25 @@
+using System.IO;
+using Start;
+using Xunit;
+
+namespace Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void PluginLoadsAndPluginComponentSolvesWithNoInputsOrOutputs()
+        {
+            var text = new StringWriter();
+            var host = new Host(text);
+            host.PrintInfo();
+            host.PrintComponents();
+            host.Run(new[] { "component p PluginComponent", "solve p", "print p" });
+
+            Assert.Equal(new System.Guid("00000000-0000-0000-0000-000000000318"), host.Info.Id);
+            Assert.Contains("Component PluginComponent: name '319'", text.ToString());
+            Assert.Empty(host.Components["p"].Params.Input);
+            Assert.Empty(host.Components["p"].Params.Output);
+            Assert.Empty(host.Components["p"].RuntimeMessages);
+        }
+    }
+}
