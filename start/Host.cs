@@ -10,7 +10,10 @@ using System.Linq;
 using System.Reflection;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
+using Rhino;
+using Rhino.DocObjects;
 using Rhino.Geometry;
+using UIAndProjectManager;
 
 namespace Start
 {
@@ -22,6 +25,7 @@ namespace Start
         public readonly List<Assembly> Plugins = new List<Assembly>();
         public readonly List<Type> ComponentTypes = new List<Type>();
         public readonly Dictionary<string, GH_Component> Components = new Dictionary<string, GH_Component>();
+        public readonly Dictionary<string, Guid> Objects = new Dictionary<string, Guid>();
 
         public Host(TextWriter output)
         {
@@ -73,10 +77,27 @@ namespace Start
                         Components[w[1]] = (GH_Component)Activator.CreateInstance(type);
                         break;
                     case "set":
+                    case "add":
                         GH_Param input = Param(Components[w[1]].Params.Input, w[2]);
                         input.Sources.Clear();
-                        input.VolatileData.Clear();
+                        if (w[0] == "set") input.VolatileData.Clear();
                         input.VolatileData.AddRange(Values(w[3], w.Skip(4).ToArray()));
+                        break;
+                    case "object":
+                        Objects[w[1]] = RhinoDoc.ActiveDoc.Objects.Add((GeometryBase)Values(w[2], w.Skip(3).ToArray()).Single(), new ObjectAttributes());
+                        break;
+                    case "model":
+                        RhinoDoc.ActiveDoc.Path = Path.GetFullPath(w[1]);
+                        RhinoDoc.ActiveDoc.Name = Path.GetFileName(w[1]);
+                        break;
+                    case "document":
+                        PrintDocument();
+                        break;
+                    case "preview":
+                        var args = new GH_PreviewArgs();
+                        Components[w[1]].DrawViewportMeshes(args);
+                        output.WriteLine($"{w[1]} preview:");
+                        foreach (var text in args.Display.Texts) output.WriteLine("  " + text);
                         break;
                     case "wire":
                         GH_Param target = Param(Components[w[3]].Params.Input, w[4]);
@@ -119,7 +140,14 @@ namespace Start
                 case "text": return values.Select(v => (object)v);
                 case "point": return values.Select(v => (object)Point(v));
                 case "vector": return values.Select(v => (object)new Vector3d(Point(v)));
-                case "curve": return new object[] { Curve.CreateInterpolatedCurve(values.Select(Point), 3) };
+                case "id": return values.Select(v => (object)(Objects.TryGetValue(v, out Guid id) ? id.ToString() : v));
+                case "sail": return new object[] { new SailData(values.Select(Number).ToList()) };
+                case "curve":
+                case "polyline":
+                case "brep":
+                    Curve curve = Curve.CreateInterpolatedCurve(values.Where(v => !v.Contains('=')).Select(Point), kind == "curve" ? 3 : 1);
+                    foreach (string pair in values.Where(v => v.Contains('='))) curve.SetUserString(pair.Split('=')[0], pair.Split('=')[1]);
+                    return new object[] { kind == "brep" ? (object)Brep.CreatePlanarBreps(curve, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)[0] : curve };
                 default: throw new FormatException("Unknown kind: " + kind);
             }
         }
@@ -137,6 +165,14 @@ namespace Start
             }
         }
 
+        private void PrintDocument()
+        {
+            output.WriteLine("document objects:");
+            foreach (RhinoObject o in RhinoDoc.ActiveDoc.Objects) output.WriteLine($"  {o} {Describe(o.Geometry)}");
+            output.WriteLine("document strings:");
+            foreach (var entry in RhinoDoc.ActiveDoc.Strings) output.WriteLine($"  {entry.Key} = {entry.Value}");
+        }
+
         public static string Describe(object item)
         {
             switch (item)
@@ -147,6 +183,7 @@ namespace Start
                 case Vector3d v: return $"<{Describe(v.X)}, {Describe(v.Y)}, {Describe(v.Z)}>";
                 case Curve c: return $"curve {Describe(c.PointAtStart)} to {Describe(c.PointAtEnd)}, length {Describe(c.GetLength())}";
                 case Brep b: return $"brep, {b.Faces.Count} face(s), area {Describe(AreaMassProperties.Compute(b).Area)}";
+                case Rhino.Geometry.Point p: return "point " + Describe(p.Location);
                 case Circle c: return $"circle at {Describe(c.Center)}, radius {Describe(c.Radius)}";
                 case Line l: return $"line {Describe(l.From)} to {Describe(l.To)}";
                 case GH_ObjectWrapper w: return Describe(w.Value);
