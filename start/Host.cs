@@ -137,7 +137,7 @@ namespace Start
                 case "number": return values.Select(v => (object)Number(v));
                 case "integer": return values.Select(v => (object)int.Parse(v, CultureInfo.InvariantCulture));
                 case "bool": return values.Select(v => (object)bool.Parse(v));
-                case "text": return values.Select(v => (object)v);
+                case "text": return values.Select(v => (object)(v == "\"\"" ? "" : v));
                 case "point": return values.Select(v => (object)Point(v));
                 case "vector": return values.Select(v => (object)new Vector3d(Point(v)));
                 case "id": return values.Select(v => (object)(Objects.TryGetValue(v, out Guid id) ? id.ToString() : v));
