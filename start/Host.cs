@@ -141,6 +141,7 @@ namespace Start
                 case "point": return values.Select(v => (object)Point(v));
                 case "vector": return values.Select(v => (object)new Vector3d(Point(v)));
                 case "id": return values.Select(v => (object)(Objects.TryGetValue(v, out Guid id) ? id.ToString() : v));
+                case "entry": return values.Select(v => (object)RhinoDoc.ActiveDoc.Strings.GetValue(v.Split('/')[0], v.Split('/')[1]));
                 case "sail": return new object[] { new SailData(values.Select(Number).ToList()) };
                 case "curve":
                 case "polyline":

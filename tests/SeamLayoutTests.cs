@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using CurveTools;
+using Rhino;
+using Rhino.Geometry;
+using Start;
+using Xunit;
+
+// The one document and the seam layout's groups and button states are process-wide.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public class SeamLayoutTests
+    {
+        private static readonly string Sail = "set s 231 sail " + string.Join(" ", Enumerable.Range(0, 326).Select(i => i == 288 ? "5" : "0"));
+
+        // Six 100 x 100 panels, three columns by two rows; primary curves at x 100 and 300, secondary at 0
+        // and 200, the valued seam y = 100 with the given offset.
+        private static Host Bake(string valuedOffset, params string[] lines)
+        {
+            var host = new Host(TextWriter.Null);
+            var panels = new List<string>();
+            for (int r = 0; r < 2; r++)
+                for (int c = 0; c < 3; c++)
+                    panels.Add($"{(panels.Count == 0 ? "set" : "add")} b 017 brep {100 * c},{100 * r},0 {100 * c + 100},{100 * r},0 {100 * c + 100},{100 * r + 100},0 {100 * c},{100 * r + 100},0 {100 * c},{100 * r},0");
+            host.Run(new[] { "component b BrepCurveComponent", "set b 013 bool true", "set b 015 number 1" }
+                .Concat(panels)
+                .Concat(new[] { "set b 021 polyline 100,0,0 100,200,0", "add b 021 polyline 300,0,0 300,200,0",
+                    "set b 023 polyline 0,0,0 0,200,0", "add b 023 polyline 200,0,0 200,200,0",
+                    "set b 025 polyline 0,100,0 300,100,0 472=" + valuedOffset, "set b 019 curve 20,20,0 150,60,0 280,20,0",
+                    "set b 027 polyline 0,200,0 300,200,0", "set b 029 brep 400,0,0 420,0,0 420,20,0 400,20,0 400,0,0", "solve b",
+                    "component s SeamLayoutComponent", Sail, "set s 410 entry 017/4960", "set s 418 text \"\"", "set s 396 polyline 0,100,0 100,100,0",
+                    "set s 420 bool False False", "set s 416 bool False False False False False", "set s 431 number 40 0" })
+                .Concat(new[] { "412", "414", "422", "424", "426", "429", "433" }.Select(b => $"set s {b} bool False"))
+                .Concat(new[] { "solve s" }).Concat(lines));
+            return host;
+        }
+
+        private static string[] Press(string button) => new[] { $"set s {button} bool True", "solve s", $"set s {button} bool False", "solve s" };
+
+        private static string Panel(int i) => RhinoDoc.ActiveDoc.Strings.GetValue("017", "496" + i);
+
+        private static Color ColorOf(int i) => RhinoDoc.ActiveDoc.Objects.FindId(Guid.Parse(Panel(i))).Attributes.ObjectColor;
+
+        private static object Out(Host host, int index) => host.Components["s"].Params.Output[index].VolatileData.Single();
+
+        [Fact]
+        public void GroupsColourTheirPanelsRedoBakesTheLayoutAndClearResets()
+        {
+            Host host = Bake("0", Press("426").Concat(new[] { "set s 410 entry 017/4960 017/4961" }).Concat(Press("422"))
+                .Concat(new[] { "set s 410 entry 017/4963 017/4964" }).Concat(Press("424")).ToArray());
+            Assert.Equal(new object[] { "1440", "1441" }, new[] { Out(host, 0), Out(host, 1) });
+            Assert.Equal(new[] { "#000442", "#000442", "DarkSlateGray", "#000451", "#000451" },
+                Enumerable.Range(0, 5).Select(i => ColorOf(i).IsNamedColor ? ColorOf(i).Name : ColorTranslator.ToHtml(ColorOf(i))));
+
+            int before = RhinoDoc.ActiveDoc.Objects.Count;
+            host.Run(Press("414"));
+            var baked = RhinoDoc.ActiveDoc.Objects.Skip(before).Select(o => (Curve)o.Geometry).ToList();
+            Assert.Empty(host.Components["s"].RuntimeMessages);
+            // the panel group's naked edges, laid out and then copied 15000 lower as outlines: 2 x 3 x 100 long
+            Assert.Equal(6, baked.Count(c => c.PointAtStart.Y < -15000 && new[] { c.PointAtStart.X, c.PointAtEnd.X }.All(x => x % 100 == 0) && Math.Abs(c.GetLength() - 100) < 1e-6 && c is PolylineCurve));
+            Assert.Contains(baked, c => c.PointAtStart.Y > -15000 && c.PointAtStart.Y < -6000);
+
+            host.Run(Press("412"));
+            Assert.Equal(new object[] { "0440", "0441" }, new[] { Out(host, 0), Out(host, 1) });
+            Assert.All(new[] { 0, 1, 3, 4 }, i => Assert.Equal(Color.DarkSlateGray, ColorOf(i)));
+        }
+
+        [Fact]
+        public void SectionsGroupPanelsBetweenPrimaryCurvesAndDrawEachDistanceOnTheNextPieceOnly()
+        {
+            // pieces: column 1 (left of x 100) and columns 2-3 (left of x 300); ordered right to left,
+            // distance 0 goes to columns 2-3 (skipped when 0), distance 1 to column 1
+            Bake("0", new[] { "set s 431 number 0 40" }.Concat(Press("414")).ToArray());
+            List<Curve> dividers = Dividers();
+            Assert.Empty(dividers);
+            Bake("0", new[] { "set s 431 number 40 0" }.Concat(Press("414")).ToArray());
+            dividers = Dividers();
+            Curve divider = Assert.Single(dividers);
+            // from the top of column 1's edge nearest the midpoint of the two curves' upper ends, 40 downwards
+            Assert.True(divider.PointAtStart.DistanceTo(new Point3d(100, 200, 0)) < 1e-6);
+            Assert.True(divider.PointAtEnd.DistanceTo(new Point3d(100, 160, 0)) < 1e-6);
+        }
+
+        private static List<Curve> Dividers() => RhinoDoc.ActiveDoc.Strings.GetEntryNames("475")
+            .Select(k => RhinoDoc.ActiveDoc.Objects.FindId(Guid.Parse(RhinoDoc.ActiveDoc.Strings.GetValue("475", k))))
+            .Where(o => o != null).Select(o => (Curve)o.Geometry).ToList();
+
+        private static double OffsetAt(IEnumerable<BrepProfile> profiles, double x, double y, out CurveItem2 item)
+        {
+            item = profiles.SelectMany(p => p.CurveItems()).Single(c => c.Curve().PointAtNormalizedLength(0.5).DistanceTo(new Point3d(x, y, 0)) < 1e-6);
+            return item.Offset();
+        }
+
+        [Fact]
+        public void PieceEdgesTakeTheToleranceOnSeamCurvesTheValuedOffsetOnValuedCurvesAndJoin()
+        {
+            Bake("7");
+            var source = new SectionBuilder(new List<double> { 3, 5 });
+            source.Load();
+            var piece = new PieceAssembler(source);
+            piece.Tolerance2(3);
+            piece.LoadAll(new List<string> { Panel(0), Panel(1) }, Color.Red);
+            piece.Build();
+            Assert.Equal(Color.Red, ColorOf(0));
+            Assert.Equal(3, OffsetAt(piece.Pieces2(), 0, 50, out _));
+            Assert.Equal(3, OffsetAt(piece.Pieces2(), 200, 50, out _));
+            Assert.Equal(7, OffsetAt(piece.Pieces2(), 50, 100, out CurveItem2 valued));
+            Assert.True(valued.IsPaired && valued.IsFlagged());
+            Assert.Equal(0, OffsetAt(piece.Pieces2(), 150, 0, out _));
+            Brep joined = Assert.Single(piece.JoinedBreps);
+            Assert.Equal(20000, piece.Offset2(), 6);
+            Assert.True(piece.Origin2().DistanceTo(new Point3d(100, 50, 0)) < 1e-6);
+        }
+
+        [Fact]
+        public void PanelLayoutGivesSideEdgesTheSpacingHidesInnerSeamsAndKeepsValuedOffsets()
+        {
+            Bake("7");
+            var source = new SectionBuilder(new List<double> { 3, 5 });
+            source.Load();
+            var layout = new PanelLayout(null, source, new List<double> { 2 });
+            Assert.True(layout.LoadObjects(new List<string> { Panel(0), Panel(1) }, Color.Blue));
+            layout.Build();
+            Assert.Equal(2, OffsetAt(layout.GetPieces(), 0, 50, out CurveItem2 side));
+            Assert.True(side.IsSelected && side.IsFlagged());
+            OffsetAt(layout.GetPieces(), 200, 50, out CurveItem2 inner);
+            Assert.True(inner.IsHidden && !inner.IsFlagged());
+            Assert.Equal(7, OffsetAt(layout.GetPieces(), 150, 100, out _));
+            Assert.Equal(0, OffsetAt(layout.GetPieces(), 150, 0, out _));
+            Assert.Single(layout.JoinedBreps);
+            Assert.Equal(20000, layout.GetOffset(), 6);
+        }
+    }
+}
