@@ -82,7 +82,7 @@ namespace Grasshopper.Kernel
         public virtual void DrawViewportMeshes(IGH_PreviewArgs args) { }
         public virtual void DrawViewportWires(IGH_PreviewArgs args) { }
 
-        public double DocumentTolerance() => Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
+        public static double DocumentTolerance() => Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
 
         public void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text) => messages.Add(new KeyValuePair<GH_RuntimeMessageLevel, string>(level, text));
 
