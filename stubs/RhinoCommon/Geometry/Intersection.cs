@@ -35,7 +35,7 @@ namespace Rhino.Geometry.Intersect
 
         private struct Hit
         {
-            public double SA, SB, SA2, SB2;
+            public double SA, SB, SA2, SB2, D;
             public bool Overlap;
         }
 
@@ -128,7 +128,7 @@ namespace Rhino.Geometry.Intersect
                     }
                     SegmentSegment(p0, p1, q0, q1, out double s, out double t);
                     if ((p0 + da * s).DistanceTo(q0 + db * t) <= tol)
-                        hits.Add(new Hit { SA = ca[i] + s * la, SB = cb[j] + t * lb });
+                        hits.Add(new Hit { SA = ca[i] + s * la, SB = cb[j] + t * lb, D = (p0 + da * s).DistanceTo(q0 + db * t) });
                 }
             }
             return hits;
@@ -168,9 +168,11 @@ namespace Rhino.Geometry.Intersect
                 if (overlaps.Any(o => h.SA >= o.SA - tol && h.SA <= o.SA2 + tol))
                     continue;
                 Point3d p = ca.PointAtArc(h.SA);
-                if (points.Any(q => ca.PointAtArc(q.SA).DistanceTo(p) <= tol))
-                    continue;
-                points.Add(h);
+                int k = points.FindIndex(q => ca.PointAtArc(q.SA).DistanceTo(p) <= tol);
+                if (k < 0)
+                    points.Add(h);
+                else if (h.D < points[k].D)
+                    points[k] = h; // of hits within the tolerance of each other, the closest (a crossing) wins
             }
             foreach (Hit h in points.Concat(overlaps).OrderBy(x => x.SA))
             {
@@ -213,7 +215,8 @@ namespace Rhino.Geometry.Intersect
             return Events(curve, curve, hits, tol);
         }
 
-        // The line counts as infinite: it is lengthened past the curve's bounding box.
+        // The line counts as infinite: it is lengthened past the curve's bounding box. Null when nothing is
+        // found (the callers test null, some Count as well).
         public static CurveIntersections CurveLine(Curve curve, Line line, double tolerance, double overlapTolerance)
         {
             if (curve == null || !line.IsValid)
@@ -222,7 +225,8 @@ namespace Rhino.Geometry.Intersect
             double reach = box.Diagonal.Length + box.Center.DistanceTo(line.From) + line.Length;
             var lc = new LineCurve(line, 0, 1);
             Curve longLine = lc.Extend(CurveEnd.Both, reach, CurveExtensionStyle.Line);
-            return CurveCurve(curve, longLine, tolerance, overlapTolerance);
+            CurveIntersections r = CurveCurve(curve, longLine, tolerance, overlapTolerance);
+            return r.Count == 0 ? null : r;
         }
 
         // Closest points of two infinite lines; false when parallel.
