@@ -9,9 +9,6 @@ using Rhino.Geometry;
 using Start;
 using Xunit;
 
-// The one document and the seam layout's groups and button states are process-wide.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Tests
 {
     public class SeamLayoutTests

@@ -2,6 +2,9 @@ using System.IO;
 using Start;
 using Xunit;
 
+// The plug-in works on one CAD document and static state, as in the host: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     public class StartTests
