@@ -187,6 +187,8 @@ namespace Start
                 case Rhino.Geometry.Point p: return "point " + Describe(p.Location);
                 case Circle c: return $"circle at {Describe(c.Center)}, radius {Describe(c.Radius)}";
                 case Line l: return $"line {Describe(l.From)} to {Describe(l.To)}";
+                case CurveTools.CurveSampler cs: return $"sampler on {Describe(cs.Curve)}, sample lengths {Describe(cs.Lengths)}";
+                case CurveTools.UnrollInput u: return $"unroll input on {Describe(u.SourceCurve)}, divisions {u.Divisions}, tangents {Describe(u.StartParameter)}/{Describe(u.EndParameter)}, reversed {u.Reversed}, planar {u.IsPlanar}, keep ends {u.KeepEnds}, extend {u.Extend}, offset {Describe(u.Tolerance)}";
                 case GH_ObjectWrapper w: return Describe(w.Value);
                 case string s: return s;
                 case IEnumerable e: return "[" + string.Join(", ", e.Cast<object>().Select(Describe)) + "]";
