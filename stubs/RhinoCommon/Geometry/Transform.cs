@@ -96,21 +96,6 @@ namespace Rhino.Geometry
             return p;
         }
 
-        public static Transform Mirror(Plane plane)
-        {
-            var p = new Transform(1.0);
-            Vector3d n = plane.ZAxis;
-            n.Unitize();
-            double d = (Vector3d)plane.Origin * n;
-            for (int i = 0; i < 3; i++)
-            {
-                for (int j = 0; j < 3; j++)
-                    p.m[i, j] = (i == j ? 1 : 0) - 2 * n[i] * n[j];
-                p.m[i, 3] = 2 * d * n[i];
-            }
-            return p;
-        }
-
         private static Transform FrameToWorld(Plane p)
         {
             var t = new Transform(1.0);
