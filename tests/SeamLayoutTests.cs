@@ -68,6 +68,28 @@ namespace Tests
         }
 
         [Fact]
+        public void SliderOffsetsTheSelectedCurveByItsSailDataOffsetFirstSideRightSecondSideLeft()
+        {
+            var lines = new List<string> { "object seam polyline 0,300,0 300,300,0", "set s 418 id seam" };
+            foreach (string sides in new[] { "True False", "False True" })
+                lines.AddRange(new[] { "set s 420 bool " + sides, "set s 416 bool False True False False False", "solve s", "set s 416 bool False False False False False", "solve s" });
+            Host host = Bake("0", lines.ToArray());
+            var offsets = RhinoDoc.ActiveDoc.Objects.SkipWhile(o => o.Id != host.Objects["seam"]).Skip(1).Select(o => (Curve)o.Geometry).ToList();
+            // slider 1 picks VerticalSeamOffset (5); right of the curve's direction (+X) is -Y
+            Assert.Equal(new[] { 295.0, 305.0 }, offsets.Select(c => c.PointAtNormalizedLength(0.5).Y).Select(y => Math.Round(y, 6)));
+            Assert.All(offsets, c => Assert.True(c.PointAtStart.X == 0 && c.PointAtEnd.X == 300 && c.PointAtStart.Y == c.PointAtEnd.Y));
+        }
+
+        [Fact]
+        public void ClusterMakesAColouredGroupOfEachColumnBetweenPrimaryCurvesLeavingPanelGroupsOut()
+        {
+            Host host = Bake("0", Press("426").Concat(Press("422")).Concat(Press("429")).ToArray());
+            Assert.Equal(new object[] { "1440", "2441" }, new[] { Out(host, 0), Out(host, 1) });
+            Assert.Equal(new[] { "#000442", "#000452", "#000452", "#000451", "#000452", "#000452" },
+                Enumerable.Range(0, 6).Select(i => ColorTranslator.ToHtml(ColorOf(i))));
+        }
+
+        [Fact]
         public void SectionsGroupPanelsBetweenPrimaryCurvesAndDrawEachDistanceOnTheNextPieceOnly()
         {
             // pieces: column 1 (left of x 100) and columns 2-3 (left of x 300); ordered right to left,

@@ -26,12 +26,15 @@ namespace Rhino.DocObjects
         public RhinoObject(Guid id, GeometryBase geometry, ObjectAttributes attributes)
         {
             Id = id;
-            Geometry = geometry;
+            this.geometry = geometry;
             Attributes = attributes;
         }
 
         public Guid Id { get; }
-        public GeometryBase Geometry { get; }
+        private readonly GeometryBase geometry;
+
+        // Changing the geometry handed out leaves the object in the document as it is.
+        public GeometryBase Geometry => geometry.Duplicate();
         public ObjectAttributes Attributes { get; set; }
         public bool IsHidden { get; set; }
         public bool IsSelected { get; set; }
