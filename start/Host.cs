@@ -184,6 +184,7 @@ namespace Start
                 case Vector3d v: return $"<{Describe(v.X)}, {Describe(v.Y)}, {Describe(v.Z)}>";
                 case Curve c: return $"curve {Describe(c.PointAtStart)} to {Describe(c.PointAtEnd)}, length {Describe(c.GetLength())}";
                 case Brep b: return $"brep, {b.Faces.Count} face(s), area {Describe(AreaMassProperties.Compute(b).Area)}";
+                case Surface s: return $"surface, area {Describe(AreaMassProperties.Compute(s).Area)}";
                 case Rhino.Geometry.Point p: return "point " + Describe(p.Location);
                 case Circle c: return $"circle at {Describe(c.Center)}, radius {Describe(c.Radius)}";
                 case Line l: return $"line {Describe(l.From)} to {Describe(l.To)}";

@@ -71,7 +71,7 @@ namespace Tests
             Assert.Equal(Column(12, 24, 25, 26, 27, 28, 29, 30, 31, 33, 34), sail.SeamCurveCuttingYN);
             for (int k = 0; k < 10; k++)
             {
-                Assert.Equal(Column(2 + k, 38, 39, 40, 41, 42, 43, 44, 45, 46, 47, 48, 49), sail.VerticalSeams[k]);
+                Assert.Equal(Column(2 + k, 38, 39, 40, 41, 42, 43, 44, 45, 46, 47), sail.VerticalSeams[k]);
                 Assert.Equal(5002 + k, sail.SeamStartTangents[k]);
                 Assert.Equal(5102 + k, sail.SeamEndTangents[k]);
                 Assert.Equal(5202 + k, sail.SeamOffsets[k]);
@@ -81,7 +81,7 @@ namespace Tests
             Assert.Equal(Column(14, 39, 40, 41, 42, 43, 44, 45, 46), sail.ProfileTwists);
             Assert.Equal(new[] { 4813.0, 4913, 5013, 5113 }, new[] { sail.BattenSeamOffset, sail.VerticalSeamOffset, sail.OptionalOffset1, sail.OptionalOffset2 });
             Assert.Equal(Column(12, 38, 39, 40, 41, 42, 43, 44, 45, 46), sail.LuffEdgeFlatteners);
-            Assert.Equal(Column(15, 38, 39, 40, 41, 42, 43, 44, 45, 46, 47), sail.LEPanelWidths);
+            Assert.Equal(Column(15, 38, 39, 40, 41, 42, 43, 44, 45, 46), sail.LEPanelWidths);
             Assert.Equal(Column(15, 25, 26, 27, 28, 29, 30), sail.LeachBattenLengths);
 
             using (var workbook = new XLWorkbook(path))
@@ -101,7 +101,7 @@ namespace Tests
             Read(path, out SailData sail);
 
             Assert.Equal(Enumerable.Repeat(0.0, 9), sail.LuffEdgeFlatteners);
-            Assert.Equal(Enumerable.Repeat(20.0, 10), sail.LEPanelWidths);
+            Assert.Equal(Enumerable.Repeat(20.0, 9), sail.LEPanelWidths);
             Assert.Equal(Enumerable.Repeat(20.0, 6), sail.LeachBattenLengths);
             using (var workbook = new XLWorkbook(path))
             {

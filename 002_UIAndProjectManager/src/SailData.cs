@@ -29,8 +29,9 @@ namespace UIAndProjectManager
         public List<double> SeamCurveAttributes => Cells(91, 10);       // K24:K31, K33:K34
         public List<double> SeamCurveCuttingYN => Cells(101, 10);       // L24:L31, L33:L34
 
-        /// <summary>Seam k is column B+k, rows 38 to 49; seam 0 (column B) is the luff seam.</summary>
-        public List<List<double>> VerticalSeams => Enumerable.Range(0, 10).Select(k => Cells(131 + 12 * k, 12)).ToList();
+        /// <summary>Seam k is column B+k, rows 38 to 47 (luff start, the 8 batten rows, luff end); seam 0
+        /// (column B) is the luff seam. Rows 48 and 49 are read but go out on SailParameters only.</summary>
+        public List<List<double>> VerticalSeams => Enumerable.Range(0, 10).Select(k => Cells(131 + 12 * k, 10)).ToList();
         public List<double> ProfileRotations => Cells(251, 8);          // M39:M46
         public List<double> ProfileTwists => Cells(259, 8);             // N39:N46
         public List<double> SeamStartTangents => Enumerable.Range(0, 10).Select(k => numbers[267 + 2 * k]).ToList();   // B50:K50
@@ -41,7 +42,7 @@ namespace UIAndProjectManager
         public double OptionalOffset2 => numbers[290];                  // M51
         public List<double> LuffEdgeFlatteners => Cells(291, 9);        // L38:L46
         public List<double> SeamOffsets => Cells(300, 10);              // B52:K52
-        public List<double> LEPanelWidths => Cells(310, 10);            // O38:O47
+        public List<double> LEPanelWidths => Cells(310, 9);             // O38:O46 (O47 read, not used)
         public List<double> LeachBattenLengths => Cells(320, 6);        // O25:O30
 
         private List<double> Cells(int first, int count) => numbers.GetRange(first, count);

@@ -164,16 +164,17 @@ namespace Rhino.Geometry
             return new Surface(g);
         }
 
+        // The profile runs along v (North/South are its ends), the apex along u.
         public static Surface CreateExtrusionToPoint(Curve profileCurve, Point3d apexPoint)
         {
             if (profileCurve == null || !apexPoint.IsValid)
                 return null;
             List<Point3d> p = profileCurve.PolylinePoints;
-            var g = new Point3d[2, p.Count];
+            var g = new Point3d[p.Count, 2];
             for (int j = 0; j < p.Count; j++)
             {
-                g[0, j] = p[j];
-                g[1, j] = apexPoint;
+                g[j, 0] = p[j];
+                g[j, 1] = apexPoint;
             }
             return new Surface(g);
         }

@@ -7,8 +7,9 @@ namespace Rhino.Geometry
 {
     public partial class Brep
     {
-        // Each curve resampled by normalised length into a row; rows joined by a cubic spline (sampled) when
-        // there are more than two curves, else straight.
+        // Each curve resampled by normalised length into a column, so the curves run along v and North/South are
+        // their ends (the panel code extends lofts past the curve ends there); columns joined by a cubic spline
+        // (sampled) when there are more than two curves, else straight.
         public static Brep[] CreateFromLoft(IEnumerable<Curve> curves, Point3d start, Point3d end, LoftType loftType, bool closed)
         {
             var list = curves?.Where(c => c != null && c.pts.Count >= 2).ToList();
@@ -31,10 +32,10 @@ namespace Rhino.Geometry
                 }
                 columns.Add(p);
             }
-            var g = new Point3d[columns[0].Count, cols];
+            var g = new Point3d[cols, columns[0].Count];
             for (int i = 0; i < columns[0].Count; i++)
                 for (int j = 0; j < cols; j++)
-                    g[i, j] = columns[j][i];
+                    g[j, i] = columns[j][i];
             var b = new Brep();
             b.AddFace(new BrepFace(g, null));
             return new[] { b };
@@ -139,19 +140,19 @@ namespace Rhino.Geometry
                 var boxes = TriSearch.Boxes(ct);
                 if (ct.Count == 0)
                     continue;
-                var memo = new Dictionary<string, double>();
+                var memo = new Dictionary<string, Tuple<double, double>>();
                 var rim = cutter.faces.SelectMany(BoundarySides).ToList();
-                Func<Point3d, double> side = p =>
+                // Side of the cutter, and the distance when the closest point is on the cutter's rim (else 0).
+                Func<Point3d, Tuple<double, double>> side = p =>
                 {
                     string k = Key(p);
-                    if (memo.TryGetValue(k, out double v)) return v;
+                    if (memo.TryGetValue(k, out var v)) return v;
                     int ti = TriSearch.ClosestIndex(ct, boxes, p);
                     Point3d q = ct[ti].Closest(p, out _, out _);
                     Vector3d n = ct[ti].Cross;
                     n.Unitize();
                     double d = q.DistanceTo(p);
-                    v = d > tol && rim.Any(r => r.DistanceTo(q, true) <= 1e-7 * Math.Max(1, d)) ? double.NaN : (p - q) * n;
-                    return memo[k] = v;
+                    return memo[k] = Tuple.Create((p - q) * n, d > tol && rim.Any(r => r.DistanceTo(q, true) <= 1e-7 * Math.Max(1, d)) ? d : 0);
                 };
                 for (int fi = 0; fi < faceTris.Count; fi++)
                 {
@@ -159,10 +160,17 @@ namespace Rhino.Geometry
                     foreach (var item in faceTris[fi])
                     {
                         Tri t = item.Item1;
-                        double[] s = { side(t.A), side(t.B), side(t.C) };
+                        // Past the rim the side is unknown, unless within the triangle's size: a cut that ends on the
+                        // face's edge (to the grid's resolution) still separates.
+                        double reach = Math.Max(t.A.DistanceTo(t.B), Math.Max(t.B.DistanceTo(t.C), t.C.DistanceTo(t.A)));
+                        double[] s = new[] { t.A, t.B, t.C }.Select(side).Select(x => x.Item2 > reach ? double.NaN : x.Item1).ToArray();
                         if (s.Any(double.IsNaN) || !(s.Max() > tol && s.Min() < -tol))
                         {
                             int sign = s.Where(x => !double.IsNaN(x) && Math.Abs(x) > tol).Select(x => Math.Sign(x)).FirstOrDefault();
+                            // Corners all on the cutter (a cut that runs along the face's edge to a corner): its middle.
+                            var mid = sign == 0 && !s.Any(double.IsNaN) ? side(t.Centroid) : null;
+                            if (mid != null && mid.Item2 <= reach && Math.Abs(mid.Item1) > tol)
+                                sign = Math.Sign(mid.Item1);
                             next.Add(Tuple.Create(t, item.Item2 * 3 + (sign == 0 ? 0 : sign < 0 ? 1 : 2)));
                             continue;
                         }

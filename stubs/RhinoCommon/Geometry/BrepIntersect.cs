@@ -134,7 +134,10 @@ namespace Rhino.Geometry
                 pulled[s] = q;
                 return q.DistanceTo(TriSearch.Closest(whole, wb, p)) <= tol;
             });
-            return runs.Select(r => (Curve)new PolylineCurve(pulled.Keys.Where(s => s >= r.Item1 && s <= r.Item2).OrderBy(s => s).Select(s => pulled[s]))).Where(c => c.GetLength() > 0).ToArray();
+            // Points that land within the tolerance of the previous one (where the curve runs past the face and
+            // collapses onto its edge or a corner) are dropped.
+            Func<IEnumerable<Point3d>, List<Point3d>> distinct = ps => ps.Aggregate(new List<Point3d>(), (l, q) => { if (l.Count == 0 || l[l.Count - 1].DistanceTo(q) > tol) l.Add(q); return l; });
+            return runs.Select(r => distinct(pulled.Keys.Where(s => s >= r.Item1 && s <= r.Item2).OrderBy(s => s).Select(s => pulled[s]))).Where(l => l.Count >= 2).Select(l => (Curve)new PolylineCurve(l)).ToArray();
         }
     }
 }
