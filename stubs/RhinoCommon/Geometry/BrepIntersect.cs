@@ -119,7 +119,8 @@ namespace Rhino.Geometry
         public Curve[] PullToBrepFace(BrepFace face, double tolerance) => PullToBrepFace(this, face, tolerance);
 
         // The curve's points moved to their closest points on the face; parts over the face's trimmed-away
-        // area (where the closest point on the face differs from that on its whole surface) are left out.
+        // area (where the closest point on the face differs from that on its whole surface) or past its edge
+        // (where the move is not along the face normal) are left out.
         public static Curve[] PullToBrepFace(Curve curve, BrepFace face, double tolerance)
         {
             if (curve == null || face == null)
@@ -130,9 +131,13 @@ namespace Rhino.Geometry
             var pulled = new Dictionary<double, Point3d>();
             var runs = TriSearch.Runs(TriSearch.Samples(curve), s =>
             {
-                Point3d p = curve.PointAtArc(s), q = TriSearch.Closest(region, rb, p);
+                Point3d p = curve.PointAtArc(s);
+                int k = TriSearch.ClosestIndex(region, rb, p);
+                Point3d q = region[k].Closest(p, out _, out _);
+                Vector3d n = region[k].Cross, d = p - q;
+                n.Unitize();
                 pulled[s] = q;
-                return q.DistanceTo(TriSearch.Closest(whole, wb, p)) <= tol;
+                return q.DistanceTo(TriSearch.Closest(whole, wb, p)) <= tol && (d - n * (d * n)).Length <= tol + 0.1 * d.Length;
             });
             // Points that land within the tolerance of the previous one (where the curve runs past the face and
             // collapses onto its edge or a corner) are dropped.
