@@ -10,9 +10,10 @@ enum { GEOM_CURVE = 1, GEOM_BREP = 2, GEOM_FACE = 3 };
 /* A curve: its dense polyline, count points x, y, z. */
 typedef struct { int kind; int count; double xyz[]; } geom_curve;
 
-/* A brep face: its point grid, rows (along v) of cols points (along u), row by row, xyz at offset 16.
-   A trimmed region is not carried: the face comes back as its whole grid. */
-typedef struct { int kind; int rows; int cols; double xyz[]; } geom_face;
+/* A brep face: its point grid, rows (along v) of cols points (along u), row by row, xyz at offset 16;
+   then its trimmed region, tris triangles of three points each (9 doubles), at xyz + 3 * rows * cols.
+   tris 0: no region of its own, the face is its whole grid. */
+typedef struct { int kind; int rows; int cols; int tris; double xyz[]; } geom_face;
 
 /* A brep: its faces. */
 typedef struct { int kind; int count; geom_face *faces[]; } geom_brep;

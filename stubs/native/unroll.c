@@ -1,6 +1,6 @@
 /* Stand-in for the native unroll library that the plug-in imports (nativeUnrollRh.dll), written from the
    plug-in's calls in 001_CurveTools/src/nirvana.cs (NativeUnroller, UnrollApi). It works on the buffers of
-   interop.h: a curve is its dense polyline, a brep face its point grid. Loft, UnrollSurfaceAIO and
+   interop.h: a curve is its dense polyline, a brep face its point grid and trimmed region. Loft, UnrollSurfaceAIO and
    OffsetCurves are the functions the plug-in reaches; UnrollSurface and UnrollSurfaceWithCurves are not. */
 #include <math.h>
 #include <stdint.h>
@@ -50,12 +50,13 @@ static geom_brep *new_brep(int faces)
     return b;
 }
 
-static geom_face *new_face(int rows, int cols)
+static geom_face *new_face(int rows, int cols, int tris)
 {
-    geom_face *f = malloc(sizeof(geom_face) + 24 * (size_t)rows * cols);
+    geom_face *f = malloc(sizeof(geom_face) + 24 * ((size_t)rows * cols + 3 * (size_t)tris));
     f->kind = GEOM_FACE;
     f->rows = rows;
     f->cols = cols;
+    f->tris = tris;
     return f;
 }
 
@@ -77,8 +78,9 @@ static void resample(const double *p, int n, int m, double *out)
     }
 }
 
-/* One brep through all curves (callers hand in two): one face, one grid row per curve, each curve resampled
-   by arc length to a common column count, as the managed Brep.CreateFromLoft. */
+/* One brep through all curves (callers hand in two): one face, one grid column per curve, each curve resampled
+   by arc length to a common row count, so the curves run along v (North/South at their ends), as the managed
+   Brep.CreateFromLoft; columns joined straight. */
 int Loft(simple_array *curves, simple_array *breps)
 {
     int n = 0, cols = 2;
@@ -90,14 +92,20 @@ int Loft(simple_array *curves, simple_array *breps)
     }
     if (n < 2)
         return 0;
-    cols = cols > 256 ? 256 : cols;
-    geom_face *f = new_face(n, cols);
-    for (int i = 0, r = 0; i < curves->count; i++)
+    int rows = cols > 256 ? 256 : cols;
+    geom_face *f = new_face(rows, n, 0);
+    double *p = malloc(24 * (size_t)rows);
+    for (int i = 0, k = 0; i < curves->count; i++)
     {
         geom_curve *c = curves->items[i];
-        if (c && c->count >= 2)
-            resample(c->xyz, c->count, cols, f->xyz + 3 * (size_t)cols * r++);
+        if (!c || c->count < 2)
+            continue;
+        resample(c->xyz, c->count, rows, p);
+        for (int j = 0; j < rows; j++)
+            memcpy(f->xyz + 3 * ((size_t)j * n + k), p + 3 * j, 24);
+        k++;
     }
+    free(p);
     geom_brep *b = new_brep(1);
     b->faces[0] = f;
     push(breps, b);
@@ -197,34 +205,38 @@ static double closest(const double *x, const double *a, const double *b, const d
     return dd * dd;
 }
 
-/* Maps a 3D point onto the flat faces: the closest triangle of any face grid, the same barycentric weights
-   in its flat image. flat[k] holds face k's 2D grid. */
+/* Maps a 3D point onto a flat face when a triangle of its grid is closer than *best: the same barycentric
+   weights in the flat image fl (its 2D grid). */
+static void map_on_face(const geom_face *f, const double *fl, const double *x, double *out, double *best)
+{
+    int C = f->cols;
+    for (int i = 0; i + 1 < f->rows; i++)
+        for (int j = 0; j + 1 < C; j++)
+            for (int t = 0; t < 2; t++)
+            {
+                size_t v[3] = { (size_t)i * C + j, t ? (size_t)(i + 1) * C + j + 1 : (size_t)i * C + j + 1, t ? (size_t)(i + 1) * C + j : (size_t)(i + 1) * C + j + 1 };
+                double w[3], d = closest(x, f->xyz + 3 * v[0], f->xyz + 3 * v[1], f->xyz + 3 * v[2], w);
+                if (d < *best)
+                {
+                    *best = d;
+                    for (int c = 0; c < 2; c++)
+                        out[c] = w[0] * fl[2 * v[0] + c] + w[1] * fl[2 * v[1] + c] + w[2] * fl[2 * v[2] + c];
+                }
+            }
+}
+
+/* Maps a 3D point onto the flat faces: the closest triangle of any face grid. flat[k] holds face k's 2D grid. */
 static void map_point(const geom_brep *b, double **flat, const double *x, double *out)
 {
     double best = INFINITY;
     out[0] = out[1] = out[2] = 0;
     for (int k = 0; k < b->count; k++)
-    {
-        const geom_face *f = b->faces[k];
-        int C = f->cols;
-        for (int i = 0; i + 1 < f->rows; i++)
-            for (int j = 0; j + 1 < C; j++)
-                for (int t = 0; t < 2; t++)
-                {
-                    size_t v[3] = { (size_t)i * C + j, t ? (size_t)(i + 1) * C + j + 1 : (size_t)i * C + j + 1, t ? (size_t)(i + 1) * C + j : (size_t)(i + 1) * C + j + 1 };
-                    double w[3], d = closest(x, f->xyz + 3 * v[0], f->xyz + 3 * v[1], f->xyz + 3 * v[2], w);
-                    if (d < best)
-                    {
-                        best = d;
-                        for (int c = 0; c < 2; c++)
-                            out[c] = w[0] * flat[k][2 * v[0] + c] + w[1] * flat[k][2 * v[1] + c] + w[2] * flat[k][2 * v[2] + c];
-                    }
-                }
-    }
+        map_on_face(b->faces[k], flat[k], x, out, &best);
 }
 
-/* The brep laid flat on XY (each face flattened by its grid; further faces placed side by side along +x),
-   each curve of pi and each of the count points sPoints mapped onto it, one out per in and in order.
+/* The brep laid flat on XY (each face flattened by its grid, its trimmed region mapped onto that; further
+   faces placed side by side along +x), each curve of pi and each of the count points sPoints mapped onto it,
+   one out per in and in order.
    fat: callers pass the model's absolute tolerance; it is used as the length below which a flat edge is
    degenerate. */
 geom_brep *UnrollSurfaceAIO(const geom_brep *brep, const simple_array *pi, const double *sPoints, int count, double fat, simple_array *curves, simple_array_point3d *points)
@@ -249,12 +261,18 @@ geom_brep *UnrollSurfaceAIO(const geom_brep *brep, const simple_array *pi, const
         for (size_t v = 0; v < n && k > 0; v++)
             flat[k][2 * v] += shift - lo;
         shift += (k > 0 ? hi - lo : hi) + 10 * tol;
-        out->faces[k] = new_face(f->rows, f->cols);
+        out->faces[k] = new_face(f->rows, f->cols, f->tris);
         for (size_t v = 0; v < n; v++)
         {
             out->faces[k]->xyz[3 * v] = flat[k][2 * v];
             out->faces[k]->xyz[3 * v + 1] = flat[k][2 * v + 1];
             out->faces[k]->xyz[3 * v + 2] = 0;
+        }
+        for (size_t v = n; v < n + 3 * (size_t)f->tris; v++)
+        {
+            double best = INFINITY, *o = out->faces[k]->xyz + 3 * v;
+            o[0] = o[1] = o[2] = 0;
+            map_on_face(f, flat[k], f->xyz + 3 * v, o, &best);
         }
     }
     for (int i = 0; pi && i < pi->count; i++)

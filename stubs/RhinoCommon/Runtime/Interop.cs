@@ -3,7 +3,9 @@
 // in stubs/native/interop.h:
 //   curve  {int kind = 1; int count; double xyz[count * 3]}          its dense polyline
 //   brep   {int kind = 2; int count; face* faces[count]}
-//   face   {int kind = 3; int rows; int cols; double xyz[] at 16}    its point grid, row by row
+//   face   {int kind = 3; int rows; int cols; int tris; double xyz[] at 16}
+//          its point grid, row by row, then its trimmed region: tris triangles, three points each
+//          (tris 0: no region of its own, the whole grid)
 //   arrays {int count; int capacity; void** items} (points: double* xyz)
 using System;
 using System.Collections.Generic;
@@ -56,8 +58,11 @@ namespace Rhino.Runtime
                 Marshal.WriteInt32(p, 4, brep.faces.Count);
                 for (int i = 0; i < brep.faces.Count; i++)
                 {
-                    Point3d[,] g = brep.faces[i].grid;
-                    Marshal.WriteIntPtr(p, 8 + IntPtr.Size * i, WriteBlock(FaceKind, g.GetLength(0), g.GetLength(1), g.Cast<Point3d>().ToList(), 16));
+                    BrepFace f = brep.faces[i];
+                    var pts = f.grid.Cast<Point3d>().Concat(f.region?.SelectMany(t => new[] { t.A, t.B, t.C }) ?? new Point3d[0]).ToList();
+                    IntPtr fp = WriteBlock(FaceKind, f.Rows, f.Cols, pts, 16);
+                    Marshal.WriteInt32(fp, 12, f.region?.Count ?? 0);
+                    Marshal.WriteIntPtr(p, 8 + IntPtr.Size * i, fp);
                 }
                 return p;
             }
@@ -102,12 +107,12 @@ namespace Rhino.Runtime
             for (int i = 0; i < count; i++)
             {
                 IntPtr f = Marshal.ReadIntPtr(p, 8 + IntPtr.Size * i);
-                int rows = Marshal.ReadInt32(f, 4), cols = Marshal.ReadInt32(f, 8);
-                Point3d[] pts = ReadPoints(f + 16, rows * cols);
+                int rows = Marshal.ReadInt32(f, 4), cols = Marshal.ReadInt32(f, 8), tris = Marshal.ReadInt32(f, 12), n = rows * cols;
+                Point3d[] pts = ReadPoints(f + 16, n + 3 * tris);
                 var g = new Point3d[rows, cols];
-                for (int k = 0; k < pts.Length; k++)
+                for (int k = 0; k < n; k++)
                     g[k / cols, k % cols] = pts[k];
-                brep.AddFace(new BrepFace(g, null));
+                brep.AddFace(new BrepFace(g, tris == 0 ? null : Enumerable.Range(0, tris).Select(t => new Tri(pts[n + 3 * t], pts[n + 3 * t + 1], pts[n + 3 * t + 2])).ToList()));
             }
             return brep;
         }
