@@ -142,6 +142,26 @@ namespace Rhino.Geometry
                     continue;
                 var memo = new Dictionary<string, Tuple<double, double>>();
                 var rim = cutter.faces.SelectMany(BoundarySides).ToList();
+                var cutSides = ct.SelectMany(t => new[] { new Line(t.A, t.B), new Line(t.B, t.C), new Line(t.C, t.A) }).ToList();
+                var sideBoxes = cutSides.Select(l => new BoundingBox(new[] { l.From, l.To })).ToList();
+                // Where a side of a face triangle crosses the cutter: the hit nearest the interpolated point, the same for
+                // both triangles on that side.
+                var cuts = new Dictionary<string, Point3d>();
+                Func<Point3d, Point3d, double, double, Point3d> cross = (a, b, sa, sb) =>
+                {
+                    if (string.CompareOrdinal(Key(a), Key(b)) > 0) { var p = a; a = b; b = p; var q = sa; sa = sb; sb = q; }
+                    string k = Key(a) + "|" + Key(b);
+                    if (cuts.TryGetValue(k, out Point3d r)) return r;
+                    Point3d x = a + (b - a) * (sa / (sa - sb)), best = x;
+                    var box = new BoundingBox(new[] { a, b });
+                    for (int i = 0; i < ct.Count; i++)
+                        if (Touch(box, boxes[i]))
+                        {
+                            double f = TriSearch.SegmentHit(a, b, ct[i]);
+                            if (!double.IsNaN(f) && (a + (b - a) * f).DistanceTo(x) < best.DistanceTo(x)) best = a + (b - a) * f;
+                        }
+                    return cuts[k] = best;
+                };
                 // Side of the cutter, and the distance when the closest point is on the cutter's rim (else 0).
                 Func<Point3d, Tuple<double, double>> side = p =>
                 {
@@ -174,7 +194,7 @@ namespace Rhino.Geometry
                             next.Add(Tuple.Create(t, item.Item2 * 3 + (sign == 0 ? 0 : sign < 0 ? 1 : 2)));
                             continue;
                         }
-                        foreach (var part in Clip(t, s))
+                        foreach (var part in CutAlong(t, s, cross, cutSides, sideBoxes) ?? Clip(t, s, cross))
                             next.Add(Tuple.Create(part.Item1, item.Item2 * 3 + (part.Item2 > 0 ? 2 : 1)));
                     }
                     faceTris[fi] = next;
@@ -183,8 +203,67 @@ namespace Rhino.Geometry
             return Pieces(faceTris);
         }
 
+        private static bool Touch(BoundingBox a, BoundingBox b) => a.Min.X <= b.Max.X && b.Min.X <= a.Max.X && a.Min.Y <= b.Max.Y && b.Min.Y <= a.Max.Y && a.Min.Z <= b.Max.Z && b.Min.Z <= a.Max.Z;
+
+        // Triangle cut along the cutter itself: from the crossing on one side through the points where the cutter's own
+        // triangle sides pass through it to the crossing on the other, each part triangulated. Null when the cut is not
+        // one line across, or the parts do not fill the triangle.
+        private static List<Tuple<Tri, int>> CutAlong(Tri t, double[] s, Func<Point3d, Point3d, double, double, Point3d> cross, List<Line> cutSides, List<BoundingBox> sideBoxes)
+        {
+            var ring = new List<Point3d>();
+            var sign = new List<int>();
+            for (int k = 0; k < 3; k++)
+            {
+                ring.Add(t[k]);
+                sign.Add(Math.Sign(s[k]));
+                if (s[k] * s[(k + 1) % 3] < 0)
+                {
+                    ring.Add(cross(t[k], t[(k + 1) % 3], s[k], s[(k + 1) % 3]));
+                    sign.Add(0);
+                }
+            }
+            var ends = Enumerable.Range(0, ring.Count).Where(i => sign[i] == 0).ToList();
+            if (ends.Count != 2)
+                return null;
+            var box = new BoundingBox(new[] { t.A, t.B, t.C });
+            double eps = 1e-7 * Math.Max(1, box.Diagonal.Length);
+            var inner = new List<Point3d>();
+            for (int i = 0; i < cutSides.Count; i++)
+            {
+                if (!Touch(box, sideBoxes[i]))
+                    continue;
+                double f = TriSearch.SegmentHit(cutSides[i].From, cutSides[i].To, t);
+                Point3d p = cutSides[i].PointAt(double.IsNaN(f) ? 0 : f);
+                if (!double.IsNaN(f) && Enumerable.Range(0, 3).All(k => new Line(t[k], t[(k + 1) % 3]).DistanceTo(p, true) > eps) && inner.All(q => q.DistanceTo(p) > eps))
+                    inner.Add(p);
+            }
+            var chain = new List<Point3d>();
+            Point3d cur = ring[ends[0]];
+            while (inner.Count > 0)
+            {
+                Point3d c0 = cur;
+                cur = inner.OrderBy(q => q.DistanceTo(c0)).First();
+                chain.Add(cur);
+                inner.Remove(cur);
+            }
+            var plane = new Plane(t.A, t.Cross);
+            var parts = new List<Tuple<Tri, int>>();
+            for (int side = 0; side < 2; side++)
+            {
+                int from = ends[side], to = ends[1 - side];
+                var poly = new List<Point3d>();
+                for (int i = from; i != to; i = (i + 1) % ring.Count)
+                    poly.Add(ring[i]);
+                poly.Add(ring[to]);
+                int sg = sign[(from + 1) % ring.Count];
+                poly.AddRange(side == 0 ? Enumerable.Reverse(chain) : chain);
+                parts.AddRange(EarClip(poly, plane).Select(x => Tuple.Create(x, sg)));
+            }
+            return parts.All(x => x.Item2 != 0) && Math.Abs(parts.Sum(x => x.Item1.Area) - t.Area) <= 1e-6 * t.Area ? parts : null;
+        }
+
         // Triangle cut by the zero level of the side values, as (triangle, side sign) parts.
-        private static IEnumerable<Tuple<Tri, int>> Clip(Tri t, double[] s)
+        private static IEnumerable<Tuple<Tri, int>> Clip(Tri t, double[] s, Func<Point3d, Point3d, double, double, Point3d> cross)
         {
             for (int sign = -1; sign <= 1; sign += 2)
             {
@@ -194,12 +273,7 @@ namespace Rhino.Geometry
                     int k2 = (k + 1) % 3;
                     if (s[k] * sign >= 0) poly.Add(t[k]);
                     if ((s[k] * sign > 0 && s[k2] * sign < 0) || (s[k] * sign < 0 && s[k2] * sign > 0))
-                    {
-                        bool forward = string.CompareOrdinal(Key(t[k]), Key(t[k2])) < 0;
-                        Point3d a = forward ? t[k] : t[k2], b = forward ? t[k2] : t[k];
-                        double sa = forward ? s[k] : s[k2], sb = forward ? s[k2] : s[k];
-                        poly.Add(a + (b - a) * (sa / (sa - sb)));
-                    }
+                        poly.Add(cross(t[k], t[k2], s[k], s[k2]));
                 }
                 for (int i = 1; i + 1 < poly.Count; i++)
                     if (Vector3d.CrossProduct(poly[i] - poly[0], poly[i + 1] - poly[0]).SquareLength > 0)
