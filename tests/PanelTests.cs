@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Rhino;
 using Rhino.Geometry;
 using Xunit;
 
@@ -8,10 +11,16 @@ namespace Tests
     // SailPanelComponent on start/panels.def: SailComponent's samplers and unroll inputs wired in.
     public class PanelTests
     {
+        private static string[] Definition() => File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "panels.def"));
+
+        private static List<Curve> Baked(string section) => RhinoDoc.ActiveDoc.Strings.GetEntryNames(section)
+            .Select(k => (Curve)RhinoDoc.ActiveDoc.Objects.FindId(Guid.Parse(RhinoDoc.ActiveDoc.Strings.GetValue(section, k))).Geometry).ToList();
+
         [Fact]
-        public void PlainRunLoftsOnePanelPerGapAndCutsEachByTheOutlineAndTheGuide()
+        public void PlainRunCutsThePanelsAndTheReleaseUnrollsThemAndBakesTheStrip()
         {
-            string[] lines = File.ReadAllLines(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "panels.def"));
+            RhinoDoc.ActiveDoc = new RhinoDoc();
+            string[] lines = Definition();
             var host = new Start.Host(TextWriter.Null);
             host.Run(lines.TakeWhile(l => !l.StartsWith("print p")));
             var outputs = host.Components["p"].Params.Output;
@@ -27,6 +36,52 @@ namespace Tests
             Assert.All(trimmed, b => Assert.InRange(b.GetBoundingBox(true).Min.Y, 0, 10));
             // Profile: top, closing line, bottom, then one section line per batten and the two ends.
             Assert.Equal(3 + 5, outputs[22].VolatileData.Cast<Curve>().Count());
+            Assert.Equal(0, RhinoDoc.ActiveDoc.Objects.Count);
+
+            // Released: every trimmed panel lies flat on XY with its own area; the flat area (m²) is their sum.
+            host.Run(lines.SkipWhile(l => !l.StartsWith("print p")));
+            trimmed = outputs[5].VolatileData.Cast<Brep>().ToList();
+            var flat = outputs[6].VolatileData.Cast<Brep>().ToList();
+            Assert.Equal(4, flat.Count);
+            for (int i = 0; i < 4; i++)
+            {
+                Assert.InRange(flat[i].GetBoundingBox(true).Diagonal.Z, 0, 1e-6);
+                Assert.InRange(flat[i].GetArea() / trimmed[i].GetArea(), 0.998, 1.002);
+            }
+            double flatArea = outputs[9].VolatileData.Cast<double>().Single();
+            Assert.Equal(flat.Sum(b => b.GetArea()) / 1e6, flatArea, 6);
+            // The seams and the user line cut the flat panels into pieces that keep the whole area.
+            var pieces = outputs[12].VolatileData.Cast<Brep>().ToList();
+            Assert.True(pieces.Count > 4);
+            Assert.Equal(flatArea, pieces.Sum(b => b.GetArea()) / 1e6, 3);
+            // The unfolder's strip: a line as long as the joint curve, one bend mark (2 x BendSock 20) at each of
+            // the five kept rows (luff ends and the three battens), from the line's start to its end.
+            Curve line = Baked("483").Single();
+            var marks = Baked("482");
+            Assert.Equal(5, marks.Count);
+            Assert.All(marks, m => Assert.Equal(40, m.GetLength(), 6));
+            Assert.Equal(line.PointAtStart.X, marks.First().PointAtStart.X, 3);
+            Assert.Equal(line.PointAtEnd.X, marks.Last().PointAtStart.X, 3);
+            Assert.Equal(marks.Select(m => m.PointAtStart.X).OrderBy(x => x), marks.Select(m => m.PointAtStart.X));
+            Assert.Equal(2, Baked("481").Count);
+        }
+
+        // The batten flags pick the rows of BendSock that become bend marks; the ends always count.
+        [Fact]
+        public void BendMarksTakeBendSockOfTheFlaggedRowsOnly()
+        {
+            RhinoDoc.ActiveDoc = new RhinoDoc();
+            string[] lines = Definition().Select(l =>
+            {
+                if (!l.StartsWith("set p 231 sail"))
+                    return l;
+                string[] w = l.Split(' ');
+                w[4 + 66] = "35"; // batten row 1, flag False
+                w[4 + 67] = "35"; // batten row 2, flag True
+                return string.Join(" ", w);
+            }).ToArray();
+            new Start.Host(TextWriter.Null).Run(lines);
+            Assert.Equal(new[] { 40.0, 40, 40, 40, 70 }, Baked("482").Select(m => Math.Round(m.GetLength(), 6)).OrderBy(x => x));
         }
     }
 }
