@@ -142,6 +142,7 @@ namespace Rhino.Geometry
                     continue;
                 var memo = new Dictionary<string, Tuple<double, double>>();
                 var rim = cutter.faces.SelectMany(BoundarySides).ToList();
+                var rimBoxes = rim.Select(l => new BoundingBox(new[] { l.From, l.To })).ToList();
                 var cutSides = ct.SelectMany(t => new[] { new Line(t.A, t.B), new Line(t.B, t.C), new Line(t.C, t.A) }).ToList();
                 var sideBoxes = cutSides.Select(l => new BoundingBox(new[] { l.From, l.To })).ToList();
                 // Where a side of a face triangle crosses the cutter: the hit nearest the interpolated point, the same for
@@ -172,7 +173,10 @@ namespace Rhino.Geometry
                     Vector3d n = ct[ti].Cross;
                     n.Unitize();
                     double d = q.DistanceTo(p);
-                    return memo[k] = Tuple.Create((p - q) * n, d > tol && rim.Any(r => r.DistanceTo(q, true) <= 1e-7 * Math.Max(1, d)) ? d : 0);
+                    double e = 1e-7 * Math.Max(1, d);
+                    var qb = new BoundingBox(q.X - e, q.Y - e, q.Z - e, q.X + e, q.Y + e, q.Z + e);
+                    bool onRim = d > tol && Enumerable.Range(0, rim.Count).Any(i => Touch(rimBoxes[i], qb) && rim[i].DistanceTo(q, true) <= e);
+                    return memo[k] = Tuple.Create((p - q) * n, onRim ? d : 0);
                 };
                 for (int fi = 0; fi < faceTris.Count; fi++)
                 {
