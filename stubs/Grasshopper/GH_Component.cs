@@ -8,9 +8,9 @@ using Rhino.Geometry;
 
 namespace Grasshopper.Kernel
 {
-    public enum GH_ParamAccess { item, list, tree }
+    public enum GH_ParamAccess { item, list }
 
-    public enum GH_RuntimeMessageLevel { Blank, Remark, Warning, Error }
+    public enum GH_RuntimeMessageLevel { Warning, Error }
 
     public abstract class GH_AssemblyInfo
     {
@@ -71,7 +71,6 @@ namespace Grasshopper.Kernel
 
         public abstract Guid ComponentGuid { get; }
         protected virtual Bitmap Icon => null;
-        public Bitmap Icon_24x24 => Icon;
         public virtual BoundingBox ClippingBox => BoundingBox.Empty;
 
         protected abstract void RegisterInputParams(GH_InputParamManager pManager);
@@ -80,15 +79,12 @@ namespace Grasshopper.Kernel
         protected virtual void BeforeSolveInstance() { }
         protected virtual void AfterSolveInstance() { }
         public virtual void DrawViewportMeshes(IGH_PreviewArgs args) { }
-        public virtual void DrawViewportWires(IGH_PreviewArgs args) { }
 
         public static double DocumentTolerance() => Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
 
         public void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text) => messages.Add(new KeyValuePair<GH_RuntimeMessageLevel, string>(level, text));
 
         public IList<KeyValuePair<GH_RuntimeMessageLevel, string>> RuntimeMessages => messages;
-
-        public void ClearRuntimeMessages() => messages.Clear();
 
         public virtual void ExpireSolution(bool recompute)
         {
@@ -147,9 +143,6 @@ namespace Grasshopper.Kernel
         private readonly List<GH_Param> list;
 
         protected GH_ParamManager(List<GH_Param> list) { this.list = list; }
-
-        public GH_Param this[int index] => list[index];
-        public int ParamCount => list.Count;
 
         private int Add(string name, string nickName, string description, string kind, GH_ParamAccess access)
         {

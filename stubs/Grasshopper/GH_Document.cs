@@ -33,14 +33,8 @@ namespace Grasshopper.Kernel
             foreach (GH_Component component in Objects) component.ExpireSolution(false);
         }
 
-        /// <summary>The host runs the solution after the delay; this stand-in runs it when NewSolution is called.</summary>
+        /// <summary>The host runs the solution after the delay; this stand-in only records the delay.</summary>
         public void ScheduleSolution(int delay) => ScheduledDelay = delay;
-
-        public void NewSolution()
-        {
-            ScheduledDelay = -1;
-            foreach (GH_Component component in Objects) component.ComputeData();
-        }
     }
 
     /// <summary>Writes the definition file: here the list of its components, one class name a line.</summary>

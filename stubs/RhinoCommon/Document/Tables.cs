@@ -122,24 +122,11 @@ namespace Rhino.DocObjects.Tables
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public partial class LayerTable : IEnumerable<Layer>
+    public partial class LayerTable
     {
         private readonly List<Layer> layers = new List<Layer>();
 
-        public int Count => layers.Count;
-
-        public int Add(string name)
-        {
-            if (string.IsNullOrEmpty(name) || FindName(name) != null)
-                return -1;
-            layers.Add(new Layer { Name = name, Index = layers.Count });
-            return layers.Count - 1;
-        }
-
         public Layer FindName(string name) => layers.Find(l => string.Equals(l.Name, name, StringComparison.OrdinalIgnoreCase));
-
-        public IEnumerator<Layer> GetEnumerator() => layers.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public partial class ViewTable

@@ -1,7 +1,5 @@
 // Stand-in for the CAD program's geometry API (GeometryBase, Point), written from the plug-in's calls.
-using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 
 namespace Rhino.Geometry
 {
@@ -15,8 +13,6 @@ namespace Rhino.Geometry
         protected virtual void CopyDeep() { }
 
         public virtual bool IsValid => true;
-        public bool IsDocumentControlled => false;
-        public int UserStringCount => userStrings.Count;
 
         public virtual GeometryBase Duplicate()
         {
@@ -39,16 +35,6 @@ namespace Rhino.Geometry
 
         public BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(DefiningPoints());
 
-        public BoundingBox GetBoundingBox(Transform xform)
-        {
-            var box = BoundingBox.Empty;
-            foreach (Point3d p in DefiningPoints())
-                box.Union(xform * p);
-            return box;
-        }
-
-        public BoundingBox GetBoundingBox(Plane plane) => GetBoundingBox(Geometry.Transform.ChangeBasis(Plane.WorldXY, plane));
-
         public bool SetUserString(string key, string value)
         {
             if (key == null)
@@ -61,18 +47,6 @@ namespace Rhino.Geometry
         }
 
         public string GetUserString(string key) => key != null && userStrings.TryGetValue(key, out string v) ? v : null;
-
-        public NameValueCollection GetUserStrings()
-        {
-            var c = new NameValueCollection();
-            foreach (var kv in userStrings)
-                c.Add(kv.Key, kv.Value);
-            return c;
-        }
-
-        public bool DeleteUserString(string key) => key != null && userStrings.Remove(key);
-        public void DeleteAllUserStrings() => userStrings.Clear();
-        public void Dispose() { }
     }
 
     public partial class Point : GeometryBase

@@ -21,8 +21,6 @@ namespace Rhino.Geometry.Intersect
         public Interval OverlapA { get; internal set; }
         public Interval OverlapB { get; internal set; }
         internal double U, V;
-
-        public void SurfacePointParameter(out double u, out double v) { u = U; v = V; }
     }
 
     public partial class CurveIntersections : List<IntersectionEvent>
@@ -240,18 +238,6 @@ namespace Rhino.Geometry.Intersect
             a = (bb * ee - cc * dd) / den;
             b = (aa * ee - bb * dd) / den;
             return true;
-        }
-
-        public static bool LineLine(Line lineA, Line lineB, out double a, out double b, double tolerance, bool finiteSegments)
-        {
-            if (!LineLine(lineA, lineB, out a, out b))
-                return false;
-            if (finiteSegments)
-            {
-                a = Math.Max(0, Math.Min(1, a));
-                b = Math.Max(0, Math.Min(1, b));
-            }
-            return tolerance <= 0 || lineA.PointAt(a).DistanceTo(lineB.PointAt(b)) <= tolerance;
         }
 
         // The infinite line against the circle, in the circle's plane (line projected to it).

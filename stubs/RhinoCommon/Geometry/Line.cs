@@ -11,7 +11,6 @@ namespace Rhino.Geometry
         public Line(Point3d from, Point3d to) { From = from; To = to; }
         public Line(Point3d start, Vector3d span) : this(start, start + span) { }
         public Line(Point3d start, Vector3d direction, double length) : this(start, start + Unit(direction) * length) { }
-        public Line(double x0, double y0, double z0, double x1, double y1, double z1) : this(new Point3d(x0, y0, z0), new Point3d(x1, y1, z1)) { }
 
         private static Vector3d Unit(Vector3d v) { v.Unitize(); return v; }
 
@@ -19,7 +18,6 @@ namespace Rhino.Geometry
         public Vector3d Direction => To - From;
         public Vector3d UnitTangent => Unit(To - From);
         public bool IsValid => From.IsValid && To.IsValid && From != To;
-        public BoundingBox BoundingBox => new BoundingBox(new[] { From, To });
         public static Line Unset => new Line(Point3d.Unset, Point3d.Unset);
 
         public Point3d PointAt(double t) => From + (To - From) * t;
@@ -40,22 +38,6 @@ namespace Rhino.Geometry
         }
 
         public double DistanceTo(Point3d point, bool limitToFiniteSegment) => point.DistanceTo(ClosestPoint(point, limitToFiniteSegment));
-        public double MinimumDistanceTo(Point3d point) => DistanceTo(point, true);
-
-        public bool Extend(double startLength, double endLength)
-        {
-            Vector3d u = UnitTangent;
-            if (u.IsZero)
-                return false;
-            Point3d a = From - u * startLength, b = To + u * endLength;
-            From = a;
-            To = b;
-            return true;
-        }
-
-        public void Flip() { Point3d t = From; From = To; To = t; }
-        public bool Transform(Transform xform) { From = xform * From; To = xform * To; return true; }
-        public NurbsCurve ToNurbsCurve() => new NurbsCurve(new[] { From, To });
 
         public static bool operator ==(Line a, Line b) => a.From == b.From && a.To == b.To;
         public static bool operator !=(Line a, Line b) => !(a == b);

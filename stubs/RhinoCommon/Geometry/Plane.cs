@@ -1,5 +1,4 @@
 // Stand-in for the CAD program's geometry API (Plane), written from the plug-in's calls.
-using System;
 
 namespace Rhino.Geometry
 {
@@ -29,19 +28,11 @@ namespace Rhino.Geometry
             Origin = origin; ZAxis = z; XAxis = x; YAxis = Vector3d.CrossProduct(z, x);
         }
 
-        public Plane(Point3d origin, Point3d xPoint, Point3d yPoint) : this(origin, xPoint - origin, yPoint - origin) { }
-        public Plane(Plane other) { Origin = other.Origin; XAxis = other.XAxis; YAxis = other.YAxis; ZAxis = other.ZAxis; }
-
         public static Plane WorldXY => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.XAxis, YAxis = Vector3d.YAxis, ZAxis = Vector3d.ZAxis };
-        public static Plane WorldYZ => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.YAxis, YAxis = Vector3d.ZAxis, ZAxis = Vector3d.XAxis };
-        public static Plane WorldZX => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.ZAxis, YAxis = Vector3d.XAxis, ZAxis = Vector3d.YAxis };
-        public static Plane Unset => new Plane { Origin = Point3d.Unset, XAxis = Vector3d.Unset, YAxis = Vector3d.Unset, ZAxis = Vector3d.Unset };
 
         public Vector3d Normal => ZAxis;
-        public bool IsValid => Origin.IsValid && ZAxis.IsValid && !ZAxis.IsZero;
 
         public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
-        public Point3d PointAt(double u, double v, double w) => Origin + XAxis * u + YAxis * v + ZAxis * w;
 
         public bool ClosestParameter(Point3d point, out double s, out double t)
         {
@@ -66,17 +57,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public void Flip() { Vector3d x = XAxis; XAxis = YAxis; YAxis = x; ZAxis = -ZAxis; }
-
-        public bool Transform(Transform xform)
-        {
-            Point3d o = xform * Origin, px = xform * (Origin + XAxis), py = xform * (Origin + YAxis);
-            this = new Plane(o, px - o, py - o);
-            return true;
-        }
-
-        public bool Rotate(double angle, Vector3d axis) => Transform(Geometry.Transform.Rotation(angle, axis, Origin));
-        public bool Translate(Vector3d delta) { Origin += delta; return true; }
         public override string ToString() => "Origin=" + Origin + " ZAxis=" + ZAxis;
     }
 }

@@ -26,23 +26,17 @@ namespace Rhino.Geometry
 
         public double DistanceTo(Point3d other) => (this - other).Length;
         public double DistanceToSquared(Point3d other) => (this - other).SquareLength;
-        public bool EpsilonEquals(Point3d other, double epsilon) => Math.Abs(X - other.X) <= epsilon && Math.Abs(Y - other.Y) <= epsilon && Math.Abs(Z - other.Z) <= epsilon;
-        public void Transform(Transform xform) { this = xform * this; }
 
         public static Point3d operator +(Point3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Point3d operator +(Point3d a, Vector3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-        public static Point3d operator +(Vector3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Point3d operator -(Point3d a, Vector3d b) => new Point3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Point3d operator -(Point3d a) => new Point3d(-a.X, -a.Y, -a.Z);
         public static Point3d operator *(Point3d a, double t) => new Point3d(a.X * t, a.Y * t, a.Z * t);
         public static Point3d operator *(double t, Point3d a) => new Point3d(a.X * t, a.Y * t, a.Z * t);
         public static Point3d operator /(Point3d a, double t) => new Point3d(a.X / t, a.Y / t, a.Z / t);
         public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
         public static explicit operator Vector3d(Point3d p) => new Vector3d(p.X, p.Y, p.Z);
-        public static Point3d Add(Point3d a, Point3d b) => a + b;
-        public static Vector3d Subtract(Point3d a, Point3d b) => a - b;
 
         public int CompareTo(Point3d other) => X != other.X ? X.CompareTo(other.X) : Y != other.Y ? Y.CompareTo(other.Y) : Z.CompareTo(other.Z);
         public bool Equals(Point3d other) => this == other;
@@ -72,7 +66,6 @@ namespace Rhino.Geometry
         public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
         public bool IsZero => X == 0 && Y == 0 && Z == 0;
         public bool IsTiny(double tolerance = 1e-12) => Math.Abs(X) <= tolerance && Math.Abs(Y) <= tolerance && Math.Abs(Z) <= tolerance;
-        public bool IsUnitVector => Math.Abs(Length - 1.0) <= 1e-9;
 
         public double this[int i]
         {
@@ -106,9 +99,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public void Transform(Transform xform) { this = xform * this; }
-
-        public int IsParallelTo(Vector3d other) => IsParallelTo(other, Math.PI / 180.0);
         public int IsParallelTo(Vector3d other, double angleTolerance)
         {
             double la = Length, lb = other.Length;
@@ -116,13 +106,6 @@ namespace Rhino.Geometry
                 return 0;
             double cos = (this * other) / (la * lb), ct = Math.Cos(angleTolerance);
             return cos >= ct ? 1 : cos <= -ct ? -1 : 0;
-        }
-
-        public bool IsPerpendicularTo(Vector3d other) => IsPerpendicularTo(other, Math.PI / 180.0);
-        public bool IsPerpendicularTo(Vector3d other, double angleTolerance)
-        {
-            double la = Length, lb = other.Length;
-            return la > 0 && lb > 0 && Math.Abs((this * other) / (la * lb)) <= Math.Sin(angleTolerance);
         }
 
         public bool PerpendicularTo(Vector3d other)
@@ -133,11 +116,6 @@ namespace Rhino.Geometry
         }
 
         public static Vector3d CrossProduct(Vector3d a, Vector3d b) => new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
-        public static double Multiply(Vector3d a, Vector3d b) => a * b;
-        public static Vector3d Multiply(Vector3d a, double t) => a * t;
-        public static Vector3d Add(Vector3d a, Vector3d b) => a + b;
-        public static Vector3d Subtract(Vector3d a, Vector3d b) => a - b;
-        public static Vector3d Negate(Vector3d a) => -a;
 
         // Angle in [0, pi] between two vectors.
         public static double VectorAngle(Vector3d a, Vector3d b)
@@ -173,7 +151,6 @@ namespace Rhino.Geometry
         public static bool operator !=(Vector3d a, Vector3d b) => !(a == b);
         public static explicit operator Point3d(Vector3d v) => new Point3d(v.X, v.Y, v.Z);
 
-        public bool EpsilonEquals(Vector3d other, double epsilon) => Math.Abs(X - other.X) <= epsilon && Math.Abs(Y - other.Y) <= epsilon && Math.Abs(Z - other.Z) <= epsilon;
         public bool Equals(Vector3d other) => this == other;
         public override bool Equals(object obj) => obj is Vector3d v && this == v;
         public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919);

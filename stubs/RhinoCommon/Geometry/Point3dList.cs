@@ -7,9 +7,6 @@ namespace Rhino.Collections
     public partial class Point3dList : List<Point3d>
     {
         public Point3dList() { }
-        public Point3dList(IEnumerable<Point3d> points) : base(points) { }
-
-        public BoundingBox BoundingBox => new BoundingBox(this);
 
         public int ClosestIndex(Point3d point) => ClosestIndexInList(this, point);
 

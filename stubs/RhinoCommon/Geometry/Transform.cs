@@ -16,15 +16,6 @@ namespace Rhino.Geometry
                 m[i, i] = diagonal;
         }
 
-        public double this[int row, int column]
-        {
-            get { return M[row, column]; }
-            set { var c = (double[,])M.Clone(); c[row, column] = value; m = c; }
-        }
-
-        public static Transform Identity => new Transform(1.0);
-        public bool IsValid => true;
-
         public static Transform Translation(Vector3d motion) => Translation(motion.X, motion.Y, motion.Z);
 
         public static Transform Translation(double dx, double dy, double dz)
@@ -33,8 +24,6 @@ namespace Rhino.Geometry
             t.m[0, 3] = dx; t.m[1, 3] = dy; t.m[2, 3] = dz;
             return t;
         }
-
-        public static Transform Rotation(double angle, Point3d center) => Rotation(angle, Vector3d.ZAxis, center);
 
         public static Transform Rotation(double angle, Vector3d axis, Point3d center)
         {
@@ -48,19 +37,6 @@ namespace Rhino.Geometry
         }
 
         public static Transform Rotation(double sinAngle, double cosAngle, Vector3d axis, Point3d center) => Rotation(Math.Atan2(sinAngle, cosAngle), axis, center);
-
-        public static Transform Rotation(Vector3d startDirection, Vector3d endDirection, Point3d center)
-        {
-            Vector3d axis = Vector3d.CrossProduct(startDirection, endDirection);
-            double angle = Vector3d.VectorAngle(startDirection, endDirection);
-            if (axis.IsTiny(1e-12))
-            {
-                if (startDirection * endDirection >= 0)
-                    return Identity;
-                axis.PerpendicularTo(startDirection);
-            }
-            return Rotation(angle, axis, center);
-        }
 
         public static Transform Scale(Point3d anchor, double factor) => Scale(new Plane(anchor, Vector3d.XAxis, Vector3d.YAxis), factor, factor, factor);
 
@@ -78,8 +54,6 @@ namespace Rhino.Geometry
             var b = WorldToFrame(plane1);
             return b * a;
         }
-
-        public static Transform PlaneToPlane(Plane plane0, Plane plane1) => FrameToWorld(plane1) * WorldToFrame(plane0);
 
         public static Transform PlanarProjection(Plane plane)
         {
@@ -118,8 +92,6 @@ namespace Rhino.Geometry
             return t;
         }
 
-        public static Transform Multiply(Transform a, Transform b) => a * b;
-
         public static Transform operator *(Transform a, Transform b)
         {
             var r = new Transform(0.0);
@@ -140,14 +112,6 @@ namespace Rhino.Geometry
             return new Point3d((a[0, 0] * p.X + a[0, 1] * p.Y + a[0, 2] * p.Z + a[0, 3]) / w,
                                (a[1, 0] * p.X + a[1, 1] * p.Y + a[1, 2] * p.Z + a[1, 3]) / w,
                                (a[2, 0] * p.X + a[2, 1] * p.Y + a[2, 2] * p.Z + a[2, 3]) / w);
-        }
-
-        public static Vector3d operator *(Transform t, Vector3d v)
-        {
-            double[,] a = t.M;
-            return new Vector3d(a[0, 0] * v.X + a[0, 1] * v.Y + a[0, 2] * v.Z,
-                                a[1, 0] * v.X + a[1, 1] * v.Y + a[1, 2] * v.Z,
-                                a[2, 0] * v.X + a[2, 1] * v.Y + a[2, 2] * v.Z);
         }
     }
 }
