@@ -174,7 +174,7 @@ namespace Rhino.Geometry
                     n.Unitize();
                     double d = q.DistanceTo(p);
                     double e = 1e-7 * Math.Max(1, d);
-                    var qb = new BoundingBox(q.X - e, q.Y - e, q.Z - e, q.X + e, q.Y + e, q.Z + e);
+                    var qb = new BoundingBox(q - new Vector3d(e, e, e), q + new Vector3d(e, e, e));
                     bool onRim = d > tol && Enumerable.Range(0, rim.Count).Any(i => Touch(rimBoxes[i], qb) && rim[i].DistanceTo(q, true) <= e);
                     return memo[k] = Tuple.Create((p - q) * n, onRim ? d : 0);
                 };
