@@ -154,12 +154,13 @@ namespace Rhino.Geometry
                     string k = Key(a) + "|" + Key(b);
                     if (cuts.TryGetValue(k, out Point3d r)) return r;
                     Point3d x = a + (b - a) * (sa / (sa - sb)), best = x;
+                    double bestDist = double.MaxValue;
                     var box = new BoundingBox(new[] { a, b });
                     for (int i = 0; i < ct.Count; i++)
                         if (Touch(box, boxes[i]))
                         {
                             double f = TriSearch.SegmentHit(a, b, ct[i]);
-                            if (!double.IsNaN(f) && (a + (b - a) * f).DistanceTo(x) < best.DistanceTo(x)) best = a + (b - a) * f;
+                            if (!double.IsNaN(f) && (a + (b - a) * f).DistanceTo(x) < bestDist) { best = a + (b - a) * f; bestDist = best.DistanceTo(x); }
                         }
                     return cuts[k] = best;
                 };
