@@ -64,6 +64,17 @@ namespace Tests
             Assert.Equal(line.PointAtEnd.X, marks.Last().PointAtStart.X, 3);
             Assert.Equal(marks.Select(m => m.PointAtStart.X).OrderBy(x => x), marks.Select(m => m.PointAtStart.X));
             Assert.Equal(2, Baked("481").Count);
+            // The overview: each panel's luff seam edge (shifted 1500 up) is the whole cut across the panel, and the end-cap
+            // rays end the luff seam's radius (VerticalSeams 100) off the outer ends of the first and last.
+            var starts = RhinoDoc.ActiveDoc.Strings.GetEntryNames("488").Select(k => ((Point)RhinoDoc.ActiveDoc.Objects.FindId(Guid.Parse(RhinoDoc.ActiveDoc.Strings.GetValue("488", k))).Geometry).Location).ToList();
+            var seams = Baked("492");
+            var rays = Baked("490");
+            Assert.Equal(starts.Count - 1, seams.Count);
+            for (int i = 0; i < seams.Count; i++)
+                Assert.True(seams[i].GetLength() > 0.95 * Math.Abs(starts[i + 1].X - starts[i].X));
+            Func<Curve, Curve, Point3d> outer = (c, next) => (next.ClosestPoint(c.PointAtStart, out double t) && next.PointAt(t).DistanceTo(c.PointAtStart) > next.PointAt(t).DistanceTo(c.PointAtEnd) ? c.PointAtStart : c.PointAtEnd) - new Vector3d(0, 1500, 0);
+            Assert.Equal(100, rays.First().PointAtEnd.DistanceTo(outer(seams.First(), seams[1])), 1);
+            Assert.Equal(100, rays.Last().PointAtEnd.DistanceTo(outer(seams.Last(), seams[seams.Count - 2])), 1);
         }
 
         // The batten flags pick the rows of BendSock that become bend marks; the ends always count.

@@ -184,6 +184,7 @@ namespace Rhino.Geometry
     {
         internal List<Tri> region;
         internal Brep brep;
+        internal List<Point3d> cutPoints = new List<Point3d>();   // points a split made: sides between two are cut sides
 
         internal BrepFace(Point3d[,] grid, List<Tri> region) : base(grid) { this.region = region; }
 
@@ -198,12 +199,14 @@ namespace Rhino.Geometry
             base.TransformPoints(xform);
             if (region != null)
                 region = region.Select(t => new Tri(xform * t.A, xform * t.B, xform * t.C)).ToList();
+            cutPoints = cutPoints.Select(q => xform * q).ToList();
         }
 
         protected override void CopyDeep()
         {
             base.CopyDeep();
             region = region == null ? null : new List<Tri>(region);
+            cutPoints = new List<Point3d>(cutPoints);
         }
 
         public Surface UnderlyingSurface() => new Surface((Point3d[,])grid.Clone());

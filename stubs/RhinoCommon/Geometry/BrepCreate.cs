@@ -132,6 +132,7 @@ namespace Rhino.Geometry
         {
             double tol = Math.Max(intersectionTolerance, 1e-9);
             var faceTris = faces.Select(f => f.Triangles.Select(t => Tuple.Create(t, 0)).ToList()).ToList();
+            var made = new List<Point3d>();
             int cutIndex = 0;
             foreach (Brep cutter in cutters.Where(c => c != null))
             {
@@ -162,6 +163,7 @@ namespace Rhino.Geometry
                             double f = TriSearch.SegmentHit(a, b, ct[i]);
                             if (!double.IsNaN(f) && (a + (b - a) * f).DistanceTo(x) < bestDist) { best = a + (b - a) * f; bestDist = best.DistanceTo(x); }
                         }
+                    made.Add(best);
                     return cuts[k] = best;
                 };
                 // Side of the cutter, and the distance when the closest point is on the cutter's rim (else 0).
@@ -199,13 +201,13 @@ namespace Rhino.Geometry
                             next.Add(Tuple.Create(t, item.Item2 * 3 + (sign == 0 ? 0 : sign < 0 ? 1 : 2)));
                             continue;
                         }
-                        foreach (var part in CutAlong(t, s, cross, cutSides, sideBoxes) ?? Clip(t, s, cross))
+                        foreach (var part in CutAlong(t, s, cross, cutSides, sideBoxes, made) ?? Clip(t, s, cross))
                             next.Add(Tuple.Create(part.Item1, item.Item2 * 3 + (part.Item2 > 0 ? 2 : 1)));
                     }
                     faceTris[fi] = next;
                 }
             }
-            return Pieces(faceTris);
+            return Pieces(faceTris, made);
         }
 
         private static bool Touch(BoundingBox a, BoundingBox b) => a.Min.X <= b.Max.X && b.Min.X <= a.Max.X && a.Min.Y <= b.Max.Y && b.Min.Y <= a.Max.Y && a.Min.Z <= b.Max.Z && b.Min.Z <= a.Max.Z;
@@ -213,7 +215,7 @@ namespace Rhino.Geometry
         // Triangle cut along the cutter itself: from the crossing on one side through the points where the cutter's own
         // triangle sides pass through it to the crossing on the other, each part triangulated. Null when the cut is not
         // one line across, or the parts do not fill the triangle.
-        private static List<Tuple<Tri, int>> CutAlong(Tri t, double[] s, Func<Point3d, Point3d, double, double, Point3d> cross, List<Line> cutSides, List<BoundingBox> sideBoxes)
+        private static List<Tuple<Tri, int>> CutAlong(Tri t, double[] s, Func<Point3d, Point3d, double, double, Point3d> cross, List<Line> cutSides, List<BoundingBox> sideBoxes, List<Point3d> made)
         {
             var ring = new List<Point3d>();
             var sign = new List<int>();
@@ -264,7 +266,10 @@ namespace Rhino.Geometry
                 poly.AddRange(side == 0 ? Enumerable.Reverse(chain) : chain);
                 parts.AddRange(EarClip(poly, plane).Select(x => Tuple.Create(x, sg)));
             }
-            return parts.All(x => x.Item2 != 0) && Math.Abs(parts.Sum(x => x.Item1.Area) - t.Area) <= 1e-6 * t.Area ? parts : null;
+            if (!parts.All(x => x.Item2 != 0) || Math.Abs(parts.Sum(x => x.Item1.Area) - t.Area) > 1e-6 * t.Area)
+                return null;
+            made.AddRange(chain);
+            return parts;
         }
 
         // Triangle cut by the zero level of the side values, as (triangle, side sign) parts.
@@ -287,7 +292,7 @@ namespace Rhino.Geometry
         }
 
         // Connected groups of triangles: neighbours share a side and do not lie on opposite sides of a cut.
-        private Brep[] Pieces(List<List<Tuple<Tri, int>>> faceTris)
+        private Brep[] Pieces(List<List<Tuple<Tri, int>>> faceTris, List<Point3d> made)
         {
             var all = new List<Tuple<int, Tri, int>>();
             for (int fi = 0; fi < faceTris.Count; fi++)
@@ -317,7 +322,7 @@ namespace Rhino.Geometry
             {
                 var b = new Brep { joinTolerance = joinTolerance };
                 foreach (var byFace in g.GroupBy(i => all[i].Item1))
-                    b.AddFace(new BrepFace((Point3d[,])faces[byFace.Key].grid.Clone(), byFace.Select(i => all[i].Item2).ToList()));
+                    b.AddFace(new BrepFace((Point3d[,])faces[byFace.Key].grid.Clone(), byFace.Select(i => all[i].Item2).ToList()) { cutPoints = faces[byFace.Key].cutPoints.Concat(made).ToList() });
                 return b;
             }).ToArray();
         }

@@ -121,13 +121,14 @@ namespace Rhino.Geometry
             double tol = Math.Max(joinTolerance, 1e-6);
             for (int fi = 0; fi < faces.Count; fi++)
             {
-                // Adjacent face of each side (-1 when naked).
+                // Adjacent face of each side (-1 when naked, -2 when naked along a split's cut, so a cut is an edge of its own).
+                var cut = new HashSet<string>(faces[fi].cutPoints.Select(Key));
                 var adj = sides[fi].Select(s =>
                 {
                     for (int g = 0; g < faces.Count; g++)
                         if (g != fi && sides[g].Any(o => o.DistanceTo(s.From, true) <= tol && o.DistanceTo(s.To, true) <= tol))
                             return g;
-                    return -1;
+                    return cut.Contains(Key(s.From)) && cut.Contains(Key(s.To)) ? -2 : -1;
                 }).ToList();
                 var loops = ChainLoops(sides[fi], adj);
                 double biggest = loops.Count == 0 ? 0 : loops.Max(l => new BoundingBox(l.Select(x => x.Item1)).Diagonal.Length);
