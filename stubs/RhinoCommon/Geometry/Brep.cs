@@ -7,8 +7,8 @@ using System.Linq;
 
 namespace Rhino.Geometry
 {
-    public enum IsoStatus { None, X, Y, West, South, East, North }
-    public enum LoftType { Normal, Loose, Tight, Straight, Developable, Uniform }
+    public enum IsoStatus { South, East, North }
+    public enum LoftType { Normal, Straight }
 
     internal struct Tri
     {
@@ -49,7 +49,6 @@ namespace Rhino.Geometry
     {
         internal Point3d[,] grid = new Point3d[0, 0];
 
-        internal Surface() { }
         internal Surface(Point3d[,] grid) { this.grid = grid; }
 
         internal int Rows => grid.GetLength(0);
@@ -67,7 +66,6 @@ namespace Rhino.Geometry
         protected override void CopyDeep() { grid = (Point3d[,])grid.Clone(); }
 
         public override bool IsValid => Rows >= 2 && Cols >= 2;
-        public Interval Domain(int direction) => new Interval(0, 1);
 
         public Point3d PointAt(double u, double v)
         {
@@ -75,14 +73,6 @@ namespace Rhino.Geometry
             int j = Math.Min((int)x, Cols - 2), i = Math.Min((int)y, Rows - 2);
             double fu = x - j, fv = y - i;
             return grid[i, j] * ((1 - fu) * (1 - fv)) + grid[i, j + 1] * (fu * (1 - fv)) + grid[i + 1, j] * ((1 - fu) * fv) + grid[i + 1, j + 1] * (fu * fv);
-        }
-
-        public Vector3d NormalAt(double u, double v)
-        {
-            double du = 0.5 / Math.Max(1, Cols - 1), dv = 0.5 / Math.Max(1, Rows - 1);
-            Vector3d n = Vector3d.CrossProduct(PointAt(u + du, v) - PointAt(u - du, v), PointAt(u, v + dv) - PointAt(u, v - dv));
-            n.Unitize();
-            return n;
         }
 
         internal IEnumerable<Tri> GridTriangles()
@@ -189,8 +179,6 @@ namespace Rhino.Geometry
         internal BrepFace(Point3d[,] grid, List<Tri> region) : base(grid) { this.region = region; }
 
         internal List<Tri> Triangles => region ?? (region = GridTriangles().ToList());
-        public int FaceIndex => brep?.faces.IndexOf(this) ?? -1;
-        public Brep Brep => brep;
 
         protected override IEnumerable<Point3d> DefiningPoints() => Triangles.SelectMany(t => new[] { t.A, t.B, t.C });
 

@@ -362,24 +362,5 @@ namespace Rhino.Geometry
             }
             return a > 0 ? new AreaMassProperties { Area = a, Centroid = (Point3d)(m / a) } : null;
         }
-
-        // A closed planar curve: the area it encloses and the centroid of that region.
-        public static AreaMassProperties Compute(Curve closedPlanarCurve)
-        {
-            if (closedPlanarCurve == null || !closedPlanarCurve.IsClosed || !closedPlanarCurve.TryGetPlane(out Plane pl, 1e-3))
-                return null;
-            var p = closedPlanarCurve.pts;
-            double a = 0;
-            Vector3d m = Vector3d.Zero;
-            for (int i = 0; i < p.Count - 1; i++)
-            {
-                double w = 0.5 * (Vector3d.CrossProduct(p[i] - pl.Origin, p[i + 1] - pl.Origin) * pl.ZAxis);
-                a += w;
-                m += ((Vector3d)pl.Origin + (Vector3d)p[i] + (Vector3d)p[i + 1]) / 3.0 * w;
-            }
-            return a != 0 ? new AreaMassProperties { Area = Math.Abs(a), Centroid = (Point3d)(m / a) } : null;
-        }
-
-        public static AreaMassProperties Compute(IEnumerable<Brep> breps) => FromTriangles(breps.Where(b => b != null).SelectMany(b => b.AllTriangles));
     }
 }

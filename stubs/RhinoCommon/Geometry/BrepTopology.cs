@@ -45,7 +45,6 @@ namespace Rhino.Geometry
 
         public Brep DuplicateBrep() => (Brep)Duplicate();
         public override bool IsValid => faces.Count > 0 && GetArea() > 0;
-        public bool IsSolid => faces.Count > 0 && Edges.All(e => e.Valence != EdgeAdjacency.Naked);
         public bool Repair(double tolerance) => IsValid;
         public void Compact() { edges = null; }
         public bool CullUnusedTrims() => false;
@@ -70,7 +69,6 @@ namespace Rhino.Geometry
         internal IEnumerable<Tri> AllTriangles => faces.SelectMany(f => f.Triangles);
 
         public double GetArea() => AllTriangles.Sum(t => t.Area);
-        public double GetArea(double relativeTolerance, double absoluteTolerance) => GetArea();
 
         public Point3d ClosestPoint(Point3d testPoint)
         {
@@ -83,9 +81,6 @@ namespace Rhino.Geometry
             }
             return best;
         }
-
-        public Curve[] DuplicateEdgeCurves() => EdgeList().Select(e => (Curve)new PolylineCurve(e.pts)).ToArray();
-        public Curve[] DuplicateEdgeCurves(bool nakedOnly) => EdgeList().Where(e => !nakedOnly || e.Valence == EdgeAdjacency.Naked).Select(e => (Curve)new PolylineCurve(e.pts)).ToArray();
 
         public Curve[] DuplicateNakedEdgeCurves(bool nakedOuter, bool nakedInner)
         {
@@ -251,7 +246,7 @@ namespace Rhino.Geometry
         }
     }
 
-    public enum EdgeAdjacency { None, Naked, Interior, NonManifold }
+    public enum EdgeAdjacency { Naked, Interior }
 
     public partial class BrepEdge : Curve
     {
@@ -266,8 +261,6 @@ namespace Rhino.Geometry
         }
 
         public EdgeAdjacency Valence => faceIndices.Length == 1 ? EdgeAdjacency.Naked : EdgeAdjacency.Interior;
-        public int[] AdjacentFaces() => (int[])faceIndices.Clone();
-        public Curve EdgeCurve => new PolylineCurve(pts);
         internal override Curve Make(List<Point3d> points, Interval newDomain)
         {
             var c = new PolylineCurve(points);
@@ -301,7 +294,6 @@ namespace Rhino.Geometry.Collections
     {
         private readonly List<Surface> items;
         internal BrepSurfaceList(List<Surface> items) { this.items = items; }
-        public int Count => items.Count;
         public Surface this[int index] => items[index];
         public IEnumerator<Surface> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();

@@ -6,13 +6,11 @@ using System.Linq;
 
 namespace Rhino.Geometry
 {
-    public enum CurveKnotStyle { Uniform, Chord, ChordSquareRoot, UniformPeriodic, ChordPeriodic, ChordSquareRootPeriodic }
-    public enum CurveEnd { None, Start, End, Both }
-    public enum CurveExtensionStyle { Line, Arc, Smooth }
-    public enum CurveOffsetCornerStyle { None, Sharp, Round, Smooth, Chamfer }
-    public enum BlendContinuity { Position, Tangency, Curvature }
+    public enum CurveKnotStyle { Uniform, Chord, ChordSquareRoot }
+    public enum CurveEnd { Start, End, Both }
+    public enum CurveExtensionStyle { Line, Smooth }
+    public enum BlendContinuity { Position, Tangency }
     public enum PointContainment { Unset, Inside, Outside, Coincident }
-    public enum CurveOrientation { Undefined, Clockwise, CounterClockwise }
 
     public abstract partial class Curve : GeometryBase
     {
@@ -72,11 +70,8 @@ namespace Rhino.Geometry
         }
 
         public override bool IsValid => pts.Count >= 2 && TotalLength > 0;
-        public int Dimension => 3;
         public virtual int Degree => 1;
-        public virtual int SpanCount => pts.Count - 1;
         public bool IsClosed => pts.Count > 2 && pts[0].DistanceTo(pts[pts.Count - 1]) <= 1e-8 * Math.Max(1.0, TotalLength);
-        public bool IsPeriodic => false;
 
         // Arc length from the start at a parameter, and the reverse.
         internal double LengthAt(double t)
@@ -127,12 +122,6 @@ namespace Rhino.Geometry
         public Point3d PointAtEnd => pts.Count > 0 ? pts[pts.Count - 1] : Point3d.Unset;
         public Point3d PointAtLength(double length) => PointAtArc(length);
         public Point3d PointAtNormalizedLength(double length) => PointAtArc(length * TotalLength);
-
-        public bool LengthParameter(double segmentLength, out double t)
-        {
-            t = ParameterAtLength(segmentLength);
-            return segmentLength >= -1e-9 && segmentLength <= TotalLength + 1e-9;
-        }
 
         public bool NormalizedLengthParameter(double s, out double t)
         {
@@ -200,44 +189,6 @@ namespace Rhino.Geometry
                 return false;
             t = ParameterAtLength(bestS);
             return true;
-        }
-
-        public double[] DivideByCount(int segmentCount, bool includeEnds)
-        {
-            if (segmentCount < 1 || pts.Count < 2)
-                return null;
-            var r = new List<double>();
-            for (int i = includeEnds ? 0 : 1; i <= (includeEnds ? segmentCount : segmentCount - 1); i++)
-                r.Add(domain.ParameterAt((double)i / segmentCount));
-            if (IsClosed && includeEnds)
-                r.RemoveAt(r.Count - 1);
-            return r.ToArray();
-        }
-
-        public double[] DivideByCount(int segmentCount, bool includeEnds, out Point3d[] points)
-        {
-            double[] t = DivideByCount(segmentCount, includeEnds);
-            points = t?.Select(PointAt).ToArray();
-            return t;
-        }
-
-        public double[] DivideByLength(double segmentLength, bool includeEnds)
-        {
-            double l = TotalLength;
-            if (segmentLength <= 0 || segmentLength > l)
-                return null;
-            var r = new List<double>();
-            for (double s = includeEnds ? 0 : segmentLength; s <= l + 1e-9 * Math.Max(1, l); s += segmentLength)
-                if (includeEnds || s < l - 1e-9 * Math.Max(1, l))
-                    r.Add(ParameterAtLength(Math.Min(s, l)));
-            return r.ToArray();
-        }
-
-        public double[] DivideByLength(double segmentLength, bool includeEnds, out Point3d[] points)
-        {
-            double[] t = DivideByLength(segmentLength, includeEnds);
-            points = t?.Select(PointAt).ToArray();
-            return t;
         }
 
         // Polyline points between two arc lengths (a < b), both within the curve.
@@ -342,19 +293,6 @@ namespace Rhino.Geometry
             return Extend(side, e.DistanceTo(endPoint), style);
         }
 
-        public Curve Extend(double t0, double t1)
-        {
-            double k = domain.Length / Math.Max(TotalLength, 1e-300);
-            Curve c = this;
-            if (t0 < domain.T0)
-                c = c.Extend(CurveEnd.Start, (domain.T0 - t0) / k, CurveExtensionStyle.Line);
-            if (c != null && t1 > domain.T1)
-                c = c.Extend(CurveEnd.End, (t1 - domain.T1) / k, CurveExtensionStyle.Line);
-            return c == this ? DuplicateCurve() : c;
-        }
-
-        public Curve Extend(Interval domain) => Extend(domain.T0, domain.T1);
-
         private static List<Point3d> ExtensionPoints(List<Point3d> p, double length, CurveExtensionStyle style)
         {
             var r = new List<Point3d>();
@@ -407,24 +345,6 @@ namespace Rhino.Geometry
             return n;
         }
 
-        public bool SetStartPoint(Point3d point)
-        {
-            if (pts.Count < 2)
-                return false;
-            pts[0] = point;
-            cum = null;
-            return true;
-        }
-
-        public bool SetEndPoint(Point3d point)
-        {
-            if (pts.Count < 2)
-                return false;
-            pts[pts.Count - 1] = point;
-            cum = null;
-            return true;
-        }
-
         public bool MakeClosed(double tolerance)
         {
             if (IsClosed)
@@ -436,8 +356,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public bool IsPlanar() => IsPlanar(1e-6);
-        public bool IsPlanar(double tolerance) => TryGetPlane(out Plane _, tolerance);
         public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, 1e-6);
 
         // Plane through the start point with the normal from the polyline's area vector (or from its bend).
@@ -477,18 +395,6 @@ namespace Rhino.Geometry
             return 0.5 * (a * normal);
         }
 
-        public CurveOrientation ClosedCurveOrientation() => ClosedCurveOrientation(Vector3d.ZAxis);
-
-        public CurveOrientation ClosedCurveOrientation(Vector3d upDirection)
-        {
-            if (!IsClosed)
-                return CurveOrientation.Undefined;
-            double a = SignedArea(upDirection);
-            return a > 0 ? CurveOrientation.CounterClockwise : a < 0 ? CurveOrientation.Clockwise : CurveOrientation.Undefined;
-        }
-
-        public CurveOrientation ClosedCurveOrientation(Plane plane) => ClosedCurveOrientation(plane.ZAxis);
-
         // Point in the closed outline, tested in the plane by crossing count.
         public PointContainment Contains(Point3d testPoint, Plane plane, double tolerance)
         {
@@ -507,9 +413,6 @@ namespace Rhino.Geometry
             }
             return inside ? PointContainment.Inside : PointContainment.Outside;
         }
-
-        public PointContainment Contains(Point3d testPoint) => Contains(testPoint, Plane.WorldXY, 1e-6);
-        public PointContainment Contains(Point3d testPoint, Plane plane) => Contains(testPoint, plane, 1e-6);
     }
 
     public partial class LineCurve : Curve
@@ -517,26 +420,13 @@ namespace Rhino.Geometry
         public LineCurve(Line line) { SetPoints(new[] { line.From, line.To }); }
         public LineCurve(Point3d from, Point3d to) : this(new Line(from, to)) { }
         public LineCurve(Line line, double t0, double t1) : this(line) { Domain = new Interval(t0, t1); }
-        public LineCurve(LineCurve other) { SetPoints(other.pts); Domain = other.Domain; }
-
-        public Line Line
-        {
-            get { return new Line(PointAtStart, PointAtEnd); }
-            set { SetPoints(new[] { value.From, value.To }); }
-        }
 
         internal override Curve Make(List<Point3d> points, Interval newDomain) => new LineCurve(new Line(points[0], points[points.Count - 1]), newDomain.T0, newDomain.T1);
     }
 
     public partial class PolylineCurve : Curve
     {
-        public PolylineCurve() { }
         public PolylineCurve(IEnumerable<Point3d> points) { SetPoints(points); }
-
-        public int PointCount => pts.Count;
-        public Point3d Point(int index) => pts[index];
-        public void SetPoint(int index, Point3d point) { pts[index] = point; SetPoints(new List<Point3d>(pts)); }
-        public Polyline ToPolyline() => new Polyline(pts);
     }
 
     public partial class NurbsCurve : Curve
@@ -548,18 +438,5 @@ namespace Rhino.Geometry
 
         public override int Degree => degree;
         public override NurbsCurve ToNurbsCurve() => (NurbsCurve)Duplicate();
-    }
-
-    public partial class Polyline : List<Point3d>
-    {
-        public Polyline() { }
-        public Polyline(IEnumerable<Point3d> points) : base(points) { }
-
-        public bool IsClosed => Count > 2 && this[0].DistanceTo(this[Count - 1]) <= 1e-12;
-        public double Length => Enumerable.Range(1, Math.Max(0, Count - 1)).Sum(i => this[i].DistanceTo(this[i - 1]));
-        public Point3d First => this[0];
-        public Point3d Last => this[Count - 1];
-        public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
-        public NurbsCurve ToNurbsCurve() => new NurbsCurve(this, 1);
     }
 }

@@ -204,8 +204,6 @@ namespace Rhino.Geometry
     {
         internal List<double> breaks = new List<double>();
 
-        public PolyCurve() { }
-
         internal PolyCurve(List<Curve> segments)
         {
             var p = new List<Point3d>();
@@ -220,8 +218,6 @@ namespace Rhino.Geometry
             for (int i = 0; i < lengths.Count - 1; i++)
                 breaks.Add((acc += lengths[i]) / total);
         }
-
-        public int SegmentCount => breaks.Count + 1;
 
         protected override void CopyDeep()
         {
