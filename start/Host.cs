@@ -158,7 +158,6 @@ namespace Start
             GH_Component component = Components[id];
             output.WriteLine($"{id} ({component.GetType().Name}):");
             foreach (var message in component.RuntimeMessages) output.WriteLine($"  {message.Key}: {message.Value}");
-            if (!string.IsNullOrEmpty(component.Message)) output.WriteLine($"  message: {component.Message}");
             foreach (GH_Param p in component.Params.Output)
             {
                 output.WriteLine($"  {p.Name}: {p.VolatileData.Count} item(s)");

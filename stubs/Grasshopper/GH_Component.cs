@@ -54,7 +54,6 @@ namespace Grasshopper.Kernel
         public string Description { get; set; }
         public string Category { get; set; }
         public string SubCategory { get; set; }
-        public string Message { get; set; }
         public GH_ComponentParamServer Params { get; } = new GH_ComponentParamServer();
         public bool Expired { get; private set; }
 
@@ -76,7 +75,6 @@ namespace Grasshopper.Kernel
         protected abstract void RegisterInputParams(GH_InputParamManager pManager);
         protected abstract void RegisterOutputParams(GH_OutputParamManager pManager);
         protected abstract void SolveInstance(IGH_DataAccess DA);
-        protected virtual void BeforeSolveInstance() { }
         protected virtual void AfterSolveInstance() { }
         public virtual void DrawViewportMeshes(IGH_PreviewArgs args) { }
 
@@ -115,7 +113,6 @@ namespace Grasshopper.Kernel
                     return;
                 }
             }
-            BeforeSolveInstance();
             try
             {
                 SolveInstance(new GH_DataAccess(this));

@@ -14,8 +14,6 @@ namespace Grasshopper.Kernel.Types
         public GH_ObjectWrapper() { }
 
         public GH_ObjectWrapper(object value) { Value = value; }
-
-        public override string ToString() => Value == null ? "Null" : Value.ToString();
     }
 }
 
@@ -26,15 +24,18 @@ namespace Grasshopper.Kernel
     {
         public readonly List<GH_Component> Objects = new List<GH_Component>();
         public string FilePath { get; set; }
-        public int ScheduledDelay { get; private set; } = -1;
 
         public void ExpireSolution()
         {
             foreach (GH_Component component in Objects) component.ExpireSolution(false);
         }
 
-        /// <summary>The host runs the solution after the delay; this stand-in only records the delay.</summary>
-        public void ScheduleSolution(int delay) => ScheduledDelay = delay;
+        /// <summary>The host runs the solution after the delay; here it runs at once, computing each expired component.</summary>
+        public void ScheduleSolution(int delay)
+        {
+            foreach (GH_Component component in Objects)
+                if (component.Expired) component.ComputeData();
+        }
     }
 
     /// <summary>Writes the definition file: here the list of its components, one class name a line.</summary>
