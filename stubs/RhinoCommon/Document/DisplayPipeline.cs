@@ -11,26 +11,24 @@ namespace Rhino.Display
 
         public void Draw3dText(string text, Color color, Plane textPlane, double height, string fontface)
         {
-            Texts.Add(new DrawnText(text, color, textPlane.Origin, height, fontface));
+            Texts.Add(new DrawnText(text, color, textPlane.Origin, height));
         }
     }
 
     public partial class DrawnText
     {
-        public DrawnText(string text, Color color, Point3d origin, double height, string fontFace)
+        public DrawnText(string text, Color color, Point3d origin, double height)
         {
             Text = text;
             Color = color;
             Origin = origin;
             Height = height;
-            FontFace = fontFace;
         }
 
         public string Text { get; }
         public Color Color { get; }
         public Point3d Origin { get; }
         public double Height { get; }
-        public string FontFace { get; }
 
         public override string ToString() => $"text \"{Text}\" at {Origin} height {Height} colour {ColorTranslator.ToHtml(Color)}";
     }

@@ -129,10 +129,9 @@ namespace Rhino.DocObjects.Tables
         public Layer FindName(string name) => layers.Find(l => string.Equals(l.Name, name, StringComparison.OrdinalIgnoreCase));
     }
 
+    // No views here, so a redraw has nothing to draw.
     public partial class ViewTable
     {
-        public int RedrawCount { get; private set; }
-
-        public void Redraw() => RedrawCount++;
+        public void Redraw() { }
     }
 }

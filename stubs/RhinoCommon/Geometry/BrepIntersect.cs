@@ -182,8 +182,7 @@ namespace Rhino.Geometry.Intersect
                 Point3d p = curve.PointAtArc(s);
                 if (r.Any(e => e.PointA.DistanceTo(p) <= Math.Max(tolerance, 1e-9)))
                     continue;
-                surface.ClosestPoint(p, out double u, out double v);
-                r.Add(new IntersectionEvent { ParameterA = curve.ParameterAtLength(s), PointA = p, PointA2 = p, PointB = surface.PointAt(u, v), PointB2 = surface.PointAt(u, v), U = u, V = v });
+                r.Add(new IntersectionEvent { ParameterA = curve.ParameterAtLength(s), PointA = p, PointA2 = p });
             }
             return r;
         }

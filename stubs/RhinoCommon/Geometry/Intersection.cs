@@ -14,13 +14,9 @@ namespace Rhino.Geometry.Intersect
         public bool IsPoint => !IsOverlap;
         public Point3d PointA { get; internal set; }
         public Point3d PointA2 { get; internal set; }
-        public Point3d PointB { get; internal set; }
-        public Point3d PointB2 { get; internal set; }
         public double ParameterA { get; internal set; }
         public double ParameterB { get; internal set; }
         public Interval OverlapA { get; internal set; }
-        public Interval OverlapB { get; internal set; }
-        internal double U, V;
     }
 
     public partial class CurveIntersections : List<IntersectionEvent>
@@ -33,7 +29,7 @@ namespace Rhino.Geometry.Intersect
 
         private struct Hit
         {
-            public double SA, SB, SA2, SB2, D;
+            public double SA, SB, SA2, D;
             public bool Overlap;
         }
 
@@ -119,8 +115,8 @@ namespace Rhino.Geometry.Intersect
                             continue;
                         if ((hi - lo) * la > tol)
                         {
-                            double vlo = new Line(q0, q1).ClosestParameter(line.PointAt(lo)), vhi = new Line(q0, q1).ClosestParameter(line.PointAt(hi));
-                            hits.Add(new Hit { Overlap = true, SA = ca[i] + lo * la, SA2 = ca[i] + hi * la, SB = cb[j] + vlo * lb, SB2 = cb[j] + vhi * lb });
+                            double vlo = new Line(q0, q1).ClosestParameter(line.PointAt(lo));
+                            hits.Add(new Hit { Overlap = true, SA = ca[i] + lo * la, SA2 = ca[i] + hi * la, SB = cb[j] + vlo * lb });
                             continue;
                         }
                     }
@@ -151,10 +147,7 @@ namespace Rhino.Geometry.Intersect
                 {
                     Hit last = overlaps[overlaps.Count - 1];
                     if (h.SA2 > last.SA2)
-                    {
                         last.SA2 = h.SA2;
-                        last.SB2 = h.SB2;
-                    }
                     overlaps[overlaps.Count - 1] = last;
                 }
                 else
@@ -180,13 +173,10 @@ namespace Rhino.Geometry.Intersect
                     ParameterA = ca.ParameterAtLength(h.SA),
                     ParameterB = cb.ParameterAtLength(h.SB),
                     PointA = ca.PointAtArc(h.SA),
-                    PointB = cb.PointAtArc(h.SB),
                 };
-                double a2 = h.Overlap ? h.SA2 : h.SA, b2 = h.Overlap ? h.SB2 : h.SB;
+                double a2 = h.Overlap ? h.SA2 : h.SA;
                 e.PointA2 = ca.PointAtArc(a2);
-                e.PointB2 = cb.PointAtArc(b2);
                 e.OverlapA = new Interval(e.ParameterA, ca.ParameterAtLength(a2));
-                e.OverlapB = new Interval(e.ParameterB, cb.ParameterAtLength(b2));
                 r.Add(e);
             }
             return r;
