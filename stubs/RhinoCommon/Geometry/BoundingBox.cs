@@ -41,13 +41,12 @@ namespace Rhino.Geometry
 
         public Point3d ClosestPoint(Point3d p) => new Point3d(Math.Max(Min.X, Math.Min(Max.X, p.X)), Math.Max(Min.Y, Math.Min(Max.Y, p.Y)), Math.Max(Min.Z, Math.Min(Max.Z, p.Z)));
 
-        public void Inflate(double amount) => Inflate(amount, amount, amount);
-        public void Inflate(double x, double y, double z)
+        public void Inflate(double amount)
         {
             if (!IsValid)
                 return;
-            Min -= new Vector3d(x, y, z);
-            Max += new Vector3d(x, y, z);
+            Min -= new Vector3d(amount, amount, amount);
+            Max += new Vector3d(amount, amount, amount);
         }
 
         public override string ToString() => Min + " - " + Max;

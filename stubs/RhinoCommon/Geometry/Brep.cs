@@ -173,7 +173,6 @@ namespace Rhino.Geometry
     public partial class BrepFace : Surface
     {
         internal List<Tri> region;
-        internal Brep brep;
         internal List<Point3d> cutPoints = new List<Point3d>();   // points a split made: sides between two are cut sides
 
         internal BrepFace(Point3d[,] grid, List<Tri> region) : base(grid) { this.region = region; }
@@ -197,15 +196,12 @@ namespace Rhino.Geometry
             cutPoints = new List<Point3d>(cutPoints);
         }
 
-        public Surface UnderlyingSurface() => new Surface((Point3d[,])grid.Clone());
-        public Brep DuplicateFace(bool duplicateMeshes)
+        public override Brep ToBrep()
         {
             var b = new Brep();
             b.AddFace((BrepFace)Duplicate());
             return b;
         }
-
-        public override Brep ToBrep() => DuplicateFace(false);
 
         internal Point3d ClosestOnRegion(Point3d p)
         {

@@ -58,7 +58,7 @@ namespace Rhino.Geometry
                 tris = tris.Where(t => hole.Contains(t.Centroid, plane, 0) != PointContainment.Inside).ToList();
             if (tris.Count == 0)
                 return null;
-            var box = new BoundingBox(outline.Select(p => { plane.RemapToPlaneSpace(p, out Point3d m); return m; }));
+            var box = new BoundingBox(outline.Select(p => { plane.ClosestParameter(p, out double x, out double y); return new Point3d(x, y, 0); }));
             var g = new Point3d[2, 2];
             g[0, 0] = plane.PointAt(box.Min.X, box.Min.Y); g[0, 1] = plane.PointAt(box.Max.X, box.Min.Y);
             g[1, 0] = plane.PointAt(box.Min.X, box.Max.Y); g[1, 1] = plane.PointAt(box.Max.X, box.Max.Y);

@@ -2,8 +2,8 @@
 // Edges are found from the face triangles: boundary sides, shared with another face within the join tolerance
 // or naked, chained and broken at corners.
 using System;
-using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using Rhino.Geometry.Collections;
 
@@ -20,7 +20,6 @@ namespace Rhino.Geometry
 
         internal void AddFace(BrepFace f)
         {
-            f.brep = this;
             faces.Add(f);
             edges = null;
         }
@@ -62,7 +61,7 @@ namespace Rhino.Geometry
         }
 
         public BrepFaceList Faces => new BrepFaceList(faces);
-        public BrepSurfaceList Surfaces => new BrepSurfaceList(faces.Select(f => f.UnderlyingSurface()).ToList());
+        public BrepSurfaceList Surfaces => new BrepSurfaceList(faces.Select(f => new Surface((Point3d[,])f.grid.Clone())).ToList());
         public BrepEdgeList Edges => new BrepEdgeList(EdgeList());
         public BrepVertexList Vertices => new BrepVertexList(VertexList());
 
@@ -135,7 +134,7 @@ namespace Rhino.Geometry
                         int other = run[0].Item2;
                         if (other >= 0 && other < fi)
                             continue;
-                        var e = new BrepEdge(run.Select(x => x.Item1).Concat(new[] { run[run.Count - 1].Item3 }), this, other < 0 ? new[] { fi } : new[] { fi, other });
+                        var e = new BrepEdge(run.Select(x => x.Item1).Concat(new[] { run[run.Count - 1].Item3 }), other < 0 ? new[] { fi } : new[] { fi, other });
                         edges.Add(e);
                         edgeOuter.Add(outer);
                     }
@@ -251,12 +250,10 @@ namespace Rhino.Geometry
     public partial class BrepEdge : Curve
     {
         private readonly int[] faceIndices;
-        internal Brep brep;
 
-        internal BrepEdge(IEnumerable<Point3d> points, Brep brep, int[] faceIndices)
+        internal BrepEdge(IEnumerable<Point3d> points, int[] faceIndices)
         {
             SetPoints(points);
-            this.brep = brep;
             this.faceIndices = faceIndices;
         }
 
@@ -280,42 +277,23 @@ namespace Rhino.Geometry
 
 namespace Rhino.Geometry.Collections
 {
-    public partial class BrepFaceList : IEnumerable<BrepFace>
+    public partial class BrepFaceList : ReadOnlyCollection<BrepFace>
     {
-        private readonly List<BrepFace> items;
-        internal BrepFaceList(List<BrepFace> items) { this.items = items; }
-        public int Count => items.Count;
-        public BrepFace this[int index] => items[index];
-        public IEnumerator<BrepFace> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
+        internal BrepFaceList(IList<BrepFace> items) : base(items) { }
     }
 
-    public partial class BrepSurfaceList : IEnumerable<Surface>
+    public partial class BrepSurfaceList : ReadOnlyCollection<Surface>
     {
-        private readonly List<Surface> items;
-        internal BrepSurfaceList(List<Surface> items) { this.items = items; }
-        public Surface this[int index] => items[index];
-        public IEnumerator<Surface> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
+        internal BrepSurfaceList(IList<Surface> items) : base(items) { }
     }
 
-    public partial class BrepVertexList : IEnumerable<BrepVertex>
+    public partial class BrepVertexList : ReadOnlyCollection<BrepVertex>
     {
-        private readonly List<BrepVertex> items;
-        internal BrepVertexList(List<BrepVertex> items) { this.items = items; }
-        public int Count => items.Count;
-        public BrepVertex this[int index] => items[index];
-        public IEnumerator<BrepVertex> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
+        internal BrepVertexList(IList<BrepVertex> items) : base(items) { }
     }
 
-    public partial class BrepEdgeList : IEnumerable<BrepEdge>
+    public partial class BrepEdgeList : ReadOnlyCollection<BrepEdge>
     {
-        private readonly List<BrepEdge> items;
-        internal BrepEdgeList(List<BrepEdge> items) { this.items = items; }
-        public int Count => items.Count;
-        public BrepEdge this[int index] => items[index];
-        public IEnumerator<BrepEdge> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
+        internal BrepEdgeList(IList<BrepEdge> items) : base(items) { }
     }
 }

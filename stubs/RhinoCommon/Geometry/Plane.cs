@@ -50,13 +50,6 @@ namespace Rhino.Geometry
 
         public double DistanceTo(Point3d point) => (point - Origin) * ZAxis;
 
-        public bool RemapToPlaneSpace(Point3d point, out Point3d mapped)
-        {
-            Vector3d d = point - Origin;
-            mapped = new Point3d(d * XAxis, d * YAxis, d * ZAxis);
-            return true;
-        }
-
         public override string ToString() => "Origin=" + Origin + " ZAxis=" + ZAxis;
     }
 }

@@ -8,15 +8,13 @@ namespace Rhino.Collections
     {
         public Point3dList() { }
 
-        public int ClosestIndex(Point3d point) => ClosestIndexInList(this, point);
-
-        public static int ClosestIndexInList(IList<Point3d> list, Point3d point)
+        public int ClosestIndex(Point3d point)
         {
             int best = -1;
             double bd = double.MaxValue;
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < Count; i++)
             {
-                double d = list[i].DistanceToSquared(point);
+                double d = this[i].DistanceToSquared(point);
                 if (d < bd)
                 {
                     bd = d;

@@ -38,21 +38,15 @@ namespace Rhino.Geometry
 
         public static Transform Rotation(double sinAngle, double cosAngle, Vector3d axis, Point3d center) => Rotation(Math.Atan2(sinAngle, cosAngle), axis, center);
 
-        public static Transform Scale(Point3d anchor, double factor) => Scale(new Plane(anchor, Vector3d.XAxis, Vector3d.YAxis), factor, factor, factor);
-
-        public static Transform Scale(Plane plane, double xScale, double yScale, double zScale)
+        public static Transform Scale(Point3d anchor, double factor)
         {
             var s = new Transform(1.0);
-            s.m[0, 0] = xScale; s.m[1, 1] = yScale; s.m[2, 2] = zScale;
-            return ChangeBasis(plane, Plane.WorldXY) * s * ChangeBasis(Plane.WorldXY, plane);
-        }
-
-        // Maps coordinates in plane0 to coordinates in plane1 (world-to-plane when plane1 is the plane and plane0 WorldXY).
-        public static Transform ChangeBasis(Plane plane0, Plane plane1)
-        {
-            var a = FrameToWorld(plane0);
-            var b = WorldToFrame(plane1);
-            return b * a;
+            for (int i = 0; i < 3; i++)
+            {
+                s.m[i, i] = factor;
+                s.m[i, 3] = anchor[i] * (1 - factor);
+            }
+            return s;
         }
 
         public static Transform PlanarProjection(Plane plane)
@@ -68,28 +62,6 @@ namespace Rhino.Geometry
                 p.m[i, 3] = d * n[i];
             }
             return p;
-        }
-
-        private static Transform FrameToWorld(Plane p)
-        {
-            var t = new Transform(1.0);
-            for (int i = 0; i < 3; i++)
-            {
-                t.m[i, 0] = p.XAxis[i]; t.m[i, 1] = p.YAxis[i]; t.m[i, 2] = p.ZAxis[i]; t.m[i, 3] = p.Origin[i];
-            }
-            return t;
-        }
-
-        private static Transform WorldToFrame(Plane p)
-        {
-            var t = new Transform(1.0);
-            for (int j = 0; j < 3; j++)
-            {
-                t.m[0, j] = p.XAxis[j]; t.m[1, j] = p.YAxis[j]; t.m[2, j] = p.ZAxis[j];
-            }
-            for (int i = 0; i < 3; i++)
-                t.m[i, 3] = -(t.m[i, 0] * p.Origin.X + t.m[i, 1] * p.Origin.Y + t.m[i, 2] * p.Origin.Z);
-            return t;
         }
 
         public static Transform operator *(Transform a, Transform b)
