@@ -184,7 +184,7 @@ namespace Rhino.Geometry
                 if (a.Item3.DistanceTo(b.Item1) > 1e-9 || a.Item2 != b.Item2)
                     return true;
                 double ang = Vector3d.VectorAngle(a.Item3 - a.Item1, b.Item3 - b.Item1);
-                return RhinoMath.IsValidDouble(ang) && ang > Math.PI / 9;
+                return Point3d.IsValidDouble(ang) && ang > Math.PI / 9;
             };
             var starts = Enumerable.Range(0, n).Where(isBreak).ToList();
             var runs = new List<List<Tuple<Point3d, int, Point3d>>>();

@@ -310,7 +310,7 @@ namespace Rhino.Geometry
                 Vector3d d0 = p[n - 2] - p[n - 3];
                 axis = Vector3d.CrossProduct(d0, d);
                 double ang = Vector3d.VectorAngle(d0, d);
-                turn = axis.Unitize() && RhinoMath.IsValidDouble(ang) ? ang / Math.Max(0.5 * (d0.Length + segLen), 1e-12) : 0;
+                turn = axis.Unitize() && Point3d.IsValidDouble(ang) ? ang / Math.Max(0.5 * (d0.Length + segLen), 1e-12) : 0;
             }
             if (turn == 0)
             {

@@ -112,10 +112,10 @@ namespace Rhino.Geometry
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves) => JoinCurves(inputCurves, 0.0, false);
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance) => JoinCurves(inputCurves, joinTolerance, false);
 
-        // Chains curves whose ends meet within the tolerance; a chain of several becomes a PolyCurve.
+        // Chains curves whose ends meet within the tolerance (none given: the document's); a chain of several becomes a PolyCurve.
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance, bool preserveDirection)
         {
-            double tol = joinTolerance > 0 ? joinTolerance : 2.1 * 0.001;
+            double tol = joinTolerance > 0 ? joinTolerance : RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             var left = inputCurves.Where(c => c != null && c.pts.Count >= 2).Select(c => c.DuplicateCurve()).ToList();
             var result = new List<Curve>();
             while (left.Count > 0)

@@ -14,9 +14,14 @@ namespace Rhino.Geometry
         public Point3d(Point3d p) : this(p.X, p.Y, p.Z) { }
         public Point3d(Vector3d v) : this(v.X, v.Y, v.Z) { }
 
+        // The coordinate of an unset point or vector (and the angle of a zero vector).
+        internal const double UnsetValue = double.MinValue;
+
+        internal static bool IsValidDouble(double x) => x != UnsetValue && !double.IsNaN(x) && !double.IsInfinity(x);
+
         public static Point3d Origin => new Point3d(0, 0, 0);
-        public static Point3d Unset => new Point3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
-        public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
+        public static Point3d Unset => new Point3d(UnsetValue, UnsetValue, UnsetValue);
+        public bool IsValid => IsValidDouble(X) && IsValidDouble(Y) && IsValidDouble(Z);
 
         public double this[int i]
         {
@@ -59,11 +64,11 @@ namespace Rhino.Geometry
         public static Vector3d YAxis => new Vector3d(0, 1, 0);
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
         public static Vector3d Zero => new Vector3d(0, 0, 0);
-        public static Vector3d Unset => new Vector3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
+        public static Vector3d Unset => new Vector3d(Point3d.UnsetValue, Point3d.UnsetValue, Point3d.UnsetValue);
 
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
         public double SquareLength => X * X + Y * Y + Z * Z;
-        public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
+        public bool IsValid => Point3d.IsValidDouble(X) && Point3d.IsValidDouble(Y) && Point3d.IsValidDouble(Z);
         public bool IsZero => X == 0 && Y == 0 && Z == 0;
         public bool IsTiny(double tolerance = 1e-12) => Math.Abs(X) <= tolerance && Math.Abs(Y) <= tolerance && Math.Abs(Z) <= tolerance;
 
@@ -122,7 +127,7 @@ namespace Rhino.Geometry
         {
             double la = a.Length, lb = b.Length;
             if (la <= 0 || lb <= 0)
-                return RhinoMath.UnsetValue;
+                return Point3d.UnsetValue;
             return Math.Acos(Math.Max(-1.0, Math.Min(1.0, (a * b) / (la * lb))));
         }
 
@@ -131,7 +136,7 @@ namespace Rhino.Geometry
         {
             double ax = a * plane.XAxis, ay = a * plane.YAxis, bx = b * plane.XAxis, by = b * plane.YAxis;
             if ((ax == 0 && ay == 0) || (bx == 0 && by == 0))
-                return RhinoMath.UnsetValue;
+                return Point3d.UnsetValue;
             double ang = Math.Atan2(by, bx) - Math.Atan2(ay, ax);
             while (ang < 0) ang += 2 * Math.PI;
             while (ang >= 2 * Math.PI) ang -= 2 * Math.PI;
