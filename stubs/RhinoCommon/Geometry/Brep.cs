@@ -112,7 +112,7 @@ namespace Rhino.Geometry
             return b;
         }
 
-        // Adds a row (North/South) or column (East/West) continuing the edge's direction by the length.
+        // Adds a row (North/South) or column (East) continuing the edge's direction by the length.
         // The smooth extension is approximated by the same straight continuation.
         public Surface Extend(IsoStatus edge, double extensionLength, bool smooth)
         {

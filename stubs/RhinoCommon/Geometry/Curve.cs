@@ -265,7 +265,7 @@ namespace Rhino.Geometry
             return r.ToArray();
         }
 
-        // Extends along the end tangent (Line) or by continuing the end's turning (Arc / Smooth).
+        // Extends along the end tangent (Line) or by continuing the end's turning (Smooth).
         public Curve Extend(CurveEnd side, double length, CurveExtensionStyle style)
         {
             if (IsClosed || pts.Count < 2 || length < 0)
