@@ -149,6 +149,24 @@ namespace CurveTools
                 // reach the warning below.
                 List<Point3d> list = calculator.ComputePoints(this.factors, this.points, this.vectors, this.baseLine, this.lineStart, this.offsetFlags);
                 this.dataAccess.SetDataList(StringTable.GetCachedString183(), list);
+                // One segment across each chain point; the polyline's first point starts the
+                // segments and its last two close them.
+                List<OffsetSegment> segments = new List<OffsetSegment>();
+                for (int i = 0; i < list.Count; i++)
+                {
+                    segments.Add(new OffsetSegment(list[i], this.vectorsCopy[i], this.segmentValues[i], this.widthValues[i]));
+                }
+                PolylineBuilder polylineBuilder = new PolylineBuilder(this.sourcePoints, this.anchorPoint, this.guidePoints[0], this.endPoint, this.vectorsCopy, this.tipPoint, this.middlePoints);
+                List<Point3d> polyline = (List<Point3d>)polylineBuilder.GetPolyline();
+                SegmentBuilder segmentBuilder = new SegmentBuilder(this.flagsCopy, this.distanceValues, this.angleValues, polyline, segments, this.startAngleValues, this.twistAngleValues);
+                Tuple<List<Point3d>, List<Curve>> result = segmentBuilder.BuildSegments();
+                this.dataAccess.SetDataList(StringTable.GetCachedString185(), result.Item1);
+                this.dataAccess.SetDataList(StringTable.GetCachedString187(), result.Item2);
+                this.dataAccess.SetDataList(StringTable.GetCachedString189(), polyline);
+                this.dataAccess.SetDataList(StringTable.GetCachedString191(), (List<Point3d>)polylineBuilder.GetOpenPolyline());
+                this.dataAccess.SetDataList(StringTable.GetCachedString193(), polylineBuilder.GetAdjustedVectors());
+                this.dataAccess.SetDataList(StringTable.GetCachedString194(), segments.Select(segment => segment.outerPoint));
+                this.dataAccess.SetDataList(StringTable.GetCachedString196(), segments.Select(segment => segment.innerPoint));
                 return true;
             }
 
