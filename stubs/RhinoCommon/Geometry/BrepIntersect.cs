@@ -120,13 +120,15 @@ namespace Rhino.Geometry
 
         // The curve's points moved to their closest points on the face; parts over the face's trimmed-away
         // area (where the closest point on the face differs from that on its whole surface) or past its edge
-        // (where the move is not along the face normal) are left out.
+        // (where the closest point lies on the face's boundary and the move is not along the face normal) are
+        // left out. A closest point on a fold between two of the face's triangles is over the face.
         public static Curve[] PullToBrepFace(Curve curve, BrepFace face, double tolerance)
         {
             if (curve == null || face == null)
                 return new Curve[0];
             List<Tri> region = face.Triangles, whole = face.GridTriangles().ToList();
             List<BoundingBox> rb = TriSearch.Boxes(region), wb = TriSearch.Boxes(whole);
+            List<Line> boundary = Brep.BoundarySides(face);
             double tol = Math.Max(tolerance, 1e-6);
             var pulled = new Dictionary<double, Point3d>();
             var runs = TriSearch.Runs(TriSearch.Samples(curve), s =>
@@ -137,7 +139,8 @@ namespace Rhino.Geometry
                 Vector3d n = region[k].Cross, d = p - q;
                 n.Unitize();
                 pulled[s] = q;
-                return q.DistanceTo(TriSearch.Closest(whole, wb, p)) <= tol && (d - n * (d * n)).Length <= tol + 0.1 * d.Length;
+                return q.DistanceTo(TriSearch.Closest(whole, wb, p)) <= tol
+                    && ((d - n * (d * n)).Length <= tol + 0.1 * d.Length || !boundary.Any(e => e.DistanceTo(q, true) <= tol));
             });
             // Points that land within the tolerance of the previous one (where the curve runs past the face and
             // collapses onto its edge or a corner) are dropped.

@@ -90,7 +90,7 @@ namespace Rhino.Geometry
         private static string Key(Point3d p) => Math.Round(p.X, 6) + "," + Math.Round(p.Y, 6) + "," + Math.Round(p.Z, 6);
 
         // Boundary sides of one face: triangle sides used once, oriented as the triangles run.
-        private static List<Line> BoundarySides(BrepFace f)
+        internal static List<Line> BoundarySides(BrepFace f)
         {
             var count = new Dictionary<string, int>();
             var sides = new List<Line>();
