@@ -174,16 +174,40 @@ namespace Rhino.Geometry.Intersect
             return true;
         }
 
+        // Crossings, and the closest point of each pass of the curve within the tolerance of the surface that does
+        // not cross it, in order along the curve.
         public static CurveIntersections CurveSurface(Curve curve, Surface surface, double tolerance, double overlapTolerance)
         {
             if (curve == null || surface == null)
                 return null;
             List<Tri> tris = surface.GridTriangles().ToList();
+            List<BoundingBox> boxes = TriSearch.Boxes(tris);
+            double tol = Math.Max(tolerance, 1e-9);
+            Func<double, double> distance = s => { Point3d p = curve.PointAtArc(s); return TriSearch.Closest(tris, boxes, p).DistanceTo(p); };
+            List<double> hits = TriSearch.Crossings(curve, tris, boxes), samples = TriSearch.Samples(curve);
+            List<double> d = samples.Select(distance).ToList();
+            for (int i = 0; i + 1 < samples.Count; i++)
+            {
+                // Between two samples the distance falls by at most their spacing, so only spans that may come
+                // within the tolerance are searched (golden section) for their closest point.
+                double a = samples[i], b = samples[i + 1];
+                if ((d[i] + d[i + 1] - (b - a)) / 2 > tol)
+                    continue;
+                double g = (Math.Sqrt(5) - 1) / 2, x1 = b - g * (b - a), x2 = a + g * (b - a), f1 = distance(x1), f2 = distance(x2);
+                for (int k = 0; k < 40 && b - a > 1e-9; k++)
+                {
+                    if (f1 <= f2) { b = x2; x2 = x1; f2 = f1; x1 = b - g * (b - a); f1 = distance(x1); }
+                    else { a = x1; x1 = x2; f1 = f2; x2 = a + g * (b - a); f2 = distance(x2); }
+                }
+                if (Math.Min(f1, f2) <= tol)
+                    hits.Add(f1 <= f2 ? x1 : x2);
+            }
+            hits.Sort();
             var r = new CurveIntersections();
-            foreach (double s in TriSearch.Crossings(curve, tris, TriSearch.Boxes(tris)))
+            foreach (double s in hits)
             {
                 Point3d p = curve.PointAtArc(s);
-                if (r.Any(e => e.PointA.DistanceTo(p) <= Math.Max(tolerance, 1e-9)))
+                if (r.Any(e => e.PointA.DistanceTo(p) <= tol))
                     continue;
                 r.Add(new IntersectionEvent { ParameterA = curve.ParameterAtLength(s), PointA = p, PointA2 = p });
             }
