@@ -34,6 +34,11 @@ namespace Tests
             var trimmed = outputs[5].VolatileData.Cast<Brep>().ToList();
             Assert.Equal(4, trimmed.Count);
             Assert.All(trimmed, b => Assert.InRange(b.GetBoundingBox(true).Min.Y, 0, 10));
+            // The luff seam (not cut) is pulled onto each panel as one curve, each beginning where the one before ends.
+            var luffSeam = outputs[4].VolatileData.Cast<Curve>().ToList();
+            Assert.Equal(4, luffSeam.Count);
+            for (int i = 1; i < 4; i++)
+                Assert.Equal(0, luffSeam[i].PointAtStart.DistanceTo(luffSeam[i - 1].PointAtEnd), 2);
             // Profile: top, closing line, bottom, then one section line per batten and the two ends.
             Assert.Equal(3 + 5, outputs[22].VolatileData.Cast<Curve>().Count());
             Assert.Equal(0, RhinoDoc.ActiveDoc.Objects.Count);
@@ -75,6 +80,42 @@ namespace Tests
             Func<Curve, Curve, Point3d> outer = (c, next) => (next.ClosestPoint(c.PointAtStart, out double t) && next.PointAt(t).DistanceTo(c.PointAtStart) > next.PointAt(t).DistanceTo(c.PointAtEnd) ? c.PointAtStart : c.PointAtEnd) - new Vector3d(0, 1500, 0);
             Assert.Equal(100, rays.First().PointAtEnd.DistanceTo(outer(seams.First(), seams[1])), 1);
             Assert.Equal(100, rays.Last().PointAtEnd.DistanceTo(outer(seams.Last(), seams[seams.Count - 2])), 1);
+        }
+
+        // A foot extension angle of 15 leaves the luff seam's end 0.64 off the boom surface's edge, within the tolerance (1)
+        // of the circle about the tack that attaches it: it is attached at its own side. The luff seam, cut here
+        // (SeamCurveCuttingYN row 1), crosses each panel as one cut line, so it adds one piece to each and no slivers.
+        [Fact]
+        public void ASeamEndJustOffTheBoomSurfaceIsAttachedAtItsOwnSideAndTheCutLuffSeamAddsOnePiecePerPanel()
+        {
+            RhinoDoc.ActiveDoc = new RhinoDoc();
+            string[] lines = Definition().Select(l =>
+            {
+                if (l.StartsWith("set s 082 "))
+                    return "set s 082 number 15";
+                if (!l.Contains(" 231 sail "))
+                    return l;
+                string[] w = l.Split(' ');
+                w[4 + 101] = "1";
+                return string.Join(" ", w);
+            }).ToArray();
+            var host = new Start.Host(TextWriter.Null);
+            host.Run(lines);
+            var outputs = host.Components["p"].Params.Output;
+            // Attach points of the luff seam: its start (not attached), its end, the end's hit on the boom surface.
+            var attach = outputs[10].VolatileData.Cast<Point3d>().ToList();
+            Assert.InRange(attach[2].DistanceTo(attach[1]), 0, 1);
+            // The three cut seams, one curve on each of the four panels; the luff seam's on the boom panel ends by its end.
+            var cutLines = outputs[13].VolatileData.Cast<Curve>().ToList();
+            Assert.Equal(12, cutLines.Count);
+            Assert.InRange(cutLines[9].PointAtEnd.DistanceTo(attach[1]), 0, 20);
+            var trimmed = outputs[5].VolatileData.Cast<Brep>().ToList();
+            double flatArea = outputs[9].VolatileData.Cast<double>().Single();
+            Assert.InRange(flatArea * 1e6 / trimmed.Sum(b => b.GetArea()), 0.99, 1.01);
+            var pieces = outputs[12].VolatileData.Cast<Brep>().ToList();
+            Assert.Equal(12 + 4, pieces.Count);
+            Assert.All(pieces, b => Assert.True(b.GetArea() > 0.005 * flatArea * 1e6));
+            Assert.Equal(flatArea, pieces.Sum(b => b.GetArea()) / 1e6, 3);
         }
 
         // The batten flags pick the rows of BendSock that become bend marks; the ends always count.
