@@ -113,10 +113,10 @@ namespace Tests
         [Theory]
         [InlineData("150,-50,0 60,-50,0 30,-50,0 0,-50,0", "true true true true")] // first ray misses the base line
         [InlineData("90,-50,0 60,-50,0 30,-50,0 0,-50,0", "true true false true")] // too few factors kept
-        public void FailedOffsetEscapesAsErrorAfterTheProfile(string stations, string flags)
+        public void FailedOffsetGivesTheOffsetWarningAfterTheProfile(string stations, string flags)
         {
             GH_Component c = Solve(stations, flags);
-            Assert.Equal(GH_RuntimeMessageLevel.Error, Assert.Single(c.RuntimeMessages).Key);
+            Assert.Equal(new KeyValuePair<GH_RuntimeMessageLevel, string>(GH_RuntimeMessageLevel.Warning, "203"), Assert.Single(c.RuntimeMessages));
             Assert.Empty(c.Params.Output[0].VolatileData);
             Assert.Equal(4, Output<Point3d>(c, 8).Count);
         }

@@ -144,30 +144,37 @@ namespace CurveTools
 
             public bool TrySolveOffsets()
             {
-                OffsetCalculator calculator = new OffsetCalculator(this.thicknessRatio);
-                // This call has no catch, so an exception here escapes the solve and does not
-                // reach the warning below.
-                List<Point3d> list = calculator.ComputePoints(this.factors, this.points, this.vectors, this.baseLine, this.lineStart, this.offsetFlags);
-                this.dataAccess.SetDataList(StringTable.GetCachedString183(), list);
-                // One segment across each chain point; the polyline's first point starts the
-                // segments and its last two close them.
-                List<OffsetSegment> segments = new List<OffsetSegment>();
-                for (int i = 0; i < list.Count; i++)
+                bool flag;
+                try
                 {
-                    segments.Add(new OffsetSegment(list[i], this.vectorsCopy[i], this.segmentValues[i], this.widthValues[i]));
+                    OffsetCalculator calculator = new OffsetCalculator(this.thicknessRatio);
+                    List<Point3d> list = calculator.ComputePoints(this.factors, this.points, this.vectors, this.baseLine, this.lineStart, this.offsetFlags);
+                    this.dataAccess.SetDataList(StringTable.GetCachedString183(), list);
+                    // One segment across each chain point; the polyline's first point starts the
+                    // segments and its last two close them.
+                    List<OffsetSegment> segments = new List<OffsetSegment>();
+                    for (int i = 0; i < list.Count; i++)
+                    {
+                        segments.Add(new OffsetSegment(list[i], this.vectorsCopy[i], this.segmentValues[i], this.widthValues[i]));
+                    }
+                    PolylineBuilder polylineBuilder = new PolylineBuilder(this.sourcePoints, this.anchorPoint, this.guidePoints[0], this.endPoint, this.vectorsCopy, this.tipPoint, this.middlePoints);
+                    List<Point3d> polyline = (List<Point3d>)polylineBuilder.GetPolyline();
+                    SegmentBuilder segmentBuilder = new SegmentBuilder(this.flagsCopy, this.distanceValues, this.angleValues, polyline, segments, this.startAngleValues, this.twistAngleValues);
+                    Tuple<List<Point3d>, List<Curve>> result = segmentBuilder.BuildSegments();
+                    this.dataAccess.SetDataList(StringTable.GetCachedString185(), result.Item1);
+                    this.dataAccess.SetDataList(StringTable.GetCachedString187(), result.Item2);
+                    this.dataAccess.SetDataList(StringTable.GetCachedString189(), polyline);
+                    this.dataAccess.SetDataList(StringTable.GetCachedString191(), (List<Point3d>)polylineBuilder.GetOpenPolyline());
+                    this.dataAccess.SetDataList(StringTable.GetCachedString193(), polylineBuilder.GetAdjustedVectors());
+                    this.dataAccess.SetDataList(StringTable.GetCachedString194(), segments.Select(segment => segment.outerPoint));
+                    this.dataAccess.SetDataList(StringTable.GetCachedString196(), segments.Select(segment => segment.innerPoint));
+                    flag = true;
                 }
-                PolylineBuilder polylineBuilder = new PolylineBuilder(this.sourcePoints, this.anchorPoint, this.guidePoints[0], this.endPoint, this.vectorsCopy, this.tipPoint, this.middlePoints);
-                List<Point3d> polyline = (List<Point3d>)polylineBuilder.GetPolyline();
-                SegmentBuilder segmentBuilder = new SegmentBuilder(this.flagsCopy, this.distanceValues, this.angleValues, polyline, segments, this.startAngleValues, this.twistAngleValues);
-                Tuple<List<Point3d>, List<Curve>> result = segmentBuilder.BuildSegments();
-                this.dataAccess.SetDataList(StringTable.GetCachedString185(), result.Item1);
-                this.dataAccess.SetDataList(StringTable.GetCachedString187(), result.Item2);
-                this.dataAccess.SetDataList(StringTable.GetCachedString189(), polyline);
-                this.dataAccess.SetDataList(StringTable.GetCachedString191(), (List<Point3d>)polylineBuilder.GetOpenPolyline());
-                this.dataAccess.SetDataList(StringTable.GetCachedString193(), polylineBuilder.GetAdjustedVectors());
-                this.dataAccess.SetDataList(StringTable.GetCachedString194(), segments.Select(segment => segment.outerPoint));
-                this.dataAccess.SetDataList(StringTable.GetCachedString196(), segments.Select(segment => segment.innerPoint));
-                return true;
+                catch
+                {
+                    flag = false;
+                }
+                return flag;
             }
 
             private readonly IGH_DataAccess dataAccess;
@@ -398,20 +405,23 @@ namespace CurveTools
             public void SetAngleAndWidth(double angle, double segmentWidth)
             {
                 this.angleDegrees = angle;
+                this.width = segmentWidth;
                 Vector3d vector3d = new Vector3d(this.baseDirection);
                 // The base direction is turned a quarter turn clockwise and then by the given
                 // angle in degrees, so an angle of zero gives a direction at right angles to the
                 // base direction.
                 vector3d.Rotate(0.0 - 6.2831853071795862 / 4.0 + 3.1415926535897931 * this.angleDegrees / 180.0, this.upAxis);
                 vector3d.Unitize();
-                // The stored width is used here, not the argument, so a later call with a new
-                // width moves the points by the old width.
                 double halfWidth = this.width / 2.0;
-                // The clamp keeps the cosine away from zero, so the half width can grow by at most
-                // about 57 times, the factor at 89 degrees.
+                // The clamp keeps the cosine away from zero on either side, so the half width can
+                // grow by at most about 57 times, the factor at 89 degrees.
                 if (angle >= 89.0)
                 {
                     angle = 89.0;
+                }
+                else if (angle <= -89.0)
+                {
+                    angle = -89.0;
                 }
                 // The half width is divided by the cosine, so a width of 10 at 60 degrees gives a
                 // half width of 10, twice the value at zero degrees.
