@@ -154,5 +154,22 @@ namespace Tests
             Assert.Single(layout.JoinedBreps);
             Assert.Equal(20000, layout.GetOffset(), 6);
         }
+
+        // Rotate2 turns a piece's seam segments, trim curves and extra curves with its body, as Translate3 moves them.
+        [Fact]
+        public void RotatingAPieceTurnsItsSegmentsTrimCurvesAndExtraCurvesWithIt()
+        {
+            var square = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(100, 0, 0), new Point3d(100, 100, 0), new Point3d(0, 100, 0), new Point3d(0, 0, 0) });
+            var piece = new BrepProfile(Brep.CreatePlanarBreps(square, 0.001)[0]);
+            piece.Segments.Add(new CurveItem(new LineCurve(new Point3d(0, 0, 0), new Point3d(100, 0, 0))) { Anchor = new Point3d(50, 0, 0) });
+            piece.TrimCurves.Add(new LineCurve(new Point3d(0, 1, 0), new Point3d(100, 1, 0)));
+            piece.ExtraCurves.Add(new LineCurve(new Point3d(0, -1, 0), new Point3d(100, -1, 0)));
+            piece.Rotate2(Math.PI / 2, Point3d.Origin);
+            // A quarter turn about the origin: the bottom edge now runs up the y axis.
+            Assert.True(piece.Segments[0].Geometry.PointAtEnd.DistanceTo(new Point3d(0, 100, 0)) < 1e-9);
+            Assert.True(piece.Segments[0].Anchor.DistanceTo(new Point3d(0, 50, 0)) < 1e-9);
+            Assert.True(piece.TrimCurves[0].PointAtEnd.DistanceTo(new Point3d(-1, 100, 0)) < 1e-9);
+            Assert.True(piece.ExtraCurves[0].PointAtEnd.DistanceTo(new Point3d(1, 100, 0)) < 1e-9);
+        }
     }
 }

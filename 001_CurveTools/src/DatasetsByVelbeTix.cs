@@ -139,6 +139,28 @@ namespace CurveTools
             {
                 NearPoints[i] = rotation * NearPoints[i];
             }
+            if (this.Segments != null)
+            {
+                for (int i = 0; i < this.Segments.Count; i++)
+                {
+                    Segments[i].Anchor = rotation * Segments[i].Anchor;
+                    if (Segments[i].Geometry != null) Segments[i].Geometry.Rotate(angle, new Vector3d(0f, 0f, 1f), origin);
+                }
+            }
+            if (this.ExtraCurves != null)
+            {
+                for (int i = 0; i < this.ExtraCurves.Count; i++)
+                {
+                    ExtraCurves[i].Rotate(angle, new Vector3d(0f, 0f, 1f), origin);
+                }
+            }
+            if (this.TrimCurves != null)
+            {
+                for (int i = 0; i < this.TrimCurves.Count; i++)
+                {
+                    TrimCurves[i].Rotate(angle, new Vector3d(0f, 0f, 1f), origin);
+                }
+            }
             for (int i = 0; i < this.CurveItems().Count; i++)
             {
                 CurveItems()[i].Curve().Rotate(angle, new Vector3d(0f, 0f, 1f), origin);
@@ -222,6 +244,10 @@ namespace CurveTools
                 // then taken at that parameter on each edge.
                 edges[i].ClosestPoint(location, out double t, 0.5);
                 Vector3d tangent = edges[i].TangentAt(t);
+                // The first edge is read running into the vertex and the second running out of
+                // it, so a smooth run gives equal tangents whichever way each edge is stored.
+                double toStart = edges[i].PointAtStart.DistanceTo(location), toEnd = edges[i].PointAtEnd.DistanceTo(location);
+                if (i == 0 ? toStart < toEnd : toEnd < toStart) tangent.Reverse();
                 tangents.Add(tangent);
             }
             if (tangents.Count == 2) return AngleBetween(tangents[0], tangents[1]);
