@@ -135,5 +135,22 @@ namespace Tests
             new Start.Host(TextWriter.Null).Run(lines);
             Assert.Equal(new[] { 40.0, 40, 40, 40, 70 }, Baked("482").Select(m => Math.Round(m.GetLength(), 6)).OrderBy(x => x));
         }
+
+        // The panels' loft (input 337 false): UnrollApi.LoftCurves reports the loft the native side made.
+        [Fact]
+        public void LoftCurvesReportsTheLoftItMade()
+        {
+            var curves = new List<Curve> { new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 100, 0)), new LineCurve(new Point3d(50, 0, 0), new Point3d(50, 100, 0)) };
+            Assert.True(CurveTools.UnrollApi.LoftCurves(curves, out List<Brep> breps));
+            Assert.Equal(5000, Assert.Single(breps).GetArea(), 6);
+        }
+
+        // The panels' unroll: a brep the native side cannot unroll (no face) gives no flat brep and is reported as failed.
+        [Fact]
+        public void UnrollSurfaceAIOReportsAFailedUnroll()
+        {
+            Assert.False(CurveTools.UnrollApi.UnrollSurfaceAIO(new Brep(), new List<Curve>(), new List<Point3d>(), 0.001, out _, out Brep flat, out _));
+            Assert.Null(flat);
+        }
     }
 }

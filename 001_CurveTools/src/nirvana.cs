@@ -317,12 +317,14 @@ namespace CurveTools
 
             // The library is copied to a per-user temp folder and loaded from there, so the file
             // under ProgramData is not the one held open by the process. Passing true to File.Copy
-            // overwrites a copy left by an earlier session.
+            // overwrites a copy left by an earlier session; a copy that a running session holds
+            // loaded cannot be overwritten, and is loaded as it is.
             string tempPath = Path.Combine(Path.GetTempPath(), "LormeMex");
             Directory.CreateDirectory(tempPath);
 
             string tempFile = Path.Combine(tempPath, "nativeUnrollRh.dll");
-            File.Copy(libraryPath, tempFile, true);
+            try { File.Copy(libraryPath, tempFile, true); }
+            catch (IOException) when (File.Exists(tempFile)) { }
 
             // The DLL search path points at the temp folder while the copy loads. Once the module
             // is loaded, later calls through the DllImport entries that name "nativeUnrollRh.dll"
@@ -395,8 +397,8 @@ namespace CurveTools
             // releases the native array.
             var ptr_curves_new = simpleArray.NonConstPointer();
             var ptrC = NativeUnroller.UnrollSurfaceWithCurves(ptrA, ptrB, fat, ptr_curves_new);
-            // A null result is not checked here, so s can be null while the method still returns
-            // true.
+            // A zero pointer from the native side means the unroll failed: s is then null and
+            // the method returns false.
             s = Rhino.Runtime.Interop.CreateFromNativePointer(ptrC) as Brep;
 
             var Curves = simpleArray.ToNonConstArray();
@@ -406,9 +408,10 @@ namespace CurveTools
                 newPi.Add(curve);
             }
             simpleArray.Dispose();
+            curves.Dispose();
 
 
-            return true;
+            return s != null;
         }
 
 
@@ -431,6 +434,7 @@ namespace CurveTools
             var ptr_points_new = pointsArray.NonConstPointer();
 
             var ptrC = NativeUnroller.UnrollSurfaceAIO(ptrA, ptrB, sP, sP.Length, fat, ptr_curves_new, ptr_points_new);
+            // As above, a zero pointer means the unroll failed: s is null and false is returned.
             s = Rhino.Runtime.Interop.CreateFromNativePointer(ptrC) as Brep;
 
             var Curves = curvesArray.ToNonConstArray();
@@ -440,6 +444,7 @@ namespace CurveTools
                 newPi.Add(curve);
             }
             curvesArray.Dispose();
+            curves.Dispose();
 
             Point3d[] unrollPoints = pointsArray.ToArray();
             unPoints = new List<Point3d>();
@@ -449,7 +454,7 @@ namespace CurveTools
             }
             pointsArray.Dispose();
 
-            return true;
+            return s != null;
         }
 
         public static bool OffsetCurves(Curve c, out List<Curve> pi, double fat, double tol)
@@ -460,14 +465,15 @@ namespace CurveTools
             aux.Add(c);
 
             pi = new List<Curve>();
-            var ptrB = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(aux).ConstPointer();
+            var input = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(aux);
+            var ptrB = input.ConstPointer();
 
             var new_curves = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer();
             var new_curves_ptr = new_curves.NonConstPointer();
 
-            // The native boolean result is not read. pi holds whatever curves the native side
-            // produced, which may be none.
-            NativeUnroller.OffsetCurves(ptrB, new_curves_ptr, fat, tol);
+            // The native result is false when the curve gave no offset. pi holds whatever curves
+            // the native side produced, which may be none.
+            bool result = NativeUnroller.OffsetCurves(ptrB, new_curves_ptr, fat, tol);
 
             Curve[] curves = new_curves.ToNonConstArray();
             foreach (var curve in curves)
@@ -475,7 +481,8 @@ namespace CurveTools
                 pi.Add(curve);
             }
             new_curves.Dispose();
-            return true;
+            input.Dispose();
+            return result;
         }
 
         public static bool ValidateLicence(out int lic)
@@ -492,14 +499,15 @@ namespace CurveTools
 
             breps = new List<Brep>();
 
-            var Curves = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(crvs).ConstPointer();
+            var input = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(crvs);
+            var Curves = input.ConstPointer();
 
             var Breps = new Rhino.Runtime.InteropWrappers.SimpleArrayBrepPointer();
             var ptr_brep_new = Breps.NonConstPointer();
 
             // The native side fills Breps with the lofted surfaces. They are copied into the list
             // before the array is disposed.
-            NativeUnroller.Loft(Curves, ptr_brep_new);
+            result = NativeUnroller.Loft(Curves, ptr_brep_new);
 
             var newBreps = Breps.ToNonConstArray();
 
@@ -509,6 +517,7 @@ namespace CurveTools
             }
 
             Breps.Dispose();
+            input.Dispose();
 
             return result;
 
