@@ -128,10 +128,14 @@ namespace CurveTools
                 this.pointBuilder.Build();
                 this.curveBuilder = new SailComponent2.SailCurveBuilder(DA, this.layout, this.pointBuilder);
 
-                // MainCurve from TryBuildCurve is needed by SolveTopPoint and BuildOffsetCurve.
-                // OffsetCurve is needed by the profile, clew and area steps, so these calls cannot
-                // be reordered.
-                this.curveBuilder.TryBuildCurve();
+                // MainCurve from TryBuildCurve is needed by SolveTopPoint and BuildOffsetCurve, so
+                // a failed build stops the solve with an error. OffsetCurve is needed by the
+                // profile, clew and area steps, so these calls cannot be reordered.
+                if (!this.curveBuilder.TryBuildCurve())
+                {
+                    base.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, StringTable.GetCachedString147());
+                    return;
+                }
                 this.curveBuilder.SolveTopPoint();
                 this.curveBuilder.BuildOffsetCurve();
                 this.curveBuilder.ComputeProfileOutputs();
