@@ -56,6 +56,18 @@ namespace Tests
             Assert.Equal(new[] { "281", "282", "283" }, args.Display.Texts.Select(t => t.Text).OrderBy(t => t));
             var anchors = new[] { "c1", "c2", "c3" }.Select(c => ((Curve)RhinoDoc.ActiveDoc.Objects.FindId(host.Objects[c]).Geometry).PointAtStart + new Point3d(0, -80, 0));
             Assert.All(args.Display.Texts, t => Assert.Contains(anchors, p => p.DistanceTo(t.Origin) < 1e-9));
+            BoundingBox box = host.Components["a"].ClippingBox;
+            Assert.All(args.Display.Texts, t => Assert.True(box.ClosestPoint(t.Origin).DistanceTo(t.Origin) < 1e-9, "label at " + t.Origin + " outside " + box));
+        }
+
+        [Fact]
+        public void AClosedCurveKeepsItsSizeAndMovesOntoItsStartPoint()
+        {
+            Host host = Run("object c4 polyline 0,0,0 4,0,0 4,4,0 0,0,0", "set a 288 id c4", "set a 105 point 10,0,0", "set a 299 point 20,0,0", "solve a");
+            Curve copy = Out(host, 0).Cast<Curve>().Single();
+            Assert.True(copy.IsValid);
+            Assert.True(copy.PointAtStart.DistanceTo(new Point3d(10, 0, 0)) < 1e-6);
+            Assert.Equal(4 + 4 + System.Math.Sqrt(32), copy.GetLength(), 6);
         }
 
         [Fact]
@@ -70,22 +82,41 @@ namespace Tests
             Assert.Equal(new object[] { false, "508", "2510" }, Enumerable.Range(9, 3).Select(i => Out(host, i).Single()));
             Assert.Empty(Labels(host));
 
+            host = Run("set a 288 id c1", "set a 290 id c2", "set a 105 point 0,0,0 5,0,0", "set a 299 point 1,0,0", "solve a");
+            Assert.Empty(host.Components["a"].RuntimeMessages);
+            Assert.Empty(Out(host, 0));
+            Assert.Equal(new object[] { false, "508", "2510" }, Enumerable.Range(9, 3).Select(i => Out(host, i).Single()));
+            Assert.Empty(Labels(host));
+
             host = Run("set a 288 id c1", "solve a");
             Assert.Equal(new object[] { true, "303", "1510" }, Enumerable.Range(9, 3).Select(i => Out(host, i).Single()));
             Assert.Equal(new[] { "281" }, Labels(host));
         }
 
         [Fact]
-        public void IdsAndBadIdsStayStoredUntilReset()
+        public void IdsStayStoredUntilResetAndBadOrDeletedIdsAreSkipped()
         {
             Host host = Run("set a 288 id c1", "solve a", "set a 288 text \"\"", "solve a");
             Assert.Equal("512", Out(host, 1).Single());
             Assert.Single(Out(host, 0));
 
-            host.Run(new[] { "set a 290 text not-a-guid", "solve a", "set a 290 text \"\"", "solve a" });
-            Assert.Contains(host.Components["a"].RuntimeMessages, m => m.Key == GH_RuntimeMessageLevel.Error);
-            host.Run(new[] { "set a 290 text 00000000-0000-0000-0000-000000000001", "solve a", "set a 290 text \"\"", "solve a" });
-            Assert.Contains(host.Components["a"].RuntimeMessages, m => m.Key == GH_RuntimeMessageLevel.Error && m.Value.Contains("Object reference"));
+            host.Run(new[] { "object b1 brep 0,0,0 1,0,0 1,1,0 0,0,0" });
+            foreach (string bad in new[] { "set a 290 text not-a-guid", "set a 290 text 00000000-0000-0000-0000-000000000001", "set a 290 id b1" })
+            {
+                host.Run(new[] { bad, "solve a" });
+                Assert.Empty(host.Components["a"].RuntimeMessages);
+                Assert.Equal(new object[] { "512", "" }, new[] { 1, 2 }.Select(i => Out(host, i).Single()));
+                Assert.Single(Out(host, 0));
+                Assert.Equal("", RhinoDoc.ActiveDoc.Strings.GetValue("513"));
+            }
+
+            host.Run(new[] { "set a 290 id c2", "solve a", "set a 290 text \"\"" });
+            Assert.Equal(host.Objects["c2"].ToString(), RhinoDoc.ActiveDoc.Strings.GetValue("513"));
+            Assert.True(RhinoDoc.ActiveDoc.Objects.Delete(host.Objects["c2"], true));
+            host.Run(new[] { "solve a" });
+            Assert.Empty(host.Components["a"].RuntimeMessages);
+            Assert.Equal(new object[] { "512", "" }, new[] { 1, 2 }.Select(i => Out(host, i).Single()));
+            Assert.Equal(new[] { "281" }, Labels(host));
 
             host.Run(new[] { "set a 300 bool True", "solve a" });
             Assert.Empty(host.Components["a"].RuntimeMessages);

@@ -92,9 +92,18 @@ namespace CurveTools
 
         protected override void AfterSolveInstance()
         {
-            // An empty box is kept, so the component adds nothing to the clipping bounds even
-            // while labels are drawn.
+            // The box holds each shown label's anchor with its text height around it, so the
+            // viewport does not clip away the drawn labels.
             clippingBox = BoundingBox.Empty;
+            if (ShowLabels)
+            {
+                for (int i = 0; i < TextLabels.Count; i++)
+                {
+                    Vector3d textSize = new Vector3d(TextLabels[i].HeaderSpacing, TextLabels[i].HeaderSpacing, TextLabels[i].HeaderSpacing);
+                    clippingBox.Union(TextLabels[i].AnchorPoint - textSize);
+                    clippingBox.Union(TextLabels[i].AnchorPoint + textSize);
+                }
+            }
         }
 
         public override BoundingBox ClippingBox
@@ -326,9 +335,9 @@ namespace CurveTools
                     List<Curve> alignedCurves = new List<Curve>();
                     AlignCurvesComponent.ShowLabels = false;
 
-                    // Labels are shown only when the curve and start point counts match; otherwise
-                    // an empty curve list goes to the output.
-                    if (inputCurves.Count == pointStartList.Count)
+                    // Labels are shown only when the curve and start point counts match and there are
+                    // enough end points; otherwise an empty curve list goes to the output.
+                    if (inputCurves.Count == pointStartList.Count && inputCurves.Count <= pointEndList.Count)
                     {
                         StatusMessage = StringTable.GetCachedString303();
                         alignedCurves = AlignCurves(inputCurves, pointStartList, pointEndList);
@@ -340,7 +349,7 @@ namespace CurveTools
                         CountsMatch = false;
                         StatusMessage = StringTable.GetCachedString507();
                     }
-                    else if (inputCurves.Count > pointStartList.Count)
+                    else if (inputCurves.Count > pointStartList.Count || inputCurves.Count > pointEndList.Count)
                     {
                         CountsMatch = false;
                         StatusMessage = StringTable.GetCachedString508();
@@ -465,20 +474,22 @@ namespace CurveTools
                 found = false;
                 Curve curve = null;
 
-                // A connected non-empty id wins over the stored one and overwrites it, so the
-                // document keeps the last id given for each slot.
+                // A connected non-empty id wins over the stored one and, once it resolves to a
+                // curve, overwrites it, so the document keeps the last good id given for each slot.
                 if (curveId != null && curveId != StringTable.GetCachedString279())
                 {
-                    // Remember the id in the document
-                    your_rhinoDoc.Strings.SetString(key, curveId);
-                    // The id must parse as a Guid and name an existing curve object; a bad id
-                    // throws on parse, a missing object gives a null lookup, and non-curve
-                    // geometry fails the cast.
-                    curve = (Curve)your_rhinoDoc.Objects.FindId(Guid.Parse(curveId)).Geometry;
-                    // Only resolved ids are collected, and their order matches the curve order,
-                    // which BuildLabels relies on for indices.
-                    guidStringList.Add(curveId);
-                    found = true;
+                    // The id must parse as a Guid and name an existing curve object; a bad id, a
+                    // missing object or non-curve geometry leaves the slot empty and unstored.
+                    curve = Guid.TryParse(curveId, out Guid curveGuid) ? your_rhinoDoc.Objects.FindId(curveGuid)?.Geometry as Curve : null;
+                    if (curve != null)
+                    {
+                        // Remember the id in the document
+                        your_rhinoDoc.Strings.SetString(key, curveId);
+                        // Only resolved ids are collected, and their order matches the curve order,
+                        // which BuildLabels relies on for indices.
+                        guidStringList.Add(curveId);
+                        found = true;
+                    }
                 }
                 else
                 {
@@ -486,11 +497,15 @@ namespace CurveTools
                     string storedId = your_rhinoDoc.Strings.GetValue(key);
                     // With no input, the id stored under this slot's key is used, so alignments
                     // persist across solves until a recalculate clears them.
+                    // A stored curve that was deleted from the document leaves the slot empty.
                     if (storedId != null && storedId != StringTable.GetCachedString279())
                     {
-                        curve = (Curve)your_rhinoDoc.Objects.FindId(Guid.Parse(storedId)).Geometry;
-                        guidStringList.Add(storedId);
-                        found = true;
+                        curve = Guid.TryParse(storedId, out Guid storedGuid) ? your_rhinoDoc.Objects.FindId(storedGuid)?.Geometry as Curve : null;
+                        if (curve != null)
+                        {
+                            guidStringList.Add(storedId);
+                            found = true;
+                        }
                     }
                 }
 
@@ -516,8 +531,7 @@ namespace CurveTools
                 for (int i = 0; i < curves.Count; i++)
                 {
                     // Curves pair with points by position after null removal, so curve i goes to
-                    // the i-th point pair. Only the start list count is checked by the caller, so
-                    // a shorter end point list throws here.
+                    // the i-th point pair. The caller checks that both point lists cover the curves.
                     Curve alignedCurve = AlignCurve(curves[i], startPoints[i], endPoints[i]);
                     alignedCurves.Add(alignedCurve);
                 }
@@ -537,9 +551,8 @@ namespace CurveTools
                 // Scale to the distance between the points
                 Line targetLine = new Line(startPoint, endPoint);
                 // Ratio of target length to curve chord length, e.g. a chord of 4 and points 10
-                // apart give 2.5. A closed curve has a zero chord, so the factor becomes infinite
-                // or NaN.
-                double scaleFactor = targetLine.Length / curveDirection.Length;
+                // apart give 2.5. A closed curve has a zero chord, so it keeps its size.
+                double scaleFactor = curveDirection.IsTiny() ? 1.0 : targetLine.Length / curveDirection.Length;
                 // Scale works about the world origin, so it also moves the curve; the translation
                 // that follows has to measure from the scaled start point, not the original one.
                 duplicate.Scale(scaleFactor);
@@ -558,8 +571,9 @@ namespace CurveTools
                     angle = -angle;
                 }
                 // Skip the rotation when the angle between the original chord and the target
-                // direction is small, so near-aligned copies only get scaled and moved.
-                if (Math.Abs(angle) > 0.08726003490401396)
+                // direction is small, so near-aligned copies only get scaled and moved; a closed
+                // curve has no chord to turn, so it is only moved.
+                if (!curveDirection.IsTiny() && Math.Abs(angle) > 0.08726003490401396)
                 {
                     // Rotation is about the start point, which the translation has already placed
                     // on startPoint, so the start stays fixed while the end swings towards
