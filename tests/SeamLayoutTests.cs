@@ -90,6 +90,72 @@ namespace Tests
         }
 
         [Fact]
+        public void JoinSkipsASelectedIdThatIsNoCurveAndStillReplacesTheOthers()
+        {
+            // four crossing lines, an id of no object and a panel's id
+            Host host = Bake("0", new[] { "object seam polyline 0,300,0 300,300,0", "object top polyline -10,320,0 310,320,0",
+                "object left polyline 0,290,0 0,330,0", "object right polyline 300,290,0 300,330,0",
+                "set s 418 id seam top left right 00000000-0000-0000-0000-000000000001", "add s 418 entry 017/4960",
+                "set s 416 bool False False False False True", "solve s", "set s 416 bool False False False False False", "solve s" });
+            Assert.Empty(host.Components["s"].RuntimeMessages);
+            Assert.All(new[] { "seam", "top", "left", "right" }, n => Assert.Null(RhinoDoc.ActiveDoc.Objects.FindId(host.Objects[n])));
+            Assert.NotNull(RhinoDoc.ActiveDoc.Objects.FindId(Guid.Parse(Panel(0))));
+            var last = RhinoDoc.ActiveDoc.Objects.Last();
+            Assert.Equal(Color.White, last.Attributes.ObjectColor);
+            Assert.True(((Curve)last.Geometry).IsClosed);
+            Assert.Equal(640, ((Curve)last.Geometry).GetLength(), 6);
+        }
+
+        [Fact]
+        public void RedoLeavesOutAColouredGroupWhosePanelsAreGone()
+        {
+            // the group's panels are replaced by a new bake before Redo
+            Host host = Bake("0", Press("426").Concat(Press("424")).Concat(new[] { "solve b" }).Concat(Press("414")).ToArray());
+            Assert.Equal(new object[] { "0440", "1441" }, new[] { Out(host, 0), Out(host, 1) });
+            Assert.Empty(host.Components["s"].RuntimeMessages);
+        }
+
+        [Fact]
+        public void DividerOfAPieceWithoutItsInnerCurveFollowsItsBoundaryCurve()
+        {
+            Host host = Bake("0", new[] { "set b 023 polyline 0,0,0 0,200,0", "solve b" }.Concat(Press("414")).ToArray());
+            Assert.Empty(host.Components["s"].RuntimeMessages);
+            Curve divider = Assert.Single(Dividers());
+            Assert.True(divider.PointAtStart.DistanceTo(new Point3d(100, 200, 0)) < 1e-6);
+            Assert.True(divider.PointAtEnd.DistanceTo(new Point3d(100, 160, 0)) < 1e-6);
+        }
+
+        private static void DeleteStored(string section)
+        {
+            Guid id = Guid.Parse(RhinoDoc.ActiveDoc.Strings.GetValue(section, RhinoDoc.ActiveDoc.Strings.GetEntryNames(section)[0]));
+            RhinoDoc.ActiveDoc.Objects.Show(id, true);
+            Assert.True(RhinoDoc.ActiveDoc.Objects.Delete(id, true));
+        }
+
+        [Fact]
+        public void SectionsSkipAStoredPrimaryCurveThatIsGone()
+        {
+            Bake("0");
+            DeleteStored("021");
+            var source = new SectionBuilder(new List<double> { 3, 5 });
+            source.Load();
+            Assert.Single(source.PrimaryCurves);
+            Assert.Equal(2, source.SecondaryCurves.Count);
+            Assert.Equal(3, source.AllCurves.Count);
+        }
+
+        [Fact]
+        public void PanelLayoutAndPieceLoadsFailWhenAStoredGuideIsGone()
+        {
+            Bake("0");
+            DeleteStored("019");
+            var source = new SectionBuilder(new List<double> { 3, 5 });
+            source.Load();
+            Assert.False(new PanelLayout(null, source, new List<double> { 2 }).LoadObjects(new List<string> { Panel(0), Panel(1) }, Color.Blue));
+            Assert.False(new PieceAssembler(source).LoadAll(new List<string> { Panel(0), Panel(1) }, Color.Red));
+        }
+
+        [Fact]
         public void SectionsGroupPanelsBetweenPrimaryCurvesAndDrawEachDistanceOnTheNextPieceOnly()
         {
             // pieces: column 1 (left of x 100) and columns 2-3 (left of x 300); ordered right to left,

@@ -180,7 +180,12 @@ namespace CurveTools
                 Curve copyCurve = FindCurve(objRef[i]);
 
                 // A copy is taken before the delete below, so the geometry survives the object's
-                // removal. An id that is not found gives null here and this call throws.
+                // removal. An id that is not found or holds no curve gives null and is skipped,
+                // as in LoadCurves, so its object is not deleted.
+                if (copyCurve == null)
+                    {
+                    continue;
+                    }
                 temporaryCurves.Add(copyCurve.DuplicateCurve());
 
                 //2. Delete the objects

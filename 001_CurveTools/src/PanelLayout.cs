@@ -328,7 +328,7 @@ namespace CurveTools
         public bool LoadObjects(List<string> SaveSurfaceID, Color color)
         {
             bool success = SaveCurveID(SaveSurfaceID, color);
-            SaveCurve();
+            success &= SaveCurve();
             return success;
         }
 

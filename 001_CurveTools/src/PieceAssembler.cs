@@ -315,26 +315,28 @@ namespace CurveTools
 
         /// <summary>
         /// Order matters. Projection curves must be loaded before Build pulls them onto the faces.
-        /// Only the result of the boundary and inner load is returned, so failures in the earlier
-        /// steps go unreported.
+        /// Every step runs, and the result is false when any of them failed.
         /// </summary>
         public bool LoadAll(List<string> ids, Color color)
         {
-            LoadBreps(ids, color);
-            LoadProjectionCurves();
-            LoadOuterAndExtraCurves();
-            return LoadBoundaryAndInnerCurves();
+            bool loaded = LoadBreps(ids, color);
+            loaded &= LoadProjectionCurves();
+            loaded &= LoadOuterAndExtraCurves();
+            return LoadBoundaryAndInnerCurves() && loaded;
         }
 
         /// <summary>
         /// Order matters. CreatePieces fills Pieces2, the sort inside SetAnchorFromFirstPiece
         /// reorders it, and then edges are classified and the pieces joined. Calling Build twice
-        /// appends a second set of pieces to the existing list.
+        /// appends a second set of pieces to the existing list. With no piece, Build returns false.
         /// </summary>
         public bool Build()
         {
             CreatePieces();
-            SetAnchorFromFirstPiece();
+            if (!SetAnchorFromFirstPiece())
+            {
+                return false;
+            }
             AssignNearPoints();
             // Edges are tested against all curves before the valued curves. An edge that overlaps
             // both gets the selected flag with Tolerance2 as its offset, never the valued offset.
@@ -495,11 +497,15 @@ namespace CurveTools
         }
 
         /// <summary>
-        /// Throws when Pieces2 is empty, because index 0 is read after the sort. The anchor is the
-        /// center of the bounding box of the piece that sorts first under BrepProfile's ordering.
+        /// Returns false when Pieces2 is empty. The anchor is the center of the bounding box of the
+        /// piece that sorts first under BrepProfile's ordering.
         /// </summary>
         private bool SetAnchorFromFirstPiece()
         {
+            if (Pieces2().Count == 0)
+            {
+                return false;
+            }
             Pieces2().Sort();
             Anchor2(Pieces2()[0].Body().GetBoundingBox(true).PointAt(0.5, 0.5, 0.5));
             return true;

@@ -683,9 +683,10 @@ namespace CurveTools
             {
                 PieceAssembler piece = new PieceAssembler(builder);
                 piece.Tolerance2(offsetValues[0]);
-                piece.LoadAll(group.Ids, group.Color);
-                piece.Build();
-                pieces.Add(piece);
+                if (piece.LoadAll(group.Ids, group.Color) && piece.Build())
+                {
+                    pieces.Add(piece);
+                }
             }
             return pieces;
         }

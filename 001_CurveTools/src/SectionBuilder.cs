@@ -53,9 +53,9 @@ namespace CurveTools
 
         void LoadPrimaryAndSecondaryCurves(RhinoDoc d)
         {
-            // Any failure ends this loader silently: an id that fails to parse, an object that is
-            // no longer in the document, or geometry that is not a curve. Entries read before the
-            // failure are kept, and so is that object being hidden.
+            // An object that is no longer in the document, or geometry that is not a curve, is
+            // skipped. An id that fails to parse ends this loader silently; entries read before
+            // it are kept.
             try
             {
                 var docId = StringTable.GetCachedString021();
@@ -65,7 +65,10 @@ namespace CurveTools
                 {
                     string str3 = d.Strings.GetValue(docId, strArray[j]);
                     d.Objects.Hide(Guid.Parse(str3), true);
-                    PrimaryCurves.Add((Curve)(d.Objects.FindId(Guid.Parse(str3)).Geometry));
+                    if (d.Objects.FindId(Guid.Parse(str3))?.Geometry is Curve primary)
+                    {
+                        PrimaryCurves.Add(primary);
+                    }
                 }
 
                 docId = StringTable.GetCachedString023();
@@ -75,7 +78,10 @@ namespace CurveTools
                 {
                     string str3 = d.Strings.GetValue(docId, strArray[j]);
                     d.Objects.Hide(Guid.Parse(str3), true);
-                    SecondaryCurves.Add((Curve)(d.Objects.FindId(Guid.Parse(str3)).Geometry));
+                    if (d.Objects.FindId(Guid.Parse(str3))?.Geometry is Curve secondary)
+                    {
+                        SecondaryCurves.Add(secondary);
+                    }
                 }
                 // AllCurves is never reset, so calling Load twice adds the curves a second time.
                 AllCurves.AddRange(PrimaryCurves);
@@ -109,8 +115,8 @@ namespace CurveTools
         {
             try
             {
-                // Each entry needs a numeric offset stored in a curve user string. A missing or
-                // non-numeric value throws, and the remaining entries are skipped.
+                // Each entry needs a numeric offset stored in a curve user string. An object that
+                // is gone or not a curve, or a curve with a missing or non-numeric value, is skipped.
                 var docId = StringTable.GetCachedString380();
 
                 string[] strArray = doc1.Strings.GetEntryNames(docId);
@@ -119,10 +125,13 @@ namespace CurveTools
                 {
                     string str3 = doc1.Strings.GetValue(docId, strArray[j]);
                     doc1.Objects.Hide(Guid.Parse(str3), true);
-                    Curve curve1 = (Curve)(doc1.Objects.FindId(Guid.Parse(str3)).Geometry);
+                    Curve curve1 = doc1.Objects.FindId(Guid.Parse(str3))?.Geometry as Curve;
+                    if (curve1 == null || !Double.TryParse(curve1.GetUserString(StringTable.GetCachedString472()), out double value))
+                    {
+                        continue;
+                    }
                     var item = new CurveItem2(curve1);
                     item.IsPaired = true;
-                    double value = Double.Parse(curve1.GetUserString(StringTable.GetCachedString472()));
                     item.Offset(value);
                     ValuedCurves.Add(item);
                     // MarkedCurves is never reset, so repeated loads append duplicates.
@@ -331,7 +340,7 @@ namespace CurveTools
 
                         Point3d boundaryPoint = Point3d.Unset;
                         Curve boundaryCrv = null;
-                        if (j < piece.BoundaryCurves2().Count)
+                        if (i < piece.BoundaryCurves2().Count)
                         {
                             boundaryCrv = piece.BoundaryCurves2()[i];
                             // Takes the upper end, by Y, of the boundary curve.
@@ -375,23 +384,25 @@ namespace CurveTools
                             position = ClosestEdgePoint(position, piece.JoinedBreps[0]);
                         }
 
-                        var boundaryHigh = piece.BoundaryCurves2()[i].PointAtEnd;
-                        var boundaryLow = piece.BoundaryCurves2()[i].PointAtStart;
+                        // A curve that is missing gives a zero vector, so the direction comes from
+                        // the other one alone.
+                        var boundaryHigh = boundaryCrv != null ? boundaryCrv.PointAtEnd : position;
+                        var boundaryLow = boundaryCrv != null ? boundaryCrv.PointAtStart : position;
 
                         //order endpoints so the higher Y point comes first
                         if (boundaryHigh.Y < boundaryLow.Y)
                         {
-                            boundaryHigh = piece.BoundaryCurves2()[i].PointAtStart;
-                            boundaryLow = piece.BoundaryCurves2()[i].PointAtEnd;
+                            boundaryHigh = boundaryCrv.PointAtStart;
+                            boundaryLow = boundaryCrv.PointAtEnd;
                         }
 
-                        var innerHigh = piece.InnerCurves2()[j].PointAtEnd;
-                        var innerLow = piece.InnerCurves2()[j].PointAtStart;
+                        var innerHigh = currentCrv != null ? currentCrv.PointAtEnd : position;
+                        var innerLow = currentCrv != null ? currentCrv.PointAtStart : position;
 
                         if (innerHigh.Y < innerLow.Y)
                         {
-                            innerHigh = piece.InnerCurves2()[j].PointAtStart;
-                            innerLow = piece.InnerCurves2()[j].PointAtEnd;
+                            innerHigh = currentCrv.PointAtStart;
+                            innerLow = currentCrv.PointAtEnd;
                         }
 
                         var vector1 = boundaryHigh - boundaryLow; //first contour
