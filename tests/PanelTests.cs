@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using CurveTools;
 using Rhino;
 using Rhino.Geometry;
 using Xunit;
@@ -134,6 +137,88 @@ namespace Tests
             }).ToArray();
             new Start.Host(TextWriter.Null).Run(lines);
             Assert.Equal(new[] { 40.0, 40, 40, 40, 70 }, Baked("482").Select(m => Math.Round(m.GetLength(), 6)).OrderBy(x => x));
+        }
+
+        // A trim guide that starts below the head panel (x 2600) misses it: the head panel is kept whole, and the run does
+        // not drop it and fail every height.
+        [Fact]
+        public void APanelTheTrimGuideMissesIsKeptWhole()
+        {
+            RhinoDoc.ActiveDoc = new RhinoDoc();
+            string[] lines = Definition().Select(l => l.StartsWith("set p 331 ") ? "set p 331 polyline 2600,4,0 -500,5,0" : l).ToArray();
+            var host = new Start.Host(TextWriter.Null);
+            host.Run(lines.TakeWhile(l => !l.StartsWith("print p")));
+            var outputs = host.Components["p"].Params.Output;
+            var cut = outputs[1].VolatileData.Cast<Brep>().ToList();
+            var trimmed = outputs[5].VolatileData.Cast<Brep>().ToList();
+            Assert.Equal(4, trimmed.Count);
+            Assert.Equal(cut[0].GetArea(), trimmed[0].GetArea(), 3);
+            Assert.All(trimmed.Skip(1), b => Assert.InRange(b.GetBoundingBox(true).Min.Y, 0, 10));
+        }
+
+        // Each solve once subscribed the component to document opening again; it subscribes once.
+        [Fact]
+        public void RepeatedSolvesSubscribeToDocumentOpeningOnce()
+        {
+            RhinoDoc.ActiveDoc = new RhinoDoc();
+            var host = new Start.Host(TextWriter.Null);
+            host.Run(Definition().TakeWhile(l => !l.StartsWith("print p")));
+            FieldInfo handlers = typeof(RhinoDoc).GetField("EndOpenDocument", BindingFlags.NonPublic | BindingFlags.Static);
+            int count = ((Delegate)handlers.GetValue(null)).GetInvocationList().Length;
+            host.Run(new[] { "solve p", "solve p" });
+            Assert.Equal(count, ((Delegate)handlers.GetValue(null)).GetInvocationList().Length);
+        }
+
+        // A solve while the button is still held (true, true, then false) keeps it held: the release still unrolls.
+        [Fact]
+        public void AReleaseAfterASolveWithTheButtonHeldStillUnrolls()
+        {
+            RhinoDoc.ActiveDoc = new RhinoDoc();
+            var lines = Definition().ToList();
+            lines.Insert(lines.FindIndex(l => l.StartsWith("set p 335 bool True")) + 1, "solve p");
+            var host = new Start.Host(TextWriter.Null);
+            host.Run(lines);
+            var outputs = host.Components["p"].Params.Output;
+            Assert.Equal(4, outputs[6].VolatileData.Cast<Brep>().Count());
+            Assert.True(outputs[20].VolatileData.Cast<bool>().Single());
+        }
+
+        // BendSock unset (-1000) on three of the five kept rows leaves two points, too few for the unfolder's main curve:
+        // the overview is baked, the strip is not, and the flat panels still come out.
+        [Fact]
+        public void TooFewBendSockValuesBakeNoStripAndKeepTheFlatPanels()
+        {
+            RhinoDoc.ActiveDoc = new RhinoDoc();
+            string[] lines = Definition().Select(l =>
+            {
+                if (!l.StartsWith("set p 231 sail"))
+                    return l;
+                string[] w = l.Split(' ');
+                w[4 + 67] = w[4 + 69] = w[4 + 71] = "-1000"; // the flagged batten rows
+                return string.Join(" ", w);
+            }).ToArray();
+            var host = new Start.Host(TextWriter.Null);
+            host.Run(lines);
+            var outputs = host.Components["p"].Params.Output;
+            Assert.DoesNotContain(host.Components["p"].RuntimeMessages, m => m.Key == Grasshopper.Kernel.GH_RuntimeMessageLevel.Error);
+            Assert.Equal(4, outputs[6].VolatileData.Cast<Brep>().Count());
+            Assert.Equal(4, Baked("492").Count);
+            Assert.Empty(RhinoDoc.ActiveDoc.Strings.GetEntryNames("483"));
+        }
+
+        // No edge joins the two start corners (opposite corners of a square): the join curve is null, which ExtractEdges
+        // skips, not a null reference exception. The component cannot be led to such a flat panel here.
+        [Fact]
+        public void NoSharedEdgeBetweenTheStartCornersGivesNoJoinCurve()
+        {
+            Brep square = Brep.CreatePlanarBreps(new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(100, 0, 0), new Point3d(100, 100, 0), new Point3d(0, 100, 0), new Point3d(0, 0, 0) }), 0.01)[0];
+            var patch = new BrepPatch { SecondBrep = square };
+            var corners = Enumerable.Range(0, square.Vertices.Count).Select(i => square.Vertices[i]).ToList();
+            BrepVertex a = corners.OrderBy(v => v.Location.DistanceTo(Point3d.Origin)).First();
+            BrepVertex c = corners.OrderBy(v => v.Location.DistanceTo(new Point3d(100, 100, 0))).First();
+            object solver = FormatterServices.GetUninitializedObject(typeof(SailPanelComponent.PanelSolver));
+            MethodInfo join = typeof(SailPanelComponent.PanelSolver).GetMethod("cutOutJoinCurve", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.Null(join.Invoke(solver, new object[] { patch, c, a, -1, -1 }));
         }
     }
 }

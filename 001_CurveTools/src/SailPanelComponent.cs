@@ -88,6 +88,7 @@ namespace CurveTools
             if (!documentOpened)
             {
                 RhinoDoc.EndOpenDocument += ReloadActiveObject;
+                documentOpened = true;
             }
             MinHeight = 1.0;
             if (CurrentHeight < MinHeight)
@@ -135,7 +136,7 @@ namespace CurveTools
             }
             else
             {
-                earlier_reload_button = false;
+                earlier_reload_button = reload_button;
                 return 2;
             }
         }
@@ -915,6 +916,11 @@ namespace CurveTools
                         cutter = Surface.CreateExtrusion(first, normal * 200).ToBrep();
                     }
                     Brep[] pieces = panel.Split(cutter, 0.05);
+                    if (pieces.Length == 0)
+                    {
+                        // The guide does not cut across the panel, so the panel is kept whole.
+                        pieces = new Brep[] { panel };
+                    }
                     List<Brep> validPieces = new List<Brep>();
                     for (int j = 0; j < pieces.Length; j++)
                     {
@@ -1292,6 +1298,11 @@ namespace CurveTools
                                 else
                                 {
                                     cc = c;
+                                }
+                                // Nothing is left of a piece of length 1 or less after the trim.
+                                if (cc == null)
+                                {
+                                    continue;
                                 }
 
                                 if (reversed)
@@ -2013,7 +2024,7 @@ namespace CurveTools
                     br_instance.SetIndex(edgeIndex);
                 }
 
-                return joinCurve.DuplicateCurve();
+                return joinCurve?.DuplicateCurve();
             }
 
             public bool TryBuildSolver()

@@ -139,7 +139,11 @@ namespace CurveTools
             DrawOverview(rayon);
             List<Point3d> courbe_points_noir, courbe_points_bleu;
             courbe_points_noir = ComputeCurvePoints(rayon, out courbe_points_bleu);
-            DrawUnrolledLayout(GetCurveSegments(), rayon, courbe_points_noir, courbe_points_bleu);
+            // With no main curve built there is no strip to lay out.
+            if (GetMainCurve() != null)
+            {
+                DrawUnrolledLayout(GetCurveSegments(), rayon, courbe_points_noir, courbe_points_bleu);
+            }
 
             return true;
         }
@@ -219,7 +223,7 @@ namespace CurveTools
                 }
             }
 
-            for (int i = 0; i < GetTargetPoints().Count; i++)
+            for (int i = 0; GetMainCurve() != null && i < GetTargetPoints().Count; i++)
             {
                 Vector3d pt_line = NormalAt(GetReferenceCurve(), GetTargetPoints()[i]);
                 Point3d int_pt = CurveHelpers.IntersectCurveWithRay(GetMainCurve(), GetTargetPoints()[i], pt_line, 1);
@@ -372,10 +376,8 @@ namespace CurveTools
             for (int i = 0; i < courbe_points_bleu.Count; i++)
             {
                 double parameter_point;
-                // Takes its index from courbe_points_bleu but reads GetTargetPoints; both lists
-                // have the same count because ComputeCurvePoints adds one blue point for each
-                // target point.
-                GetMainCurve().ClosestPoint(GetTargetPoints()[i], out parameter_point);
+                // Each marker sits where the target point's ray meets the main curve.
+                GetMainCurve().ClosestPoint(courbe_points_bleu[i], out parameter_point);
                 Interval interv = new Interval(start, parameter_point);
                 double length_c = GetMainCurve().GetLength(interv);
 
