@@ -1,10 +1,13 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using Grasshopper.Kernel;
 using Rhino;
 using Rhino.Geometry;
+using CurveTools;
 using Start;
 using Xunit;
 
@@ -88,6 +91,36 @@ namespace Tests
             Assert.Contains(host.Components["b"].RuntimeMessages, m => m.Key == GH_RuntimeMessageLevel.Error);
             Assert.Equal(0, Doc.Objects.Count);
             Assert.Equal(0, Doc.Strings.Count);
+        }
+
+        // The host hands on a null item of a list input as null: a null 025 curve is skipped like the others.
+        [Fact]
+        public void ANull025CurveIsSkippedAndTheOtherIsBaked()
+        {
+            RhinoDoc.ActiveDoc = new RhinoDoc();
+            var curve = new PolylineCurve(new[] { new Point3d(0, 6, 0), new Point3d(10, 6, 0) });
+            curve.SetUserString("472", "12.5");
+            new BrepCurveComponent.DrawingContext(new NullAfter025Curve(curve)).Draw();
+            Assert.Equal("12.5", Doc.Objects.FindId(Guid.Parse(Doc.Strings.GetValue("380", "4990"))).Geometry.GetUserString("472"));
+            Assert.Equal(1, Doc.Objects.Count);
+        }
+
+        private class NullAfter025Curve : IGH_DataAccess
+        {
+            private readonly Curve curve;
+            public NullAfter025Curve(Curve curve) { this.curve = curve; }
+            public bool GetData<T>(int index, ref T destination) => false;
+            public bool GetData<T>(string name, ref T destination) => false;
+            public bool GetDataList<T>(int index, List<T> list) => false;
+            public bool GetDataList<T>(string name, List<T> list)
+            {
+                if (name == "025") list.AddRange(new[] { (T)(object)curve, default(T) });
+                return name == "025";
+            }
+            public bool SetData(int index, object data) => false;
+            public bool SetData(string name, object data) => false;
+            public bool SetDataList(int index, IEnumerable data) => false;
+            public bool SetDataList(string name, IEnumerable data) => false;
         }
 
         [Fact]

@@ -103,7 +103,7 @@ namespace CurveTools
             public string cutterLayer = StringTable.GetCachedString501();
             public string cutterLayerKey = StringTable.GetCachedString502();
             /// <summary>
-            /// Reads all inputs first, then parses a user string on each max1 curve into
+            /// Reads all inputs first, then parses a user string on each non-null max1 curve into
             /// intendedLength.
             /// </summary>
             public DrawingContext(IGH_DataAccess da)
@@ -111,12 +111,15 @@ namespace CurveTools
                 this.da = da;
 
                 GetData();
-                // Every max1 curve must carry that user string in a form double.Parse accepts
-                // under the current culture; a missing value or bad text throws and aborts the
-                // whole solve.
+                // Every non-null max1 curve must carry that user string in a form double.Parse
+                // accepts under the current culture; a missing value or bad text throws and aborts
+                // the whole solve. Null curves are skipped, as Lay1 skips them.
                 for (int i = 0; i < this.max1Curves.Count; i++)
                 {
-                    intendedLength.Add(double.Parse(max1Curves[i].GetUserString(StringTable.GetCachedString472())));
+                    if (max1Curves[i] != null)
+                    {
+                        intendedLength.Add(double.Parse(max1Curves[i].GetUserString(StringTable.GetCachedString472())));
+                    }
                 }
             }
 
