@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using CurveTools;
 using Rhino;
 using Rhino.Geometry;
 using Xunit;
@@ -134,6 +135,29 @@ namespace Tests
             }).ToArray();
             new Start.Host(TextWriter.Null).Run(lines);
             Assert.Equal(new[] { 40.0, 40, 40, 40, 70 }, Baked("482").Select(m => Math.Round(m.GetLength(), 6)).OrderBy(x => x));
+        }
+
+        // CurveSimplifier (no caller yet), on a clean closed polycurve of line segments: it comes back closed and whole.
+        private static Curve Polygon(int sides) => Curve.JoinCurves(Enumerable.Range(0, sides).Select(i => (Curve)new LineCurve(
+            new Point3d(10 * Math.Cos(2 * Math.PI * i / sides), 10 * Math.Sin(2 * Math.PI * i / sides), 0),
+            new Point3d(10 * Math.Cos(2 * Math.PI * (i + 1) / sides), 10 * Math.Sin(2 * Math.PI * (i + 1) / sides), 0))))[0];
+
+        [Fact]
+        public void SimplifyKeepsTheSquareClosed()
+        {
+            Curve square = Polygon(4);
+            Curve simplified = CurveSimplifier.Simplify(square, 0.01);
+            Assert.True(simplified.IsClosed);
+            Assert.Equal(square.GetLength(), simplified.GetLength(), 6);
+        }
+
+        [Fact]
+        public void SimplifyKeepsEverySegmentOfTheTwentySidedPolygon()
+        {
+            Curve polygon = Polygon(20);
+            Curve simplified = CurveSimplifier.Simplify(polygon, 0.01);
+            Assert.True(simplified.IsClosed);
+            Assert.Equal(polygon.GetLength(), simplified.GetLength(), 6);
         }
     }
 }

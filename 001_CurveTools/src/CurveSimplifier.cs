@@ -156,9 +156,9 @@ namespace CurveTools
                     Point3d currentEnd = current.PointAtEnd;
                     Point3d nextStart = segments[i + 1].PointAtStart;
                     
-                    Vector3d v1 = currentStart - prevPoint;
+                    Vector3d v1 = prevPoint - segments[i - 1].PointAtStart;
                     Vector3d v2 = currentEnd - currentStart;
-                    Vector3d v3 = nextStart - currentEnd;
+                    Vector3d v3 = segments[i + 1].PointAtEnd - nextStart;
                     
                     v1.Unitize();
                     v2.Unitize();
@@ -177,14 +177,15 @@ namespace CurveTools
                     }
                 }
                 
-                if (shouldKeep && kept.Count > 2)
+                if (shouldKeep && kept.Count > 2 && !boundary.IsClosed)
                 {
                     double distToPrev = current.PointAtEnd.DistanceTo(prevEnd);
                     // The fold-back test compares the end of the current segment with the start of
                     // the first segment against 10% of the kept length plus this segment. For
                     // example, kept plus current of 50 units and an end within 5 units of the
-                    // start drops the segment. The final segment is exempt so that a closed loop
-                    // can still return to its start.
+                    // start drops the segment. The final segment is exempt so that a loop can
+                    // still return to its start; a closed boundary, whose last segments all come
+                    // back near its start, skips this test.
                     double totalDist = kept.Sum(c => c.GetLength()) + current.GetLength();
                     
                     if (distToPrev < totalDist * 0.1 && i < segments.Length - 1)
@@ -194,7 +195,7 @@ namespace CurveTools
                     }
                 }
                 
-                if (shouldKeep && kept.Count > 0)
+                if (shouldKeep && kept.Count > 0 && !boundary.IsClosed)
                 {
                     Point3d start = kept[0].PointAtStart;
                     Point3d end = kept[kept.Count - 1].PointAtEnd;
@@ -210,6 +211,7 @@ namespace CurveTools
                         
                         // -0.5 is cos 120°. A segment is rejected when its chord runs more than
                         // 120° against the overall start-to-end direction of what is already kept.
+                        // A closed boundary turns all the way round, so it skips this test.
                         // Chords no longer than tolerance are skipped, so Unitize never sees a
                         // near-zero vector.
                         if (dir1 * dir2 < -0.5)
