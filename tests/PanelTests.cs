@@ -159,5 +159,18 @@ namespace Tests
             Assert.True(simplified.IsClosed);
             Assert.Equal(polygon.GetLength(), simplified.GetLength(), 6);
         }
+
+        // CurveHelpers.ExtendAndFilterCurves (no caller yet) on four lines of a square with open corners.
+        [Fact]
+        public void ExtendAndFilterCurvesClosesTheSquareAndAddsNothingToTheDocument()
+        {
+            int before = RhinoDoc.ActiveDoc.Objects.Count;
+            var sides = new List<Curve> { new LineCurve(new Point3d(1, 0, 0), new Point3d(9, 0, 0)), new LineCurve(new Point3d(10, 1, 0), new Point3d(10, 9, 0)),
+                new LineCurve(new Point3d(9, 10, 0), new Point3d(1, 10, 0)), new LineCurve(new Point3d(0, 9, 0), new Point3d(0, 1, 0)) };
+            Curve square = CurveHelpers.ExtendAndFilterCurves(sides).Single();
+            Assert.True(square.IsClosed);
+            Assert.Equal(40, square.GetLength(), 6);
+            Assert.Equal(before, RhinoDoc.ActiveDoc.Objects.Count);
+        }
     }
 }

@@ -245,8 +245,8 @@ namespace CurveTools
         /// <summary>
         /// Extends both ends of the curve while keeping the original geometry in the middle. A
         /// rebuilt, extended copy supplies only the two tail pieces, cut at the original start and
-        /// end, and these are joined back onto the original curve. If the join yields nothing, the
-        /// original curve is returned.
+        /// end, and these are joined back onto the original curve. If the join does not yield one
+        /// curve, the original curve is returned.
         /// </summary>
         private static Curve OffsetCurve2(Curve thisItem, double distance, double extend)
         {
@@ -261,10 +261,9 @@ namespace CurveTools
             Curve c05 = start1.Trim(start1.Domain.T0, t05);
             Curve c15 = start1.Trim(t15, start1.Domain.T1);
             // Joining uses the document's absolute tolerance. Tails that drift from the original
-            // ends by more than that stay separate, and then only the first joined piece is
-            // returned.
+            // ends by more than that stay separate, and then the original curve is returned.
             Curve[] joined = Curve.JoinCurves(new Curve[3] { c05, thisItem, c15 }, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
-            if (joined.Length == 0)
+            if (joined.Length != 1)
             {
                 return thisItem;
             }
@@ -360,6 +359,12 @@ namespace CurveTools
         }
 
         /// <summary>
+        /// When set, ExtendAndFilterCurves draws each overlap it finds into the document, to
+        /// inspect its filter. Off, it leaves the user's model as it is.
+        /// </summary>
+        public static bool DrawOverlaps = false;
+
+        /// <summary>
         /// Extends the edges, splits each at its crossings with the other edges, and keeps only the
         /// pieces that overlap one of the original, unextended curves substantially. The kept
         /// pieces are then joined. The input list is overwritten, so the originals are copied
@@ -420,14 +425,16 @@ namespace CurveTools
                             {
                                 if (event2.IsOverlap)
                                 {
-                                    // Each overlap found is also drawn into the document as two
-                                    // black end points and a blue piece. Calling this method
-                                    // therefore adds objects to the model.
+                                    // With DrawOverlaps set, each overlap found is also drawn
+                                    // into the document as two black end points and a blue piece.
                                     Point3d a1 = event2.PointA;
                                     Point3d a2 = event2.PointA2;
-                                    AddPoint(Color.Black, a1);
-                                    AddPoint(Color.Black, a2);
-                                    AddCurve(Color.Blue, edges[i]);
+                                    if (DrawOverlaps)
+                                    {
+                                        AddPoint(Color.Black, a1);
+                                        AddPoint(Color.Black, a2);
+                                        AddCurve(Color.Blue, edges[i]);
+                                    }
 
                                     // The overlap length is measured as the straight distance
                                     // between its end points, not along the curve. Worked example:
@@ -871,11 +878,9 @@ namespace CurveTools
             Curve trimmedCurve = null;
             if (pts.Count >= 2)
             {
-                // A Z of -1 marks "not yet found". The check below relies on no real point having
-                // a Z of exactly -1, so an input point at that height would make the curve come
-                // back untrimmed.
-                Point3d start = new Point3d(0, 0, -1);
-                Point3d end = new Point3d(0, 0, -1);
+                // Point3d.Unset marks "not yet found".
+                Point3d start = Point3d.Unset;
+                Point3d end = Point3d.Unset;
                 // These start at the extremes so the first projected point always sets both the
                 // start and the end.
                 double tS = double.MaxValue;
@@ -895,7 +900,7 @@ namespace CurveTools
                         end = pts[i];
                     }
                 }
-                if (end.Z != -1 && start.Z != -1)
+                if (end.IsValid && start.IsValid)
                 {
                     List<Point3d> pts2 = new List<Point3d>(2);
                     pts2.Add(start);
