@@ -439,10 +439,9 @@ namespace CurveTools
             Curve midCurve = null;
             if (intersections.Count >= 2)
             {
-                // Z = -1 marks an unset point, so a real intersection lying at Z = -1 is treated
-                // as not found.
-                Point3d start = new Point3d(0, 0, -1);
-                Point3d end = new Point3d(0, 0, -1);
+                // Point3d.Unset marks a point not yet found.
+                Point3d start = Point3d.Unset;
+                Point3d end = Point3d.Unset;
                 double s = double.MaxValue, e = double.MinValue;
                 for (int i = 0; i < intersections.Count; i++)
                 {
@@ -465,7 +464,7 @@ namespace CurveTools
                     }
                 }
 
-                if (end.Z != -1 && start.Z != -1)
+                if (end.IsValid && start.IsValid)
                 {
                     List<Point3d> ss = new List<Point3d>(2);
                     ss.Add(start);
@@ -539,8 +538,9 @@ namespace CurveTools
             ///join curves
             Curve[] jcrvs = Curve.JoinCurves(new Curve[] { c01, SrfCrv, c02 }, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
 
-            // If the join fails the original curve is returned unextended.
-            if (jcrvs.Length == 0) { return SrfCrv; }
+            // If the join fails, or leaves the pieces apart, the original curve is returned
+            // unextended.
+            if (jcrvs.Length != 1) { return SrfCrv; }
             return jcrvs[0];
         }
 
