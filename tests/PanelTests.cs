@@ -237,5 +237,35 @@ namespace Tests
             MethodInfo join = typeof(SailPanelComponent.PanelSolver).GetMethod("cutOutJoinCurve", BindingFlags.NonPublic | BindingFlags.Instance);
             Assert.Null(join.Invoke(solver, new object[] { patch, c, a, -1, -1 }));
         }
+
+        // CurveSimplifier (no caller yet), on clean closed polycurves of line segments: a square (its return
+        // segments run against the kept direction) and a twenty-sided polygon (its last segments end near the
+        // start) both come back closed and whole.
+        [Fact]
+        public void SimplifyKeepsTheSquareAndTheTwentySidedPolygonClosedAndWhole()
+        {
+            foreach (int sides in new[] { 4, 20 })
+            {
+                Curve polygon = Curve.JoinCurves(Enumerable.Range(0, sides).Select(i => (Curve)new LineCurve(
+                    new Point3d(10 * Math.Cos(2 * Math.PI * i / sides), 10 * Math.Sin(2 * Math.PI * i / sides), 0),
+                    new Point3d(10 * Math.Cos(2 * Math.PI * (i + 1) / sides), 10 * Math.Sin(2 * Math.PI * (i + 1) / sides), 0))))[0];
+                Curve simplified = CurveSimplifier.Simplify(polygon, 0.01);
+                Assert.True(simplified.IsClosed);
+                Assert.Equal(polygon.GetLength(), simplified.GetLength(), 6);
+            }
+        }
+
+        // CurveHelpers.ExtendAndFilterCurves (no caller yet) on four lines of a square with open corners.
+        [Fact]
+        public void ExtendAndFilterCurvesClosesTheSquareAndAddsNothingToTheDocument()
+        {
+            int before = RhinoDoc.ActiveDoc.Objects.Count;
+            var sides = new List<Curve> { new LineCurve(new Point3d(1, 0, 0), new Point3d(9, 0, 0)), new LineCurve(new Point3d(10, 1, 0), new Point3d(10, 9, 0)),
+                new LineCurve(new Point3d(9, 10, 0), new Point3d(1, 10, 0)), new LineCurve(new Point3d(0, 9, 0), new Point3d(0, 1, 0)) };
+            Curve square = CurveHelpers.ExtendAndFilterCurves(sides).Single();
+            Assert.True(square.IsClosed);
+            Assert.Equal(40, square.GetLength(), 6);
+            Assert.Equal(before, RhinoDoc.ActiveDoc.Objects.Count);
+        }
     }
 }
