@@ -27,7 +27,9 @@ namespace Rhino.Geometry
 
         public static Transform Rotation(double angle, Vector3d axis, Point3d center)
         {
-            axis.Unitize();
+            // A zero axis gives no rotation (the identity), as Vector3d.Rotate leaves the vector as it is.
+            if (!axis.Unitize())
+                return new Transform(1.0);
             double c = Math.Cos(angle), s = Math.Sin(angle), t = 1 - c, x = axis.X, y = axis.Y, z = axis.Z;
             var r = new Transform(1.0);
             r.m[0, 0] = t * x * x + c; r.m[0, 1] = t * x * y - s * z; r.m[0, 2] = t * x * z + s * y;
