@@ -343,9 +343,9 @@ namespace CurveTools
             seam.StartParameter = SeamStartTangents[index];
             seam.EndParameter = SeamEndTangents[index];
 
-            // With exactly two points and no tangent angles, the seam is a straight line; if
-            // angles are given, it is a cubic with those end tangents.
-            if (CurrentPoints.Count == 2 && seam.StartParameter == -1000 && seam.EndParameter == -1000)
+            // With exactly two points and not both tangent angles set, the seam is a straight line;
+            // if both angles are given, it is a cubic with those end tangents.
+            if (CurrentPoints.Count == 2 && (seam.StartParameter == -1000 || seam.EndParameter == -1000))
             {
                 Line line = new Line(CurrentPoints[0], CurrentPoints[1]);
                 seamCurve = new LineCurve(line);
@@ -476,15 +476,15 @@ namespace CurveTools
             innerLuffPts.RemoveAt(innerLuffPts.Count - 1);
             innerLuffPts.RemoveAt(0);
 
-            SeamEdgePoints = new List<Point3d>(LuffPointsOnCurve);
+            SeamEdgePoints = new List<Point3d>(AdjustedLuffPoints);
 
             if (HasLuffSeam && Seams.Count > 0)
             {
                 Seams[0].IsPlanar = true;
                 Seams[0].KeepEnds = true;
-                // The projected list is taken to include both end stations; they are dropped so
-                // index z lines up with Profiles.
-                SeamEdgePoints.RemoveAt(LuffPointsOnCurve.Count - 1);
+                // AdjustedLuffPoints holds every station, projected where it hit the seam; the two
+                // end stations are dropped so index z lines up with Profiles.
+                SeamEdgePoints.RemoveAt(SeamEdgePoints.Count - 1);
                 SeamEdgePoints.RemoveAt(0);
 
                 for (int z = 0; z < Profiles.Count; z++)
@@ -502,11 +502,13 @@ namespace CurveTools
             }
 
             int skippedRows = 0;
-            int previousSeamIndex = -1;
+            // The luff seam, when there is one, is row 0's seam at index 0, so a sparse row 1
+            // gets the same index and is skipped as well.
+            int previousSeamIndex = -Convert.ToInt32(!HasLuffSeam);
             for (int i = 1; i < SeamSegments.Count; i++)
             {
-                // Rows with fewer than two nonzero values made no seam curve in BuildSeams, so
-                // they are counted to keep seamIndex in line with Seams.
+                // Rows with fewer than two nonzero values at batten stations made no seam curve in
+                // BuildSeams, so they are counted to keep seamIndex in line with Seams.
                 if (IsSparseRow(i))
                 {
                     skippedRows++;
@@ -554,9 +556,11 @@ namespace CurveTools
         {
             bool sparse = false;
             int count = 0;
-            for (int i = 0; i < SeamSegments[row].Count; i++)
+            // Only stations with a batten count, as in BuildSeams.
+            List<double> values = CurveGeometryHelpers.SelectWhere<double>(BattenExists, SeamSegments[row]);
+            for (int i = 0; i < values.Count; i++)
             {
-                if (SeamSegments[row][i] != 0)
+                if (values[i] != 0)
                 {
                     count++;
                 }

@@ -162,9 +162,9 @@ namespace CurveTools
             endPts.RemoveAt(0);
             endPts.RemoveAt(endPts.Count - 1);
 
-            // This is not a copy: removing the end stations here also shortens the list passed in,
-            // which is rotatedLuffPoints in TryGenerate.
-            List<Point3d> startPts = luffPts;
+            // A copy, so removing the end stations here leaves the list passed in, which is
+            // rotatedLuffPoints in TryGenerate, whole.
+            List<Point3d> startPts = new List<Point3d>(luffPts);
             startPts.RemoveAt(0);
             startPts.RemoveAt(startPts.Count - 1);
 

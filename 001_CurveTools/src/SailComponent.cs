@@ -223,13 +223,13 @@ namespace CurveTools
                 for (int i = 0; i < battens.Count; i++)
                 {
                     Point3d battenEnd = battens[i].Curve.PointAtEnd;
-                    // Each batten end is flattened onto the world XY plane before its offset is
-                    // measured, so every offset has zero Z.
+                    // Each batten end and its luff section point are flattened onto the world XY
+                    // plane before the offset is measured, so every offset has zero Z.
                     Point3d projectedEnd = Transform.PlanarProjection(Plane.WorldXY) * battenEnd;
                     postCutoutPoints.Add(projectedEnd);
                     // Battens and luff section points are paired by index, so there must be at
                     // least as many luff section points as battens or this lookup throws.
-                    Vector3d diffVect = projectedEnd - FinalLuffSectionPoints[i];
+                    Vector3d diffVect = projectedEnd - Transform.PlanarProjection(Plane.WorldXY) * FinalLuffSectionPoints[i];
                     outboundList.Add(diffVect);
                 }
                 // Battens are output only after a successful build; on failure this output is left
@@ -311,7 +311,7 @@ namespace CurveTools
             // they stay at the origin.
             lowerPoint = firstPoint;
             upperPoint = secondPoint;
-            if (intersection != null)
+            if (intersection != null && intersection.Count > 0)
             {
                 // The first two hits are taken in the order they are returned, so "lower" and
                 // "upper" are never sorted by height here.

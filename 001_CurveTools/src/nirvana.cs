@@ -87,17 +87,34 @@ namespace CurveTools
             Vector3d vect = p2 - p1;
             // Scaling and translating keep the chord direction, so vec1 still gives the angle to
             // the p1–p2 direction. If the two directions are parallel, the cross product is zero
-            // and gives no usable axis.
+            // and gives no usable axis, so an axis perpendicular to the chord is taken; for
+            // opposite directions it turns the curve half round.
             double angle = Vector3d.VectorAngle(vec1, vect);
             Vector3d axis = Vector3d.CrossProduct(vec1, vect);
+            if (axis.IsTiny())
+            {
+                axis.PerpendicularTo(vec1);
+            }
 
 
             newCurve.Rotate(angle, axis, p1);
 
-            // This replaces the sampler's curve. Lengths and parameters recorded earlier refer to
-            // the old curve.
+            // This replaces the sampler's curve. The scaling changes every length along it by the
+            // same factor, so the lengths recorded so far are scaled to match; parameters stay.
             this.Curve = newCurve;
             this.vec = Curve.PointAtEnd - Curve.PointAtStart;
+            TotalLength = Curve.GetLength();
+            AnchorLength *= scale;
+            for (int i = 0; i < Lengths.Count; i++)
+            {
+                Lengths[i] *= scale;
+            }
+            for (int i = 0; i < Entries.Count; i++)
+            {
+                Spacing data = Entries[i];
+                data.Length *= scale;
+                Entries[i] = data;
+            }
 
             return newCurve;
         }
