@@ -16,6 +16,17 @@ namespace Tests
     {
         private static string[] Definition() => File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "panels.def"));
 
+        // The definition with values of its SailData (by index) replaced.
+        private static string[] WithSail(params (int Index, string Value)[] values) => Definition().Select(l =>
+        {
+            if (!l.StartsWith("set p 231 sail"))
+                return l;
+            string[] w = l.Split(' ');
+            foreach (var (index, value) in values)
+                w[4 + index] = value;
+            return string.Join(" ", w);
+        }).ToArray();
+
         private static List<Curve> Baked(string section) => RhinoDoc.ActiveDoc.Strings.GetEntryNames(section)
             .Select(k => (Curve)RhinoDoc.ActiveDoc.Objects.FindId(Guid.Parse(RhinoDoc.ActiveDoc.Strings.GetValue(section, k))).Geometry).ToList();
 
@@ -126,15 +137,8 @@ namespace Tests
         public void BendMarksTakeBendSockOfTheFlaggedRowsOnly()
         {
             RhinoDoc.ActiveDoc = new RhinoDoc();
-            string[] lines = Definition().Select(l =>
-            {
-                if (!l.StartsWith("set p 231 sail"))
-                    return l;
-                string[] w = l.Split(' ');
-                w[4 + 66] = "35"; // batten row 1, flag False
-                w[4 + 67] = "35"; // batten row 2, flag True
-                return string.Join(" ", w);
-            }).ToArray();
+            // batten row 1 (flag False) and batten row 2 (flag True)
+            string[] lines = WithSail((66, "35"), (67, "35"));
             new Start.Host(TextWriter.Null).Run(lines);
             Assert.Equal(new[] { 40.0, 40, 40, 40, 70 }, Baked("482").Select(m => Math.Round(m.GetLength(), 6)).OrderBy(x => x));
         }
@@ -206,14 +210,7 @@ namespace Tests
         public void TooFewBendSockValuesBakeNoStripAndKeepTheFlatPanels()
         {
             RhinoDoc.ActiveDoc = new RhinoDoc();
-            string[] lines = Definition().Select(l =>
-            {
-                if (!l.StartsWith("set p 231 sail"))
-                    return l;
-                string[] w = l.Split(' ');
-                w[4 + 67] = w[4 + 69] = w[4 + 71] = "-1000"; // the flagged batten rows
-                return string.Join(" ", w);
-            }).ToArray();
+            string[] lines = WithSail((67, "-1000"), (69, "-1000"), (71, "-1000")); // the flagged batten rows
             var host = new Start.Host(TextWriter.Null);
             host.Run(lines);
             var outputs = host.Components["p"].Params.Output;
