@@ -150,14 +150,14 @@ namespace CurveTools
             private IGH_DataAccess your_dataAccessor;
 
             // Data from Inputparam
-            private string nameString;
-            private string buildingDesignation;
-            private string RAL_Reference;
-            private string grossFloorArea;
-            private string nettFloorArea;
-            private string jsonOutputMain;
-            private string csv_filepath;
-            private string json_filepath;
+            private string curveId01;
+            private string curveId02;
+            private string curveId03;
+            private string curveId04;
+            private string curveId05;
+            private string curveId06;
+            private string curveId07;
+            private string curveId08;
 
             // Output texts
             private string name01;
@@ -197,44 +197,44 @@ namespace CurveTools
 
             private void LoadUserInputs()
             {
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString288(), ref nameString))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString288(), ref curveId01))
                 {
-                    nameString = null;
+                    curveId01 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString290(), ref buildingDesignation))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString290(), ref curveId02))
                 {
-                    buildingDesignation = null;
+                    curveId02 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString291(), ref RAL_Reference))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString291(), ref curveId03))
                 {
-                    RAL_Reference = null;
+                    curveId03 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString292(), ref grossFloorArea))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString292(), ref curveId04))
                 {
-                    grossFloorArea = null;
+                    curveId04 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString293(), ref nettFloorArea))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString293(), ref curveId05))
                 {
-                    nettFloorArea = null;
+                    curveId05 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString294(), ref jsonOutputMain))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString294(), ref curveId06))
                 {
-                    jsonOutputMain = null;
+                    curveId06 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString296(), ref csv_filepath))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString296(), ref curveId07))
                 {
-                    csv_filepath = null;
+                    curveId07 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString297(), ref json_filepath))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString297(), ref curveId08))
                 {
-                    json_filepath = null;
+                    curveId08 = null;
                 };
 
                 your_dataAccessor.GetDataList(StringTable.GetCachedString109(), boolList);
@@ -386,49 +386,49 @@ namespace CurveTools
                 guidStringList = new List<string>();
                 List<Curve> inputCurves = new List<Curve>();
 
-                inputCurves.Add(ResolveCurve(nameString, StringTable.GetCachedString511(), out bool found01));
+                inputCurves.Add(ResolveCurve(curveId01, StringTable.GetCachedString511(), out bool found01));
                 if (found01)
                 {
                     name01 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(buildingDesignation, StringTable.GetCachedString513(), out bool found02));
+                inputCurves.Add(ResolveCurve(curveId02, StringTable.GetCachedString513(), out bool found02));
                 if (found02)
                 {
                     name02 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(RAL_Reference, StringTable.GetCachedString514(), out bool found03));
+                inputCurves.Add(ResolveCurve(curveId03, StringTable.GetCachedString514(), out bool found03));
                 if (found03)
                 {
                     name03 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(grossFloorArea, StringTable.GetCachedString515(), out bool found04));
+                inputCurves.Add(ResolveCurve(curveId04, StringTable.GetCachedString515(), out bool found04));
                 if (found04)
                 {
                     name04 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(nettFloorArea, StringTable.GetCachedString516(), out bool found05));
+                inputCurves.Add(ResolveCurve(curveId05, StringTable.GetCachedString516(), out bool found05));
                 if (found05)
                 {
                     name05 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(jsonOutputMain, StringTable.GetCachedString517(), out bool found06));
+                inputCurves.Add(ResolveCurve(curveId06, StringTable.GetCachedString517(), out bool found06));
                 if (found06)
                 {
                     name06 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(csv_filepath, StringTable.GetCachedString518(), out bool found07));
+                inputCurves.Add(ResolveCurve(curveId07, StringTable.GetCachedString518(), out bool found07));
                 if (found07)
                 {
                     name07 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(json_filepath, StringTable.GetCachedString519(), out bool found08));
+                inputCurves.Add(ResolveCurve(curveId08, StringTable.GetCachedString519(), out bool found08));
                 if (found08)
                 {
                     name08 = StringTable.GetCachedString512();
