@@ -64,7 +64,7 @@ namespace CurveTools
             // Main Data Access
             bool recalculateBool = false;
 
-            AlignmentSolver floorPlanDataAccess = new AlignmentSolver(DA, RhinoDoc.ActiveDoc);
+            AlignmentSolver solver = new AlignmentSolver(DA, RhinoDoc.ActiveDoc);
             DA.GetData(StringTable.GetCachedString300(), ref recalculateBool);
 
             // Default State
@@ -72,8 +72,8 @@ namespace CurveTools
             {
                 // Alignment has to run before labels are built, because it fills the id list that
                 // the labels are grouped from.
-                floorPlanDataAccess.SolveAlignment();
-                floorPlanDataAccess.BuildLabels();
+                solver.SolveAlignment();
+                solver.BuildLabels();
             }
 
             // Recalculate State
@@ -83,7 +83,7 @@ namespace CurveTools
                 RhinoDoc.ActiveDoc.Objects.UnselectAll();
 
                 // Clear the curve ids stored in the document
-                floorPlanDataAccess.ResetStoredData();
+                solver.ResetStoredData();
 
                 // Reset label list
                 TextLabels = new List<LabelBuilder>();
@@ -122,9 +122,9 @@ namespace CurveTools
                 {
                     // Each label is drawn on a world XY plane moved to its anchor point, so text
                     // always lies flat.
-                    Plane planeZX = Plane.WorldXY;
-                    planeZX.Origin = TextLabels[i].AnchorPoint;
-                    args.Display.Draw3dText(TextLabels[i].Label, Color.Black, planeZX, TextLabels[i].HeaderSpacing, StringTable.GetCachedString315());
+                    Plane plane = Plane.WorldXY;
+                    plane.Origin = TextLabels[i].AnchorPoint;
+                    args.Display.Draw3dText(TextLabels[i].Label, Color.Black, plane, TextLabels[i].HeaderSpacing, StringTable.GetCachedString315());
                 }
             }
 
@@ -269,7 +269,7 @@ namespace CurveTools
                     return;
                 }
 
-                LabelBuilder polyLine = new LabelBuilder(sortedNames[0]);
+                LabelBuilder label = new LabelBuilder(sortedNames[0]);
                 AlignCurvesComponent.TextLabels = new List<LabelBuilder>();
 
                 for (int i = 0; i < sortedNames.Count; i++)
@@ -280,36 +280,36 @@ namespace CurveTools
                     {
                         if (sortedNames[i] == sortedNames[i - 1])
                         {
-                            polyLine.AddIndex(indices[i]);
+                            label.AddIndex(indices[i]);
                             // This last-element check adds the group that ends the list, which is
                             // never followed by a change of id.
                             if (i == sortedNames.Count - 1)
                             {
-                                AlignCurvesComponent.TextLabels.Add(polyLine);
+                                AlignCurvesComponent.TextLabels.Add(label);
                             }
                         }
                         else
                         {
-                            LabelBuilder polyLine2 = new LabelBuilder(sortedNames[i]);
-                            polyLine2.AddIndex(indices[i]);
+                            LabelBuilder nextLabel = new LabelBuilder(sortedNames[i]);
+                            nextLabel.AddIndex(indices[i]);
                             // Close the finished group before starting the next one; no group is
                             // added twice because only one branch runs at the last step.
-                            AlignCurvesComponent.TextLabels.Add(polyLine);
-                            polyLine = polyLine2;
+                            AlignCurvesComponent.TextLabels.Add(label);
+                            label = nextLabel;
 
                             if (i == sortedNames.Count - 1)
                             {
-                                AlignCurvesComponent.TextLabels.Add(polyLine2);
+                                AlignCurvesComponent.TextLabels.Add(nextLabel);
                             }
                         }
                     }
                     else
                     {
-                        polyLine.AddIndex(indices[0]);
+                        label.AddIndex(indices[0]);
                         // A single id is also the last step, so its group is added here.
                         if (i == sortedNames.Count - 1)
                         {
-                            AlignCurvesComponent.TextLabels.Add(polyLine);
+                            AlignCurvesComponent.TextLabels.Add(label);
                         }
                     }
                 }
