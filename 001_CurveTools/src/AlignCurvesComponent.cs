@@ -261,7 +261,7 @@ namespace CurveTools
 
                 // Sorting puts equal ids next to each other so that repeats share one label;
                 // indices keep each id's position in the unsorted list.
-                Converted(guidStringList, out List<string> sortedNames, out List<int> indices, null);
+                SortWithIndices(guidStringList, out List<string> sortedNames, out List<int> indices, null);
 
                 if (sortedNames.Count == 0)
                 {
@@ -314,10 +314,10 @@ namespace CurveTools
                     }
                 }
 
-                SetPolyLineNameAndSize(AlignCurvesComponent.TextLabels);
+                PositionAndBuildLabels(AlignCurvesComponent.TextLabels);
             }
 
-            private void SetPolyLineNameAndSize(List<LabelBuilder> polyLines)
+            private void PositionAndBuildLabels(List<LabelBuilder> labels)
             {
                 for (int i = 0; i < AlignCurvesComponent.TextLabels.Count; i++)
                 {
@@ -362,11 +362,11 @@ namespace CurveTools
                     your_dataAccessor.SetData(StringTable.GetCachedString313(), StatusMessage);
                     your_dataAccessor.SetData(StringTable.GetCachedString314(), CountSummary);
 
-                    AssignFloorPlanData();
+                    SetSlotOutputs();
                 }
             }
 
-            private void AssignFloorPlanData()
+            private void SetSlotOutputs()
             {
                 your_dataAccessor.SetData(StringTable.GetCachedString304(), name01);
                 your_dataAccessor.SetData(StringTable.GetCachedString305(), name02);
@@ -584,7 +584,7 @@ namespace CurveTools
                 return duplicate;
             }
 
-            private void Converted(List<string> guidStringList, out List<string> sortedNames, out List<int> indices, IComparer<string> comparer)
+            private void SortWithIndices(List<string> guidStringList, out List<string> sortedNames, out List<int> indices, IComparer<string> comparer)
             {
 
                 if (guidStringList == null)
