@@ -29,22 +29,14 @@ namespace CurveTools
 
         public LabelBuilder(string objectGuid)
         {
-            string guidText;
-            guidText = objectGuid;
-            List<int> indices;
-            indices = new List<int>();
-            ObjectGuid = guidText;
-            Indices = indices;
-            Point3d anchor;
-            anchor = new Point3d();
-            AnchorPoint = anchor;
+            ObjectGuid = objectGuid;
+            Indices = new List<int>();
+            AnchorPoint = new Point3d();
         }
 
         public void AddIndex(int index)
         {
-            List<int> indices;
-            indices = Indices;
-            indices.Add(index);
+            Indices.Add(index);
         }
 
         public void PositionFromDocument()
@@ -58,8 +50,7 @@ namespace CurveTools
             // The drop is taken along world Y, so the anchor sits 80 units below the curve start
             // by default.
             dropOffset = new Point3d(0, -DropDistance, 0);
-                var anchor = startPoint + dropOffset;
-            AnchorPoint = anchor;
+            AnchorPoint = startPoint + dropOffset;
         }
 
         /// <summary>
@@ -74,19 +65,16 @@ namespace CurveTools
             {
                 string part;
                 part = FormatIndex(Indices[i]);
-                    var label = Label;
-                Label = label + part;
+                Label = Label + part;
                 // A separator follows the second and fourth entries, so they fall into groups of
                 // two.
                 if (i == 1)
                 {
-                    var labelAfterFirst = Label;
-                    Label = labelAfterFirst + StringTable.GetCachedString280();
+                    Label = Label + StringTable.GetCachedString280();
                 }
                 if (i == 3)
                 {
-                    var labelAfterThird = Label;
-                    Label = labelAfterThird + StringTable.GetCachedString280();
+                    Label = Label + StringTable.GetCachedString280();
                 }
             }
         }
