@@ -99,7 +99,7 @@ namespace CurveTools
             {
                 for (int i = 0; i < TextLabels.Count; i++)
                 {
-                    Vector3d textSize = new Vector3d(TextLabels[i].HeaderSpacing, TextLabels[i].HeaderSpacing, TextLabels[i].HeaderSpacing);
+                    Vector3d textSize = new Vector3d(TextLabels[i].TextHeight, TextLabels[i].TextHeight, TextLabels[i].TextHeight);
                     clippingBox.Union(TextLabels[i].AnchorPoint - textSize);
                     clippingBox.Union(TextLabels[i].AnchorPoint + textSize);
                 }
@@ -124,7 +124,7 @@ namespace CurveTools
                     // always lies flat.
                     Plane plane = Plane.WorldXY;
                     plane.Origin = TextLabels[i].AnchorPoint;
-                    args.Display.Draw3dText(TextLabels[i].Label, Color.Black, plane, TextLabels[i].HeaderSpacing, StringTable.GetCachedString315());
+                    args.Display.Draw3dText(TextLabels[i].Label, Color.Black, plane, TextLabels[i].TextHeight, StringTable.GetCachedString315());
                 }
             }
 

@@ -22,8 +22,9 @@ namespace CurveTools
 
         /// <summary>
         /// Not used by any code in this class.
+        /// AlignCurvesComponent draws the label text at this height.
         /// </summary>
-        public int HeaderSpacing = 40;
+        public int TextHeight = 40;
 
         public int DropDistance = 80;
 
