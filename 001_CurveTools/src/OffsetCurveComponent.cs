@@ -336,8 +336,7 @@ namespace CurveTools
             public Point3d IntersectCurveAlongVector(Curve curve, Point3d point, Vector3d direction, int sign)
             {
                 direction *= sign;
-                Vector3d vector3d = direction;
-                Line line = new Line(point, vector3d);
+                Line line = new Line(point, direction);
                 // This copy uses the document tolerance for both the intersection and overlap
                 // checks, while the helper class version passes zero for both.
                 return Intersection.CurveLine(curve, line, Grasshopper.Kernel.GH_Component.DocumentTolerance(), Grasshopper.Kernel.GH_Component.DocumentTolerance())[0].PointA;
@@ -856,8 +855,7 @@ namespace CurveTools
             public static Point3d IntersectCurveAlongVector(Curve curve, Point3d point, Vector3d direction, int sign)
             {
                 direction *= sign;
-                Vector3d vector3d = direction;
-                Line line = new Line(point, vector3d);
+                Line line = new Line(point, direction);
                 // With zero tolerances only an exact crossing is found; no hit leaves the array
                 // empty and the index throws.
                 return Intersection.CurveLine(curve, line, 0.0, 0.0)[0].PointA;
@@ -896,8 +894,7 @@ namespace CurveTools
                     // cannot tell that from a real crossing at the origin.
                     return new Point3d(0.0, 0.0, 0.0);
                 }
-                Point3d point3d = line.PointAt(parameterA);
-                return point3d;
+                return line.PointAt(parameterA);
             }
         }
     }
