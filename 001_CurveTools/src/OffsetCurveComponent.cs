@@ -409,7 +409,7 @@ namespace CurveTools
                 // The base direction is turned a quarter turn clockwise and then by the given
                 // angle in degrees, so an angle of zero gives a direction at right angles to the
                 // base direction.
-                vector3d.Rotate(0.0 - 6.2831853071795862 / 4.0 + 3.1415926535897931 * this.angleDegrees / 180.0, this.upAxis);
+                vector3d.Rotate(0.0 - 6.2831853071795862 / 4.0 + Math.PI * this.angleDegrees / 180.0, this.upAxis);
                 vector3d.Unitize();
                 double halfWidth = this.width / 2.0;
                 // The clamp keeps the cosine away from zero on either side, so the half width can
@@ -424,7 +424,7 @@ namespace CurveTools
                 }
                 // The half width is divided by the cosine, so a width of 10 at 60 degrees gives a
                 // half width of 10, twice the value at zero degrees.
-                double cosine = System.Math.Abs(System.Math.Cos(3.1415926535897931 * angle / 180.0));
+                double cosine = System.Math.Abs(System.Math.Cos(Math.PI * angle / 180.0));
                 if (cosine != 0.0)
                 {
                     halfWidth /= cosine;
@@ -768,9 +768,9 @@ namespace CurveTools
                         resultPoints.Add(currentPoint);
                         resultPoints.Add(point3d);
                         Vector3d startTangent = direction;
-                        startTangent.Rotate((0.0 - startAngle) * 3.1415926535897931 / 180.0, upVector);
+                        startTangent.Rotate((0.0 - startAngle) * Math.PI / 180.0, upVector);
                         Vector3d endTangent = direction;
-                        endTangent.Rotate(twistAngle * 3.1415926535897931 / 180.0, upVector);
+                        endTangent.Rotate(twistAngle * Math.PI / 180.0, upVector);
                         List<Point3d> list2 = new List<Point3d>
                         {
                             currentPoint,
