@@ -730,7 +730,7 @@ namespace CurveTools
             public Tuple<List<Point3d>, List<Curve>> BuildSegments()
             {
                 Point3d currentPoint = inputPoints[0];
-                int num = 0;
+                int pass = 0;
                 resultPoints = new List<Point3d>();
                 // A zero is put at the front of each list so the first pass only sets the start
                 // point, and the segment list must match the longer lists by index.
@@ -748,7 +748,7 @@ namespace CurveTools
                     OffsetSegment segment = segments[i];
                     double startAngle = startAngles[i];
                     double twistAngle = twistAngles[i];
-                    if (num != 0)
+                    if (pass != 0)
                     {
                         double length = segment.outerPoint.DistanceTo(currentPoint);
                         // The small 0.0001 added to both lengths keeps the middle point off the
@@ -786,7 +786,7 @@ namespace CurveTools
                         // inner point.
                         currentPoint = segment.innerPoint;
                     }
-                    num++;
+                    pass++;
                 }
                 resultPoints.Add(penultimatePoint);
                 resultPoints.Add(lastPoint);
