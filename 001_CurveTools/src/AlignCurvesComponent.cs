@@ -64,7 +64,7 @@ namespace CurveTools
             // Main Data Access
             bool recalculateBool = false;
 
-            AlignmentSolver floorPlanDataAccess = new AlignmentSolver(DA, RhinoDoc.ActiveDoc);
+            AlignmentSolver solver = new AlignmentSolver(DA, RhinoDoc.ActiveDoc);
             DA.GetData(StringTable.GetCachedString300(), ref recalculateBool);
 
             // Default State
@@ -72,8 +72,8 @@ namespace CurveTools
             {
                 // Alignment has to run before labels are built, because it fills the id list that
                 // the labels are grouped from.
-                floorPlanDataAccess.SolveAlignment();
-                floorPlanDataAccess.BuildLabels();
+                solver.SolveAlignment();
+                solver.BuildLabels();
             }
 
             // Recalculate State
@@ -83,7 +83,7 @@ namespace CurveTools
                 RhinoDoc.ActiveDoc.Objects.UnselectAll();
 
                 // Clear the curve ids stored in the document
-                floorPlanDataAccess.ResetStoredData();
+                solver.ResetStoredData();
 
                 // Reset label list
                 TextLabels = new List<LabelBuilder>();
@@ -99,7 +99,7 @@ namespace CurveTools
             {
                 for (int i = 0; i < TextLabels.Count; i++)
                 {
-                    Vector3d textSize = new Vector3d(TextLabels[i].HeaderSpacing, TextLabels[i].HeaderSpacing, TextLabels[i].HeaderSpacing);
+                    Vector3d textSize = new Vector3d(TextLabels[i].TextHeight, TextLabels[i].TextHeight, TextLabels[i].TextHeight);
                     clippingBox.Union(TextLabels[i].AnchorPoint - textSize);
                     clippingBox.Union(TextLabels[i].AnchorPoint + textSize);
                 }
@@ -122,9 +122,9 @@ namespace CurveTools
                 {
                     // Each label is drawn on a world XY plane moved to its anchor point, so text
                     // always lies flat.
-                    Plane planeZX = Plane.WorldXY;
-                    planeZX.Origin = TextLabels[i].AnchorPoint;
-                    args.Display.Draw3dText(TextLabels[i].Label, Color.Black, planeZX, TextLabels[i].HeaderSpacing, StringTable.GetCachedString315());
+                    Plane plane = Plane.WorldXY;
+                    plane.Origin = TextLabels[i].AnchorPoint;
+                    args.Display.Draw3dText(TextLabels[i].Label, Color.Black, plane, TextLabels[i].TextHeight, StringTable.GetCachedString315());
                 }
             }
 
@@ -150,14 +150,14 @@ namespace CurveTools
             private IGH_DataAccess your_dataAccessor;
 
             // Data from Inputparam
-            private string nameString;
-            private string buildingDesignation;
-            private string RAL_Reference;
-            private string grossFloorArea;
-            private string nettFloorArea;
-            private string jsonOutputMain;
-            private string csv_filepath;
-            private string json_filepath;
+            private string curveId01;
+            private string curveId02;
+            private string curveId03;
+            private string curveId04;
+            private string curveId05;
+            private string curveId06;
+            private string curveId07;
+            private string curveId08;
 
             // Output texts
             private string name01;
@@ -197,44 +197,44 @@ namespace CurveTools
 
             private void LoadUserInputs()
             {
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString288(), ref nameString))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString288(), ref curveId01))
                 {
-                    nameString = null;
+                    curveId01 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString290(), ref buildingDesignation))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString290(), ref curveId02))
                 {
-                    buildingDesignation = null;
+                    curveId02 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString291(), ref RAL_Reference))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString291(), ref curveId03))
                 {
-                    RAL_Reference = null;
+                    curveId03 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString292(), ref grossFloorArea))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString292(), ref curveId04))
                 {
-                    grossFloorArea = null;
+                    curveId04 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString293(), ref nettFloorArea))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString293(), ref curveId05))
                 {
-                    nettFloorArea = null;
+                    curveId05 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString294(), ref jsonOutputMain))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString294(), ref curveId06))
                 {
-                    jsonOutputMain = null;
+                    curveId06 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString296(), ref csv_filepath))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString296(), ref curveId07))
                 {
-                    csv_filepath = null;
+                    curveId07 = null;
                 };
 
-                if (!your_dataAccessor.GetData(StringTable.GetCachedString297(), ref json_filepath))
+                if (!your_dataAccessor.GetData(StringTable.GetCachedString297(), ref curveId08))
                 {
-                    json_filepath = null;
+                    curveId08 = null;
                 };
 
                 your_dataAccessor.GetDataList(StringTable.GetCachedString109(), boolList);
@@ -261,7 +261,7 @@ namespace CurveTools
 
                 // Sorting puts equal ids next to each other so that repeats share one label;
                 // indices keep each id's position in the unsorted list.
-                Converted(guidStringList, out List<string> sortedNames, out List<int> indices, null);
+                SortWithIndices(guidStringList, out List<string> sortedNames, out List<int> indices, null);
 
                 if (sortedNames.Count == 0)
                 {
@@ -269,7 +269,7 @@ namespace CurveTools
                     return;
                 }
 
-                LabelBuilder polyLine = new LabelBuilder(sortedNames[0]);
+                LabelBuilder label = new LabelBuilder(sortedNames[0]);
                 AlignCurvesComponent.TextLabels = new List<LabelBuilder>();
 
                 for (int i = 0; i < sortedNames.Count; i++)
@@ -280,44 +280,44 @@ namespace CurveTools
                     {
                         if (sortedNames[i] == sortedNames[i - 1])
                         {
-                            polyLine.AddIndex(indices[i]);
+                            label.AddIndex(indices[i]);
                             // This last-element check adds the group that ends the list, which is
                             // never followed by a change of id.
                             if (i == sortedNames.Count - 1)
                             {
-                                AlignCurvesComponent.TextLabels.Add(polyLine);
+                                AlignCurvesComponent.TextLabels.Add(label);
                             }
                         }
                         else
                         {
-                            LabelBuilder polyLine2 = new LabelBuilder(sortedNames[i]);
-                            polyLine2.AddIndex(indices[i]);
+                            LabelBuilder nextLabel = new LabelBuilder(sortedNames[i]);
+                            nextLabel.AddIndex(indices[i]);
                             // Close the finished group before starting the next one; no group is
                             // added twice because only one branch runs at the last step.
-                            AlignCurvesComponent.TextLabels.Add(polyLine);
-                            polyLine = polyLine2;
+                            AlignCurvesComponent.TextLabels.Add(label);
+                            label = nextLabel;
 
                             if (i == sortedNames.Count - 1)
                             {
-                                AlignCurvesComponent.TextLabels.Add(polyLine2);
+                                AlignCurvesComponent.TextLabels.Add(nextLabel);
                             }
                         }
                     }
                     else
                     {
-                        polyLine.AddIndex(indices[0]);
+                        label.AddIndex(indices[0]);
                         // A single id is also the last step, so its group is added here.
                         if (i == sortedNames.Count - 1)
                         {
-                            AlignCurvesComponent.TextLabels.Add(polyLine);
+                            AlignCurvesComponent.TextLabels.Add(label);
                         }
                     }
                 }
 
-                SetPolyLineNameAndSize(AlignCurvesComponent.TextLabels);
+                PositionAndBuildLabels(AlignCurvesComponent.TextLabels);
             }
 
-            private void SetPolyLineNameAndSize(List<LabelBuilder> polyLines)
+            private void PositionAndBuildLabels(List<LabelBuilder> labels)
             {
                 for (int i = 0; i < AlignCurvesComponent.TextLabels.Count; i++)
                 {
@@ -362,11 +362,11 @@ namespace CurveTools
                     your_dataAccessor.SetData(StringTable.GetCachedString313(), StatusMessage);
                     your_dataAccessor.SetData(StringTable.GetCachedString314(), CountSummary);
 
-                    AssignFloorPlanData();
+                    SetSlotOutputs();
                 }
             }
 
-            private void AssignFloorPlanData()
+            private void SetSlotOutputs()
             {
                 your_dataAccessor.SetData(StringTable.GetCachedString304(), name01);
                 your_dataAccessor.SetData(StringTable.GetCachedString305(), name02);
@@ -386,49 +386,49 @@ namespace CurveTools
                 guidStringList = new List<string>();
                 List<Curve> inputCurves = new List<Curve>();
 
-                inputCurves.Add(ResolveCurve(nameString, StringTable.GetCachedString511(), out bool found01));
+                inputCurves.Add(ResolveCurve(curveId01, StringTable.GetCachedString511(), out bool found01));
                 if (found01)
                 {
                     name01 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(buildingDesignation, StringTable.GetCachedString513(), out bool found02));
+                inputCurves.Add(ResolveCurve(curveId02, StringTable.GetCachedString513(), out bool found02));
                 if (found02)
                 {
                     name02 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(RAL_Reference, StringTable.GetCachedString514(), out bool found03));
+                inputCurves.Add(ResolveCurve(curveId03, StringTable.GetCachedString514(), out bool found03));
                 if (found03)
                 {
                     name03 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(grossFloorArea, StringTable.GetCachedString515(), out bool found04));
+                inputCurves.Add(ResolveCurve(curveId04, StringTable.GetCachedString515(), out bool found04));
                 if (found04)
                 {
                     name04 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(nettFloorArea, StringTable.GetCachedString516(), out bool found05));
+                inputCurves.Add(ResolveCurve(curveId05, StringTable.GetCachedString516(), out bool found05));
                 if (found05)
                 {
                     name05 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(jsonOutputMain, StringTable.GetCachedString517(), out bool found06));
+                inputCurves.Add(ResolveCurve(curveId06, StringTable.GetCachedString517(), out bool found06));
                 if (found06)
                 {
                     name06 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(csv_filepath, StringTable.GetCachedString518(), out bool found07));
+                inputCurves.Add(ResolveCurve(curveId07, StringTable.GetCachedString518(), out bool found07));
                 if (found07)
                 {
                     name07 = StringTable.GetCachedString512();
                 }
 
-                inputCurves.Add(ResolveCurve(json_filepath, StringTable.GetCachedString519(), out bool found08));
+                inputCurves.Add(ResolveCurve(curveId08, StringTable.GetCachedString519(), out bool found08));
                 if (found08)
                 {
                     name08 = StringTable.GetCachedString512();
@@ -584,7 +584,7 @@ namespace CurveTools
                 return duplicate;
             }
 
-            private void Converted(List<string> guidStringList, out List<string> sortedNames, out List<int> indices, IComparer<string> comparer)
+            private void SortWithIndices(List<string> guidStringList, out List<string> sortedNames, out List<int> indices, IComparer<string> comparer)
             {
 
                 if (guidStringList == null)

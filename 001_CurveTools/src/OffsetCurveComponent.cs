@@ -336,8 +336,7 @@ namespace CurveTools
             public Point3d IntersectCurveAlongVector(Curve curve, Point3d point, Vector3d direction, int sign)
             {
                 direction *= sign;
-                Vector3d vector3d = direction;
-                Line line = new Line(point, vector3d);
+                Line line = new Line(point, direction);
                 // This copy uses the document tolerance for both the intersection and overlap
                 // checks, while the helper class version passes zero for both.
                 return Intersection.CurveLine(curve, line, Grasshopper.Kernel.GH_Component.DocumentTolerance(), Grasshopper.Kernel.GH_Component.DocumentTolerance())[0].PointA;
@@ -410,7 +409,7 @@ namespace CurveTools
                 // The base direction is turned a quarter turn clockwise and then by the given
                 // angle in degrees, so an angle of zero gives a direction at right angles to the
                 // base direction.
-                vector3d.Rotate(0.0 - 6.2831853071795862 / 4.0 + 3.1415926535897931 * this.angleDegrees / 180.0, this.upAxis);
+                vector3d.Rotate(0.0 - 6.2831853071795862 / 4.0 + Math.PI * this.angleDegrees / 180.0, this.upAxis);
                 vector3d.Unitize();
                 double halfWidth = this.width / 2.0;
                 // The clamp keeps the cosine away from zero on either side, so the half width can
@@ -425,7 +424,7 @@ namespace CurveTools
                 }
                 // The half width is divided by the cosine, so a width of 10 at 60 degrees gives a
                 // half width of 10, twice the value at zero degrees.
-                double cosine = System.Math.Abs(System.Math.Cos(3.1415926535897931 * angle / 180.0));
+                double cosine = System.Math.Abs(System.Math.Cos(Math.PI * angle / 180.0));
                 if (cosine != 0.0)
                 {
                     halfWidth /= cosine;
@@ -731,7 +730,7 @@ namespace CurveTools
             public Tuple<List<Point3d>, List<Curve>> BuildSegments()
             {
                 Point3d currentPoint = inputPoints[0];
-                int num = 0;
+                int pass = 0;
                 resultPoints = new List<Point3d>();
                 // A zero is put at the front of each list so the first pass only sets the start
                 // point, and the segment list must match the longer lists by index.
@@ -749,7 +748,7 @@ namespace CurveTools
                     OffsetSegment segment = segments[i];
                     double startAngle = startAngles[i];
                     double twistAngle = twistAngles[i];
-                    if (num != 0)
+                    if (pass != 0)
                     {
                         double length = segment.outerPoint.DistanceTo(currentPoint);
                         // The small 0.0001 added to both lengths keeps the middle point off the
@@ -769,9 +768,9 @@ namespace CurveTools
                         resultPoints.Add(currentPoint);
                         resultPoints.Add(point3d);
                         Vector3d startTangent = direction;
-                        startTangent.Rotate((0.0 - startAngle) * 3.1415926535897931 / 180.0, upVector);
+                        startTangent.Rotate((0.0 - startAngle) * Math.PI / 180.0, upVector);
                         Vector3d endTangent = direction;
-                        endTangent.Rotate(twistAngle * 3.1415926535897931 / 180.0, upVector);
+                        endTangent.Rotate(twistAngle * Math.PI / 180.0, upVector);
                         List<Point3d> list2 = new List<Point3d>
                         {
                             currentPoint,
@@ -787,7 +786,7 @@ namespace CurveTools
                         // inner point.
                         currentPoint = segment.innerPoint;
                     }
-                    num++;
+                    pass++;
                 }
                 resultPoints.Add(penultimatePoint);
                 resultPoints.Add(lastPoint);
@@ -856,8 +855,7 @@ namespace CurveTools
             public static Point3d IntersectCurveAlongVector(Curve curve, Point3d point, Vector3d direction, int sign)
             {
                 direction *= sign;
-                Vector3d vector3d = direction;
-                Line line = new Line(point, vector3d);
+                Line line = new Line(point, direction);
                 // With zero tolerances only an exact crossing is found; no hit leaves the array
                 // empty and the index throws.
                 return Intersection.CurveLine(curve, line, 0.0, 0.0)[0].PointA;
@@ -896,8 +894,7 @@ namespace CurveTools
                     // cannot tell that from a real crossing at the origin.
                     return new Point3d(0.0, 0.0, 0.0);
                 }
-                Point3d point3d = line.PointAt(parameterA);
-                return point3d;
+                return line.PointAt(parameterA);
             }
         }
     }
