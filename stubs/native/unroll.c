@@ -1,5 +1,5 @@
 /* Stand-in for the native unroll library that the plug-in imports (nativeUnrollRh.dll), written from the
-   plug-in's calls in 001_CurveTools/src/nirvana.cs (NativeUnroller, UnrollApi). It works on the buffers of
+   plug-in's calls in 001_CurveTools/src/UnrollApi.cs (NativeUnroller, UnrollApi). It works on the buffers of
    interop.h: a curve is its dense polyline, a brep face its point grid and trimmed region. Loft, UnrollSurfaceAIO and
    OffsetCurves are the functions the plug-in reaches; UnrollSurface and UnrollSurfaceWithCurves are not. */
 #include <math.h>
