@@ -48,32 +48,32 @@ namespace CurveTools { public class BrepEdgeTrimmer {
         /// </summary>
         public bool RefreshIntersections()
         {
-            List<Curve> curveList1 = new List<Curve>();
+            List<Curve> brepEdges = new List<Curve>();
             // FirstBrep is read only when trimming, so it may be null otherwise; when trimming it
             // must not be null.
             if (this.TrimFirst | this.TrimSecond)
             {
                 foreach (BrepEdge edge in (IEnumerable<BrepEdge>) this.FirstBrep.Edges)
-                    curveList1.Add((Curve) ((Curve) edge).ToNurbsCurve());
+                    brepEdges.Add((Curve) ((Curve) edge).ToNurbsCurve());
             }
             // Both lists are computed up front even though each branch uses at most one of them.
-            List<Point3d> vector3dNearby1 = this.cr_GetVector3dNearby(this.EdgeCurves, this.StartCurves);
-            List<Point3d> vector3dNearby2 = this.cr_GetVector3dNearby(this.EdgeCurves, this.EndCurves);
+            List<Point3d> startHits = this.GetIntersectionPoints(this.EdgeCurves, this.StartCurves);
+            List<Point3d> endHits = this.GetIntersectionPoints(this.EdgeCurves, this.EndCurves);
             if (this.TrimFirst)
             {
                 // EndPoint is set first because the loop below compares every edge hit against it.
-                if (vector3dNearby2.Count > 0)
-                    this.EndPoint = vector3dNearby2[0];
-                List<Point3d> vector3dNearby3 = this.cr_GetVector3dNearby(this.EdgeCurves, curveList1);
-                if (vector3dNearby3.Count > 0)
+                if (endHits.Count > 0)
+                    this.EndPoint = endHits[0];
+                List<Point3d> edgeHits = this.GetIntersectionPoints(this.EdgeCurves, brepEdges);
+                if (edgeHits.Count > 0)
                 {
-                    for (int index = 0; index < vector3dNearby3.Count; ++index)
+                    for (int index = 0; index < edgeHits.Count; ++index)
                     {
                         // The last edge hit that differs from EndPoint wins, so with several hits
                         // StartPoint takes the highest-index one; exact Point3d equality means a
                         // hit only a tolerance away from EndPoint still counts as different.
-                        if (vector3dNearby3[index] != this.EndPoint)
-                            this.StartPoint = vector3dNearby3[index];
+                        if (edgeHits[index] != this.EndPoint)
+                            this.StartPoint = edgeHits[index];
                     }
                 }
             }
@@ -81,26 +81,26 @@ namespace CurveTools { public class BrepEdgeTrimmer {
             {
                 // StartPoint is set first because the loop below compares every edge hit against
                 // it.
-                if (vector3dNearby1.Count > 0)
-                    this.StartPoint = vector3dNearby1[0];
-                List<Point3d> vector3dNearby4 = this.cr_GetVector3dNearby(this.EdgeCurves, curveList1);
-                if (vector3dNearby4.Count > 0)
+                if (startHits.Count > 0)
+                    this.StartPoint = startHits[0];
+                List<Point3d> edgeHits = this.GetIntersectionPoints(this.EdgeCurves, brepEdges);
+                if (edgeHits.Count > 0)
                 {
-                    for (int index = 0; index < vector3dNearby4.Count; ++index)
+                    for (int index = 0; index < edgeHits.Count; ++index)
                     {
                         // The last edge hit that differs from StartPoint wins; the comparison is
                         // exact, so near-equal points are treated as distinct.
-                        if (vector3dNearby4[index] != this.StartPoint)
-                            this.EndPoint = vector3dNearby4[index];
+                        if (edgeHits[index] != this.StartPoint)
+                            this.EndPoint = edgeHits[index];
                     }
                 }
             }
             else
             {
-                if (vector3dNearby1.Count > 0)
-                    this.StartPoint = vector3dNearby1[0];
-                if (vector3dNearby2.Count > 0)
-                    this.EndPoint = vector3dNearby2[0];
+                if (startHits.Count > 0)
+                    this.StartPoint = startHits[0];
+                if (endHits.Count > 0)
+                    this.EndPoint = endHits[0];
             }
             return true;
         }
@@ -114,20 +114,20 @@ namespace CurveTools { public class BrepEdgeTrimmer {
         {
             if (this.TrimFirst)
             {
-                this.EndPointB = this.cr_GetCurveInterPt(this.OuterCurves[0], this.EndPoint, this.EndCurves[0], offsetDist);
+                this.EndPointB = this.GetOffsetPointOnCurve(this.OuterCurves[0], this.EndPoint, this.EndCurves[0], offsetDist);
                 if (this.StartCurves.Count != 0)
-                    this.StartPointB = this.cr_GetCurveInterPt(this.OuterCurves[0], this.StartPoint, this.StartCurves[0], offsetDist);
+                    this.StartPointB = this.GetOffsetPointOnCurve(this.OuterCurves[0], this.StartPoint, this.StartCurves[0], offsetDist);
             }
             else if (this.TrimSecond)
             {
-                this.StartPointB = this.cr_GetCurveInterPt(this.OuterCurves[0], this.StartPoint, this.StartCurves[0], offsetDist);
+                this.StartPointB = this.GetOffsetPointOnCurve(this.OuterCurves[0], this.StartPoint, this.StartCurves[0], offsetDist);
                 if (this.EndCurves.Count != 0)
-                    this.EndPointB = this.cr_GetCurveInterPt(this.OuterCurves[0], this.EndPoint, this.EndCurves[0], offsetDist);
+                    this.EndPointB = this.GetOffsetPointOnCurve(this.OuterCurves[0], this.EndPoint, this.EndCurves[0], offsetDist);
             }
             else
             {
-                this.StartPointB = this.cr_GetCurveInterPt(this.OuterCurves[0], this.StartPoint, this.StartCurves[0], offsetDist);
-                this.EndPointB = this.cr_GetCurveInterPt(this.OuterCurves[0], this.EndPoint, this.EndCurves[0], offsetDist);
+                this.StartPointB = this.GetOffsetPointOnCurve(this.OuterCurves[0], this.StartPoint, this.StartCurves[0], offsetDist);
+                this.EndPointB = this.GetOffsetPointOnCurve(this.OuterCurves[0], this.EndPoint, this.EndCurves[0], offsetDist);
             }
             return true;
         }
@@ -139,7 +139,7 @@ namespace CurveTools { public class BrepEdgeTrimmer {
         /// side and the one toward that end is chosen. With no hit the result is the origin, not
         /// Point3d.Unset.
         /// </summary>
-        private Point3d cr_GetCurveInterPt(Curve axisHori, Point3d edgeHori, Curve nearbyVerti, double offsetDist)
+        private Point3d GetOffsetPointOnCurve(Curve axisHori, Point3d edgeHori, Curve nearbyVerti, double offsetDist)
         {
             Point3d point3d1 = new Point3d();
             Point3d point3d2 = new Point3d();
@@ -186,7 +186,7 @@ namespace CurveTools { public class BrepEdgeTrimmer {
         /// order is anchor-major, so index 0 comes from the first anchor that hits anything. Null
         /// entries on either side are skipped.
         /// </summary>
-        private List<Point3d> cr_GetVector3dNearby(List<Curve> anch, List<Curve> cur)
+        private List<Point3d> GetIntersectionPoints(List<Curve> anch, List<Curve> cur)
         {
             List<Point3d> point3dList = new List<Point3d>();
             for (int index = 0; index < anch.Count; ++index)
@@ -281,7 +281,7 @@ namespace CurveTools { public class BrepEdgeTrimmer {
                 bool flag = false;
                 for (int index2 = 0; index2 < this.FirstBrep.Edges.Count; ++index2)
                 {
-                    if (cr_CheckEdgePt((Curve) this.FirstBrep.Edges[index2], point3d, 0.01))
+                    if (IsPointOnCurve((Curve) this.FirstBrep.Edges[index2], point3d, 0.01))
                     {
                         index1 = index2;
                         flag = true;
@@ -304,7 +304,7 @@ namespace CurveTools { public class BrepEdgeTrimmer {
         /// True when pt lies within epsilon of the curve. An epsilon below 2^-32 is raised to
         /// 2^-32, so an epsilon of zero still gives a usable tolerance.
         /// </summary>
-        private static bool cr_CheckEdgePt(Curve anchor, Point3d pt, double epsilon)
+        private static bool IsPointOnCurve(Curve anchor, Point3d pt, double epsilon)
         {
             if ((object) anchor != (object) null && anchor.IsValid && pt.IsValid)
             {
