@@ -6,9 +6,9 @@ using System.Linq;
 namespace CurveTools { public class BrepEdgeTrimmer {
 
         public Brep FirstBrep { get => this.firstBrep; set => this.firstBrep = value; }
-        private Brep firstBrep = (Brep) null;
+        private Brep firstBrep = null;
         public Brep SecondBrep { get => this.secondBrep; set => this.secondBrep = value; }
-        private Brep secondBrep = (Brep) null;
+        private Brep secondBrep = null;
         public List<Curve> EdgeCurves { get => this.edgeCurves; set => this.edgeCurves = value; }
         private List<Curve> edgeCurves = new List<Curve>();
         public List<Curve> OuterCurves { get => this.outerCurves; set => this.outerCurves = value; }
@@ -53,8 +53,8 @@ namespace CurveTools { public class BrepEdgeTrimmer {
             // must not be null.
             if (this.TrimFirst | this.TrimSecond)
             {
-                foreach (BrepEdge edge in (IEnumerable<BrepEdge>) this.FirstBrep.Edges)
-                    brepEdges.Add((Curve) ((Curve) edge).ToNurbsCurve());
+                foreach (BrepEdge edge in this.FirstBrep.Edges)
+                    brepEdges.Add(edge.ToNurbsCurve());
             }
             // Both lists are computed up front even though each branch uses at most one of them.
             List<Point3d> startHits = this.GetIntersectionPoints(this.EdgeCurves, this.StartCurves);
@@ -144,11 +144,11 @@ namespace CurveTools { public class BrepEdgeTrimmer {
             Point3d point3d1 = new Point3d();
             Point3d point3d2 = new Point3d();
             // On a tie the end point is used.
-            if ((double) axisHori.PointAtStart.DistanceTo(edgeHori) < (double) axisHori.PointAtEnd.DistanceTo(edgeHori))
+            if (axisHori.PointAtStart.DistanceTo(edgeHori) < axisHori.PointAtEnd.DistanceTo(edgeHori))
                 point3d2 = axisHori.PointAtStart;
             else
                 point3d2 = axisHori.PointAtEnd;
-            CurveIntersections curveIntersections= Rhino.Geometry.Intersect.Intersection.CurveCurve(nearbyVerti, (Curve) new Circle(edgeHori, offsetDist).ToNurbsCurve(), 0.001, 0.1);
+            CurveIntersections curveIntersections= Rhino.Geometry.Intersect.Intersection.CurveCurve(nearbyVerti, new Circle(edgeHori, offsetDist).ToNurbsCurve(), 0.001, 0.1);
             List<Point3d> point3dList = new List<Point3d>();
             foreach (IntersectionEvent intersectionEvent in curveIntersections)
             {
@@ -191,12 +191,12 @@ namespace CurveTools { public class BrepEdgeTrimmer {
             List<Point3d> point3dList = new List<Point3d>();
             for (int index = 0; index < anch.Count; ++index)
             {
-                Curve curve = (Curve) null;
-                if (anch[index] != (Curve) null)
+                Curve curve = null;
+                if (anch[index] != null)
                     curve = anch[index].Extend(CurveEnd.Both, 500.0, CurveExtensionStyle.Line);
                 for (int curIndex = 0; curIndex < cur.Count; ++curIndex)
                 {
-                    if (cur[curIndex] != (Curve) null && curve != (Curve) null)
+                    if (cur[curIndex] != null && curve != null)
                     {
                         CurveIntersections curveIntersections= Rhino.Geometry.Intersect.Intersection.CurveCurve(cur[curIndex], curve, 0.001, 0.1);
                         foreach (IntersectionEvent intersectionEvent in curveIntersections)
@@ -281,7 +281,7 @@ namespace CurveTools { public class BrepEdgeTrimmer {
                 bool flag = false;
                 for (int index2 = 0; index2 < this.FirstBrep.Edges.Count; ++index2)
                 {
-                    if (IsPointOnCurve((Curve) this.FirstBrep.Edges[index2], point3d, 0.01))
+                    if (IsPointOnCurve(this.FirstBrep.Edges[index2], point3d, 0.01))
                     {
                         index1 = index2;
                         flag = true;
@@ -291,11 +291,11 @@ namespace CurveTools { public class BrepEdgeTrimmer {
                 {
                     if (this.TrimFirst)
                     {
-                        this.StartCurves.Add((Curve) this.FirstBrep.Edges[index1]);
+                        this.StartCurves.Add(this.FirstBrep.Edges[index1]);
                         return;
                     }
                     if (this.TrimSecond)
-                        this.EndCurves.Add((Curve) this.FirstBrep.Edges[index1]);
+                        this.EndCurves.Add(this.FirstBrep.Edges[index1]);
                 }
             }
         }
@@ -306,11 +306,11 @@ namespace CurveTools { public class BrepEdgeTrimmer {
         /// </summary>
         private static bool IsPointOnCurve(Curve anchor, Point3d pt, double epsilon)
         {
-            if ((object) anchor != (object) null && anchor.IsValid && pt.IsValid)
+            if (anchor != null && anchor.IsValid && pt.IsValid)
             {
-                if ((double) epsilon < 2.3283064365386963e-10)
+                if (epsilon < 2.3283064365386963e-10)
                     epsilon = 2.3283064365386963e-10;
-                if (anchor.ClosestPoint(pt, out double t) && (double) pt.DistanceTo(anchor.PointAt(t)) <= epsilon)
+                if (anchor.ClosestPoint(pt, out double t) && pt.DistanceTo(anchor.PointAt(t)) <= epsilon)
                     return true;
             }
             return false;
@@ -330,7 +330,7 @@ namespace CurveTools { public class CurveGeometryHelpers {
         public static List<T0> SelectWhere<T0>(List<bool> filter, List<T0> src)
         {
             List<T0> objList = new List<T0>();
-            foreach (var tuple in Enumerable.Zip<bool, T0, Tuple<bool, T0>>((IEnumerable<bool>) filter, (IEnumerable<T0>) src, (Func<bool, T0, Tuple<bool, T0>>) ((item1, item2) => Tuple.Create<bool, T0>(item1, item2))))
+            foreach (var tuple in Enumerable.Zip<bool, T0, Tuple<bool, T0>>(filter, src, (item1, item2) => Tuple.Create<bool, T0>(item1, item2)))
             {
                 bool selected = tuple.Item1;
                 T0 obj = tuple.Item2;
