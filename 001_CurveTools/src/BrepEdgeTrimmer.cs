@@ -351,9 +351,8 @@ namespace CurveTools { public class CurveGeometryHelpers {
             input.ClosestPoint(localpt, out double t);
             Vector3d tangentAt = input.TangentAt(t);
             tangentAt.Unitize();
-            Vector3d vector3d = tangentAt;
-            vector3d.Rotate(-1.5707963267948966, zaxis);
-            return vector3d;
+            tangentAt.Rotate(-1.5707963267948966, zaxis);
+            return tangentAt;
         }
 
         public static Vector3d GetCurveTangent(Curve input, Point3d localpt)
@@ -361,8 +360,7 @@ namespace CurveTools { public class CurveGeometryHelpers {
             input.ClosestPoint(localpt, out double t);
             Vector3d tangentAt = input.TangentAt(t);
             tangentAt.Unitize();
-            Vector3d vector3d = tangentAt;
-            return vector3d;
+            return tangentAt;
         }
 
         /// <summary>
@@ -373,8 +371,7 @@ namespace CurveTools { public class CurveGeometryHelpers {
         public static Point3d FindLineIntersection(Curve input, Point3d localpt, Vector3d dir, int lenLimit)
         {
             dir = dir * (double) lenLimit;
-            Vector3d vector3d = dir;
-            Line line = new Line(localpt, vector3d);
+            Line line = new Line(localpt, dir);
             CurveIntersections curveIntersections = Rhino.Geometry.Intersect.Intersection.CurveLine(input, line, 20.0, 20.0);
             Point3d pointA;
             if (curveIntersections != null)
