@@ -22,7 +22,7 @@ namespace CurveTools
         public List<double> Parameters;
         public List<double> Lengths;
         public Curve Curve;
-        private Vector3d vec;
+        private Vector3d chord;
         public bool HasAnchor;
         protected double AnchorParameter;
         protected double EndParameter;
@@ -48,7 +48,7 @@ namespace CurveTools
             Curve.ClosestPoint(Curve.PointAtEnd, out EndParameter);
             TotalLength = Curve.GetLength();
             HasAnchor = false;
-            vec = Curve.PointAtEnd - Curve.PointAtStart;
+            chord = Curve.PointAtEnd - Curve.PointAtStart;
         }
 
         public CurveSampler()
@@ -61,10 +61,10 @@ namespace CurveTools
 
         public void RotateCurve(double ang)
         {
-            vec = Curve.PointAtEnd - Curve.PointAtStart;
+            chord = Curve.PointAtEnd - Curve.PointAtStart;
             // The angle is in degrees. The curve spins about its own chord through the start
             // point, so both end points stay fixed.
-            Curve.Rotate(ang * Math.PI / 180.0, vec, Curve.PointAtStart);
+            Curve.Rotate(ang * Math.PI / 180.0, chord, Curve.PointAtStart);
         }
 
 
@@ -102,7 +102,7 @@ namespace CurveTools
             // This replaces the sampler's curve. The scaling changes every length along it by the
             // same factor, so the lengths recorded so far are scaled to match; parameters stay.
             this.Curve = newCurve;
-            this.vec = Curve.PointAtEnd - Curve.PointAtStart;
+            this.chord = Curve.PointAtEnd - Curve.PointAtStart;
             TotalLength = Curve.GetLength();
             AnchorLength *= scale;
             for (int i = 0; i < Lengths.Count; i++)
@@ -128,7 +128,7 @@ namespace CurveTools
             // This rotates about a world-X direction through the start point, then refreshes the
             // cached chord to match.
             Curve.Rotate(ang * Math.PI / 180.0, xAxis, Curve.PointAtStart);
-            this.vec = Curve.PointAtEnd - Curve.PointAtStart;
+            this.chord = Curve.PointAtEnd - Curve.PointAtStart;
         }
 
         public List<Point3d> GetPoints()
@@ -167,32 +167,32 @@ namespace CurveTools
             return p;
         }
 
-        public Point3d AddSample(double distance, int flag)
+        public Point3d AddSample(double fraction, int seamIndex)
         {
             double measure;
 
             if (HasAnchor)
             {
                 // With an anchor set, the fraction covers only the length past the anchor. For
-                // example, with TotalLength 100, AnchorLength 20 and distance 0.5, this gives 20 +
+                // example, with TotalLength 100, AnchorLength 20 and fraction 0.5, this gives 20 +
                 // 80 * 0.5 = 60.
-                measure = AnchorLength + (TotalLength - AnchorLength) * distance;
+                measure = AnchorLength + (TotalLength - AnchorLength) * fraction;
             }
             else
             {
                 // Without an anchor, the fraction covers the whole curve, so 0.5 on a curve of
                 // length 100 gives 50. Values outside 0..1 fall off the curve ends.
-                measure = distance * TotalLength;
+                measure = fraction * TotalLength;
             }
 
             Lengths.Add(measure);
 
-            // Add flag
+            // Add seam index
             Spacing _data;
             _data = new Spacing();
             _data.Length = measure;
-            // The caller's flag is stored in Count. The anchor entry always uses 0.
-            _data.Count = flag;
+            // The caller's seam index is stored in Count. The anchor entry always uses 0.
+            _data.Count = seamIndex;
 
             Entries.Add(_data);
 
@@ -204,9 +204,9 @@ namespace CurveTools
             List<Point3d> newPoints = new List<Point3d>();
             // Lengths holds arc lengths from the curve start, so the anchor, if present, is
             // returned first in insertion order.
-            foreach (double phi in Lengths)
+            foreach (double length in Lengths)
             {
-                Point3d p = Curve.PointAtLength(phi);
+                Point3d p = Curve.PointAtLength(length);
                 newPoints.Add(p);
             }
 
