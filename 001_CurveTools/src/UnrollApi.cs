@@ -303,22 +303,22 @@ namespace CurveTools
         public static extern void UnrollerPrint([MarshalAs(UnmanagedType.LPWStr)] string? str);
 
         [DllImport("nativeUnrollRh.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern nint UnrollSurface(nint si, double fat);
+        public static extern nint UnrollSurface(nint ptrBrep, double fat);
 
         [DllImport("nativeUnrollRh.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern nint UnrollSurfaceWithCurves(nint ptrBrep, nint pi, double fat, nint sPoints);
+        public static extern nint UnrollSurfaceWithCurves(nint ptrBrep, nint inputCurves, double fat, nint curves);
 
         [DllImport("nativeUnrollRh.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern nint UnrollSurfaceAIO(nint ptrBrep, nint pi, Point3d[] sPoints, int sPointsCount, double fat, nint curves, nint unrollPoints);
+        public static extern nint UnrollSurfaceAIO(nint ptrBrep, nint inputCurves, Point3d[] sPoints, int sPointsCount, double fat, nint curves, nint unrollPoints);
 
         [DllImport("nativeUnrollRh.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern bool OffsetCurves(nint ptrBrep, nint pi, double fat, double tolerance);
+        public static extern bool OffsetCurves(nint curves, nint offsets, double tolerance, double distance);
 
         [DllImport("LicenceTokenFenlatec.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern bool ValidateLicenceC(out int lic);
 
         [DllImport("nativeUnrollRh.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern bool Loft(nint crvA, nint crvB);
+        public static extern bool Loft(nint curves, nint breps);
 
         static NativeUnroller()
         {
@@ -403,10 +403,10 @@ namespace CurveTools
 
 
 
-        public static bool UnrollSurfaceWithCurves(Brep brepA, List<Curve> pi, double fat, out List<Curve> newPi, out Brep s)
+        public static bool UnrollSurfaceWithCurves(Brep brepA, List<Curve> inputCurves, double fat, out List<Curve> unrolledCurves, out Brep s)
         {
             var ptrA = Rhino.Runtime.Interop.NativeGeometryConstPointer(brepA);
-            var curves = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(pi);
+            var curves = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(inputCurves);
             var ptrB = curves.ConstPointer();
 
             var simpleArray = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer();
@@ -419,10 +419,10 @@ namespace CurveTools
             s = Rhino.Runtime.Interop.CreateFromNativePointer(ptrC) as Brep;
 
             var Curves = simpleArray.ToNonConstArray();
-            newPi = new List<Curve>();
+            unrolledCurves = new List<Curve>();
             foreach (var curve in Curves)
             {
-                newPi.Add(curve);
+                unrolledCurves.Add(curve);
             }
             simpleArray.Dispose();
             curves.Dispose();
@@ -432,10 +432,10 @@ namespace CurveTools
         }
 
 
-        public static bool UnrollSurfaceAIO(Brep brepA, List<Curve> pi, List<Point3d> sPoints, double fat, out List<Curve> newPi, out Brep s, out List<Point3d> unPoints)
+        public static bool UnrollSurfaceAIO(Brep brepA, List<Curve> inputCurves, List<Point3d> sPoints, double fat, out List<Curve> unrolledCurves, out Brep s, out List<Point3d> unrolledPoints)
         {
             var ptrA = Rhino.Runtime.Interop.NativeGeometryConstPointer(brepA);
-            var curves = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(pi);
+            var curves = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(inputCurves);
             var ptrB = curves.ConstPointer();
 
 
@@ -455,47 +455,47 @@ namespace CurveTools
             s = Rhino.Runtime.Interop.CreateFromNativePointer(ptrC) as Brep;
 
             var Curves = curvesArray.ToNonConstArray();
-            newPi = new List<Curve>();
+            unrolledCurves = new List<Curve>();
             foreach (var curve in Curves)
             {
-                newPi.Add(curve);
+                unrolledCurves.Add(curve);
             }
             curvesArray.Dispose();
             curves.Dispose();
 
             Point3d[] unrollPoints = pointsArray.ToArray();
-            unPoints = new List<Point3d>();
+            unrolledPoints = new List<Point3d>();
             foreach (var point in unrollPoints)
             {
-                unPoints.Add(point);
+                unrolledPoints.Add(point);
             }
             pointsArray.Dispose();
 
             return s != null;
         }
 
-        public static bool OffsetCurves(Curve c, out List<Curve> pi, double fat, double tol)
+        public static bool OffsetCurves(Curve c, out List<Curve> offsets, double tolerance, double distance)
         {
             List<Curve> aux = new List<Curve>();
             // The native offset works on arrays, so the single curve is wrapped in a one-element
             // list.
             aux.Add(c);
 
-            pi = new List<Curve>();
+            offsets = new List<Curve>();
             var input = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(aux);
             var ptrB = input.ConstPointer();
 
             var new_curves = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer();
             var new_curves_ptr = new_curves.NonConstPointer();
 
-            // The native result is false when the curve gave no offset. pi holds whatever curves
+            // The native result is false when the curve gave no offset. offsets holds whatever curves
             // the native side produced, which may be none.
-            bool result = NativeUnroller.OffsetCurves(ptrB, new_curves_ptr, fat, tol);
+            bool result = NativeUnroller.OffsetCurves(ptrB, new_curves_ptr, tolerance, distance);
 
             Curve[] curves = new_curves.ToNonConstArray();
             foreach (var curve in curves)
             {
-                pi.Add(curve);
+                offsets.Add(curve);
             }
             new_curves.Dispose();
             input.Dispose();
