@@ -221,43 +221,43 @@ namespace CurveTools
     /// </summary>
     public class UnrollInput
     {
-        Curve pi;
-        Curve lu;
-        Curve ll;
-        Point3d ou;
-        Point3d ol;
-        double d;
-        double u;
-        bool ffu;
-        int fatness;
-        List<Point3d> jp;
-        List<Point3d> unp;
-        List<Point3d> lop;
-        bool r;
-        bool opu;
-        bool opl;
-        bool mou;
-        bool mol;
-        double f;
+        Curve sourceCurve;
+        Curve targetCurve;
+        Curve guideCurve;
+        Point3d startPoint;
+        Point3d endPoint;
+        double startParameter;
+        double endParameter;
+        bool reversed;
+        int divisions;
+        List<Point3d> points;
+        List<Point3d> leftPoints;
+        List<Point3d> rightPoints;
+        bool isPlanar;
+        bool keepEnds;
+        bool extend;
+        bool trim;
+        bool flatten;
+        double tolerance;
 
-        public Curve SourceCurve { get { return pi; } set { pi = value; } }
-        public Curve TargetCurve { get { return lu; } set { lu = value; } }
-        public Curve GuideCurve { get { return ll; } set { ll = value; } }
-        public Point3d StartPoint { get { return ou; } set { ou = value; } }
-        public Point3d EndPoint { get { return ol; } set { ol = value; } }
-        public double StartParameter { get { return d; } set { d = value; } }
-        public double EndParameter { get { return u; } set { u = value; } }
-        public bool Reversed { get { return ffu; } set { ffu = value; } }
-        public int Divisions { get { return fatness; } set { fatness = value; } }
-        public List<Point3d> Points { get { return jp; } set { jp = value; } }
-        public List<Point3d> LeftPoints { get { return unp; } set { unp = value; } }
-        public List<Point3d> RightPoints { get { return lop; } set { lop = value; } }
-        public bool IsPlanar { get { return r; } set { r = value; } }
-        public bool KeepEnds { get { return opu; } set { opu = value; } }
-        public bool Extend { get { return opl; } set { opl = value; } }
-        public bool Trim { get { return mou; } set { mou = value; } }
-        public bool Flatten { get { return mol; } set { mol = value; } }
-        public double Tolerance { get { return f; } set { f = value; } }
+        public Curve SourceCurve { get { return sourceCurve; } set { sourceCurve = value; } }
+        public Curve TargetCurve { get { return targetCurve; } set { targetCurve = value; } }
+        public Curve GuideCurve { get { return guideCurve; } set { guideCurve = value; } }
+        public Point3d StartPoint { get { return startPoint; } set { startPoint = value; } }
+        public Point3d EndPoint { get { return endPoint; } set { endPoint = value; } }
+        public double StartParameter { get { return startParameter; } set { startParameter = value; } }
+        public double EndParameter { get { return endParameter; } set { endParameter = value; } }
+        public bool Reversed { get { return reversed; } set { reversed = value; } }
+        public int Divisions { get { return divisions; } set { divisions = value; } }
+        public List<Point3d> Points { get { return points; } set { points = value; } }
+        public List<Point3d> LeftPoints { get { return leftPoints; } set { leftPoints = value; } }
+        public List<Point3d> RightPoints { get { return rightPoints; } set { rightPoints = value; } }
+        public bool IsPlanar { get { return isPlanar; } set { isPlanar = value; } }
+        public bool KeepEnds { get { return keepEnds; } set { keepEnds = value; } }
+        public bool Extend { get { return extend; } set { extend = value; } }
+        public bool Trim { get { return trim; } set { trim = value; } }
+        public bool Flatten { get { return flatten; } set { flatten = value; } }
+        public double Tolerance { get { return tolerance; } set { tolerance = value; } }
 
         public UnrollInput()
         {
@@ -265,24 +265,24 @@ namespace CurveTools
             KeepEnds = false;
         }
 
-        public UnrollInput(List<Point3d> unp, double d, double u)
+        public UnrollInput(List<Point3d> leftPoints, double startParameter, double endParameter)
         {
             IsPlanar = false;
             KeepEnds = false;
-            LeftPoints = unp;
-            StartParameter = d;
-            EndParameter = u;
+            LeftPoints = leftPoints;
+            StartParameter = startParameter;
+            EndParameter = endParameter;
         }
 
-        public UnrollInput(List<Point3d> pj, Point3d ou, Point3d ol, double d, double u)
+        public UnrollInput(List<Point3d> rightPoints, Point3d startPoint, Point3d endPoint, double startParameter, double endParameter)
         {
             IsPlanar = false;
             KeepEnds = false;
-            RightPoints = pj;
-            StartPoint = ou;
-            EndPoint = ol;
-            StartParameter = d;
-            EndParameter = u;
+            RightPoints = rightPoints;
+            StartPoint = startPoint;
+            EndPoint = endPoint;
+            StartParameter = startParameter;
+            EndParameter = endParameter;
 
         }
     }
