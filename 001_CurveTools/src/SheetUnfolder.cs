@@ -119,7 +119,7 @@ namespace CurveTools
         public bool Unfold()
         {
             // Vertical distance used to push the layout copies below the source geometry in -Y.
-            double rayon = 2000;
+            double layoutShift = 2000;
             //1. INITIALIZE
             InitializeTrimmers();
             RefreshTrimmers();
@@ -136,19 +136,19 @@ namespace CurveTools
             ApplyFlangeRotations();
             //2. CALCULATE
 
-            DrawOverview(rayon);
+            DrawOverview(layoutShift);
             List<Point3d> courbe_points_noir, courbe_points_bleu;
-            courbe_points_noir = ComputeCurvePoints(rayon, out courbe_points_bleu);
+            courbe_points_noir = ComputeCurvePoints(layoutShift, out courbe_points_bleu);
             // With no main curve built there is no strip to lay out.
             if (GetMainCurve() != null)
             {
-                DrawUnrolledLayout(GetCurveSegments(), rayon, courbe_points_noir, courbe_points_bleu);
+                DrawUnrolledLayout(GetCurveSegments(), layoutShift, courbe_points_noir, courbe_points_bleu);
             }
 
             return true;
         }
 
-        private List<Point3d> ComputeCurvePoints(double rayon, out List<Point3d> courbe_points_bleu)
+        private List<Point3d> ComputeCurvePoints(double layoutShift, out List<Point3d> courbe_points_bleu)
         {
             courbe_points_bleu = new List<Point3d>();
             List<Point3d> courbe_points_noir = new List<Point3d>();
@@ -190,7 +190,7 @@ namespace CurveTools
                 {
                     Curve int_curv = Curve.CreateInterpolatedCurve(courbe_points_noir, 3, CurveKnotStyle.Chord);
                     SetMainCurve(int_curv.DuplicateCurve());
-                    List<Curve> intersections_new = SplitRays(GetMainCurve(), rayon);
+                    List<Curve> intersections_new = SplitRays(GetMainCurve(), layoutShift);
                     SetCurveSegments(intersections_new);
                     SetBendGaps(new List<double>());
                     for (int i = 0; i < GetOffsets().Count; i++)
@@ -440,10 +440,10 @@ namespace CurveTools
         private void UpdateTrimmerEndPoints()
         {
             // Fixed value passed to every trimmer when its end points are updated.
-            double rangement = 2;
+            double offsetDist = 2;
             for (int i = 0; i < GetTrimmers().Count; i++)
             {
-                GetTrimmers()[i].UpdateEndPoints(rangement);
+                GetTrimmers()[i].UpdateEndPoints(offsetDist);
             }
         }
         private bool InitializeTrimmers()
@@ -1077,32 +1077,32 @@ namespace CurveTools
             CurveHelpers.AddBrepsToLayer(System.Drawing.Color.Blue, StringTable.GetCachedString492(), StringTable.GetCachedString484(), cr1, StringTable.GetCachedString279(), -1);
             CurveHelpers.AddBrepsToLayer(System.Drawing.Color.Black, StringTable.GetCachedString493(), StringTable.GetCachedString484(), brs, StringTable.GetCachedString279(), -1);
 
-            Curve first_ca = InterpolateThroughPoints(GetStartPoints(), extendStart, extendEnd, startTangentA, endTangentA, extendDivisions);
-            Curve second_1 = InterpolateThroughPoints(GetEndPoints(), trimStart, trimEnd, startTangentB, endTangentB, trimDivisions);
+            Curve startSeam = InterpolateThroughPoints(GetStartPoints(), extendStart, extendEnd, startTangentA, endTangentA, extendDivisions);
+            Curve endSeam = InterpolateThroughPoints(GetEndPoints(), trimStart, trimEnd, startTangentB, endTangentB, trimDivisions);
 
-            Curve thrid_c = first_ca.DuplicateCurve();
-            thrid_c.Translate(0, -sp, 0);
-            List<Curve> cx = new List<Curve>() { first_ca, second_1, thrid_c };
-            SetReferenceCurve(second_1.DuplicateCurve());
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.Black, StringTable.GetCachedString494(), StringTable.GetCachedString484(), cx, StringTable.GetCachedString279(), -1);
-            List<Point3d> fst = DiameterPoints(second_1, GetEndPoints());
-            SetTargetPoints(fst);
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.BlueViolet, StringTable.GetCachedString495(), StringTable.GetCachedString487(), fst, StringTable.GetCachedString279(), -1);
+            Curve shiftedStartSeam = startSeam.DuplicateCurve();
+            shiftedStartSeam.Translate(0, -sp, 0);
+            List<Curve> seamCurves = new List<Curve>() { startSeam, endSeam, shiftedStartSeam };
+            SetReferenceCurve(endSeam.DuplicateCurve());
+            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.Black, StringTable.GetCachedString494(), StringTable.GetCachedString484(), seamCurves, StringTable.GetCachedString279(), -1);
+            List<Point3d> diameterPoints = DiameterPoints(endSeam, GetEndPoints());
+            SetTargetPoints(diameterPoints);
+            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.BlueViolet, StringTable.GetCachedString495(), StringTable.GetCachedString487(), diameterPoints, StringTable.GetCachedString279(), -1);
         }
         /// <summary>
         /// Uses the end tangents with degree 3 when either parameter differs from the -1000
-        /// placeholder. Otherwise it interpolates with degree s_div.
+        /// placeholder. Otherwise it interpolates with the given degree.
         /// </summary>
-        private Curve InterpolateThroughPoints(List<Point3d> points, double d_mod_ori, double d_mod_ori_s, Vector3d vector_ori, Vector3d s_vecotr, int s_div)
+        private Curve InterpolateThroughPoints(List<Point3d> points, double startAngle, double endAngle, Vector3d startTangent, Vector3d endTangent, int degree)
         {
             Curve result = null;
-            if (d_mod_ori != -1000 || d_mod_ori_s != -1000)
+            if (startAngle != -1000 || endAngle != -1000)
             {
-                result = Curve.CreateInterpolatedCurve(points, 3, CurveKnotStyle.Chord, vector_ori, s_vecotr);
+                result = Curve.CreateInterpolatedCurve(points, 3, CurveKnotStyle.Chord, startTangent, endTangent);
             }
             else
             {
-                result = Curve.CreateInterpolatedCurve(points, s_div, CurveKnotStyle.Chord);
+                result = Curve.CreateInterpolatedCurve(points, degree, CurveKnotStyle.Chord);
             }
             return result;
         }
