@@ -996,10 +996,8 @@ namespace CurveTools
                 for (int i = 0; i < firstPoints.Count; i++)
                 {
                     double angle_radian = Math.PI * angle / 180;
-                    Point3d xx1 = Transform.Rotation(angle_radian, ZAxis, rot_pt) * firstPoints[i];
-                    firstPoints[i] = xx1;
-                    Point3d yy1 = Transform.Rotation(angle_radian, ZAxis, rot_pt) * secondPoints[i];
-                    secondPoints[i] = yy1;
+                    firstPoints[i] = Transform.Rotation(angle_radian, ZAxis, rot_pt) * firstPoints[i];
+                    secondPoints[i] = Transform.Rotation(angle_radian, ZAxis, rot_pt) * secondPoints[i];
                     lines[i].Rotate(angle_radian, ZAxis, rot_pt);
                 }
             }
