@@ -22,7 +22,7 @@ namespace CurveTools
         public List<double> Parameters;
         public List<double> Lengths;
         public Curve Curve;
-        private Vector3d vec;
+        private Vector3d chord;
         public bool HasAnchor;
         protected double AnchorParameter;
         protected double EndParameter;
@@ -48,7 +48,7 @@ namespace CurveTools
             Curve.ClosestPoint(Curve.PointAtEnd, out EndParameter);
             TotalLength = Curve.GetLength();
             HasAnchor = false;
-            vec = Curve.PointAtEnd - Curve.PointAtStart;
+            chord = Curve.PointAtEnd - Curve.PointAtStart;
         }
 
         public CurveSampler()
@@ -61,10 +61,10 @@ namespace CurveTools
 
         public void RotateCurve(double ang)
         {
-            vec = Curve.PointAtEnd - Curve.PointAtStart;
+            chord = Curve.PointAtEnd - Curve.PointAtStart;
             // The angle is in degrees. The curve spins about its own chord through the start
             // point, so both end points stay fixed.
-            Curve.Rotate(ang * Math.PI / 180.0, vec, Curve.PointAtStart);
+            Curve.Rotate(ang * Math.PI / 180.0, chord, Curve.PointAtStart);
         }
 
 
@@ -102,7 +102,7 @@ namespace CurveTools
             // This replaces the sampler's curve. The scaling changes every length along it by the
             // same factor, so the lengths recorded so far are scaled to match; parameters stay.
             this.Curve = newCurve;
-            this.vec = Curve.PointAtEnd - Curve.PointAtStart;
+            this.chord = Curve.PointAtEnd - Curve.PointAtStart;
             TotalLength = Curve.GetLength();
             AnchorLength *= scale;
             for (int i = 0; i < Lengths.Count; i++)
@@ -128,7 +128,7 @@ namespace CurveTools
             // This rotates about a world-X direction through the start point, then refreshes the
             // cached chord to match.
             Curve.Rotate(ang * Math.PI / 180.0, xAxis, Curve.PointAtStart);
-            this.vec = Curve.PointAtEnd - Curve.PointAtStart;
+            this.chord = Curve.PointAtEnd - Curve.PointAtStart;
         }
 
         public List<Point3d> GetPoints()
@@ -167,32 +167,32 @@ namespace CurveTools
             return p;
         }
 
-        public Point3d AddSample(double distance, int flag)
+        public Point3d AddSample(double fraction, int seamIndex)
         {
             double measure;
 
             if (HasAnchor)
             {
                 // With an anchor set, the fraction covers only the length past the anchor. For
-                // example, with TotalLength 100, AnchorLength 20 and distance 0.5, this gives 20 +
+                // example, with TotalLength 100, AnchorLength 20 and fraction 0.5, this gives 20 +
                 // 80 * 0.5 = 60.
-                measure = AnchorLength + (TotalLength - AnchorLength) * distance;
+                measure = AnchorLength + (TotalLength - AnchorLength) * fraction;
             }
             else
             {
                 // Without an anchor, the fraction covers the whole curve, so 0.5 on a curve of
                 // length 100 gives 50. Values outside 0..1 fall off the curve ends.
-                measure = distance * TotalLength;
+                measure = fraction * TotalLength;
             }
 
             Lengths.Add(measure);
 
-            // Add flag
+            // Add seam index
             Spacing _data;
             _data = new Spacing();
             _data.Length = measure;
-            // The caller's flag is stored in Count. The anchor entry always uses 0.
-            _data.Count = flag;
+            // The caller's seam index is stored in Count. The anchor entry always uses 0.
+            _data.Count = seamIndex;
 
             Entries.Add(_data);
 
@@ -204,9 +204,9 @@ namespace CurveTools
             List<Point3d> newPoints = new List<Point3d>();
             // Lengths holds arc lengths from the curve start, so the anchor, if present, is
             // returned first in insertion order.
-            foreach (double phi in Lengths)
+            foreach (double length in Lengths)
             {
-                Point3d p = Curve.PointAtLength(phi);
+                Point3d p = Curve.PointAtLength(length);
                 newPoints.Add(p);
             }
 
@@ -221,43 +221,43 @@ namespace CurveTools
     /// </summary>
     public class UnrollInput
     {
-        Curve pi;
-        Curve lu;
-        Curve ll;
-        Point3d ou;
-        Point3d ol;
-        double d;
-        double u;
-        bool ffu;
-        int fatness;
-        List<Point3d> jp;
-        List<Point3d> unp;
-        List<Point3d> lop;
-        bool r;
-        bool opu;
-        bool opl;
-        bool mou;
-        bool mol;
-        double f;
+        Curve sourceCurve;
+        Curve targetCurve;
+        Curve guideCurve;
+        Point3d startPoint;
+        Point3d endPoint;
+        double startParameter;
+        double endParameter;
+        bool reversed;
+        int divisions;
+        List<Point3d> points;
+        List<Point3d> leftPoints;
+        List<Point3d> rightPoints;
+        bool isPlanar;
+        bool keepEnds;
+        bool extend;
+        bool trim;
+        bool flatten;
+        double tolerance;
 
-        public Curve SourceCurve { get { return pi; } set { pi = value; } }
-        public Curve TargetCurve { get { return lu; } set { lu = value; } }
-        public Curve GuideCurve { get { return ll; } set { ll = value; } }
-        public Point3d StartPoint { get { return ou; } set { ou = value; } }
-        public Point3d EndPoint { get { return ol; } set { ol = value; } }
-        public double StartParameter { get { return d; } set { d = value; } }
-        public double EndParameter { get { return u; } set { u = value; } }
-        public bool Reversed { get { return ffu; } set { ffu = value; } }
-        public int Divisions { get { return fatness; } set { fatness = value; } }
-        public List<Point3d> Points { get { return jp; } set { jp = value; } }
-        public List<Point3d> LeftPoints { get { return unp; } set { unp = value; } }
-        public List<Point3d> RightPoints { get { return lop; } set { lop = value; } }
-        public bool IsPlanar { get { return r; } set { r = value; } }
-        public bool KeepEnds { get { return opu; } set { opu = value; } }
-        public bool Extend { get { return opl; } set { opl = value; } }
-        public bool Trim { get { return mou; } set { mou = value; } }
-        public bool Flatten { get { return mol; } set { mol = value; } }
-        public double Tolerance { get { return f; } set { f = value; } }
+        public Curve SourceCurve { get { return sourceCurve; } set { sourceCurve = value; } }
+        public Curve TargetCurve { get { return targetCurve; } set { targetCurve = value; } }
+        public Curve GuideCurve { get { return guideCurve; } set { guideCurve = value; } }
+        public Point3d StartPoint { get { return startPoint; } set { startPoint = value; } }
+        public Point3d EndPoint { get { return endPoint; } set { endPoint = value; } }
+        public double StartParameter { get { return startParameter; } set { startParameter = value; } }
+        public double EndParameter { get { return endParameter; } set { endParameter = value; } }
+        public bool Reversed { get { return reversed; } set { reversed = value; } }
+        public int Divisions { get { return divisions; } set { divisions = value; } }
+        public List<Point3d> Points { get { return points; } set { points = value; } }
+        public List<Point3d> LeftPoints { get { return leftPoints; } set { leftPoints = value; } }
+        public List<Point3d> RightPoints { get { return rightPoints; } set { rightPoints = value; } }
+        public bool IsPlanar { get { return isPlanar; } set { isPlanar = value; } }
+        public bool KeepEnds { get { return keepEnds; } set { keepEnds = value; } }
+        public bool Extend { get { return extend; } set { extend = value; } }
+        public bool Trim { get { return trim; } set { trim = value; } }
+        public bool Flatten { get { return flatten; } set { flatten = value; } }
+        public double Tolerance { get { return tolerance; } set { tolerance = value; } }
 
         public UnrollInput()
         {
@@ -265,24 +265,24 @@ namespace CurveTools
             KeepEnds = false;
         }
 
-        public UnrollInput(List<Point3d> unp, double d, double u)
+        public UnrollInput(List<Point3d> leftPoints, double startParameter, double endParameter)
         {
             IsPlanar = false;
             KeepEnds = false;
-            LeftPoints = unp;
-            StartParameter = d;
-            EndParameter = u;
+            LeftPoints = leftPoints;
+            StartParameter = startParameter;
+            EndParameter = endParameter;
         }
 
-        public UnrollInput(List<Point3d> pj, Point3d ou, Point3d ol, double d, double u)
+        public UnrollInput(List<Point3d> rightPoints, Point3d startPoint, Point3d endPoint, double startParameter, double endParameter)
         {
             IsPlanar = false;
             KeepEnds = false;
-            RightPoints = pj;
-            StartPoint = ou;
-            EndPoint = ol;
-            StartParameter = d;
-            EndParameter = u;
+            RightPoints = rightPoints;
+            StartPoint = startPoint;
+            EndPoint = endPoint;
+            StartParameter = startParameter;
+            EndParameter = endParameter;
 
         }
     }
@@ -303,22 +303,22 @@ namespace CurveTools
         public static extern void UnrollerPrint([MarshalAs(UnmanagedType.LPWStr)] string? str);
 
         [DllImport("nativeUnrollRh.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern nint UnrollSurface(nint si, double fat);
+        public static extern nint UnrollSurface(nint ptrBrep, double fat);
 
         [DllImport("nativeUnrollRh.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern nint UnrollSurfaceWithCurves(nint ptrBrep, nint pi, double fat, nint sPoints);
+        public static extern nint UnrollSurfaceWithCurves(nint ptrBrep, nint inputCurves, double fat, nint curves);
 
         [DllImport("nativeUnrollRh.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern nint UnrollSurfaceAIO(nint ptrBrep, nint pi, Point3d[] sPoints, int sPointsCount, double fat, nint curves, nint unrollPoints);
+        public static extern nint UnrollSurfaceAIO(nint ptrBrep, nint inputCurves, Point3d[] sPoints, int sPointsCount, double fat, nint curves, nint unrollPoints);
 
         [DllImport("nativeUnrollRh.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern bool OffsetCurves(nint ptrBrep, nint pi, double fat, double tolerance);
+        public static extern bool OffsetCurves(nint curves, nint offsets, double tolerance, double distance);
 
         [DllImport("LicenceTokenFenlatec.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern bool ValidateLicenceC(out int lic);
 
         [DllImport("nativeUnrollRh.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern bool Loft(nint crvA, nint crvB);
+        public static extern bool Loft(nint curves, nint breps);
 
         static NativeUnroller()
         {
@@ -403,10 +403,10 @@ namespace CurveTools
 
 
 
-        public static bool UnrollSurfaceWithCurves(Brep brepA, List<Curve> pi, double fat, out List<Curve> newPi, out Brep s)
+        public static bool UnrollSurfaceWithCurves(Brep brepA, List<Curve> inputCurves, double fat, out List<Curve> unrolledCurves, out Brep s)
         {
             var ptrA = Rhino.Runtime.Interop.NativeGeometryConstPointer(brepA);
-            var curves = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(pi);
+            var curves = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(inputCurves);
             var ptrB = curves.ConstPointer();
 
             var simpleArray = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer();
@@ -419,10 +419,10 @@ namespace CurveTools
             s = Rhino.Runtime.Interop.CreateFromNativePointer(ptrC) as Brep;
 
             var Curves = simpleArray.ToNonConstArray();
-            newPi = new List<Curve>();
+            unrolledCurves = new List<Curve>();
             foreach (var curve in Curves)
             {
-                newPi.Add(curve);
+                unrolledCurves.Add(curve);
             }
             simpleArray.Dispose();
             curves.Dispose();
@@ -432,10 +432,10 @@ namespace CurveTools
         }
 
 
-        public static bool UnrollSurfaceAIO(Brep brepA, List<Curve> pi, List<Point3d> sPoints, double fat, out List<Curve> newPi, out Brep s, out List<Point3d> unPoints)
+        public static bool UnrollSurfaceAIO(Brep brepA, List<Curve> inputCurves, List<Point3d> sPoints, double fat, out List<Curve> unrolledCurves, out Brep s, out List<Point3d> unrolledPoints)
         {
             var ptrA = Rhino.Runtime.Interop.NativeGeometryConstPointer(brepA);
-            var curves = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(pi);
+            var curves = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(inputCurves);
             var ptrB = curves.ConstPointer();
 
 
@@ -455,47 +455,47 @@ namespace CurveTools
             s = Rhino.Runtime.Interop.CreateFromNativePointer(ptrC) as Brep;
 
             var Curves = curvesArray.ToNonConstArray();
-            newPi = new List<Curve>();
+            unrolledCurves = new List<Curve>();
             foreach (var curve in Curves)
             {
-                newPi.Add(curve);
+                unrolledCurves.Add(curve);
             }
             curvesArray.Dispose();
             curves.Dispose();
 
             Point3d[] unrollPoints = pointsArray.ToArray();
-            unPoints = new List<Point3d>();
+            unrolledPoints = new List<Point3d>();
             foreach (var point in unrollPoints)
             {
-                unPoints.Add(point);
+                unrolledPoints.Add(point);
             }
             pointsArray.Dispose();
 
             return s != null;
         }
 
-        public static bool OffsetCurves(Curve c, out List<Curve> pi, double fat, double tol)
+        public static bool OffsetCurves(Curve c, out List<Curve> offsets, double tolerance, double distance)
         {
             List<Curve> aux = new List<Curve>();
             // The native offset works on arrays, so the single curve is wrapped in a one-element
             // list.
             aux.Add(c);
 
-            pi = new List<Curve>();
+            offsets = new List<Curve>();
             var input = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer(aux);
             var ptrB = input.ConstPointer();
 
             var new_curves = new Rhino.Runtime.InteropWrappers.SimpleArrayCurvePointer();
             var new_curves_ptr = new_curves.NonConstPointer();
 
-            // The native result is false when the curve gave no offset. pi holds whatever curves
+            // The native result is false when the curve gave no offset. offsets holds whatever curves
             // the native side produced, which may be none.
-            bool result = NativeUnroller.OffsetCurves(ptrB, new_curves_ptr, fat, tol);
+            bool result = NativeUnroller.OffsetCurves(ptrB, new_curves_ptr, tolerance, distance);
 
             Curve[] curves = new_curves.ToNonConstArray();
             foreach (var curve in curves)
             {
-                pi.Add(curve);
+                offsets.Add(curve);
             }
             new_curves.Dispose();
             input.Dispose();

@@ -6,9 +6,9 @@ using System.Linq;
 namespace CurveTools { public class BrepEdgeTrimmer {
 
         public Brep FirstBrep { get => this.firstBrep; set => this.firstBrep = value; }
-        private Brep firstBrep = (Brep) null;
+        private Brep firstBrep = null;
         public Brep SecondBrep { get => this.secondBrep; set => this.secondBrep = value; }
-        private Brep secondBrep = (Brep) null;
+        private Brep secondBrep = null;
         public List<Curve> EdgeCurves { get => this.edgeCurves; set => this.edgeCurves = value; }
         private List<Curve> edgeCurves = new List<Curve>();
         public List<Curve> OuterCurves { get => this.outerCurves; set => this.outerCurves = value; }
@@ -48,32 +48,32 @@ namespace CurveTools { public class BrepEdgeTrimmer {
         /// </summary>
         public bool RefreshIntersections()
         {
-            List<Curve> curveList1 = new List<Curve>();
+            List<Curve> brepEdges = new List<Curve>();
             // FirstBrep is read only when trimming, so it may be null otherwise; when trimming it
             // must not be null.
             if (this.TrimFirst | this.TrimSecond)
             {
-                foreach (BrepEdge edge in (IEnumerable<BrepEdge>) this.FirstBrep.Edges)
-                    curveList1.Add((Curve) ((Curve) edge).ToNurbsCurve());
+                foreach (BrepEdge edge in this.FirstBrep.Edges)
+                    brepEdges.Add(edge.ToNurbsCurve());
             }
             // Both lists are computed up front even though each branch uses at most one of them.
-            List<Point3d> vector3dNearby1 = this.cr_GetVector3dNearby(this.EdgeCurves, this.StartCurves);
-            List<Point3d> vector3dNearby2 = this.cr_GetVector3dNearby(this.EdgeCurves, this.EndCurves);
+            List<Point3d> startHits = this.GetIntersectionPoints(this.EdgeCurves, this.StartCurves);
+            List<Point3d> endHits = this.GetIntersectionPoints(this.EdgeCurves, this.EndCurves);
             if (this.TrimFirst)
             {
                 // EndPoint is set first because the loop below compares every edge hit against it.
-                if (vector3dNearby2.Count > 0)
-                    this.EndPoint = vector3dNearby2[0];
-                List<Point3d> vector3dNearby3 = this.cr_GetVector3dNearby(this.EdgeCurves, curveList1);
-                if (vector3dNearby3.Count > 0)
+                if (endHits.Count > 0)
+                    this.EndPoint = endHits[0];
+                List<Point3d> edgeHits = this.GetIntersectionPoints(this.EdgeCurves, brepEdges);
+                if (edgeHits.Count > 0)
                 {
-                    for (int index = 0; index < vector3dNearby3.Count; ++index)
+                    for (int index = 0; index < edgeHits.Count; ++index)
                     {
                         // The last edge hit that differs from EndPoint wins, so with several hits
                         // StartPoint takes the highest-index one; exact Point3d equality means a
                         // hit only a tolerance away from EndPoint still counts as different.
-                        if (vector3dNearby3[index] != this.EndPoint)
-                            this.StartPoint = vector3dNearby3[index];
+                        if (edgeHits[index] != this.EndPoint)
+                            this.StartPoint = edgeHits[index];
                     }
                 }
             }
@@ -81,26 +81,26 @@ namespace CurveTools { public class BrepEdgeTrimmer {
             {
                 // StartPoint is set first because the loop below compares every edge hit against
                 // it.
-                if (vector3dNearby1.Count > 0)
-                    this.StartPoint = vector3dNearby1[0];
-                List<Point3d> vector3dNearby4 = this.cr_GetVector3dNearby(this.EdgeCurves, curveList1);
-                if (vector3dNearby4.Count > 0)
+                if (startHits.Count > 0)
+                    this.StartPoint = startHits[0];
+                List<Point3d> edgeHits = this.GetIntersectionPoints(this.EdgeCurves, brepEdges);
+                if (edgeHits.Count > 0)
                 {
-                    for (int index = 0; index < vector3dNearby4.Count; ++index)
+                    for (int index = 0; index < edgeHits.Count; ++index)
                     {
                         // The last edge hit that differs from StartPoint wins; the comparison is
                         // exact, so near-equal points are treated as distinct.
-                        if (vector3dNearby4[index] != this.StartPoint)
-                            this.EndPoint = vector3dNearby4[index];
+                        if (edgeHits[index] != this.StartPoint)
+                            this.EndPoint = edgeHits[index];
                     }
                 }
             }
             else
             {
-                if (vector3dNearby1.Count > 0)
-                    this.StartPoint = vector3dNearby1[0];
-                if (vector3dNearby2.Count > 0)
-                    this.EndPoint = vector3dNearby2[0];
+                if (startHits.Count > 0)
+                    this.StartPoint = startHits[0];
+                if (endHits.Count > 0)
+                    this.EndPoint = endHits[0];
             }
             return true;
         }
@@ -114,20 +114,20 @@ namespace CurveTools { public class BrepEdgeTrimmer {
         {
             if (this.TrimFirst)
             {
-                this.EndPointB = this.cr_GetCurveInterPt(this.OuterCurves[0], this.EndPoint, this.EndCurves[0], offsetDist);
+                this.EndPointB = this.GetOffsetPointOnCurve(this.OuterCurves[0], this.EndPoint, this.EndCurves[0], offsetDist);
                 if (this.StartCurves.Count != 0)
-                    this.StartPointB = this.cr_GetCurveInterPt(this.OuterCurves[0], this.StartPoint, this.StartCurves[0], offsetDist);
+                    this.StartPointB = this.GetOffsetPointOnCurve(this.OuterCurves[0], this.StartPoint, this.StartCurves[0], offsetDist);
             }
             else if (this.TrimSecond)
             {
-                this.StartPointB = this.cr_GetCurveInterPt(this.OuterCurves[0], this.StartPoint, this.StartCurves[0], offsetDist);
+                this.StartPointB = this.GetOffsetPointOnCurve(this.OuterCurves[0], this.StartPoint, this.StartCurves[0], offsetDist);
                 if (this.EndCurves.Count != 0)
-                    this.EndPointB = this.cr_GetCurveInterPt(this.OuterCurves[0], this.EndPoint, this.EndCurves[0], offsetDist);
+                    this.EndPointB = this.GetOffsetPointOnCurve(this.OuterCurves[0], this.EndPoint, this.EndCurves[0], offsetDist);
             }
             else
             {
-                this.StartPointB = this.cr_GetCurveInterPt(this.OuterCurves[0], this.StartPoint, this.StartCurves[0], offsetDist);
-                this.EndPointB = this.cr_GetCurveInterPt(this.OuterCurves[0], this.EndPoint, this.EndCurves[0], offsetDist);
+                this.StartPointB = this.GetOffsetPointOnCurve(this.OuterCurves[0], this.StartPoint, this.StartCurves[0], offsetDist);
+                this.EndPointB = this.GetOffsetPointOnCurve(this.OuterCurves[0], this.EndPoint, this.EndCurves[0], offsetDist);
             }
             return true;
         }
@@ -139,16 +139,16 @@ namespace CurveTools { public class BrepEdgeTrimmer {
         /// side and the one toward that end is chosen. With no hit the result is the origin, not
         /// Point3d.Unset.
         /// </summary>
-        private Point3d cr_GetCurveInterPt(Curve axisHori, Point3d edgeHori, Curve nearbyVerti, double offsetDist)
+        private Point3d GetOffsetPointOnCurve(Curve axisHori, Point3d edgeHori, Curve nearbyVerti, double offsetDist)
         {
             Point3d point3d1 = new Point3d();
             Point3d point3d2 = new Point3d();
             // On a tie the end point is used.
-            if ((double) axisHori.PointAtStart.DistanceTo(edgeHori) < (double) axisHori.PointAtEnd.DistanceTo(edgeHori))
+            if (axisHori.PointAtStart.DistanceTo(edgeHori) < axisHori.PointAtEnd.DistanceTo(edgeHori))
                 point3d2 = axisHori.PointAtStart;
             else
                 point3d2 = axisHori.PointAtEnd;
-            CurveIntersections curveIntersections= Rhino.Geometry.Intersect.Intersection.CurveCurve(nearbyVerti, (Curve) new Circle(edgeHori, offsetDist).ToNurbsCurve(), 0.001, 0.1);
+            CurveIntersections curveIntersections= Rhino.Geometry.Intersect.Intersection.CurveCurve(nearbyVerti, new Circle(edgeHori, offsetDist).ToNurbsCurve(), 0.001, 0.1);
             List<Point3d> point3dList = new List<Point3d>();
             foreach (IntersectionEvent intersectionEvent in curveIntersections)
             {
@@ -186,17 +186,17 @@ namespace CurveTools { public class BrepEdgeTrimmer {
         /// order is anchor-major, so index 0 comes from the first anchor that hits anything. Null
         /// entries on either side are skipped.
         /// </summary>
-        private List<Point3d> cr_GetVector3dNearby(List<Curve> anch, List<Curve> cur)
+        private List<Point3d> GetIntersectionPoints(List<Curve> anch, List<Curve> cur)
         {
             List<Point3d> point3dList = new List<Point3d>();
             for (int index = 0; index < anch.Count; ++index)
             {
-                Curve curve = (Curve) null;
-                if (anch[index] != (Curve) null)
+                Curve curve = null;
+                if (anch[index] != null)
                     curve = anch[index].Extend(CurveEnd.Both, 500.0, CurveExtensionStyle.Line);
                 for (int curIndex = 0; curIndex < cur.Count; ++curIndex)
                 {
-                    if (cur[curIndex] != (Curve) null && curve != (Curve) null)
+                    if (cur[curIndex] != null && curve != null)
                     {
                         CurveIntersections curveIntersections= Rhino.Geometry.Intersect.Intersection.CurveCurve(cur[curIndex], curve, 0.001, 0.1);
                         foreach (IntersectionEvent intersectionEvent in curveIntersections)
@@ -281,7 +281,7 @@ namespace CurveTools { public class BrepEdgeTrimmer {
                 bool flag = false;
                 for (int index2 = 0; index2 < this.FirstBrep.Edges.Count; ++index2)
                 {
-                    if (cr_CheckEdgePt((Curve) this.FirstBrep.Edges[index2], point3d, 0.01))
+                    if (IsPointOnCurve(this.FirstBrep.Edges[index2], point3d, 0.01))
                     {
                         index1 = index2;
                         flag = true;
@@ -291,11 +291,11 @@ namespace CurveTools { public class BrepEdgeTrimmer {
                 {
                     if (this.TrimFirst)
                     {
-                        this.StartCurves.Add((Curve) this.FirstBrep.Edges[index1]);
+                        this.StartCurves.Add(this.FirstBrep.Edges[index1]);
                         return;
                     }
                     if (this.TrimSecond)
-                        this.EndCurves.Add((Curve) this.FirstBrep.Edges[index1]);
+                        this.EndCurves.Add(this.FirstBrep.Edges[index1]);
                 }
             }
         }
@@ -304,13 +304,13 @@ namespace CurveTools { public class BrepEdgeTrimmer {
         /// True when pt lies within epsilon of the curve. An epsilon below 2^-32 is raised to
         /// 2^-32, so an epsilon of zero still gives a usable tolerance.
         /// </summary>
-        private static bool cr_CheckEdgePt(Curve anchor, Point3d pt, double epsilon)
+        private static bool IsPointOnCurve(Curve anchor, Point3d pt, double epsilon)
         {
-            if ((object) anchor != (object) null && anchor.IsValid && pt.IsValid)
+            if (anchor != null && anchor.IsValid && pt.IsValid)
             {
-                if ((double) epsilon < 2.3283064365386963e-10)
+                if (epsilon < 2.3283064365386963e-10)
                     epsilon = 2.3283064365386963e-10;
-                if (anchor.ClosestPoint(pt, out double t) && (double) pt.DistanceTo(anchor.PointAt(t)) <= epsilon)
+                if (anchor.ClosestPoint(pt, out double t) && pt.DistanceTo(anchor.PointAt(t)) <= epsilon)
                     return true;
             }
             return false;
@@ -330,7 +330,7 @@ namespace CurveTools { public class CurveGeometryHelpers {
         public static List<T0> SelectWhere<T0>(List<bool> filter, List<T0> src)
         {
             List<T0> objList = new List<T0>();
-            foreach (var tuple in Enumerable.Zip<bool, T0, Tuple<bool, T0>>((IEnumerable<bool>) filter, (IEnumerable<T0>) src, (Func<bool, T0, Tuple<bool, T0>>) ((item1, item2) => Tuple.Create<bool, T0>(item1, item2))))
+            foreach (var tuple in Enumerable.Zip<bool, T0, Tuple<bool, T0>>(filter, src, (item1, item2) => Tuple.Create<bool, T0>(item1, item2)))
             {
                 bool selected = tuple.Item1;
                 T0 obj = tuple.Item2;
@@ -351,9 +351,8 @@ namespace CurveTools { public class CurveGeometryHelpers {
             input.ClosestPoint(localpt, out double t);
             Vector3d tangentAt = input.TangentAt(t);
             tangentAt.Unitize();
-            Vector3d vector3d = tangentAt;
-            vector3d.Rotate(-1.5707963267948966, zaxis);
-            return vector3d;
+            tangentAt.Rotate(-1.5707963267948966, zaxis);
+            return tangentAt;
         }
 
         public static Vector3d GetCurveTangent(Curve input, Point3d localpt)
@@ -361,8 +360,7 @@ namespace CurveTools { public class CurveGeometryHelpers {
             input.ClosestPoint(localpt, out double t);
             Vector3d tangentAt = input.TangentAt(t);
             tangentAt.Unitize();
-            Vector3d vector3d = tangentAt;
-            return vector3d;
+            return tangentAt;
         }
 
         /// <summary>
@@ -373,8 +371,7 @@ namespace CurveTools { public class CurveGeometryHelpers {
         public static Point3d FindLineIntersection(Curve input, Point3d localpt, Vector3d dir, int lenLimit)
         {
             dir = dir * (double) lenLimit;
-            Vector3d vector3d = dir;
-            Line line = new Line(localpt, vector3d);
+            Line line = new Line(localpt, dir);
             CurveIntersections curveIntersections = Rhino.Geometry.Intersect.Intersection.CurveLine(input, line, 20.0, 20.0);
             Point3d pointA;
             if (curveIntersections != null)
