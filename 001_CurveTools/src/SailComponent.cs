@@ -92,12 +92,12 @@ namespace CurveTools
 
         // The cutout value is passed on as a diameter; the fitter halves it, so a cutout of 60
         // gives a circle of radius 30.
-        SleeveCircleFitter pq = new SleeveCircleFitter(BottomSleevePoints, BoomPoint, BoomCutout);
+        SleeveCircleFitter circleFitter = new SleeveCircleFitter(BottomSleevePoints, BoomPoint, BoomCutout);
         Circle boomCutoutCircle;
         Point3d circleIntersectLowerPoint,circleIntersectHighestPoint;
         // When no circle fits, outputs 0 to 2 stay unset and only a warning is raised, but the
         // solve carries on to build the sail.
-        if (pq.TryGetIntersections(out boomCutoutCircle, out circleIntersectLowerPoint, out circleIntersectHighestPoint))
+        if (circleFitter.TryGetIntersections(out boomCutoutCircle, out circleIntersectLowerPoint, out circleIntersectHighestPoint))
         {
             DA.SetData(0, boomCutoutCircle);
             DA.SetData(1, circleIntersectLowerPoint);
@@ -174,13 +174,13 @@ namespace CurveTools
         // default.
         DA.GetData(StringTable.GetCachedString229(), ref recalcOnly);
 
-        SailBuilder rotateAndTranslateInstance = new SailBuilder(VerticalSeams, SailPlaneNormal, FinalLuffSectionPoints,
+        SailBuilder sailBuilder = new SailBuilder(VerticalSeams, SailPlaneNormal, FinalLuffSectionPoints,
             IsFootExtended, BottomSleeveCurveParameter, SSN_AuthorityCurveInceptionPoints, ExtendedBottomSleeveCurveParameter,
             StartTangents, EndTangents, RectangularBoomPointList, AttachmentBoomPoints, LuffProfileRotations, LuffProfileTwists,
             LuffYprRotation, SeamCurveAttributes, SeamCurveCuttingYN, SeamOffsets);
         // The same flag that asks for a recalculation run also switches the builder's luff
         // computation on.
-        rotateAndTranslateInstance.ComputeLuff = recalcOnly;
+        sailBuilder.ComputeLuff = recalcOnly;
         List<Point3d> RectPoints;
         List<Point3d> bottomProfilePoints;
         List<Curve> bottomProfileRotatedCurves;
@@ -190,7 +190,7 @@ namespace CurveTools
         List<Curve> SeamCurveList;
         // The out lists are written to outputs 4 to 10 below whatever the builder's result, so
         // their content on failure is whatever the builder assigned.
-        if (rotateAndTranslateInstance.TryGenerate( out RectPoints,
+        if (sailBuilder.TryGenerate( out RectPoints,
            out bottomProfilePoints, out bottomProfileRotatedCurves, out innerProfileRotatedCurves,
            out BottomSleeveCurve, out OutBoundPt, out SeamCurveList)) { builtOk = true; }
         else
@@ -208,7 +208,7 @@ namespace CurveTools
         DA.SetData(8, BottomSleeveCurve);
         DA.SetDataList(9, OutBoundPt);
         DA.SetDataList(10, SeamCurveList);
-        DA.SetDataList(StringTable.GetCachedString273(), rotateAndTranslateInstance.Seams);
+        DA.SetDataList(StringTable.GetCachedString273(), sailBuilder.Seams);
         // Batten end points and offsets are produced only on a recalculation run; on other runs
         // outputs 11 and 12 are left untouched.
         if (recalcOnly)
@@ -219,7 +219,7 @@ namespace CurveTools
             // result on those outputs.
             if (builtOk)
             {
-                List<CurveSampler> battens = rotateAndTranslateInstance.Battens;
+                List<CurveSampler> battens = sailBuilder.Battens;
                 for (int i = 0; i < battens.Count; i++)
                 {
                     Point3d battenEnd = battens[i].Curve.PointAtEnd;
