@@ -181,18 +181,18 @@ namespace CurveTools
         // The same flag that asks for a recalculation run also switches the builder's luff
         // computation on.
         sailBuilder.ComputeLuff = recalcOnly;
-        List<Point3d> RectPoints;
-        List<Point3d> bottomProfilePoints;
-        List<Curve> bottomProfileRotatedCurves;
-        List<Curve> innerProfileRotatedCurves;
-        Curve BottomSleeveCurve;
-        List<Point3d> OutBoundPt;
-        List<Curve> SeamCurveList;
+        List<Point3d> seamPoints;
+        List<Point3d> battenPoints;
+        List<Curve> seamCurves;
+        List<Curve> battenCurves;
+        Curve rotatedLuffEdge;
+        List<Point3d> rotatedLuffPoints;
+        List<Curve> extraCurves;
         // The out lists are written to outputs 4 to 10 below whatever the builder's result, so
         // their content on failure is whatever the builder assigned.
-        if (sailBuilder.TryGenerate( out RectPoints,
-           out bottomProfilePoints, out bottomProfileRotatedCurves, out innerProfileRotatedCurves,
-           out BottomSleeveCurve, out OutBoundPt, out SeamCurveList)) { builtOk = true; }
+        if (sailBuilder.TryGenerate( out seamPoints,
+           out battenPoints, out seamCurves, out battenCurves,
+           out rotatedLuffEdge, out rotatedLuffPoints, out extraCurves)) { builtOk = true; }
         else
         {
             AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, StringTable.GetCachedString276());
@@ -201,13 +201,13 @@ namespace CurveTools
         }
 
         // Set out bound data AKA post sock
-        DA.SetDataList(4, RectPoints);
-        DA.SetDataList(5, bottomProfilePoints);
-        DA.SetDataList(6, bottomProfileRotatedCurves);
-        DA.SetDataList(7, innerProfileRotatedCurves);
-        DA.SetData(8, BottomSleeveCurve);
-        DA.SetDataList(9, OutBoundPt);
-        DA.SetDataList(10, SeamCurveList);
+        DA.SetDataList(4, seamPoints);
+        DA.SetDataList(5, battenPoints);
+        DA.SetDataList(6, seamCurves);
+        DA.SetDataList(7, battenCurves);
+        DA.SetData(8, rotatedLuffEdge);
+        DA.SetDataList(9, rotatedLuffPoints);
+        DA.SetDataList(10, extraCurves);
         DA.SetDataList(StringTable.GetCachedString273(), sailBuilder.Seams);
         // Batten end points and offsets are produced only on a recalculation run; on other runs
         // outputs 11 and 12 are left untouched.
