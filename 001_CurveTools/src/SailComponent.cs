@@ -133,24 +133,24 @@ namespace CurveTools
         List<Point3d> FinalLuffSectionPoints = new List<Point3d>();
         if (!DA.GetDataList(StringTable.GetCachedString220(), FinalLuffSectionPoints)) return;
 
-        // Foot Extended Boolean var
-        List<bool> IsFootExtended = new List<bool>();
-        if (!DA.GetDataList(StringTable.GetCachedString109(), IsFootExtended)) return;
+        // Batten flags: which stations have a batten
+        List<bool> BattenExists = new List<bool>();
+        if (!DA.GetDataList(StringTable.GetCachedString109(), BattenExists)) return;
 
         // Bottom sleeve. to identify whether KH is present
         Curve BottomSleeveCurveParameter = null;
         if (!DA.GetData(StringTable.GetCachedString113(), ref BottomSleeveCurveParameter)) return;
 
         // Luff cross inception points
-        List<Point3d> SSN_AuthorityCurveInceptionPoints = new List<Point3d>();
-        if (!DA.GetDataList(StringTable.GetCachedString224(), SSN_AuthorityCurveInceptionPoints)) return;
+        List<Point3d> BattenEndPoints = new List<Point3d>();
+        if (!DA.GetDataList(StringTable.GetCachedString224(), BattenEndPoints)) return;
 
         // Extended bottom sleeve
         Curve ExtendedBottomSleeveCurveParameter = null;
         if (!DA.GetData(StringTable.GetCachedString102(), ref ExtendedBottomSleeveCurveParameter)) return;
 
-        List<Curve> RectangularBoomPointList = new List<Curve> { };
-        if (!DA.GetDataList(StringTable.GetCachedString226(), RectangularBoomPointList)) return;
+        List<Curve> Profiles = new List<Curve> { };
+        if (!DA.GetDataList(StringTable.GetCachedString226(), Profiles)) return;
 
         
         
@@ -175,8 +175,8 @@ namespace CurveTools
         DA.GetData(StringTable.GetCachedString229(), ref recalcOnly);
 
         SailBuilder sailBuilder = new SailBuilder(VerticalSeams, SailPlaneNormal, FinalLuffSectionPoints,
-            IsFootExtended, BottomSleeveCurveParameter, SSN_AuthorityCurveInceptionPoints, ExtendedBottomSleeveCurveParameter,
-            StartTangents, EndTangents, RectangularBoomPointList, AttachmentBoomPoints, LuffProfileRotations, LuffProfileTwists,
+            BattenExists, BottomSleeveCurveParameter, BattenEndPoints, ExtendedBottomSleeveCurveParameter,
+            StartTangents, EndTangents, Profiles, AttachmentBoomPoints, LuffProfileRotations, LuffProfileTwists,
             LuffYprRotation, SeamCurveAttributes, SeamCurveCuttingYN, SeamOffsets);
         // The same flag that asks for a recalculation run also switches the builder's luff
         // computation on.
