@@ -788,13 +788,13 @@ delegate(bool localA, T0 localB)             {
             public SailComponent2.AnchorFrame BaseAnchor;
             public SailComponent2.AnchorFrame BoomAnchor;
             public SailComponent2.AnchorFrame ClewAnchor;
-            public SailPointBuilder(IGH_DataAccess DA, SailComponent2.SailLayout inBasicStruct)
+            public SailPointBuilder(IGH_DataAccess DA, SailComponent2.SailLayout inLayout)
             {
                 this.DataAccess = DA;
                 this.luffAngles = new List<double>();
                 this.luffPercentages = new List<double>();
                 this.inputsValid = this.ReadInputs();
-                this.layout = inBasicStruct;
+                this.layout = inLayout;
             }
             /// <summary>
             /// Only exceptions count as failure. A missing input leaves the field at its previous
@@ -963,11 +963,11 @@ delegate(bool localA, T0 localB)             {
             public Point3d CurvePoint;
             public Point3d TopPoint;
             public Point3d ClewPoint;
-            public SailCurveBuilder(IGH_DataAccess DA, SailComponent2.SailLayout inBasicStruct, SailComponent2.SailPointBuilder inMainSheets)
+            public SailCurveBuilder(IGH_DataAccess DA, SailComponent2.SailLayout inLayout, SailComponent2.SailPointBuilder inPointBuilder)
             {
                 this.dataAccess = DA;
-                this.layout = inBasicStruct;
-                this.pointBuilder = inMainSheets;
+                this.layout = inLayout;
+                this.pointBuilder = inPointBuilder;
                 // A fixed sideways shift for the profile outputs. For example, luff length 6000
                 // gives a shift of -2500 in Y.
                 this.shift = new Point3d(0.0, -this.layout.LuffLength / 2.4, 0.0);
