@@ -315,7 +315,7 @@ namespace CurveTools
             /// appended to inPoints and inVectors, and both endpoints are inserted into
             /// angleVectorEnds.
             /// </summary>
-            public LuffCurveSolver(List<bool> inBools, List<double> inCurvePiecesLength, List<Point3d> inPoints, List<Vector3d> inVectors, Point3d inStart, Point3d inEnd, bool isScaled, List<Point3d> angleVectorEnds)
+            public LuffCurveSolver(List<bool> inActiveFlags, List<double> inInputValues, List<Point3d> inPoints, List<Vector3d> inVectors, Point3d inStart, Point3d inEnd, bool inApplyCurvature, List<Point3d> angleVectorEnds)
             {
                 this.TrimmedPoints = new List<Point3d>();
                 this.StartPoint = new Point3d(inStart);
@@ -323,14 +323,14 @@ namespace CurveTools
                 this.EndpointList = angleVectorEnds;
                 this.CurvatureAngles = new List<double>();
                 this.ComputedPoints = new List<Point3d>();
-                this.ApplyCurvature = isScaled;
+                this.ApplyCurvature = inApplyCurvature;
                 this.CurvePoints = new List<Point3d>();
                 this.FirstRays = new List<Line>();
                 this.SecondRays = new List<Line>();
                 this.StatusText = StringTable.GetCachedString279();
                 this.UpVector = new Vector3d(0.0, 0.0, 1.0);
-                this.ActiveFlags = inBools;
-                this.InputValues = inCurvePiecesLength;
+                this.ActiveFlags = inActiveFlags;
+                this.InputValues = inInputValues;
                 // Zip stops at the shorter list, so Offsets has at most as many entries as there
                 // are flags.
                 this.Offsets = SailComponent2.GeometryHelpers.FilterByFlags<double>(this.ActiveFlags, this.InputValues);
@@ -425,9 +425,9 @@ namespace CurveTools
             /// when that point lies at a smaller X than EndPoint. ComputedPoints keeps growing
             /// across calls, but its last entry always comes from the current call.
             /// </summary>
-            public double MeasureError(double newstartRot, bool addNewPoints)
+            public double MeasureError(double startRotation, bool addNewPoints)
             {
-                this.Offsets[0] = newstartRot;
+                this.Offsets[0] = startRotation;
                 Vector3d vector3d = new Vector3d(this.ChordVector);
                 this.CurrentVector = vector3d;
                 Point3d point3d = new Point3d(0.0, 0.0, 0.0);
@@ -533,20 +533,20 @@ namespace CurveTools
             /// polyline, mapped around 180. A 90 degree turn gives 270. A 270 degree turn gives -90
             /// + 180 = 90. A straight run gives 180.
             /// </summary>
-            public void AddEndpointsAndAngles(List<Point3d> inVector)
+            public void AddEndpointsAndAngles(List<Point3d> inPoints)
             {
-                inVector.Insert(0, this.StartPoint);
-                inVector.Add(this.EndPoint);
+                inPoints.Insert(0, this.StartPoint);
+                inPoints.Add(this.EndPoint);
                 new Point3d(0.0, 0.0, 0.0);
                 new Vector3d(0.0, 0.0, 0.0);
                 Vector3d vector3d = new Vector3d(0.0, 0.0, 0.0);
                 double num = 0.0;
-                for (int i = 0; i < inVector.Count; i++)
+                for (int i = 0; i < inPoints.Count; i++)
                 {
                     if (i > 1)
                     {
-                        Vector3d vector3d2 = inVector[i - 1] - inVector[i - 2];
-                        vector3d = inVector[i] - inVector[i - 1];
+                        Vector3d vector3d2 = inPoints[i - 1] - inPoints[i - 2];
+                        vector3d = inPoints[i] - inPoints[i - 1];
                         num = Vector3d.VectorAngle(vector3d2, vector3d, this.UpVector);
                         num = num * 180.0 / 3.141592653589793;
                         if (num > 180.0)
@@ -569,13 +569,13 @@ namespace CurveTools
         public static class GeometryHelpers
         {
             /// <summary>
-            /// Keeps the items of inPatternB whose matching flag is true. Extra items or flags
+            /// Keeps the items of inItems whose matching flag is true. Extra items or flags
             /// beyond the shorter list are dropped.
             /// </summary>
-            public static List<T0> FilterByFlags<T0>(List<bool> inPatternA, List<T0> inPatternB)
+            public static List<T0> FilterByFlags<T0>(List<bool> inFlags, List<T0> inItems)
             {
                 List<T0> list = new List<T0>();
-                foreach (Tuple<bool, T0> tuple in from Pattern in inPatternA.Zip(inPatternB,
+                foreach (Tuple<bool, T0> tuple in from Pattern in inFlags.Zip(inItems,
 delegate(bool localA, T0 localB)             {
                     return Tuple.Create<bool, T0>(localA, localB);
                 })
