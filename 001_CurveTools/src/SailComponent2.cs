@@ -504,7 +504,7 @@ namespace CurveTools
                 List<double> list = new List<double>();
                 for (int i = 0; i < listToConvert.Count; i++)
                 {
-                    list.Add(listToConvert[i] * 3.141592653589793 / 180.0);
+                    list.Add(listToConvert[i] * Math.PI / 180.0);
                 }
                 return list;
             }
@@ -526,7 +526,7 @@ namespace CurveTools
             }
             public double DegreesToRadians(double inAngle)
             {
-                return inAngle * 3.141592653589793 / 180.0;
+                return inAngle * Math.PI / 180.0;
             }
             /// <summary>
             /// Adds a turning angle in degrees for each interior point of the start-to-end
@@ -548,7 +548,7 @@ namespace CurveTools
                         Vector3d vector3d2 = inPoints[i - 1] - inPoints[i - 2];
                         vector3d = inPoints[i] - inPoints[i - 1];
                         num = Vector3d.VectorAngle(vector3d2, vector3d, this.UpVector);
-                        num = num * 180.0 / 3.141592653589793;
+                        num = num * 180.0 / Math.PI;
                         if (num > 180.0)
                         {
                             num -= 180.0;
@@ -599,7 +599,7 @@ delegate(bool localA, T0 localB)             {
                 inCurve.ClosestPoint(inPoint, out t);
                 Vector3d vector3d2 = inCurve.TangentAt(t);
                 vector3d2.Unitize();
-                vector3d2.Rotate(-1.5707963267948966, vector3d);
+                vector3d2.Rotate(-Math.PI / 2.0, vector3d);
                 return vector3d2;
             }
             public static Vector3d ClosestTangent(Curve inCurve, Point3d inPoint)
@@ -753,7 +753,7 @@ delegate(bool localA, T0 localB)             {
                 this.LuffTip.Y = 0.0;
                 this.LuffTip.Z = 0.0;
                 Vector3d vector3d = new Vector3d(1.0, 0.0, 0.0);
-                vector3d.Rotate(this.FootAngle * 3.141592653589793 / 180.0, new Vector3d(0.0, 0.0, 1.0));
+                vector3d.Rotate(this.FootAngle * Math.PI / 180.0, new Vector3d(0.0, 0.0, 1.0));
                 vector3d *= this.FootLength;
                 this.FootPoint = this.BasePoint + vector3d;
             }
@@ -833,7 +833,7 @@ delegate(bool localA, T0 localB)             {
                 this.boomPosition = this.layout.BasePoint + new Point3d(this.boomOffset, 0.0, 0.0);
                 this.remainingLuff = this.layout.LuffLength - this.boomOffset;
                 this.boomDirection = new Vector3d(1.0, 0.0, 0.0);
-                this.boomDirection.Rotate(this.boomAngle * 3.141592653589793 / 180.0, new Vector3d(0.0, 0.0, 1.0));
+                this.boomDirection.Rotate(this.boomAngle * Math.PI / 180.0, new Vector3d(0.0, 0.0, 1.0));
                 this.BoomAnchor = default(SailComponent2.AnchorFrame);
                 this.BoomAnchor.Position = this.boomPosition;
                 this.BoomAnchor.Direction = this.boomDirection;
@@ -849,7 +849,7 @@ delegate(bool localA, T0 localB)             {
                 double num = this.remainingLuff * this.clewPercentage / 100.0;
                 this.clewPosition = this.layout.LuffTip + new Point3d(-num, 0.0, 0.0);
                 this.clewDirection = new Vector3d(1.0, 0.0, 0.0);
-                this.clewDirection.Rotate(this.clewAngle * 3.141592653589793 / 180.0, new Vector3d(0.0, 0.0, 1.0));
+                this.clewDirection.Rotate(this.clewAngle * Math.PI / 180.0, new Vector3d(0.0, 0.0, 1.0));
                 this.ClewAnchor = default(SailComponent2.AnchorFrame);
                 this.ClewAnchor.Position = this.clewPosition;
                 this.ClewAnchor.Direction = this.clewDirection;
@@ -864,7 +864,7 @@ delegate(bool localA, T0 localB)             {
                 double num = this.clewPosition.DistanceTo(this.boomPosition) * (inluffPercentage / 100.0);
                 Point3d point3d = this.clewPosition + new Point3d(-num, 0.0, 0.0);
                 Vector3d vector3d = new Vector3d(1.0, 0.0, 0.0);
-                vector3d.Rotate(inluffAngle * 3.141592653589793 / 180.0, new Vector3d(0.0, 0.0, 1.0));
+                vector3d.Rotate(inluffAngle * Math.PI / 180.0, new Vector3d(0.0, 0.0, 1.0));
                 return new SailComponent2.AnchorFrame
                 {
                     Position = point3d,
@@ -1215,7 +1215,7 @@ delegate(bool localA, T0 localB)             {
                 Vector3d vector3d = new Vector3d(0.0, 0.0, 1.0);
                 List<Point3d> list2 = this.LuffPoints;
                 double d = this.clewDistance;
-                double num = 3.141592653589793 * this.clewAngle / 180.0;
+                double num = Math.PI * this.clewAngle / 180.0;
                 int count = list.Count;
                 Point3d point3d = list[count - 1];
                 count = list2.Count;
