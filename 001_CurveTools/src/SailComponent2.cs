@@ -159,33 +159,32 @@ namespace CurveTools
         /// </summary>
         public void WriteOutputs(IGH_DataAccess DA)
         {
-            bool flag = false;
-            List<double> list = new List<double>();
-            DA.GetDataList(StringTable.GetCachedString085(), list);
-            for (int i = 0; i < list.Count; i++)
+            bool useSolver = false;
+            List<double> solverValues = new List<double>();
+            DA.GetDataList(StringTable.GetCachedString085(), solverValues);
+            for (int i = 0; i < solverValues.Count; i++)
             {
-                if (list[i] != 0.0)
+                if (solverValues[i] != 0.0)
                 {
-                    flag = true;
+                    useSolver = true;
                 }
             }
             // These are copies because LuffCurveSolver appends to the point and direction lists
             // and inserts endpoints into the result list. Without the copies, the builders' own
             // lists would grow each time this runs.
-            List<bool> list2 = new List<bool>(this.pointBuilder.IncludeFlags);
-            List<Point3d> list3 = new List<Point3d>(this.pointBuilder.OutputPoints);
-            List<Vector3d> list4 = new List<Vector3d>(this.pointBuilder.OutputDirections);
-            List<Point3d> list5 = new List<Point3d>(this.curveBuilder.AdjustedPoints);
-            List<Point3d> list6 = new List<Point3d>(this.curveBuilder.ResultPoints);
-            if (flag)
+            List<bool> includeFlags = new List<bool>(this.pointBuilder.IncludeFlags);
+            List<Point3d> anchorPoints = new List<Point3d>(this.pointBuilder.OutputPoints);
+            List<Vector3d> anchorDirections = new List<Vector3d>(this.pointBuilder.OutputDirections);
+            List<Point3d> adjustedPoints = new List<Point3d>(this.curveBuilder.AdjustedPoints);
+            List<Point3d> resultPoints = new List<Point3d>(this.curveBuilder.ResultPoints);
+            if (useSolver)
             {
                 // The first and last adjusted points, from the start and end offsets, become the
                 // fixed ends of the solved curve.
-                SailComponent2.LuffCurveSolver solver = new SailComponent2.LuffCurveSolver(list2, list, list3, list4, list5[0], list5[list5.Count - 1], true, list6);
-                List<Point3d> list7 = solver.CurvePoints;
+                SailComponent2.LuffCurveSolver solver = new SailComponent2.LuffCurveSolver(includeFlags, solverValues, anchorPoints, anchorDirections, adjustedPoints[0], adjustedPoints[adjustedPoints.Count - 1], true, resultPoints);
                 Curve resultCurve = solver.ResultCurve;
                 List<Point3d> trimmedPoints = solver.TrimmedPoints;
-                DA.SetDataList(StringTable.GetCachedString135(), list7);
+                DA.SetDataList(StringTable.GetCachedString135(), solver.CurvePoints);
                 DA.SetData(StringTable.GetCachedString137(), resultCurve);
                 DA.SetDataList(StringTable.GetCachedString139(), trimmedPoints);
                 return;
@@ -194,11 +193,11 @@ namespace CurveTools
             // This is an alias, not a copy. The Insert and Add below also change
             // curveBuilder.ResultPoints, so output 139 receives the list with both end points
             // added.
-            List<Point3d> list8 = list6;
-            list8.Add(this.curveBuilder.AdjustedPoints[this.curveBuilder.AdjustedPoints.Count - 1]);
-            list8.Insert(0, this.curveBuilder.AdjustedPoints[0]);
+            List<Point3d> curvePoints = resultPoints;
+            curvePoints.Add(this.curveBuilder.AdjustedPoints[this.curveBuilder.AdjustedPoints.Count - 1]);
+            curvePoints.Insert(0, this.curveBuilder.AdjustedPoints[0]);
             Curve offsetCurve = this.curveBuilder.OffsetCurve;
-            DA.SetDataList(StringTable.GetCachedString135(), list8);
+            DA.SetDataList(StringTable.GetCachedString135(), curvePoints);
             DA.SetData(StringTable.GetCachedString137(), offsetCurve);
             DA.SetDataList(StringTable.GetCachedString139(), this.curveBuilder.ResultPoints);
         }
