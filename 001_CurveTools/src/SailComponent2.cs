@@ -207,16 +207,16 @@ namespace CurveTools
         /// </summary>
         private SailComponent2.SailLayout ReadLayout(IGH_DataAccess DA)
         {
-            Point3d point3d;
-            point3d = default(Point3d);
+            Point3d basePoint;
+            basePoint = default(Point3d);
             double inBoomHeight = 0.0;
             double inClewHeight = 0.0;
             double inFootLength = 0.0;
             double inFootAngle = 0.0;
             double inLuffLength = 0.0;
-            List<double> list = new List<double>();
+            List<double> luffOffsets = new List<double>();
             double inBoomLength = 0.0;
-            if (!DA.GetData<Point3d>(0, ref point3d))
+            if (!DA.GetData<Point3d>(0, ref basePoint))
             {
                 base.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, StringTable.GetCachedString146());
             }
@@ -240,7 +240,7 @@ namespace CurveTools
             {
                 base.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, StringTable.GetCachedString146());
             }
-            if (!DA.GetDataList<double>(6, list))
+            if (!DA.GetDataList<double>(6, luffOffsets))
             {
                 base.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, StringTable.GetCachedString146());
             }
@@ -250,16 +250,16 @@ namespace CurveTools
             }
             // TryBuild catches its own exceptions. The outputs below are still set after a
             // failure, using the defaults it reset them to.
-            SailComponent2.SailLayout s = new SailComponent2.SailLayout(point3d, inLuffLength, inClewHeight, inBoomHeight, inFootLength, inFootAngle, list, inBoomLength);
-            if (!s.TryBuild())
+            SailComponent2.SailLayout sailLayout = new SailComponent2.SailLayout(basePoint, inLuffLength, inClewHeight, inBoomHeight, inFootLength, inFootAngle, luffOffsets, inBoomLength);
+            if (!sailLayout.TryBuild())
             {
                 base.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, StringTable.GetCachedString147());
             }
-            DA.SetData(0, s.FootPoint);
-            DA.SetData(2, s.LuffTip);
-            DA.SetDataList(4, s.CurvePoints);
-            DA.SetData(5, s.CurveResult);
-            return s;
+            DA.SetData(0, sailLayout.FootPoint);
+            DA.SetData(2, sailLayout.LuffTip);
+            DA.SetDataList(4, sailLayout.CurvePoints);
+            DA.SetData(5, sailLayout.CurveResult);
+            return sailLayout;
         }
         protected override System.Drawing.Bitmap Icon
         {
