@@ -1049,20 +1049,20 @@ delegate(bool localA, T0 localB)             {
             /// </summary>
             public Point3d SolveTopPoint()
             {
-                double inLuffPercentage = 0.0;
-                double num = 0.0;
-                double inBoomHeight = 0.0;
-                this.dataAccess.GetData<double>(StringTable.GetCachedString043(), ref inLuffPercentage);
-                this.dataAccess.GetData<double>(StringTable.GetCachedString040(), ref num);
-                this.dataAccess.GetData<double>(StringTable.GetCachedString055(), ref inBoomHeight);
-                Point3d point3d = this.layout.BasePoint + new Point3d(num, 0.0, 0.0);
-                this.CurvePoint = this.FindCurvePoint(inLuffPercentage);
-                Circle circle = new Circle(this.CurvePoint, inBoomHeight);
-                double num2;
+                double clewHeight = 0.0;
+                double boomHeight = 0.0;
+                double boomLength = 0.0;
+                this.dataAccess.GetData<double>(StringTable.GetCachedString043(), ref clewHeight);
+                this.dataAccess.GetData<double>(StringTable.GetCachedString040(), ref boomHeight);
+                this.dataAccess.GetData<double>(StringTable.GetCachedString055(), ref boomLength);
+                Point3d boomBasePoint = this.layout.BasePoint + new Point3d(boomHeight, 0.0, 0.0);
+                this.CurvePoint = this.FindCurvePoint(clewHeight);
+                Circle circle = new Circle(this.CurvePoint, boomLength);
+                double t1;
                 Point3d pointA;
-                double num3;
+                double t2;
                 Point3d pointB;
-                Intersection.LineCircle(new Line(point3d, new Vector3d(0.0, 100000000.0, 0.0)), circle, out num2, out pointA, out num3, out pointB);
+                Intersection.LineCircle(new Line(boomBasePoint, new Vector3d(0.0, 100000000.0, 0.0)), circle, out t1, out pointA, out t2, out pointB);
                 this.TopPoint = pointB;
                 this.layout.TopPoint = this.TopPoint;
                 this.layout.CircleCenter = this.CurvePoint;
@@ -1074,9 +1074,9 @@ delegate(bool localA, T0 localB)             {
             /// The point lies straight -Y from the base shifted by the given X amount, on the main
             /// curve.
             /// </summary>
-            private Point3d FindCurvePoint(double inLuffPercentage)
+            private Point3d FindCurvePoint(double inHeight)
             {
-                Point3d point3d = this.layout.BasePoint + new Point3d(inLuffPercentage, 0.0, 0.0);
+                Point3d point3d = this.layout.BasePoint + new Point3d(inHeight, 0.0, 0.0);
                 this.CurvePoint = SailComponent2.GeometryHelpers.IntersectCurveAlong(this.MainCurve, point3d, new Vector3d(0.0, -1.0, 0.0), 1);
                 return this.CurvePoint;
             }
