@@ -197,15 +197,15 @@ namespace CurveTools
             bool polyline = seamCurveAttributes[0] != -1000 && seamCurveAttributes[0] < 0;
             // -1000 in a tangent list means "no angle given"; end tangents are used only when both
             // angles are set.
-            bool ifEndTangents = SeamStartTangents[0] != -1000 && !(SeamEndTangents[0] == -1000);
-            bool straightLine = seamCurveAttributes[0] == -1000;
+            bool hasEndTangents = SeamStartTangents[0] != -1000 && !(SeamEndTangents[0] == -1000);
+            bool degreeUnset = seamCurveAttributes[0] == -1000;
 
             if (seamCurveAttributes[0] < 0 && seamCurveAttributes[0] != -1000)
             {
                 seamCurveAttributes[0] *= -1;
             }
 
-            Curve luffPatchTriangle = null;
+            Curve luffSeamCurve = null;
 
             // Angles are in degrees, measured from the negative X axis about world Z; for example,
             // 90 turns (-1,0,0) into (0,-1,0).
@@ -214,33 +214,33 @@ namespace CurveTools
             endTangent1.Rotate(SeamStartTangents[0] * Math.PI / 180, UpAxis);
             endTangent2.Rotate(SeamEndTangents[0] * Math.PI / 180, UpAxis);
 
-            if (ifEndTangents && straightLine)
+            if (hasEndTangents && degreeUnset)
             {
-                luffPatchTriangle = Curve.CreateInterpolatedCurve(inputPts, 3, CurveKnotStyle.Chord, endTangent1, endTangent2);
+                luffSeamCurve = Curve.CreateInterpolatedCurve(inputPts, 3, CurveKnotStyle.Chord, endTangent1, endTangent2);
 
                 // The degree used is written back to the attributes, so it later becomes the
                 // seam's Divisions value.
                 seamCurveAttributes[0] = 3;
             }
-            else if ((!ifEndTangents) && straightLine)
+            else if ((!hasEndTangents) && degreeUnset)
             {
-                luffPatchTriangle = Curve.CreateInterpolatedCurve(inputPts, 5, CurveKnotStyle.Chord);
+                luffSeamCurve = Curve.CreateInterpolatedCurve(inputPts, 5, CurveKnotStyle.Chord);
 
                 seamCurveAttributes[0] = 5;
             }
-            else if (ifEndTangents && !straightLine)
+            else if (hasEndTangents && !degreeUnset)
             {
-                luffPatchTriangle = Curve.CreateInterpolatedCurve(inputPts, seamCurveAttributes[0], CurveKnotStyle.Chord, endTangent1, endTangent2);
+                luffSeamCurve = Curve.CreateInterpolatedCurve(inputPts, seamCurveAttributes[0], CurveKnotStyle.Chord, endTangent1, endTangent2);
             }
-            else if ((!ifEndTangents) && (!straightLine))
+            else if ((!hasEndTangents) && (!degreeUnset))
             {
                 if (seamCurveAttributes[0] == 1)
                 {
-                    luffPatchTriangle = new PolylineCurve(inputPts);
+                    luffSeamCurve = new PolylineCurve(inputPts);
                 }
                 else
                 {
-                    luffPatchTriangle = Curve.CreateInterpolatedCurve(inputPts, seamCurveAttributes[0], CurveKnotStyle.Chord);
+                    luffSeamCurve = Curve.CreateInterpolatedCurve(inputPts, seamCurveAttributes[0], CurveKnotStyle.Chord);
                 }
             }
 
@@ -251,7 +251,7 @@ namespace CurveTools
                 seamCurveAttributes[0] = 1;
             }
 
-            return luffPatchTriangle;
+            return luffSeamCurve;
         }
 
         private Curve CreateTwoPointLuffCurve(List<Point3d> inputPts, UnrollInput luffSeam, Curve luffSeamCurve)
