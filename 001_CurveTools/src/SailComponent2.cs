@@ -363,50 +363,50 @@ namespace CurveTools
             /// </summary>
             public bool BuildSailCurve()
             {
-                int num = 0;
+                int passes = 0;
                 this.CurrentOffset = 0.0;
                 this.MeasureError(this.CurrentOffset, false);
-                double num2 = 100.0;
-                while (num2 > 0.1)
+                double error = 100.0;
+                while (error > 0.1)
                 {
                     this.StatusText = StringTable.GetCachedString505() + this.CurrentOffset.ToString() + StringTable.GetCachedString280();
-                    num2 = this.MeasureError(this.CurrentOffset, false);
+                    error = this.MeasureError(this.CurrentOffset, false);
                     this.StatusText = string.Concat(new string[]
                     {
                         this.StatusText,
                         StringTable.GetCachedString506(),
-                        num2.ToString(),
+                        error.ToString(),
                         StringTable.GetCachedString280()
                     });
-                    if (num2 > 100.0)
+                    if (error > 100.0)
                     {
                         this.CurrentOffset += 0.1;
                     }
-                    else if (num2 > 10.0)
+                    else if (error > 10.0)
                     {
                         this.CurrentOffset += 0.01;
                     }
-                    else if (num2 > 5.0)
+                    else if (error > 5.0)
                     {
                         this.CurrentOffset += 0.005;
                     }
-                    else if (num2 > 1.0)
+                    else if (error > 1.0)
                     {
                         this.CurrentOffset += 0.001;
                     }
-                    else if (num2 > 0.2)
+                    else if (error > 0.2)
                     {
                         this.CurrentOffset += 0.0005;
                     }
-                    num++;
-                    if (num > 100000)
+                    passes++;
+                    if (passes > 100000)
                     {
                         break;
                     }
                 }
                 // This final pass records the points. The last one is replaced by EndPoint and
                 // StartPoint is put in front, so the curve always meets both ends exactly.
-                num2 = this.MeasureError(this.CurrentOffset, true);
+                error = this.MeasureError(this.CurrentOffset, true);
                 this.CurvePoints[this.CurvePoints.Count - 1] = this.EndPoint;
                 this.CurvePoints.Insert(0, this.StartPoint);
                 // Degree 5 needs at least six points. Fewer are passed to CreateInterpolatedCurve
@@ -461,18 +461,18 @@ namespace CurveTools
                     }
                     point3d = point3d2;
                 }
-                Point3d point3d3 = this.ComputedPoints[this.ComputedPoints.Count - 1];
-                this.LastPoint = point3d3;
-                int num = 1;
-                if (point3d3.X - this.EndPoint.X >= 0.0)
+                Point3d lastPoint = this.ComputedPoints[this.ComputedPoints.Count - 1];
+                this.LastPoint = lastPoint;
+                int sign = 1;
+                if (lastPoint.X - this.EndPoint.X >= 0.0)
                 {
-                    num = 1;
+                    sign = 1;
                 }
                 else
                 {
-                    num = -1;
+                    sign = -1;
                 }
-                return (double)num * point3d3.DistanceTo(this.EndPoint);
+                return (double)sign * lastPoint.DistanceTo(this.EndPoint);
             }
             /// <summary>
             /// Builds two lines of length 100 times the vector, pointing back along each direction,
