@@ -92,12 +92,12 @@ namespace CurveTools
 
         // The cutout value is passed on as a diameter; the fitter halves it, so a cutout of 60
         // gives a circle of radius 30.
-        SleeveCircleFitter pq = new SleeveCircleFitter(BottomSleevePoints, BoomPoint, BoomCutout);
+        SleeveCircleFitter circleFitter = new SleeveCircleFitter(BottomSleevePoints, BoomPoint, BoomCutout);
         Circle boomCutoutCircle;
         Point3d circleIntersectLowerPoint,circleIntersectHighestPoint;
         // When no circle fits, outputs 0 to 2 stay unset and only a warning is raised, but the
         // solve carries on to build the sail.
-        if (pq.TryGetIntersections(out boomCutoutCircle, out circleIntersectLowerPoint, out circleIntersectHighestPoint))
+        if (circleFitter.TryGetIntersections(out boomCutoutCircle, out circleIntersectLowerPoint, out circleIntersectHighestPoint))
         {
             DA.SetData(0, boomCutoutCircle);
             DA.SetData(1, circleIntersectLowerPoint);
@@ -133,24 +133,24 @@ namespace CurveTools
         List<Point3d> FinalLuffSectionPoints = new List<Point3d>();
         if (!DA.GetDataList(StringTable.GetCachedString220(), FinalLuffSectionPoints)) return;
 
-        // Foot Extended Boolean var
-        List<bool> IsFootExtended = new List<bool>();
-        if (!DA.GetDataList(StringTable.GetCachedString109(), IsFootExtended)) return;
+        // Batten flags: which stations have a batten
+        List<bool> BattenExists = new List<bool>();
+        if (!DA.GetDataList(StringTable.GetCachedString109(), BattenExists)) return;
 
         // Bottom sleeve. to identify whether KH is present
         Curve BottomSleeveCurveParameter = null;
         if (!DA.GetData(StringTable.GetCachedString113(), ref BottomSleeveCurveParameter)) return;
 
         // Luff cross inception points
-        List<Point3d> SSN_AuthorityCurveInceptionPoints = new List<Point3d>();
-        if (!DA.GetDataList(StringTable.GetCachedString224(), SSN_AuthorityCurveInceptionPoints)) return;
+        List<Point3d> BattenEndPoints = new List<Point3d>();
+        if (!DA.GetDataList(StringTable.GetCachedString224(), BattenEndPoints)) return;
 
         // Extended bottom sleeve
         Curve ExtendedBottomSleeveCurveParameter = null;
         if (!DA.GetData(StringTable.GetCachedString102(), ref ExtendedBottomSleeveCurveParameter)) return;
 
-        List<Curve> RectangularBoomPointList = new List<Curve> { };
-        if (!DA.GetDataList(StringTable.GetCachedString226(), RectangularBoomPointList)) return;
+        List<Curve> Profiles = new List<Curve> { };
+        if (!DA.GetDataList(StringTable.GetCachedString226(), Profiles)) return;
 
         
         
@@ -174,25 +174,25 @@ namespace CurveTools
         // default.
         DA.GetData(StringTable.GetCachedString229(), ref recalcOnly);
 
-        SailBuilder rotateAndTranslateInstance = new SailBuilder(VerticalSeams, SailPlaneNormal, FinalLuffSectionPoints,
-            IsFootExtended, BottomSleeveCurveParameter, SSN_AuthorityCurveInceptionPoints, ExtendedBottomSleeveCurveParameter,
-            StartTangents, EndTangents, RectangularBoomPointList, AttachmentBoomPoints, LuffProfileRotations, LuffProfileTwists,
+        SailBuilder sailBuilder = new SailBuilder(VerticalSeams, SailPlaneNormal, FinalLuffSectionPoints,
+            BattenExists, BottomSleeveCurveParameter, BattenEndPoints, ExtendedBottomSleeveCurveParameter,
+            StartTangents, EndTangents, Profiles, AttachmentBoomPoints, LuffProfileRotations, LuffProfileTwists,
             LuffYprRotation, SeamCurveAttributes, SeamCurveCuttingYN, SeamOffsets);
         // The same flag that asks for a recalculation run also switches the builder's luff
         // computation on.
-        rotateAndTranslateInstance.ComputeLuff = recalcOnly;
-        List<Point3d> RectPoints;
-        List<Point3d> bottomProfilePoints;
-        List<Curve> bottomProfileRotatedCurves;
-        List<Curve> innerProfileRotatedCurves;
-        Curve BottomSleeveCurve;
-        List<Point3d> OutBoundPt;
-        List<Curve> SeamCurveList;
+        sailBuilder.ComputeLuff = recalcOnly;
+        List<Point3d> seamPoints;
+        List<Point3d> battenPoints;
+        List<Curve> seamCurves;
+        List<Curve> battenCurves;
+        Curve rotatedLuffEdge;
+        List<Point3d> rotatedLuffPoints;
+        List<Curve> extraCurves;
         // The out lists are written to outputs 4 to 10 below whatever the builder's result, so
         // their content on failure is whatever the builder assigned.
-        if (rotateAndTranslateInstance.TryGenerate( out RectPoints,
-           out bottomProfilePoints, out bottomProfileRotatedCurves, out innerProfileRotatedCurves,
-           out BottomSleeveCurve, out OutBoundPt, out SeamCurveList)) { builtOk = true; }
+        if (sailBuilder.TryGenerate( out seamPoints,
+           out battenPoints, out seamCurves, out battenCurves,
+           out rotatedLuffEdge, out rotatedLuffPoints, out extraCurves)) { builtOk = true; }
         else
         {
             AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, StringTable.GetCachedString276());
@@ -201,14 +201,14 @@ namespace CurveTools
         }
 
         // Set out bound data AKA post sock
-        DA.SetDataList(4, RectPoints);
-        DA.SetDataList(5, bottomProfilePoints);
-        DA.SetDataList(6, bottomProfileRotatedCurves);
-        DA.SetDataList(7, innerProfileRotatedCurves);
-        DA.SetData(8, BottomSleeveCurve);
-        DA.SetDataList(9, OutBoundPt);
-        DA.SetDataList(10, SeamCurveList);
-        DA.SetDataList(StringTable.GetCachedString273(), rotateAndTranslateInstance.Seams);
+        DA.SetDataList(4, seamPoints);
+        DA.SetDataList(5, battenPoints);
+        DA.SetDataList(6, seamCurves);
+        DA.SetDataList(7, battenCurves);
+        DA.SetData(8, rotatedLuffEdge);
+        DA.SetDataList(9, rotatedLuffPoints);
+        DA.SetDataList(10, extraCurves);
+        DA.SetDataList(StringTable.GetCachedString273(), sailBuilder.Seams);
         // Batten end points and offsets are produced only on a recalculation run; on other runs
         // outputs 11 and 12 are left untouched.
         if (recalcOnly)
@@ -219,7 +219,7 @@ namespace CurveTools
             // result on those outputs.
             if (builtOk)
             {
-                List<CurveSampler> battens = rotateAndTranslateInstance.Battens;
+                List<CurveSampler> battens = sailBuilder.Battens;
                 for (int i = 0; i < battens.Count; i++)
                 {
                     Point3d battenEnd = battens[i].Curve.PointAtEnd;

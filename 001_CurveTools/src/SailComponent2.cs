@@ -159,33 +159,32 @@ namespace CurveTools
         /// </summary>
         public void WriteOutputs(IGH_DataAccess DA)
         {
-            bool flag = false;
-            List<double> list = new List<double>();
-            DA.GetDataList(StringTable.GetCachedString085(), list);
-            for (int i = 0; i < list.Count; i++)
+            bool useSolver = false;
+            List<double> solverValues = new List<double>();
+            DA.GetDataList(StringTable.GetCachedString085(), solverValues);
+            for (int i = 0; i < solverValues.Count; i++)
             {
-                if (list[i] != 0.0)
+                if (solverValues[i] != 0.0)
                 {
-                    flag = true;
+                    useSolver = true;
                 }
             }
             // These are copies because LuffCurveSolver appends to the point and direction lists
             // and inserts endpoints into the result list. Without the copies, the builders' own
             // lists would grow each time this runs.
-            List<bool> list2 = new List<bool>(this.pointBuilder.IncludeFlags);
-            List<Point3d> list3 = new List<Point3d>(this.pointBuilder.OutputPoints);
-            List<Vector3d> list4 = new List<Vector3d>(this.pointBuilder.OutputDirections);
-            List<Point3d> list5 = new List<Point3d>(this.curveBuilder.AdjustedPoints);
-            List<Point3d> list6 = new List<Point3d>(this.curveBuilder.ResultPoints);
-            if (flag)
+            List<bool> includeFlags = new List<bool>(this.pointBuilder.IncludeFlags);
+            List<Point3d> anchorPoints = new List<Point3d>(this.pointBuilder.OutputPoints);
+            List<Vector3d> anchorDirections = new List<Vector3d>(this.pointBuilder.OutputDirections);
+            List<Point3d> adjustedPoints = new List<Point3d>(this.curveBuilder.AdjustedPoints);
+            List<Point3d> resultPoints = new List<Point3d>(this.curveBuilder.ResultPoints);
+            if (useSolver)
             {
                 // The first and last adjusted points, from the start and end offsets, become the
                 // fixed ends of the solved curve.
-                SailComponent2.LuffCurveSolver solver = new SailComponent2.LuffCurveSolver(list2, list, list3, list4, list5[0], list5[list5.Count - 1], true, list6);
-                List<Point3d> list7 = solver.CurvePoints;
+                SailComponent2.LuffCurveSolver solver = new SailComponent2.LuffCurveSolver(includeFlags, solverValues, anchorPoints, anchorDirections, adjustedPoints[0], adjustedPoints[adjustedPoints.Count - 1], true, resultPoints);
                 Curve resultCurve = solver.ResultCurve;
                 List<Point3d> trimmedPoints = solver.TrimmedPoints;
-                DA.SetDataList(StringTable.GetCachedString135(), list7);
+                DA.SetDataList(StringTable.GetCachedString135(), solver.CurvePoints);
                 DA.SetData(StringTable.GetCachedString137(), resultCurve);
                 DA.SetDataList(StringTable.GetCachedString139(), trimmedPoints);
                 return;
@@ -194,11 +193,11 @@ namespace CurveTools
             // This is an alias, not a copy. The Insert and Add below also change
             // curveBuilder.ResultPoints, so output 139 receives the list with both end points
             // added.
-            List<Point3d> list8 = list6;
-            list8.Add(this.curveBuilder.AdjustedPoints[this.curveBuilder.AdjustedPoints.Count - 1]);
-            list8.Insert(0, this.curveBuilder.AdjustedPoints[0]);
+            List<Point3d> curvePoints = resultPoints;
+            curvePoints.Add(this.curveBuilder.AdjustedPoints[this.curveBuilder.AdjustedPoints.Count - 1]);
+            curvePoints.Insert(0, this.curveBuilder.AdjustedPoints[0]);
             Curve offsetCurve = this.curveBuilder.OffsetCurve;
-            DA.SetDataList(StringTable.GetCachedString135(), list8);
+            DA.SetDataList(StringTable.GetCachedString135(), curvePoints);
             DA.SetData(StringTable.GetCachedString137(), offsetCurve);
             DA.SetDataList(StringTable.GetCachedString139(), this.curveBuilder.ResultPoints);
         }
@@ -208,16 +207,16 @@ namespace CurveTools
         /// </summary>
         private SailComponent2.SailLayout ReadLayout(IGH_DataAccess DA)
         {
-            Point3d point3d;
-            point3d = default(Point3d);
+            Point3d basePoint;
+            basePoint = default(Point3d);
             double inBoomHeight = 0.0;
             double inClewHeight = 0.0;
             double inFootLength = 0.0;
             double inFootAngle = 0.0;
             double inLuffLength = 0.0;
-            List<double> list = new List<double>();
+            List<double> luffOffsets = new List<double>();
             double inBoomLength = 0.0;
-            if (!DA.GetData<Point3d>(0, ref point3d))
+            if (!DA.GetData<Point3d>(0, ref basePoint))
             {
                 base.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, StringTable.GetCachedString146());
             }
@@ -241,7 +240,7 @@ namespace CurveTools
             {
                 base.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, StringTable.GetCachedString146());
             }
-            if (!DA.GetDataList<double>(6, list))
+            if (!DA.GetDataList<double>(6, luffOffsets))
             {
                 base.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, StringTable.GetCachedString146());
             }
@@ -251,16 +250,16 @@ namespace CurveTools
             }
             // TryBuild catches its own exceptions. The outputs below are still set after a
             // failure, using the defaults it reset them to.
-            SailComponent2.SailLayout s = new SailComponent2.SailLayout(point3d, inLuffLength, inClewHeight, inBoomHeight, inFootLength, inFootAngle, list, inBoomLength);
-            if (!s.TryBuild())
+            SailComponent2.SailLayout sailLayout = new SailComponent2.SailLayout(basePoint, inLuffLength, inClewHeight, inBoomHeight, inFootLength, inFootAngle, luffOffsets, inBoomLength);
+            if (!sailLayout.TryBuild())
             {
                 base.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, StringTable.GetCachedString147());
             }
-            DA.SetData(0, s.FootPoint);
-            DA.SetData(2, s.LuffTip);
-            DA.SetDataList(4, s.CurvePoints);
-            DA.SetData(5, s.CurveResult);
-            return s;
+            DA.SetData(0, sailLayout.FootPoint);
+            DA.SetData(2, sailLayout.LuffTip);
+            DA.SetDataList(4, sailLayout.CurvePoints);
+            DA.SetData(5, sailLayout.CurveResult);
+            return sailLayout;
         }
         protected override System.Drawing.Bitmap Icon
         {
@@ -315,7 +314,7 @@ namespace CurveTools
             /// appended to inPoints and inVectors, and both endpoints are inserted into
             /// angleVectorEnds.
             /// </summary>
-            public LuffCurveSolver(List<bool> inBools, List<double> inCurvePiecesLength, List<Point3d> inPoints, List<Vector3d> inVectors, Point3d inStart, Point3d inEnd, bool isScaled, List<Point3d> angleVectorEnds)
+            public LuffCurveSolver(List<bool> inActiveFlags, List<double> inInputValues, List<Point3d> inPoints, List<Vector3d> inVectors, Point3d inStart, Point3d inEnd, bool inApplyCurvature, List<Point3d> angleVectorEnds)
             {
                 this.TrimmedPoints = new List<Point3d>();
                 this.StartPoint = new Point3d(inStart);
@@ -323,14 +322,14 @@ namespace CurveTools
                 this.EndpointList = angleVectorEnds;
                 this.CurvatureAngles = new List<double>();
                 this.ComputedPoints = new List<Point3d>();
-                this.ApplyCurvature = isScaled;
+                this.ApplyCurvature = inApplyCurvature;
                 this.CurvePoints = new List<Point3d>();
                 this.FirstRays = new List<Line>();
                 this.SecondRays = new List<Line>();
                 this.StatusText = StringTable.GetCachedString279();
                 this.UpVector = new Vector3d(0.0, 0.0, 1.0);
-                this.ActiveFlags = inBools;
-                this.InputValues = inCurvePiecesLength;
+                this.ActiveFlags = inActiveFlags;
+                this.InputValues = inInputValues;
                 // Zip stops at the shorter list, so Offsets has at most as many entries as there
                 // are flags.
                 this.Offsets = SailComponent2.GeometryHelpers.FilterByFlags<double>(this.ActiveFlags, this.InputValues);
@@ -364,50 +363,50 @@ namespace CurveTools
             /// </summary>
             public bool BuildSailCurve()
             {
-                int num = 0;
+                int passes = 0;
                 this.CurrentOffset = 0.0;
                 this.MeasureError(this.CurrentOffset, false);
-                double num2 = 100.0;
-                while (num2 > 0.1)
+                double error = 100.0;
+                while (error > 0.1)
                 {
                     this.StatusText = StringTable.GetCachedString505() + this.CurrentOffset.ToString() + StringTable.GetCachedString280();
-                    num2 = this.MeasureError(this.CurrentOffset, false);
+                    error = this.MeasureError(this.CurrentOffset, false);
                     this.StatusText = string.Concat(new string[]
                     {
                         this.StatusText,
                         StringTable.GetCachedString506(),
-                        num2.ToString(),
+                        error.ToString(),
                         StringTable.GetCachedString280()
                     });
-                    if (num2 > 100.0)
+                    if (error > 100.0)
                     {
                         this.CurrentOffset += 0.1;
                     }
-                    else if (num2 > 10.0)
+                    else if (error > 10.0)
                     {
                         this.CurrentOffset += 0.01;
                     }
-                    else if (num2 > 5.0)
+                    else if (error > 5.0)
                     {
                         this.CurrentOffset += 0.005;
                     }
-                    else if (num2 > 1.0)
+                    else if (error > 1.0)
                     {
                         this.CurrentOffset += 0.001;
                     }
-                    else if (num2 > 0.2)
+                    else if (error > 0.2)
                     {
                         this.CurrentOffset += 0.0005;
                     }
-                    num++;
-                    if (num > 100000)
+                    passes++;
+                    if (passes > 100000)
                     {
                         break;
                     }
                 }
                 // This final pass records the points. The last one is replaced by EndPoint and
                 // StartPoint is put in front, so the curve always meets both ends exactly.
-                num2 = this.MeasureError(this.CurrentOffset, true);
+                error = this.MeasureError(this.CurrentOffset, true);
                 this.CurvePoints[this.CurvePoints.Count - 1] = this.EndPoint;
                 this.CurvePoints.Insert(0, this.StartPoint);
                 // Degree 5 needs at least six points. Fewer are passed to CreateInterpolatedCurve
@@ -425,9 +424,9 @@ namespace CurveTools
             /// when that point lies at a smaller X than EndPoint. ComputedPoints keeps growing
             /// across calls, but its last entry always comes from the current call.
             /// </summary>
-            public double MeasureError(double newstartRot, bool addNewPoints)
+            public double MeasureError(double startRotation, bool addNewPoints)
             {
-                this.Offsets[0] = newstartRot;
+                this.Offsets[0] = startRotation;
                 Vector3d vector3d = new Vector3d(this.ChordVector);
                 this.CurrentVector = vector3d;
                 Point3d point3d = new Point3d(0.0, 0.0, 0.0);
@@ -462,18 +461,18 @@ namespace CurveTools
                     }
                     point3d = point3d2;
                 }
-                Point3d point3d3 = this.ComputedPoints[this.ComputedPoints.Count - 1];
-                this.LastPoint = point3d3;
-                int num = 1;
-                if (point3d3.X - this.EndPoint.X >= 0.0)
+                Point3d lastPoint = this.ComputedPoints[this.ComputedPoints.Count - 1];
+                this.LastPoint = lastPoint;
+                int sign = 1;
+                if (lastPoint.X - this.EndPoint.X >= 0.0)
                 {
-                    num = 1;
+                    sign = 1;
                 }
                 else
                 {
-                    num = -1;
+                    sign = -1;
                 }
-                return (double)num * point3d3.DistanceTo(this.EndPoint);
+                return (double)sign * lastPoint.DistanceTo(this.EndPoint);
             }
             /// <summary>
             /// Builds two lines of length 100 times the vector, pointing back along each direction,
@@ -504,7 +503,7 @@ namespace CurveTools
                 List<double> list = new List<double>();
                 for (int i = 0; i < listToConvert.Count; i++)
                 {
-                    list.Add(listToConvert[i] * 3.141592653589793 / 180.0);
+                    list.Add(listToConvert[i] * Math.PI / 180.0);
                 }
                 return list;
             }
@@ -526,29 +525,29 @@ namespace CurveTools
             }
             public double DegreesToRadians(double inAngle)
             {
-                return inAngle * 3.141592653589793 / 180.0;
+                return inAngle * Math.PI / 180.0;
             }
             /// <summary>
             /// Adds a turning angle in degrees for each interior point of the start-to-end
             /// polyline, mapped around 180. A 90 degree turn gives 270. A 270 degree turn gives -90
             /// + 180 = 90. A straight run gives 180.
             /// </summary>
-            public void AddEndpointsAndAngles(List<Point3d> inVector)
+            public void AddEndpointsAndAngles(List<Point3d> inPoints)
             {
-                inVector.Insert(0, this.StartPoint);
-                inVector.Add(this.EndPoint);
+                inPoints.Insert(0, this.StartPoint);
+                inPoints.Add(this.EndPoint);
                 new Point3d(0.0, 0.0, 0.0);
                 new Vector3d(0.0, 0.0, 0.0);
                 Vector3d vector3d = new Vector3d(0.0, 0.0, 0.0);
                 double num = 0.0;
-                for (int i = 0; i < inVector.Count; i++)
+                for (int i = 0; i < inPoints.Count; i++)
                 {
                     if (i > 1)
                     {
-                        Vector3d vector3d2 = inVector[i - 1] - inVector[i - 2];
-                        vector3d = inVector[i] - inVector[i - 1];
+                        Vector3d vector3d2 = inPoints[i - 1] - inPoints[i - 2];
+                        vector3d = inPoints[i] - inPoints[i - 1];
                         num = Vector3d.VectorAngle(vector3d2, vector3d, this.UpVector);
-                        num = num * 180.0 / 3.141592653589793;
+                        num = num * 180.0 / Math.PI;
                         if (num > 180.0)
                         {
                             num -= 180.0;
@@ -569,13 +568,13 @@ namespace CurveTools
         public static class GeometryHelpers
         {
             /// <summary>
-            /// Keeps the items of inPatternB whose matching flag is true. Extra items or flags
+            /// Keeps the items of inItems whose matching flag is true. Extra items or flags
             /// beyond the shorter list are dropped.
             /// </summary>
-            public static List<T0> FilterByFlags<T0>(List<bool> inPatternA, List<T0> inPatternB)
+            public static List<T0> FilterByFlags<T0>(List<bool> inFlags, List<T0> inItems)
             {
                 List<T0> list = new List<T0>();
-                foreach (Tuple<bool, T0> tuple in from Pattern in inPatternA.Zip(inPatternB,
+                foreach (Tuple<bool, T0> tuple in from Pattern in inFlags.Zip(inItems,
 delegate(bool localA, T0 localB)             {
                     return Tuple.Create<bool, T0>(localA, localB);
                 })
@@ -599,7 +598,7 @@ delegate(bool localA, T0 localB)             {
                 inCurve.ClosestPoint(inPoint, out t);
                 Vector3d vector3d2 = inCurve.TangentAt(t);
                 vector3d2.Unitize();
-                vector3d2.Rotate(-1.5707963267948966, vector3d);
+                vector3d2.Rotate(-Math.PI / 2.0, vector3d);
                 return vector3d2;
             }
             public static Vector3d ClosestTangent(Curve inCurve, Point3d inPoint)
@@ -753,7 +752,7 @@ delegate(bool localA, T0 localB)             {
                 this.LuffTip.Y = 0.0;
                 this.LuffTip.Z = 0.0;
                 Vector3d vector3d = new Vector3d(1.0, 0.0, 0.0);
-                vector3d.Rotate(this.FootAngle * 3.141592653589793 / 180.0, new Vector3d(0.0, 0.0, 1.0));
+                vector3d.Rotate(this.FootAngle * Math.PI / 180.0, new Vector3d(0.0, 0.0, 1.0));
                 vector3d *= this.FootLength;
                 this.FootPoint = this.BasePoint + vector3d;
             }
@@ -788,13 +787,13 @@ delegate(bool localA, T0 localB)             {
             public SailComponent2.AnchorFrame BaseAnchor;
             public SailComponent2.AnchorFrame BoomAnchor;
             public SailComponent2.AnchorFrame ClewAnchor;
-            public SailPointBuilder(IGH_DataAccess DA, SailComponent2.SailLayout inBasicStruct)
+            public SailPointBuilder(IGH_DataAccess DA, SailComponent2.SailLayout inLayout)
             {
                 this.DataAccess = DA;
                 this.luffAngles = new List<double>();
                 this.luffPercentages = new List<double>();
                 this.inputsValid = this.ReadInputs();
-                this.layout = inBasicStruct;
+                this.layout = inLayout;
             }
             /// <summary>
             /// Only exceptions count as failure. A missing input leaves the field at its previous
@@ -833,7 +832,7 @@ delegate(bool localA, T0 localB)             {
                 this.boomPosition = this.layout.BasePoint + new Point3d(this.boomOffset, 0.0, 0.0);
                 this.remainingLuff = this.layout.LuffLength - this.boomOffset;
                 this.boomDirection = new Vector3d(1.0, 0.0, 0.0);
-                this.boomDirection.Rotate(this.boomAngle * 3.141592653589793 / 180.0, new Vector3d(0.0, 0.0, 1.0));
+                this.boomDirection.Rotate(this.boomAngle * Math.PI / 180.0, new Vector3d(0.0, 0.0, 1.0));
                 this.BoomAnchor = default(SailComponent2.AnchorFrame);
                 this.BoomAnchor.Position = this.boomPosition;
                 this.BoomAnchor.Direction = this.boomDirection;
@@ -849,7 +848,7 @@ delegate(bool localA, T0 localB)             {
                 double num = this.remainingLuff * this.clewPercentage / 100.0;
                 this.clewPosition = this.layout.LuffTip + new Point3d(-num, 0.0, 0.0);
                 this.clewDirection = new Vector3d(1.0, 0.0, 0.0);
-                this.clewDirection.Rotate(this.clewAngle * 3.141592653589793 / 180.0, new Vector3d(0.0, 0.0, 1.0));
+                this.clewDirection.Rotate(this.clewAngle * Math.PI / 180.0, new Vector3d(0.0, 0.0, 1.0));
                 this.ClewAnchor = default(SailComponent2.AnchorFrame);
                 this.ClewAnchor.Position = this.clewPosition;
                 this.ClewAnchor.Direction = this.clewDirection;
@@ -864,7 +863,7 @@ delegate(bool localA, T0 localB)             {
                 double num = this.clewPosition.DistanceTo(this.boomPosition) * (inluffPercentage / 100.0);
                 Point3d point3d = this.clewPosition + new Point3d(-num, 0.0, 0.0);
                 Vector3d vector3d = new Vector3d(1.0, 0.0, 0.0);
-                vector3d.Rotate(inluffAngle * 3.141592653589793 / 180.0, new Vector3d(0.0, 0.0, 1.0));
+                vector3d.Rotate(inluffAngle * Math.PI / 180.0, new Vector3d(0.0, 0.0, 1.0));
                 return new SailComponent2.AnchorFrame
                 {
                     Position = point3d,
@@ -963,11 +962,11 @@ delegate(bool localA, T0 localB)             {
             public Point3d CurvePoint;
             public Point3d TopPoint;
             public Point3d ClewPoint;
-            public SailCurveBuilder(IGH_DataAccess DA, SailComponent2.SailLayout inBasicStruct, SailComponent2.SailPointBuilder inMainSheets)
+            public SailCurveBuilder(IGH_DataAccess DA, SailComponent2.SailLayout inLayout, SailComponent2.SailPointBuilder inPointBuilder)
             {
                 this.dataAccess = DA;
-                this.layout = inBasicStruct;
-                this.pointBuilder = inMainSheets;
+                this.layout = inLayout;
+                this.pointBuilder = inPointBuilder;
                 // A fixed sideways shift for the profile outputs. For example, luff length 6000
                 // gives a shift of -2500 in Y.
                 this.shift = new Point3d(0.0, -this.layout.LuffLength / 2.4, 0.0);
@@ -1050,20 +1049,20 @@ delegate(bool localA, T0 localB)             {
             /// </summary>
             public Point3d SolveTopPoint()
             {
-                double inLuffPercentage = 0.0;
-                double num = 0.0;
-                double inBoomHeight = 0.0;
-                this.dataAccess.GetData<double>(StringTable.GetCachedString043(), ref inLuffPercentage);
-                this.dataAccess.GetData<double>(StringTable.GetCachedString040(), ref num);
-                this.dataAccess.GetData<double>(StringTable.GetCachedString055(), ref inBoomHeight);
-                Point3d point3d = this.layout.BasePoint + new Point3d(num, 0.0, 0.0);
-                this.CurvePoint = this.FindCurvePoint(inLuffPercentage);
-                Circle circle = new Circle(this.CurvePoint, inBoomHeight);
-                double num2;
+                double clewHeight = 0.0;
+                double boomHeight = 0.0;
+                double boomLength = 0.0;
+                this.dataAccess.GetData<double>(StringTable.GetCachedString043(), ref clewHeight);
+                this.dataAccess.GetData<double>(StringTable.GetCachedString040(), ref boomHeight);
+                this.dataAccess.GetData<double>(StringTable.GetCachedString055(), ref boomLength);
+                Point3d boomBasePoint = this.layout.BasePoint + new Point3d(boomHeight, 0.0, 0.0);
+                this.CurvePoint = this.FindCurvePoint(clewHeight);
+                Circle circle = new Circle(this.CurvePoint, boomLength);
+                double t1;
                 Point3d pointA;
-                double num3;
+                double t2;
                 Point3d pointB;
-                Intersection.LineCircle(new Line(point3d, new Vector3d(0.0, 100000000.0, 0.0)), circle, out num2, out pointA, out num3, out pointB);
+                Intersection.LineCircle(new Line(boomBasePoint, new Vector3d(0.0, 100000000.0, 0.0)), circle, out t1, out pointA, out t2, out pointB);
                 this.TopPoint = pointB;
                 this.layout.TopPoint = this.TopPoint;
                 this.layout.CircleCenter = this.CurvePoint;
@@ -1075,9 +1074,9 @@ delegate(bool localA, T0 localB)             {
             /// The point lies straight -Y from the base shifted by the given X amount, on the main
             /// curve.
             /// </summary>
-            private Point3d FindCurvePoint(double inLuffPercentage)
+            private Point3d FindCurvePoint(double inHeight)
             {
-                Point3d point3d = this.layout.BasePoint + new Point3d(inLuffPercentage, 0.0, 0.0);
+                Point3d point3d = this.layout.BasePoint + new Point3d(inHeight, 0.0, 0.0);
                 this.CurvePoint = SailComponent2.GeometryHelpers.IntersectCurveAlong(this.MainCurve, point3d, new Vector3d(0.0, -1.0, 0.0), 1);
                 return this.CurvePoint;
             }
@@ -1215,7 +1214,7 @@ delegate(bool localA, T0 localB)             {
                 Vector3d vector3d = new Vector3d(0.0, 0.0, 1.0);
                 List<Point3d> list2 = this.LuffPoints;
                 double d = this.clewDistance;
-                double num = 3.141592653589793 * this.clewAngle / 180.0;
+                double num = Math.PI * this.clewAngle / 180.0;
                 int count = list.Count;
                 Point3d point3d = list[count - 1];
                 count = list2.Count;
