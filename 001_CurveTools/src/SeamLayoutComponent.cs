@@ -233,8 +233,8 @@ namespace CurveTools
                 List<Curve> siddle = new List<Curve>(ju.PrimaryCurves);
                 List<Curve> woof = new List<Curve>(ju.SecondaryCurves);
 
-                // Each column from Walde becomes one colored group with the next row color.
-                foreach (List<string> lstLayout_Info in Walde(_lstguid_AllHBrep_Result, siddle, woof, _RD))
+                // Each column from Sort_By_Xs becomes one colored group with the next row color.
+                foreach (List<string> lstLayout_Info in Sort_By_Xs(_lstguid_AllHBrep_Result, siddle, woof, _RD))
                 {
                     Assembly_Point(lstLayout_Info);
                 }
@@ -696,54 +696,54 @@ namespace CurveTools
         /// the panels left of curve i that are not already in an earlier column. The last container
         /// collects the rest. Empty columns are dropped at the end.
         /// </summary>
-        public List<List<string>> Walde(List<Guid> lstguid, List<Curve> Sort_Side_YESHOGI, List<Curve> Sort_Side_HOGI, Rhino.RhinoDoc _RD)
+        public List<List<string>> Sort_By_Xs(List<Guid> lstguid, List<Curve> Sort_Side_Primary, List<Curve> Sort_Side_Secondary, Rhino.RhinoDoc _RD)
         {
             List<List<string>> lstMajorContainer = new List<List<string>>();
             //Sort by X
-            Sort_Side_YESHOGI.Sort((AB1, BB1) => AB1.PointAtNormalizedLength(0.5).X.CompareTo(BB1.PointAtNormalizedLength(0.5).X));
-            Sort_Side_HOGI.Sort((AB1, BB1) => AB1.PointAtNormalizedLength(0.5).X.CompareTo(BB1.PointAtNormalizedLength(0.5).X));
+            Sort_Side_Primary.Sort((a, b) => a.PointAtNormalizedLength(0.5).X.CompareTo(b.PointAtNormalizedLength(0.5).X));
+            Sort_Side_Secondary.Sort((a, b) => a.PointAtNormalizedLength(0.5).X.CompareTo(b.PointAtNormalizedLength(0.5).X));
 
             // Extract values and sort them ascending
-            List<double> sortedValuesYe = Sort_Side_YESHOGI.Select(kvp => kvp.PointAtNormalizedLength(0.5).X).OrderBy(v => v).ToList();
+            List<double> curveMidX = Sort_Side_Primary.Select(c => c.PointAtNormalizedLength(0.5).X).OrderBy(v => v).ToList();
 
             //build one container more than there are curves
-            for (int i = 0; i < Sort_Side_YESHOGI.Count + 1; i++)
+            for (int i = 0; i < Sort_Side_Primary.Count + 1; i++)
             {
                 lstMajorContainer.Add(new List<string>());
             }
 
             // Always true here, since the containers are built from the same curve count. With no
             // curves, all panels go into the single last container.
-            if (lstMajorContainer.Count - 1 == sortedValuesYe.Count)
+            if (lstMajorContainer.Count - 1 == curveMidX.Count)
             {
                 //We need to avoid for the brep to be repeatly add into.
-                List<Guid> test1 = new List<Guid>();
+                List<Guid> assigned = new List<Guid>();
 
                 for (int i = 0; i < lstMajorContainer.Count - 1; i++)
                 {
-                    double zzz = sortedValuesYe[i];
+                    double limitX = curveMidX[i];
 
                     for (int j = 0; j < lstguid.Count; j++)
                     {
-                        if (_RD.Objects.FindId(lstguid[j]) is Rhino.DocObjects.RhinoObject _RO)
+                        if (_RD.Objects.FindId(lstguid[j]) is Rhino.DocObjects.RhinoObject obj)
                         {
-                            if (_RO.Geometry is Brep b)
+                            if (obj.Geometry is Brep b)
                             {
                                 // Uses the area centroid, which is not on the surface for a curved
                                 // panel. The test then compares it against both the curve's mid X
                                 // and the nearest point on that curve.
-                                Point3d jjj = AreaMassProperties.Compute(b).Centroid;
-                                double xExtent = jjj.X;
+                                Point3d centroid = AreaMassProperties.Compute(b).Centroid;
+                                double centroidX = centroid.X;
 
-                                if (xExtent < zzz)
+                                if (centroidX < limitX)
                                 {
-                                    Curve _RC = Sort_Side_YESHOGI[i];
+                                    Curve curve = Sort_Side_Primary[i];
 
-                                    _RC.ClosestPoint(jjj, out double testt);
-                                    Point3d ppp = _RC.PointAt(testt);
-                                    if (xExtent < ppp.X)
+                                    curve.ClosestPoint(centroid, out double t);
+                                    Point3d closest = curve.PointAt(t);
+                                    if (centroidX < closest.X)
                                     {
-                                        if (!test1.Contains(lstguid[j]))
+                                        if (!assigned.Contains(lstguid[j]))
                                         {
                                             //add it into;
                                             lstMajorContainer[i].Add(lstguid[j].ToString());
@@ -751,7 +751,7 @@ namespace CurveTools
                                         // Recorded even when the panel is already known, so a
                                         // panel claimed by an earlier column is never added to a
                                         // later one.
-                                        test1.Add(lstguid[j]);
+                                        assigned.Add(lstguid[j]);
                                     }
                                 }
                             }
@@ -762,9 +762,9 @@ namespace CurveTools
                 for (int i = 0; i < lstguid.Count; i++)
                 {
                     //从总的列表剔除以后剩下的排到最后一个container里面
-                    if (!test1.Contains(lstguid[i]))
+                    if (!assigned.Contains(lstguid[i]))
                     {
-                        if (_RD.Objects.FindId(lstguid[i]) is Rhino.DocObjects.RhinoObject _RO)
+                        if (_RD.Objects.FindId(lstguid[i]) is Rhino.DocObjects.RhinoObject obj)
                         {
                             // Ids that are no longer in the document are dropped instead of going
                             // into the last column.
