@@ -355,8 +355,8 @@ namespace CurveTools
 
             for (int i2 = 0; i2 < _LayerGuid_str_list1.Count; i2++)
             {
-                string cnmb = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
-                _RD.Objects.Hide(Guid.Parse(cnmb), true);
+                string id = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
+                _RD.Objects.Hide(Guid.Parse(id), true);
             }
 
             _LayerGuid_str = StringTable.GetCachedString027();
@@ -364,8 +364,8 @@ namespace CurveTools
 
             for (int i2 = 0; i2 < _LayerGuid_str_list1.Count; i2++)
             {
-                string cnmb = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
-                _RD.Objects.Hide(Guid.Parse(cnmb), true);
+                string id = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
+                _RD.Objects.Hide(Guid.Parse(id), true);
             }
 
             _LayerGuid_str = StringTable.GetCachedString021();
@@ -373,8 +373,8 @@ namespace CurveTools
 
             for (int i2 = 0; i2 < _LayerGuid_str_list1.Count; i2++)
             {
-                string cnmb = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
-                _RD.Objects.Hide(Guid.Parse(cnmb), true);
+                string id = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
+                _RD.Objects.Hide(Guid.Parse(id), true);
             }
 
             _LayerGuid_str = StringTable.GetCachedString023();
@@ -382,8 +382,8 @@ namespace CurveTools
 
             for (int i2 = 0; i2 < _LayerGuid_str_list1.Count; i2++)
             {
-                string cnmb = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
-                _RD.Objects.Hide(Guid.Parse(cnmb), true);
+                string id = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
+                _RD.Objects.Hide(Guid.Parse(id), true);
             }
         }
 
