@@ -107,25 +107,25 @@ namespace CurveTools
             offsetValues.Add(sl.VerticalSeamOffset);
             offsetValues.Add(sl.OptionalOffset1);
             offsetValues.Add(sl.OptionalOffset2);
-            List<double> i5_Volume = new List<double>();
-            DA.GetDataList<double>(StringTable.GetCachedString431(), i5_Volume);
-            List<string> j1_container = new List<string>();
-            DA.GetDataList<string>(StringTable.GetCachedString418(), j1_container);
-            List<bool> j2_container = new List<bool>();
-            DA.GetDataList<bool>(StringTable.GetCachedString420(), j2_container);
-            bool j3_container = false;
-            DA.GetData(StringTable.GetCachedString422(), ref j3_container);
-            bool j4_container = false;
-            DA.GetData(StringTable.GetCachedString424(), ref j4_container);
-            bool j5_container = false;
-            DA.GetData(StringTable.GetCachedString429(), ref j5_container);
-            bool j6_container = false;
-            DA.GetData(StringTable.GetCachedString433(), ref j6_container);
-            bool j7_clips = false;
-            DA.GetData(StringTable.GetCachedString426(), ref j7_clips);
-            List<Curve> j8_container = new List<Curve>();
-            DA.GetDataList<Curve>(StringTable.GetCachedString396(), j8_container);
-            int status = ResolveAction(i2_Reset, i3_Redo, i4_sliders, j3_container, offsetValues, j4_container, j7_clips, j5_container, j6_container);
+            List<double> dividerDistances = new List<double>();
+            DA.GetDataList<double>(StringTable.GetCachedString431(), dividerDistances);
+            List<string> curveIds = new List<string>();
+            DA.GetDataList<string>(StringTable.GetCachedString418(), curveIds);
+            List<bool> directions = new List<bool>();
+            DA.GetDataList<bool>(StringTable.GetCachedString420(), directions);
+            bool subtract = false;
+            DA.GetData(StringTable.GetCachedString422(), ref subtract);
+            bool group = false;
+            DA.GetData(StringTable.GetCachedString424(), ref group);
+            bool cluster = false;
+            DA.GetData(StringTable.GetCachedString429(), ref cluster);
+            bool extract = false;
+            DA.GetData(StringTable.GetCachedString433(), ref extract);
+            bool clear = false;
+            DA.GetData(StringTable.GetCachedString426(), ref clear);
+            List<Curve> groupCurves = new List<Curve>();
+            DA.GetDataList<Curve>(StringTable.GetCachedString396(), groupCurves);
+            int status = ResolveAction(i2_Reset, i3_Redo, i4_sliders, subtract, offsetValues, group, clear, cluster, extract);
 
             if (status == 0)
             {
@@ -133,7 +133,7 @@ namespace CurveTools
                 {
                     PanelGroup gc = new PanelGroup();
                     gc.Ids = new List<string>(i1_Extrudable_Allbrep);
-                    gc.Curves = new List<Curve>(j8_container);
+                    gc.Curves = new List<Curve>(groupCurves);
                     // groupPalette holds nine colors and the index cycles 0 to 8, so a palette
                     // with fewer than nine entries would throw here.
                     gc.Color = groupPalette[groupColorIndex];
@@ -166,16 +166,16 @@ namespace CurveTools
             }
             else if (status == 2)
             {
-                SectionBuilder ju = new SectionBuilder(offsetValues);
-                ju.Load();
-                ju.BuildSections(i5_Volume);
+                SectionBuilder builder = new SectionBuilder(offsetValues);
+                builder.Load();
+                builder.BuildSections(dividerDistances);
 
                 // Panel layouts come only from panel groups, and pieces come only from colored
                 // groups. If both lists are empty, the Unfolder gets two empty inputs.
-                List<PanelLayout> zzbb = BuildPanelLayouts(DA, ju, offsetValues);
-                List<PieceAssembler> zzag = BuildPieces(DA, ju, offsetValues);
+                List<PanelLayout> layouts = BuildPanelLayouts(DA, builder, offsetValues);
+                List<PieceAssembler> pieces = BuildPieces(DA, builder, offsetValues);
 
-                unfolder = new Unfolder(zzbb, zzag, offsetValues);
+                unfolder = new Unfolder(layouts, pieces, offsetValues);
                 unfolder.Build();
 
                 for (int j = 0; j < unfolder.Result.Count; j++)
@@ -200,14 +200,14 @@ namespace CurveTools
                     Hide_HBrep();
 
                     curveBatch = new CurveBatch();
-                    curveBatch.LoadCurves(j1_container, j2_container, sliderValue);
+                    curveBatch.LoadCurves(curveIds, directions, sliderValue);
                     curveBatch.AddToDocument();
                 }
                 else
                 {
                     rebuildRequested = false;
-                    CurveBatch jbs = new CurveBatch();
-                    jbs.ReplaceWithJoined(j1_container);
+                    CurveBatch batch = new CurveBatch();
+                    batch.ReplaceWithJoined(curveIds);
                 }
             }
             else if (status == 4)
@@ -227,16 +227,16 @@ namespace CurveTools
                 List<Guid> _lstguid_Extrudable_Allbrep_Inner = CurveHelpers.LoadGuidsFromDocument(StringTable.GetCachedString017(), _RD);
                 List<Guid> _lstguid_AllHBrep_Result = This_Result(panelGroups, _lstguid_Extrudable_Allbrep_Inner);
 
-                SectionBuilder ju = new SectionBuilder(offsetValues);
-                ju.Load();
+                SectionBuilder builder = new SectionBuilder(offsetValues);
+                builder.Load();
 
-                List<Curve> siddle = new List<Curve>(ju.PrimaryCurves);
-                List<Curve> woof = new List<Curve>(ju.SecondaryCurves);
+                List<Curve> primaryCurves = new List<Curve>(builder.PrimaryCurves);
+                List<Curve> secondaryCurves = new List<Curve>(builder.SecondaryCurves);
 
                 // Each column from Sort_By_Xs becomes one colored group with the next row color.
-                foreach (List<string> lstLayout_Info in Sort_By_Xs(_lstguid_AllHBrep_Result, siddle, woof, _RD))
+                foreach (List<string> column in Sort_By_Xs(_lstguid_AllHBrep_Result, primaryCurves, secondaryCurves, _RD))
                 {
-                    Assembly_Point(lstLayout_Info);
+                    Assembly_Point(column);
                 }
             }
             else if (status == 6)
@@ -247,27 +247,24 @@ namespace CurveTools
                 panelGroups = new List<PanelGroup>();
                 RhinoDoc _RD = RhinoDoc.ActiveDoc;
                 List<Guid> _lstguid_Extrudable_Allbrep_Inner = CurveHelpers.LoadGuidsFromDocument(StringTable.GetCachedString017(), _RD);
-                SectionBuilder wwq = new SectionBuilder(offsetValues);
-                wwq.Load();
-                List<Guid> xsasl = Sort_By_Side(_lstguid_Extrudable_Allbrep_Inner, wwq.MarkedCurves, wwq.SecondaryCurves, _RD);
+                SectionBuilder builder = new SectionBuilder(offsetValues);
+                builder.Load();
+                List<Guid> sidePanelIds = Sort_By_Side(_lstguid_Extrudable_Allbrep_Inner, builder.MarkedCurves, builder.SecondaryCurves, _RD);
 
                 //sort by X into columns, then read them back row by row.
-                List<List<string>> _sort_by_ys = Sort_By_Ys(xsasl, wwq.AllCurves, _RD, out _);
+                List<List<string>> rows = Sort_By_Ys(sidePanelIds, builder.AllCurves, _RD, out _);
 
-                for (int i = 0; i < _sort_by_ys.Count; i++)
+                for (int i = 0; i < rows.Count; i++)
                 {
-                    // Every row group gets the same curve list, j8_container.
-                    Assembly_Model(_sort_by_ys[i], j8_container);
+                    // Every row group gets the same curve list, groupCurves.
+                    Assembly_Model(rows[i], groupCurves);
                 }
             }
 
             // Reports the counts on every solve, including the solves that return 100 and change
             // nothing.
-            var lite_result = panelGroups.Count.ToString() + StringTable.GetCachedString440();
-            var para2 = coloredGroups.Count.ToString() + StringTable.GetCachedString441();
-
-            DA.SetData(StringTable.GetCachedString436(), lite_result);
-            DA.SetData(StringTable.GetCachedString438(), para2);
+            DA.SetData(StringTable.GetCachedString436(), panelGroups.Count.ToString() + StringTable.GetCachedString440());
+            DA.SetData(StringTable.GetCachedString438(), coloredGroups.Count.ToString() + StringTable.GetCachedString441());
         }
 
         /// <summary>
