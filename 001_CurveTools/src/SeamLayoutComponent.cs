@@ -782,10 +782,10 @@ namespace CurveTools
         /// curves are used when there are any, otherwise the secondary curves. With neither, the
         /// result is empty.
         /// </summary>
-        private List<Guid> Sort_By_Side(List<Guid> lstguid, List<Curve> Sort_Side_Marked, List<Curve> Sort_Side_HOGI, Rhino.RhinoDoc _RD)
+        private List<Guid> Sort_By_Side(List<Guid> lstguid, List<Curve> Sort_Side_Marked, List<Curve> Sort_Side_Secondary, Rhino.RhinoDoc _RD)
         {
             List<Guid> lstResult = new List<Guid>();
-            List<Curve> sideCurves = Sort_Side_Marked.Count > 0 ? Sort_Side_Marked : Sort_Side_HOGI;
+            List<Curve> sideCurves = Sort_Side_Marked.Count > 0 ? Sort_Side_Marked : Sort_Side_Secondary;
             if (sideCurves.Count == 0)
             {
                 return lstResult;
@@ -831,31 +831,31 @@ namespace CurveTools
         }
 
         private List<List<string>> Sort_By_Ys(List<Guid> lstguid,
-                                      List<Curve> Sort_Side_HOGI,
+                                      List<Curve> Sort_Side_All,
                                       Rhino.RhinoDoc _RD,
-                                      out List<List<string>> _lstguid_Cluster_4)
+                                      out List<List<string>> columnsBeforeSort)
         {
             // Column boundaries closer together than 50 units are merged into one. For example,
             // lower ends at 100, 130 and 400 give boundaries 100 and 400.
-            const double hmgqmargin = 50;
+            const double margin = 50;
 
             //X of the lower end of each curve.
-            List<double> sortedXs = Sort_Side_HOGI.Select(c => c.PointAtStart.Y < c.PointAtEnd.Y ? c.PointAtStart.X : c.PointAtEnd.X).OrderBy(v => v).ToList();
+            List<double> sortedXs = Sort_Side_All.Select(c => c.PointAtStart.Y < c.PointAtEnd.Y ? c.PointAtStart.X : c.PointAtEnd.X).OrderBy(v => v).ToList();
 
             //merge the boundaries that lie closer than the margin.
-            List<double> result4 = new List<double>();
+            List<double> boundaries = new List<double>();
             foreach (double x in sortedXs)
             {
                 // Compared with the last boundary kept, not the last one seen, so a chain such as
                 // 0, 40, 80 merges to 0 and 80.
-                if (result4.Count == 0 || Math.Abs(x - result4.Last()) > hmgqmargin)
+                if (boundaries.Count == 0 || Math.Abs(x - boundaries.Last()) > margin)
                 {
-                    result4.Add(x);
+                    boundaries.Add(x);
                 }
             }
 
             List<List<string>> columns = new List<List<string>>();
-            for (int i = 0; i < result4.Count + 1; i++)
+            for (int i = 0; i < boundaries.Count + 1; i++)
             {
                 columns.Add(new List<string>());
             }
@@ -868,13 +868,13 @@ namespace CurveTools
                 {
                     double x = AreaMassProperties.Compute(b).Centroid.X;
 
-                    int regionIndex = result4.Count;
-                    for (int k = 0; k < result4.Count; k++)
+                    int regionIndex = boundaries.Count;
+                    for (int k = 0; k < boundaries.Count; k++)
                     {
                         // A panel goes to the first boundary to its right, and anything past the
                         // last boundary goes to the extra column. For example, with boundaries 100
                         // and 400, X of 250 goes to column 1.
-                        if (x < result4[k])
+                        if (x < boundaries[k])
                         {
                             regionIndex = k;
                             break;
@@ -888,7 +888,7 @@ namespace CurveTools
             columns = columns.Where(nextEle => nextEle.Count > 0).ToList();
             // The out copy keeps the column order from before the Y sort, because the columns are
             // sorted in place afterwards.
-            _lstguid_Cluster_4 = columns.Select(nextlstRes => new List<string>(nextlstRes)).ToList();
+            columnsBeforeSort = columns.Select(nextlstRes => new List<string>(nextlstRes)).ToList();
 
             System.Comparison<string> byCentroidY = CompareByCentroidY(_RD);
             foreach (List<string> column in columns)
