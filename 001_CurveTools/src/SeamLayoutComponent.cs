@@ -155,7 +155,7 @@ namespace CurveTools
             {
                 // Recolors the current groups gray before the lists are dropped, because once the
                 // lists are replaced the ids needed to recolor them are gone.
-                Hide_HBrep();
+                GrayOutGroups();
                 panelGroups = new List<PanelGroup>();
                 coloredGroups = new List<ColoredGroup>();
                 // Keep these values in step with the static initial values so a reset matches a
@@ -197,7 +197,7 @@ namespace CurveTools
                 // index 4 was chosen, and it is cleared here after a single joined rebuild.
                 if (!rebuildRequested)
                 {
-                    Hide_HBrep();
+                    GrayOutGroups();
 
                     curveBatch = new CurveBatch();
                     curveBatch.LoadCurves(curveIds, directions, sliderValue);
@@ -212,12 +212,12 @@ namespace CurveTools
             }
             else if (status == 4)
             {
-                Assembly_Point(i1_Extrudable_Allbrep);
+                AddColoredGroup(i1_Extrudable_Allbrep);
             }
             else if (status == 5)
             {
                 // Only the colored groups are rebuilt. The panel groups stay, and their panels are
-                // left out of clustering by This_Result.
+                // left out of clustering by UngroupedPanels.
                 groupColorIndex = 0;
                 rowColorIndex = 0;
 
@@ -225,7 +225,7 @@ namespace CurveTools
                 RhinoDoc _RD = RhinoDoc.ActiveDoc;
 
                 List<Guid> _lstguid_Extrudable_Allbrep_Inner = CurveHelpers.LoadGuidsFromDocument(StringTable.GetCachedString017(), _RD);
-                List<Guid> _lstguid_AllHBrep_Result = This_Result(panelGroups, _lstguid_Extrudable_Allbrep_Inner);
+                List<Guid> _lstguid_AllHBrep_Result = UngroupedPanels(panelGroups, _lstguid_Extrudable_Allbrep_Inner);
 
                 SectionBuilder builder = new SectionBuilder(offsetValues);
                 builder.Load();
@@ -236,7 +236,7 @@ namespace CurveTools
                 // Each column from Sort_By_Xs becomes one colored group with the next row color.
                 foreach (List<string> column in Sort_By_Xs(_lstguid_AllHBrep_Result, primaryCurves, secondaryCurves, _RD))
                 {
-                    Assembly_Point(column);
+                    AddColoredGroup(column);
                 }
             }
             else if (status == 6)
@@ -257,7 +257,7 @@ namespace CurveTools
                 for (int i = 0; i < rows.Count; i++)
                 {
                     // Every row group gets the same curve list, groupCurves.
-                    Assembly_Model(rows[i], groupCurves);
+                    AddPanelGroup(rows[i], groupCurves);
                 }
             }
 
@@ -271,7 +271,7 @@ namespace CurveTools
         /// Paints every panel of every group DarkSlateGray. Ids that fail to parse are skipped, and
         /// any exception from ModifyAttributes also skips that id.
         /// </summary>
-        private static void Hide_HBrep()
+        private static void GrayOutGroups()
         {
             var myHideRecordColor = System.Drawing.Color.DarkSlateGray;
             var myObjectAttributes = new Rhino.DocObjects.ObjectAttributes();
@@ -577,20 +577,20 @@ namespace CurveTools
         /// <summary>
         /// Adds the given objects as a new panel group.
         /// </summary>
-        /// <param name="Major_container">The object ids of the group.</param>
-        /// <param name="StringList_1">The curves of the group.</param>
-        private static void Assembly_Model(List<string> Major_container, List<Curve> StringList_1)
+        /// <param name="ids">The object ids of the group.</param>
+        /// <param name="curves">The curves of the group.</param>
+        private static void AddPanelGroup(List<string> ids, List<Curve> curves)
         {
             // An empty selection adds no group and does not advance the color.
-            if (Major_container.Count > 0)
+            if (ids.Count > 0)
             {
                 PanelGroup result = new PanelGroup();
 
-                result.Ids = new List<string>(Major_container);
-                result.Curves = new List<Curve>(StringList_1);
+                result.Ids = new List<string>(ids);
+                result.Curves = new List<Curve>(curves);
                 result.Color = groupPalette[groupColorIndex];
 
-                Set_Color(Major_container, result.Color);
+                Set_Color(ids, result.Color);
 
                 //move on to the next color and wrap back to index 0 after the last one.
                 //记录当前颜色的一个移动下标.
@@ -610,16 +610,16 @@ namespace CurveTools
         /// <summary>
         /// Adds the given objects as a new colored group.
         /// </summary>
-        /// <param name="Major_container">The object ids of the group.</param>
-        private static void Assembly_Point(List<string> Major_container)
+        /// <param name="ids">The object ids of the group.</param>
+        private static void AddColoredGroup(List<string> ids)
         {
             // An empty list adds no group, so the row color index does not move.
-            if (Major_container.Count > 0)
+            if (ids.Count > 0)
             {
                 ColoredGroup result = new ColoredGroup();
-                result.Ids = new List<string>(Major_container);
+                result.Ids = new List<string>(ids);
                 result.Color = rowPalette[rowColorIndex];
-                Set_Color(Major_container, result.Color);
+                Set_Color(ids, result.Color);
 
                 //move on to the next color and wrap back to index 0 after the last one.
                 if (rowColorIndex < 8)
@@ -639,11 +639,11 @@ namespace CurveTools
         /// Returns the document panels that belong to no panel group, keeping their order. Group
         /// ids that do not parse are ignored.
         /// </summary>
-        private List<Guid> This_Result(List<PanelGroup> lstNeedMatch, List<Guid> lst)
+        private List<Guid> UngroupedPanels(List<PanelGroup> groups, List<Guid> lst)
         {
             HashSet<Guid> hiddenIds = new HashSet<Guid>();
 
-            foreach (PanelGroup group in lstNeedMatch)
+            foreach (PanelGroup group in groups)
             {
                 foreach (var item in group.Ids)
                 {
