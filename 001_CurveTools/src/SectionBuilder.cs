@@ -51,7 +51,7 @@ namespace CurveTools
             LoadPrimaryAndSecondaryCurves(doc);
         }
 
-        void LoadPrimaryAndSecondaryCurves(RhinoDoc d)
+        void LoadPrimaryAndSecondaryCurves(RhinoDoc doc)
         {
             // An object that is no longer in the document, or geometry that is not a curve, is
             // skipped. An id that fails to parse ends this loader silently; entries read before
@@ -59,26 +59,26 @@ namespace CurveTools
             try
             {
                 var docId = StringTable.GetCachedString021();
-                string[] strArray = d.Strings.GetEntryNames(docId);
+                string[] strArray = doc.Strings.GetEntryNames(docId);
                 this.PrimaryCurves = new List<Curve>();
                 for (int j = 0; j < strArray.Length; j++)
                 {
-                    string str3 = d.Strings.GetValue(docId, strArray[j]);
-                    d.Objects.Hide(Guid.Parse(str3), true);
-                    if (d.Objects.FindId(Guid.Parse(str3))?.Geometry is Curve primary)
+                    string id = doc.Strings.GetValue(docId, strArray[j]);
+                    doc.Objects.Hide(Guid.Parse(id), true);
+                    if (doc.Objects.FindId(Guid.Parse(id))?.Geometry is Curve primary)
                     {
                         PrimaryCurves.Add(primary);
                     }
                 }
 
                 docId = StringTable.GetCachedString023();
-                strArray = d.Strings.GetEntryNames(docId);
+                strArray = doc.Strings.GetEntryNames(docId);
                 this.SecondaryCurves = new List<Curve>();
                 for (int j = 0; j < strArray.Length; j++)
                 {
-                    string str3 = d.Strings.GetValue(docId, strArray[j]);
-                    d.Objects.Hide(Guid.Parse(str3), true);
-                    if (d.Objects.FindId(Guid.Parse(str3))?.Geometry is Curve secondary)
+                    string id = doc.Strings.GetValue(docId, strArray[j]);
+                    doc.Objects.Hide(Guid.Parse(id), true);
+                    if (doc.Objects.FindId(Guid.Parse(id))?.Geometry is Curve secondary)
                     {
                         SecondaryCurves.Add(secondary);
                     }
@@ -92,18 +92,18 @@ namespace CurveTools
             }
         }
 
-        void LoadTertiaryCurves(RhinoDoc doc1)
+        void LoadTertiaryCurves(RhinoDoc doc)
         {
             try
             {
                 var docId = StringTable.GetCachedString027();
-                string[] strArray = doc1.Strings.GetEntryNames(docId);
+                string[] strArray = doc.Strings.GetEntryNames(docId);
                 this.TertiaryCurves = new List<Curve>();
-                for (int num2 = 0; num2 < strArray.Length; num2++)
+                for (int j = 0; j < strArray.Length; j++)
                 {
-                    string str3 = doc1.Strings.GetValue(docId, strArray[num2]);
-                    doc1.Objects.Hide(Guid.Parse(str3), true);
-                    this.TertiaryCurves.Add((Curve)(doc1.Objects.FindId(Guid.Parse(str3)).Geometry));
+                    string id = doc.Strings.GetValue(docId, strArray[j]);
+                    doc.Objects.Hide(Guid.Parse(id), true);
+                    this.TertiaryCurves.Add((Curve)(doc.Objects.FindId(Guid.Parse(id)).Geometry));
                 }
             }
             catch (Exception)
@@ -111,7 +111,7 @@ namespace CurveTools
             }
         }
 
-        void LoadValuedCurves(RhinoDoc doc1)
+        void LoadValuedCurves(RhinoDoc doc)
         {
             try
             {
@@ -119,24 +119,24 @@ namespace CurveTools
                 // is gone or not a curve, or a curve with a missing or non-numeric value, is skipped.
                 var docId = StringTable.GetCachedString380();
 
-                string[] strArray = doc1.Strings.GetEntryNames(docId);
+                string[] strArray = doc.Strings.GetEntryNames(docId);
                 this.ValuedCurves = new List<CurveItem2>();
                 for (int j = 0; j < strArray.Length; j++)
                 {
-                    string str3 = doc1.Strings.GetValue(docId, strArray[j]);
-                    doc1.Objects.Hide(Guid.Parse(str3), true);
-                    Curve curve1 = doc1.Objects.FindId(Guid.Parse(str3))?.Geometry as Curve;
-                    if (curve1 == null || !Double.TryParse(curve1.GetUserString(StringTable.GetCachedString472()), out double value))
+                    string id = doc.Strings.GetValue(docId, strArray[j]);
+                    doc.Objects.Hide(Guid.Parse(id), true);
+                    Curve curve = doc.Objects.FindId(Guid.Parse(id))?.Geometry as Curve;
+                    if (curve == null || !Double.TryParse(curve.GetUserString(StringTable.GetCachedString472()), out double value))
                     {
                         continue;
                     }
-                    var item = new CurveItem2(curve1);
+                    var item = new CurveItem2(curve);
                     item.IsPaired = true;
                     item.Offset(value);
                     ValuedCurves.Add(item);
                     // MarkedCurves is never reset, so repeated loads append duplicates.
-                    if (curve1.GetUserString(StringTable.GetCachedString473()) == StringTable.GetCachedString474())
-                    { MarkedCurves.Add(curve1); }
+                    if (curve.GetUserString(StringTable.GetCachedString473()) == StringTable.GetCachedString474())
+                    { MarkedCurves.Add(curve); }
 
                 }
             }
@@ -149,16 +149,16 @@ namespace CurveTools
         /// Unlike the other loaders, this one neither hides the curves nor resets ExtraCurves, so
         /// repeated loads keep appending.
         /// </summary>
-        void LoadExtraCurves(RhinoDoc doc1)
+        void LoadExtraCurves(RhinoDoc doc)
         {
             var docId = StringTable.GetCachedString019();
             try
             {
-                string[] strArray = doc1.Strings.GetEntryNames(docId);
+                string[] strArray = doc.Strings.GetEntryNames(docId);
                 for (int j = 0; j < strArray.Length; j++)
                 {
-                    string str3 = doc1.Strings.GetValue(docId, strArray[j]);
-                    ExtraCurves.Add((Curve)(doc1.Objects.FindId(Guid.Parse(str3)).Geometry));
+                    string id = doc.Strings.GetValue(docId, strArray[j]);
+                    ExtraCurves.Add((Curve)(doc.Objects.FindId(Guid.Parse(id)).Geometry));
                 }
             }
             catch (Exception)
