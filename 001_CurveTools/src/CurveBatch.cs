@@ -68,7 +68,7 @@ namespace CurveTools
         /// read, so the list needs at least two entries; they choose the positive and negative side
         /// for every id alike.
         /// </summary>
-        public void LoadCurves(List<string> objRef, List<bool> directions, double bL)
+        public void LoadCurves(List<string> objRef, List<bool> directions, double distance)
             {
             this.Curves = new List<Curve>();
             for (int m = 0; m < objRef.Count; m++)
@@ -79,7 +79,7 @@ namespace CurveTools
                 // skipped, so Curves can be shorter than objRef.
                 if (c != null)
                     {
-                    List<Curve> offset = SplitCurve(c, directions[0], directions[1], bL);
+                    List<Curve> offset = OffsetCurve(c, directions[0], directions[1], distance);
                     Curves.AddRange(offset);
                     }
 
@@ -90,14 +90,14 @@ namespace CurveTools
         /// Returns null on any failure, since every exception from the lookup or the cast is
         /// swallowed.
         /// </summary>
-        private Curve FindCurve(string doc)
+        private Curve FindCurve(string id)
             {
 
             RhinoDoc activeDoc = RhinoDoc.ActiveDoc;
             Curve c = null;
             try
                 {
-                c = (Curve)activeDoc.Objects.FindId(Guid.Parse(doc)).Geometry;
+                c = (Curve)activeDoc.Objects.FindId(Guid.Parse(id)).Geometry;
                 }
             catch
                 {
@@ -110,25 +110,25 @@ namespace CurveTools
         /// Returns offsets to one side, both sides or neither; with both flags false the list is
         /// empty. The input curve is changed in place before offsetting.
         /// </summary>
-        public List<Curve> SplitCurve(Curve c, bool en, bool eN, double bL)
+        public List<Curve> OffsetCurve(Curve c, bool positive, bool negative, double distance)
             {
             List<Curve> JointOffset = new List<Curve>();
             // Short segments are removed from the caller's curve itself, not from a copy.
             c.RemoveShortSegments(1.000);
-            if (en)
+            if (positive)
                 {
                 //Positive Region
                 List<Curve> offsets;
-                UnrollApi.OffsetCurves(c, out offsets, 0.01, bL);
+                UnrollApi.OffsetCurves(c, out offsets, 0.01, distance);
                 JointOffset.AddRange(offsets);
                 }
-            if (eN)
+            if (negative)
                 {
                 //negative:
                 List<Curve> negativeOffset;
-                // The negative side is the same offset call with bL negated, so bL = 5 gives
+                // The negative side is the same offset call with distance negated, so distance = 5 gives
                 // offsets at +5 and -5.
-                UnrollApi.OffsetCurves(c, out negativeOffset, 0.01, -bL);
+                UnrollApi.OffsetCurves(c, out negativeOffset, 0.01, -distance);
                 JointOffset.AddRange(negativeOffset);
                 }
 
