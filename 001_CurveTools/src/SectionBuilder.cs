@@ -202,14 +202,14 @@ namespace CurveTools
         }
 
         //group the brep ids by the section they lie in
-        List<List<string>> GroupBrepsBySection(List<Guid> list, List<Curve> curves, List<Curve> allOutline, RhinoDoc doc1)
+        List<List<string>> GroupBrepsBySection(List<Guid> brepIds, List<Curve> curves, List<Curve> secondaryCurves, RhinoDoc doc)
         {
             // The curve lists passed in are sorted in place, so PrimaryCurves and SecondaryCurves
             // stay ordered by the X of their midpoints after this call.
             List<List<string>> groups = new List<List<string>>();
 
             curves.Sort((a, b) => a.PointAtNormalizedLength(0.5).X.CompareTo(b.PointAtNormalizedLength(0.5).X));
-            allOutline.Sort((a, b) => a.PointAtNormalizedLength(0.5).X.CompareTo(b.PointAtNormalizedLength(0.5).X));
+            secondaryCurves.Sort((a, b) => a.PointAtNormalizedLength(0.5).X.CompareTo(b.PointAtNormalizedLength(0.5).X));
 
             var curveMidX = curves.Select(a => a.PointAtNormalizedLength(0.5).X).OrderBy(a => a).ToList();
 
@@ -230,9 +230,9 @@ namespace CurveTools
                 for (int i = 0; i < groups.Count - 1; i++)
                 {
                     var limitX = curveMidX[i];
-                    foreach (var id in list)
+                    foreach (var id in brepIds)
                     {
-                        var brep = doc1.Objects.FindId(id)?.Geometry as Brep;
+                        var brep = doc.Objects.FindId(id)?.Geometry as Brep;
                         if (brep != null)
                         {
                             var centroid = AreaMassProperties.Compute(brep).Centroid;
@@ -266,13 +266,13 @@ namespace CurveTools
 
                 // Unassigned ids that still resolve to a document object go to the rightmost
                 // group, even if they are not breps.
-                for (int j = 0; j < list.Count; j++)
+                for (int j = 0; j < brepIds.Count; j++)
                 {
-                    if (!assigned.Contains(list[j]))
+                    if (!assigned.Contains(brepIds[j]))
                     {
-                        if (doc1.Objects.FindId(list[j]) != null)
+                        if (doc.Objects.FindId(brepIds[j]) != null)
                         {
-                            groups[groups.Count - 1].Add(list[j].ToString());
+                            groups[groups.Count - 1].Add(brepIds[j].ToString());
                         }
                     }
                 }
