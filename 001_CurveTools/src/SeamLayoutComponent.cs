@@ -222,9 +222,9 @@ namespace CurveTools
                 rowColorIndex = 0;
 
                 coloredGroups = new List<ColoredGroup>();
-                RhinoDoc _RD = RhinoDoc.ActiveDoc;
+                RhinoDoc doc = RhinoDoc.ActiveDoc;
 
-                List<Guid> _lstguid_Extrudable_Allbrep_Inner = CurveHelpers.LoadGuidsFromDocument(StringTable.GetCachedString017(), _RD);
+                List<Guid> _lstguid_Extrudable_Allbrep_Inner = CurveHelpers.LoadGuidsFromDocument(StringTable.GetCachedString017(), doc);
                 List<Guid> _lstguid_AllHBrep_Result = UngroupedPanels(panelGroups, _lstguid_Extrudable_Allbrep_Inner);
 
                 SectionBuilder builder = new SectionBuilder(offsetValues);
@@ -234,7 +234,7 @@ namespace CurveTools
                 List<Curve> secondaryCurves = new List<Curve>(builder.SecondaryCurves);
 
                 // Each column from Sort_By_Xs becomes one colored group with the next row color.
-                foreach (List<string> column in Sort_By_Xs(_lstguid_AllHBrep_Result, primaryCurves, secondaryCurves, _RD))
+                foreach (List<string> column in Sort_By_Xs(_lstguid_AllHBrep_Result, primaryCurves, secondaryCurves, doc))
                 {
                     AddColoredGroup(column);
                 }
@@ -245,14 +245,14 @@ namespace CurveTools
                 // their values.
                 groupColorIndex = 0;
                 panelGroups = new List<PanelGroup>();
-                RhinoDoc _RD = RhinoDoc.ActiveDoc;
-                List<Guid> _lstguid_Extrudable_Allbrep_Inner = CurveHelpers.LoadGuidsFromDocument(StringTable.GetCachedString017(), _RD);
+                RhinoDoc doc = RhinoDoc.ActiveDoc;
+                List<Guid> _lstguid_Extrudable_Allbrep_Inner = CurveHelpers.LoadGuidsFromDocument(StringTable.GetCachedString017(), doc);
                 SectionBuilder builder = new SectionBuilder(offsetValues);
                 builder.Load();
-                List<Guid> sidePanelIds = Sort_By_Side(_lstguid_Extrudable_Allbrep_Inner, builder.MarkedCurves, builder.SecondaryCurves, _RD);
+                List<Guid> sidePanelIds = Sort_By_Side(_lstguid_Extrudable_Allbrep_Inner, builder.MarkedCurves, builder.SecondaryCurves, doc);
 
                 //sort by X into columns, then read them back row by row.
-                List<List<string>> rows = Sort_By_Ys(sidePanelIds, builder.AllCurves, _RD, out _);
+                List<List<string>> rows = Sort_By_Ys(sidePanelIds, builder.AllCurves, doc, out _);
 
                 for (int i = 0; i < rows.Count; i++)
                 {
@@ -280,7 +280,7 @@ namespace CurveTools
             // WireDensity -1 hides the isocurves, so only the object color stays visible.
             myObjectAttributes.WireDensity = -1;
 
-            RhinoDoc _RD = RhinoDoc.ActiveDoc;
+            RhinoDoc doc = RhinoDoc.ActiveDoc;
 
             foreach (PanelGroup g in panelGroups)
             {
@@ -290,7 +290,7 @@ namespace CurveTools
                     {
                         Guid _OldObjId = Guid.Parse(guid);
 
-                        _RD.Objects.ModifyAttributes(_OldObjId, myObjectAttributes, true);
+                        doc.Objects.ModifyAttributes(_OldObjId, myObjectAttributes, true);
                     }
                     catch
                     {
@@ -306,7 +306,7 @@ namespace CurveTools
                     try
                     {
                         Guid _OldObjId = Guid.Parse(guid);
-                        _RD.Objects.ModifyAttributes(_OldObjId, myObjectAttributes, true);
+                        doc.Objects.ModifyAttributes(_OldObjId, myObjectAttributes, true);
                     }
                     catch
                     {
@@ -323,14 +323,14 @@ namespace CurveTools
             myObjectAttributes.ColorSource = Rhino.DocObjects.ObjectColorSource.ColorFromObject;
             myObjectAttributes.WireDensity = -1;
 
-            RhinoDoc _RD = RhinoDoc.ActiveDoc;
+            RhinoDoc doc = RhinoDoc.ActiveDoc;
 
             foreach (var guid in ids)
             {
                 try
                 {
                     Guid _OldObjId = Guid.Parse(guid);
-                    _RD.Objects.ModifyAttributes(_OldObjId, myObjectAttributes, true);
+                    doc.Objects.ModifyAttributes(_OldObjId, myObjectAttributes, true);
                 }
                 catch
                 {
@@ -345,42 +345,42 @@ namespace CurveTools
         /// </summary>
         public static void HideStoredLayers()
         {
-            RhinoDoc _RD = RhinoDoc.ActiveDoc;
+            RhinoDoc doc = RhinoDoc.ActiveDoc;
             string _LayerGuid_str = StringTable.GetCachedString380();
-            List<string> _LayerGuid_str_list1 = new List<string>(_RD.Strings.GetEntryNames(_LayerGuid_str));
+            List<string> _LayerGuid_str_list1 = new List<string>(doc.Strings.GetEntryNames(_LayerGuid_str));
 
 
             for (int i2 = 0; i2 < _LayerGuid_str_list1.Count; i2++)
             {
-                string id = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
-                _RD.Objects.Hide(Guid.Parse(id), true);
+                string id = doc.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
+                doc.Objects.Hide(Guid.Parse(id), true);
             }
 
             _LayerGuid_str = StringTable.GetCachedString027();
-            _LayerGuid_str_list1 = new List<string>(_RD.Strings.GetEntryNames(_LayerGuid_str));
+            _LayerGuid_str_list1 = new List<string>(doc.Strings.GetEntryNames(_LayerGuid_str));
 
             for (int i2 = 0; i2 < _LayerGuid_str_list1.Count; i2++)
             {
-                string id = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
-                _RD.Objects.Hide(Guid.Parse(id), true);
+                string id = doc.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
+                doc.Objects.Hide(Guid.Parse(id), true);
             }
 
             _LayerGuid_str = StringTable.GetCachedString021();
-            _LayerGuid_str_list1 = new List<string>(_RD.Strings.GetEntryNames(_LayerGuid_str));
+            _LayerGuid_str_list1 = new List<string>(doc.Strings.GetEntryNames(_LayerGuid_str));
 
             for (int i2 = 0; i2 < _LayerGuid_str_list1.Count; i2++)
             {
-                string id = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
-                _RD.Objects.Hide(Guid.Parse(id), true);
+                string id = doc.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
+                doc.Objects.Hide(Guid.Parse(id), true);
             }
 
             _LayerGuid_str = StringTable.GetCachedString023();
-            _LayerGuid_str_list1 = new List<string>(_RD.Strings.GetEntryNames(_LayerGuid_str));
+            _LayerGuid_str_list1 = new List<string>(doc.Strings.GetEntryNames(_LayerGuid_str));
 
             for (int i2 = 0; i2 < _LayerGuid_str_list1.Count; i2++)
             {
-                string id = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
-                _RD.Objects.Hide(Guid.Parse(id), true);
+                string id = doc.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
+                doc.Objects.Hide(Guid.Parse(id), true);
             }
         }
 
@@ -693,7 +693,7 @@ namespace CurveTools
         /// the panels left of curve i that are not already in an earlier column. The last container
         /// collects the rest. Empty columns are dropped at the end.
         /// </summary>
-        public List<List<string>> Sort_By_Xs(List<Guid> lstguid, List<Curve> Sort_Side_Primary, List<Curve> Sort_Side_Secondary, Rhino.RhinoDoc _RD)
+        public List<List<string>> Sort_By_Xs(List<Guid> lstguid, List<Curve> Sort_Side_Primary, List<Curve> Sort_Side_Secondary, Rhino.RhinoDoc doc)
         {
             List<List<string>> lstMajorContainer = new List<List<string>>();
             //Sort by X
@@ -722,7 +722,7 @@ namespace CurveTools
 
                     for (int j = 0; j < lstguid.Count; j++)
                     {
-                        if (_RD.Objects.FindId(lstguid[j]) is Rhino.DocObjects.RhinoObject obj)
+                        if (doc.Objects.FindId(lstguid[j]) is Rhino.DocObjects.RhinoObject obj)
                         {
                             if (obj.Geometry is Brep b)
                             {
@@ -761,7 +761,7 @@ namespace CurveTools
                     //从总的列表剔除以后剩下的排到最后一个container里面
                     if (!assigned.Contains(lstguid[i]))
                     {
-                        if (_RD.Objects.FindId(lstguid[i]) is Rhino.DocObjects.RhinoObject obj)
+                        if (doc.Objects.FindId(lstguid[i]) is Rhino.DocObjects.RhinoObject obj)
                         {
                             // Ids that are no longer in the document are dropped instead of going
                             // into the last column.
@@ -782,7 +782,7 @@ namespace CurveTools
         /// curves are used when there are any, otherwise the secondary curves. With neither, the
         /// result is empty.
         /// </summary>
-        private List<Guid> Sort_By_Side(List<Guid> lstguid, List<Curve> Sort_Side_Marked, List<Curve> Sort_Side_Secondary, Rhino.RhinoDoc _RD)
+        private List<Guid> Sort_By_Side(List<Guid> lstguid, List<Curve> Sort_Side_Marked, List<Curve> Sort_Side_Secondary, Rhino.RhinoDoc doc)
         {
             List<Guid> lstResult = new List<Guid>();
             List<Curve> sideCurves = Sort_Side_Marked.Count > 0 ? Sort_Side_Marked : Sort_Side_Secondary;
@@ -793,7 +793,7 @@ namespace CurveTools
 
             foreach (Guid nextAB in lstguid)
             {
-                Rhino.DocObjects.RhinoObject _RO = _RD.Objects.FindId(nextAB);
+                Rhino.DocObjects.RhinoObject _RO = doc.Objects.FindId(nextAB);
                 if (_RO != null && _RO.Geometry is Brep b)
                 {
                     AreaMassProperties amp = AreaMassProperties.Compute(b);
@@ -832,7 +832,7 @@ namespace CurveTools
 
         private List<List<string>> Sort_By_Ys(List<Guid> lstguid,
                                       List<Curve> Sort_Side_All,
-                                      Rhino.RhinoDoc _RD,
+                                      Rhino.RhinoDoc doc,
                                       out List<List<string>> columnsBeforeSort)
         {
             // Column boundaries closer together than 50 units are merged into one. For example,
@@ -864,7 +864,7 @@ namespace CurveTools
             {
                 // FindId returns null for an id that has been deleted, and .Geometry on that null
                 // throws here.
-                if (_RD.Objects.FindId(nextAB).Geometry is Brep b)
+                if (doc.Objects.FindId(nextAB).Geometry is Brep b)
                 {
                     double x = AreaMassProperties.Compute(b).Centroid.X;
 
@@ -890,7 +890,7 @@ namespace CurveTools
             // sorted in place afterwards.
             columnsBeforeSort = columns.Select(nextlstRes => new List<string>(nextlstRes)).ToList();
 
-            System.Comparison<string> byCentroidY = CompareByCentroidY(_RD);
+            System.Comparison<string> byCentroidY = CompareByCentroidY(doc);
             foreach (List<string> column in columns)
             {
                 column.Sort(byCentroidY);
