@@ -107,25 +107,25 @@ namespace CurveTools
             offsetValues.Add(sl.VerticalSeamOffset);
             offsetValues.Add(sl.OptionalOffset1);
             offsetValues.Add(sl.OptionalOffset2);
-            List<double> i5_Volume = new List<double>();
-            DA.GetDataList<double>(StringTable.GetCachedString431(), i5_Volume);
-            List<string> j1_container = new List<string>();
-            DA.GetDataList<string>(StringTable.GetCachedString418(), j1_container);
-            List<bool> j2_container = new List<bool>();
-            DA.GetDataList<bool>(StringTable.GetCachedString420(), j2_container);
-            bool j3_container = false;
-            DA.GetData(StringTable.GetCachedString422(), ref j3_container);
-            bool j4_container = false;
-            DA.GetData(StringTable.GetCachedString424(), ref j4_container);
-            bool j5_container = false;
-            DA.GetData(StringTable.GetCachedString429(), ref j5_container);
-            bool j6_container = false;
-            DA.GetData(StringTable.GetCachedString433(), ref j6_container);
-            bool j7_clips = false;
-            DA.GetData(StringTable.GetCachedString426(), ref j7_clips);
-            List<Curve> j8_container = new List<Curve>();
-            DA.GetDataList<Curve>(StringTable.GetCachedString396(), j8_container);
-            int status = ResolveAction(i2_Reset, i3_Redo, i4_sliders, j3_container, offsetValues, j4_container, j7_clips, j5_container, j6_container);
+            List<double> dividerDistances = new List<double>();
+            DA.GetDataList<double>(StringTable.GetCachedString431(), dividerDistances);
+            List<string> curveIds = new List<string>();
+            DA.GetDataList<string>(StringTable.GetCachedString418(), curveIds);
+            List<bool> directions = new List<bool>();
+            DA.GetDataList<bool>(StringTable.GetCachedString420(), directions);
+            bool subtract = false;
+            DA.GetData(StringTable.GetCachedString422(), ref subtract);
+            bool group = false;
+            DA.GetData(StringTable.GetCachedString424(), ref group);
+            bool cluster = false;
+            DA.GetData(StringTable.GetCachedString429(), ref cluster);
+            bool extract = false;
+            DA.GetData(StringTable.GetCachedString433(), ref extract);
+            bool clear = false;
+            DA.GetData(StringTable.GetCachedString426(), ref clear);
+            List<Curve> groupCurves = new List<Curve>();
+            DA.GetDataList<Curve>(StringTable.GetCachedString396(), groupCurves);
+            int status = ResolveAction(i2_Reset, i3_Redo, i4_sliders, subtract, offsetValues, group, clear, cluster, extract);
 
             if (status == 0)
             {
@@ -133,7 +133,7 @@ namespace CurveTools
                 {
                     PanelGroup gc = new PanelGroup();
                     gc.Ids = new List<string>(i1_Extrudable_Allbrep);
-                    gc.Curves = new List<Curve>(j8_container);
+                    gc.Curves = new List<Curve>(groupCurves);
                     // groupPalette holds nine colors and the index cycles 0 to 8, so a palette
                     // with fewer than nine entries would throw here.
                     gc.Color = groupPalette[groupColorIndex];
@@ -155,7 +155,7 @@ namespace CurveTools
             {
                 // Recolors the current groups gray before the lists are dropped, because once the
                 // lists are replaced the ids needed to recolor them are gone.
-                Hide_HBrep();
+                GrayOutGroups();
                 panelGroups = new List<PanelGroup>();
                 coloredGroups = new List<ColoredGroup>();
                 // Keep these values in step with the static initial values so a reset matches a
@@ -166,16 +166,16 @@ namespace CurveTools
             }
             else if (status == 2)
             {
-                SectionBuilder ju = new SectionBuilder(offsetValues);
-                ju.Load();
-                ju.BuildSections(i5_Volume);
+                SectionBuilder builder = new SectionBuilder(offsetValues);
+                builder.Load();
+                builder.BuildSections(dividerDistances);
 
                 // Panel layouts come only from panel groups, and pieces come only from colored
                 // groups. If both lists are empty, the Unfolder gets two empty inputs.
-                List<PanelLayout> zzbb = BuildPanelLayouts(DA, ju, offsetValues);
-                List<PieceAssembler> zzag = BuildPieces(DA, ju, offsetValues);
+                List<PanelLayout> layouts = BuildPanelLayouts(DA, builder, offsetValues);
+                List<PieceAssembler> pieces = BuildPieces(DA, builder, offsetValues);
 
-                unfolder = new Unfolder(zzbb, zzag, offsetValues);
+                unfolder = new Unfolder(layouts, pieces, offsetValues);
                 unfolder.Build();
 
                 for (int j = 0; j < unfolder.Result.Count; j++)
@@ -197,46 +197,46 @@ namespace CurveTools
                 // index 4 was chosen, and it is cleared here after a single joined rebuild.
                 if (!rebuildRequested)
                 {
-                    Hide_HBrep();
+                    GrayOutGroups();
 
                     curveBatch = new CurveBatch();
-                    curveBatch.LoadCurves(j1_container, j2_container, sliderValue);
+                    curveBatch.LoadCurves(curveIds, directions, sliderValue);
                     curveBatch.AddToDocument();
                 }
                 else
                 {
                     rebuildRequested = false;
-                    CurveBatch jbs = new CurveBatch();
-                    jbs.ReplaceWithJoined(j1_container);
+                    CurveBatch batch = new CurveBatch();
+                    batch.ReplaceWithJoined(curveIds);
                 }
             }
             else if (status == 4)
             {
-                Assembly_Point(i1_Extrudable_Allbrep);
+                AddColoredGroup(i1_Extrudable_Allbrep);
             }
             else if (status == 5)
             {
                 // Only the colored groups are rebuilt. The panel groups stay, and their panels are
-                // left out of clustering by This_Result.
+                // left out of clustering by UngroupedPanels.
                 groupColorIndex = 0;
                 rowColorIndex = 0;
 
                 coloredGroups = new List<ColoredGroup>();
-                RhinoDoc _RD = RhinoDoc.ActiveDoc;
+                RhinoDoc doc = RhinoDoc.ActiveDoc;
 
-                List<Guid> _lstguid_Extrudable_Allbrep_Inner = CurveHelpers.LoadGuidsFromDocument(StringTable.GetCachedString017(), _RD);
-                List<Guid> _lstguid_AllHBrep_Result = This_Result(panelGroups, _lstguid_Extrudable_Allbrep_Inner);
+                List<Guid> _lstguid_Extrudable_Allbrep_Inner = CurveHelpers.LoadGuidsFromDocument(StringTable.GetCachedString017(), doc);
+                List<Guid> _lstguid_AllHBrep_Result = UngroupedPanels(panelGroups, _lstguid_Extrudable_Allbrep_Inner);
 
-                SectionBuilder ju = new SectionBuilder(offsetValues);
-                ju.Load();
+                SectionBuilder builder = new SectionBuilder(offsetValues);
+                builder.Load();
 
-                List<Curve> siddle = new List<Curve>(ju.PrimaryCurves);
-                List<Curve> woof = new List<Curve>(ju.SecondaryCurves);
+                List<Curve> primaryCurves = new List<Curve>(builder.PrimaryCurves);
+                List<Curve> secondaryCurves = new List<Curve>(builder.SecondaryCurves);
 
-                // Each column from Walde becomes one colored group with the next row color.
-                foreach (List<string> lstLayout_Info in Walde(_lstguid_AllHBrep_Result, siddle, woof, _RD))
+                // Each column from Sort_By_Xs becomes one colored group with the next row color.
+                foreach (List<string> column in Sort_By_Xs(_lstguid_AllHBrep_Result, primaryCurves, secondaryCurves, doc))
                 {
-                    Assembly_Point(lstLayout_Info);
+                    AddColoredGroup(column);
                 }
             }
             else if (status == 6)
@@ -245,36 +245,33 @@ namespace CurveTools
                 // their values.
                 groupColorIndex = 0;
                 panelGroups = new List<PanelGroup>();
-                RhinoDoc _RD = RhinoDoc.ActiveDoc;
-                List<Guid> _lstguid_Extrudable_Allbrep_Inner = CurveHelpers.LoadGuidsFromDocument(StringTable.GetCachedString017(), _RD);
-                SectionBuilder wwq = new SectionBuilder(offsetValues);
-                wwq.Load();
-                List<Guid> xsasl = Sort_By_Side(_lstguid_Extrudable_Allbrep_Inner, wwq.MarkedCurves, wwq.SecondaryCurves, _RD);
+                RhinoDoc doc = RhinoDoc.ActiveDoc;
+                List<Guid> _lstguid_Extrudable_Allbrep_Inner = CurveHelpers.LoadGuidsFromDocument(StringTable.GetCachedString017(), doc);
+                SectionBuilder builder = new SectionBuilder(offsetValues);
+                builder.Load();
+                List<Guid> sidePanelIds = Sort_By_Side(_lstguid_Extrudable_Allbrep_Inner, builder.MarkedCurves, builder.SecondaryCurves, doc);
 
                 //sort by X into columns, then read them back row by row.
-                List<List<string>> _sort_by_ys = Sort_By_Ys(xsasl, wwq.AllCurves, _RD, out _);
+                List<List<string>> rows = Sort_By_Ys(sidePanelIds, builder.AllCurves, doc, out _);
 
-                for (int i = 0; i < _sort_by_ys.Count; i++)
+                for (int i = 0; i < rows.Count; i++)
                 {
-                    // Every row group gets the same curve list, j8_container.
-                    Assembly_Model(_sort_by_ys[i], j8_container);
+                    // Every row group gets the same curve list, groupCurves.
+                    AddPanelGroup(rows[i], groupCurves);
                 }
             }
 
             // Reports the counts on every solve, including the solves that return 100 and change
             // nothing.
-            var lite_result = panelGroups.Count.ToString() + StringTable.GetCachedString440();
-            var para2 = coloredGroups.Count.ToString() + StringTable.GetCachedString441();
-
-            DA.SetData(StringTable.GetCachedString436(), lite_result);
-            DA.SetData(StringTable.GetCachedString438(), para2);
+            DA.SetData(StringTable.GetCachedString436(), panelGroups.Count.ToString() + StringTable.GetCachedString440());
+            DA.SetData(StringTable.GetCachedString438(), coloredGroups.Count.ToString() + StringTable.GetCachedString441());
         }
 
         /// <summary>
         /// Paints every panel of every group DarkSlateGray. Ids that fail to parse are skipped, and
         /// any exception from ModifyAttributes also skips that id.
         /// </summary>
-        private static void Hide_HBrep()
+        private static void GrayOutGroups()
         {
             var myHideRecordColor = System.Drawing.Color.DarkSlateGray;
             var myObjectAttributes = new Rhino.DocObjects.ObjectAttributes();
@@ -283,7 +280,7 @@ namespace CurveTools
             // WireDensity -1 hides the isocurves, so only the object color stays visible.
             myObjectAttributes.WireDensity = -1;
 
-            RhinoDoc _RD = RhinoDoc.ActiveDoc;
+            RhinoDoc doc = RhinoDoc.ActiveDoc;
 
             foreach (PanelGroup g in panelGroups)
             {
@@ -293,7 +290,7 @@ namespace CurveTools
                     {
                         Guid _OldObjId = Guid.Parse(guid);
 
-                        _RD.Objects.ModifyAttributes(_OldObjId, myObjectAttributes, true);
+                        doc.Objects.ModifyAttributes(_OldObjId, myObjectAttributes, true);
                     }
                     catch
                     {
@@ -309,7 +306,7 @@ namespace CurveTools
                     try
                     {
                         Guid _OldObjId = Guid.Parse(guid);
-                        _RD.Objects.ModifyAttributes(_OldObjId, myObjectAttributes, true);
+                        doc.Objects.ModifyAttributes(_OldObjId, myObjectAttributes, true);
                     }
                     catch
                     {
@@ -326,14 +323,14 @@ namespace CurveTools
             myObjectAttributes.ColorSource = Rhino.DocObjects.ObjectColorSource.ColorFromObject;
             myObjectAttributes.WireDensity = -1;
 
-            RhinoDoc _RD = RhinoDoc.ActiveDoc;
+            RhinoDoc doc = RhinoDoc.ActiveDoc;
 
             foreach (var guid in ids)
             {
                 try
                 {
                     Guid _OldObjId = Guid.Parse(guid);
-                    _RD.Objects.ModifyAttributes(_OldObjId, myObjectAttributes, true);
+                    doc.Objects.ModifyAttributes(_OldObjId, myObjectAttributes, true);
                 }
                 catch
                 {
@@ -348,42 +345,42 @@ namespace CurveTools
         /// </summary>
         public static void HideStoredLayers()
         {
-            RhinoDoc _RD = RhinoDoc.ActiveDoc;
+            RhinoDoc doc = RhinoDoc.ActiveDoc;
             string _LayerGuid_str = StringTable.GetCachedString380();
-            List<string> _LayerGuid_str_list1 = new List<string>(_RD.Strings.GetEntryNames(_LayerGuid_str));
+            List<string> _LayerGuid_str_list1 = new List<string>(doc.Strings.GetEntryNames(_LayerGuid_str));
 
 
             for (int i2 = 0; i2 < _LayerGuid_str_list1.Count; i2++)
             {
-                string cnmb = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
-                _RD.Objects.Hide(Guid.Parse(cnmb), true);
+                string id = doc.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
+                doc.Objects.Hide(Guid.Parse(id), true);
             }
 
             _LayerGuid_str = StringTable.GetCachedString027();
-            _LayerGuid_str_list1 = new List<string>(_RD.Strings.GetEntryNames(_LayerGuid_str));
+            _LayerGuid_str_list1 = new List<string>(doc.Strings.GetEntryNames(_LayerGuid_str));
 
             for (int i2 = 0; i2 < _LayerGuid_str_list1.Count; i2++)
             {
-                string cnmb = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
-                _RD.Objects.Hide(Guid.Parse(cnmb), true);
+                string id = doc.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
+                doc.Objects.Hide(Guid.Parse(id), true);
             }
 
             _LayerGuid_str = StringTable.GetCachedString021();
-            _LayerGuid_str_list1 = new List<string>(_RD.Strings.GetEntryNames(_LayerGuid_str));
+            _LayerGuid_str_list1 = new List<string>(doc.Strings.GetEntryNames(_LayerGuid_str));
 
             for (int i2 = 0; i2 < _LayerGuid_str_list1.Count; i2++)
             {
-                string cnmb = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
-                _RD.Objects.Hide(Guid.Parse(cnmb), true);
+                string id = doc.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
+                doc.Objects.Hide(Guid.Parse(id), true);
             }
 
             _LayerGuid_str = StringTable.GetCachedString023();
-            _LayerGuid_str_list1 = new List<string>(_RD.Strings.GetEntryNames(_LayerGuid_str));
+            _LayerGuid_str_list1 = new List<string>(doc.Strings.GetEntryNames(_LayerGuid_str));
 
             for (int i2 = 0; i2 < _LayerGuid_str_list1.Count; i2++)
             {
-                string cnmb = _RD.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
-                _RD.Objects.Hide(Guid.Parse(cnmb), true);
+                string id = doc.Strings.GetValue(_LayerGuid_str, _LayerGuid_str_list1[i2]);
+                doc.Objects.Hide(Guid.Parse(id), true);
             }
         }
 
@@ -580,20 +577,20 @@ namespace CurveTools
         /// <summary>
         /// Adds the given objects as a new panel group.
         /// </summary>
-        /// <param name="Major_container">The object ids of the group.</param>
-        /// <param name="StringList_1">The curves of the group.</param>
-        private static void Assembly_Model(List<string> Major_container, List<Curve> StringList_1)
+        /// <param name="ids">The object ids of the group.</param>
+        /// <param name="curves">The curves of the group.</param>
+        private static void AddPanelGroup(List<string> ids, List<Curve> curves)
         {
             // An empty selection adds no group and does not advance the color.
-            if (Major_container.Count > 0)
+            if (ids.Count > 0)
             {
                 PanelGroup result = new PanelGroup();
 
-                result.Ids = new List<string>(Major_container);
-                result.Curves = new List<Curve>(StringList_1);
+                result.Ids = new List<string>(ids);
+                result.Curves = new List<Curve>(curves);
                 result.Color = groupPalette[groupColorIndex];
 
-                Set_Color(Major_container, result.Color);
+                Set_Color(ids, result.Color);
 
                 //move on to the next color and wrap back to index 0 after the last one.
                 //记录当前颜色的一个移动下标.
@@ -613,16 +610,16 @@ namespace CurveTools
         /// <summary>
         /// Adds the given objects as a new colored group.
         /// </summary>
-        /// <param name="Major_container">The object ids of the group.</param>
-        private static void Assembly_Point(List<string> Major_container)
+        /// <param name="ids">The object ids of the group.</param>
+        private static void AddColoredGroup(List<string> ids)
         {
             // An empty list adds no group, so the row color index does not move.
-            if (Major_container.Count > 0)
+            if (ids.Count > 0)
             {
                 ColoredGroup result = new ColoredGroup();
-                result.Ids = new List<string>(Major_container);
+                result.Ids = new List<string>(ids);
                 result.Color = rowPalette[rowColorIndex];
-                Set_Color(Major_container, result.Color);
+                Set_Color(ids, result.Color);
 
                 //move on to the next color and wrap back to index 0 after the last one.
                 if (rowColorIndex < 8)
@@ -642,11 +639,11 @@ namespace CurveTools
         /// Returns the document panels that belong to no panel group, keeping their order. Group
         /// ids that do not parse are ignored.
         /// </summary>
-        private List<Guid> This_Result(List<PanelGroup> lstNeedMatch, List<Guid> lst)
+        private List<Guid> UngroupedPanels(List<PanelGroup> groups, List<Guid> lst)
         {
             HashSet<Guid> hiddenIds = new HashSet<Guid>();
 
-            foreach (PanelGroup group in lstNeedMatch)
+            foreach (PanelGroup group in groups)
             {
                 foreach (var item in group.Ids)
                 {
@@ -696,54 +693,54 @@ namespace CurveTools
         /// the panels left of curve i that are not already in an earlier column. The last container
         /// collects the rest. Empty columns are dropped at the end.
         /// </summary>
-        public List<List<string>> Walde(List<Guid> lstguid, List<Curve> Sort_Side_YESHOGI, List<Curve> Sort_Side_HOGI, Rhino.RhinoDoc _RD)
+        public List<List<string>> Sort_By_Xs(List<Guid> lstguid, List<Curve> Sort_Side_Primary, List<Curve> Sort_Side_Secondary, Rhino.RhinoDoc doc)
         {
             List<List<string>> lstMajorContainer = new List<List<string>>();
             //Sort by X
-            Sort_Side_YESHOGI.Sort((AB1, BB1) => AB1.PointAtNormalizedLength(0.5).X.CompareTo(BB1.PointAtNormalizedLength(0.5).X));
-            Sort_Side_HOGI.Sort((AB1, BB1) => AB1.PointAtNormalizedLength(0.5).X.CompareTo(BB1.PointAtNormalizedLength(0.5).X));
+            Sort_Side_Primary.Sort((a, b) => a.PointAtNormalizedLength(0.5).X.CompareTo(b.PointAtNormalizedLength(0.5).X));
+            Sort_Side_Secondary.Sort((a, b) => a.PointAtNormalizedLength(0.5).X.CompareTo(b.PointAtNormalizedLength(0.5).X));
 
             // Extract values and sort them ascending
-            List<double> sortedValuesYe = Sort_Side_YESHOGI.Select(kvp => kvp.PointAtNormalizedLength(0.5).X).OrderBy(v => v).ToList();
+            List<double> curveMidX = Sort_Side_Primary.Select(c => c.PointAtNormalizedLength(0.5).X).OrderBy(v => v).ToList();
 
             //build one container more than there are curves
-            for (int i = 0; i < Sort_Side_YESHOGI.Count + 1; i++)
+            for (int i = 0; i < Sort_Side_Primary.Count + 1; i++)
             {
                 lstMajorContainer.Add(new List<string>());
             }
 
             // Always true here, since the containers are built from the same curve count. With no
             // curves, all panels go into the single last container.
-            if (lstMajorContainer.Count - 1 == sortedValuesYe.Count)
+            if (lstMajorContainer.Count - 1 == curveMidX.Count)
             {
                 //We need to avoid for the brep to be repeatly add into.
-                List<Guid> test1 = new List<Guid>();
+                List<Guid> assigned = new List<Guid>();
 
                 for (int i = 0; i < lstMajorContainer.Count - 1; i++)
                 {
-                    double zzz = sortedValuesYe[i];
+                    double limitX = curveMidX[i];
 
                     for (int j = 0; j < lstguid.Count; j++)
                     {
-                        if (_RD.Objects.FindId(lstguid[j]) is Rhino.DocObjects.RhinoObject _RO)
+                        if (doc.Objects.FindId(lstguid[j]) is Rhino.DocObjects.RhinoObject obj)
                         {
-                            if (_RO.Geometry is Brep b)
+                            if (obj.Geometry is Brep b)
                             {
                                 // Uses the area centroid, which is not on the surface for a curved
                                 // panel. The test then compares it against both the curve's mid X
                                 // and the nearest point on that curve.
-                                Point3d jjj = AreaMassProperties.Compute(b).Centroid;
-                                double xExtent = jjj.X;
+                                Point3d centroid = AreaMassProperties.Compute(b).Centroid;
+                                double centroidX = centroid.X;
 
-                                if (xExtent < zzz)
+                                if (centroidX < limitX)
                                 {
-                                    Curve _RC = Sort_Side_YESHOGI[i];
+                                    Curve curve = Sort_Side_Primary[i];
 
-                                    _RC.ClosestPoint(jjj, out double testt);
-                                    Point3d ppp = _RC.PointAt(testt);
-                                    if (xExtent < ppp.X)
+                                    curve.ClosestPoint(centroid, out double t);
+                                    Point3d closest = curve.PointAt(t);
+                                    if (centroidX < closest.X)
                                     {
-                                        if (!test1.Contains(lstguid[j]))
+                                        if (!assigned.Contains(lstguid[j]))
                                         {
                                             //add it into;
                                             lstMajorContainer[i].Add(lstguid[j].ToString());
@@ -751,7 +748,7 @@ namespace CurveTools
                                         // Recorded even when the panel is already known, so a
                                         // panel claimed by an earlier column is never added to a
                                         // later one.
-                                        test1.Add(lstguid[j]);
+                                        assigned.Add(lstguid[j]);
                                     }
                                 }
                             }
@@ -762,9 +759,9 @@ namespace CurveTools
                 for (int i = 0; i < lstguid.Count; i++)
                 {
                     //从总的列表剔除以后剩下的排到最后一个container里面
-                    if (!test1.Contains(lstguid[i]))
+                    if (!assigned.Contains(lstguid[i]))
                     {
-                        if (_RD.Objects.FindId(lstguid[i]) is Rhino.DocObjects.RhinoObject _RO)
+                        if (doc.Objects.FindId(lstguid[i]) is Rhino.DocObjects.RhinoObject obj)
                         {
                             // Ids that are no longer in the document are dropped instead of going
                             // into the last column.
@@ -785,10 +782,10 @@ namespace CurveTools
         /// curves are used when there are any, otherwise the secondary curves. With neither, the
         /// result is empty.
         /// </summary>
-        private List<Guid> Sort_By_Side(List<Guid> lstguid, List<Curve> Sort_Side_Marked, List<Curve> Sort_Side_HOGI, Rhino.RhinoDoc _RD)
+        private List<Guid> Sort_By_Side(List<Guid> lstguid, List<Curve> Sort_Side_Marked, List<Curve> Sort_Side_Secondary, Rhino.RhinoDoc doc)
         {
             List<Guid> lstResult = new List<Guid>();
-            List<Curve> sideCurves = Sort_Side_Marked.Count > 0 ? Sort_Side_Marked : Sort_Side_HOGI;
+            List<Curve> sideCurves = Sort_Side_Marked.Count > 0 ? Sort_Side_Marked : Sort_Side_Secondary;
             if (sideCurves.Count == 0)
             {
                 return lstResult;
@@ -796,7 +793,7 @@ namespace CurveTools
 
             foreach (Guid nextAB in lstguid)
             {
-                Rhino.DocObjects.RhinoObject _RO = _RD.Objects.FindId(nextAB);
+                Rhino.DocObjects.RhinoObject _RO = doc.Objects.FindId(nextAB);
                 if (_RO != null && _RO.Geometry is Brep b)
                 {
                     AreaMassProperties amp = AreaMassProperties.Compute(b);
@@ -834,31 +831,31 @@ namespace CurveTools
         }
 
         private List<List<string>> Sort_By_Ys(List<Guid> lstguid,
-                                      List<Curve> Sort_Side_HOGI,
-                                      Rhino.RhinoDoc _RD,
-                                      out List<List<string>> _lstguid_Cluster_4)
+                                      List<Curve> Sort_Side_All,
+                                      Rhino.RhinoDoc doc,
+                                      out List<List<string>> columnsBeforeSort)
         {
             // Column boundaries closer together than 50 units are merged into one. For example,
             // lower ends at 100, 130 and 400 give boundaries 100 and 400.
-            const double hmgqmargin = 50;
+            const double margin = 50;
 
             //X of the lower end of each curve.
-            List<double> sortedXs = Sort_Side_HOGI.Select(c => c.PointAtStart.Y < c.PointAtEnd.Y ? c.PointAtStart.X : c.PointAtEnd.X).OrderBy(v => v).ToList();
+            List<double> sortedXs = Sort_Side_All.Select(c => c.PointAtStart.Y < c.PointAtEnd.Y ? c.PointAtStart.X : c.PointAtEnd.X).OrderBy(v => v).ToList();
 
             //merge the boundaries that lie closer than the margin.
-            List<double> result4 = new List<double>();
+            List<double> boundaries = new List<double>();
             foreach (double x in sortedXs)
             {
                 // Compared with the last boundary kept, not the last one seen, so a chain such as
                 // 0, 40, 80 merges to 0 and 80.
-                if (result4.Count == 0 || Math.Abs(x - result4.Last()) > hmgqmargin)
+                if (boundaries.Count == 0 || Math.Abs(x - boundaries.Last()) > margin)
                 {
-                    result4.Add(x);
+                    boundaries.Add(x);
                 }
             }
 
             List<List<string>> columns = new List<List<string>>();
-            for (int i = 0; i < result4.Count + 1; i++)
+            for (int i = 0; i < boundaries.Count + 1; i++)
             {
                 columns.Add(new List<string>());
             }
@@ -867,17 +864,17 @@ namespace CurveTools
             {
                 // FindId returns null for an id that has been deleted, and .Geometry on that null
                 // throws here.
-                if (_RD.Objects.FindId(nextAB).Geometry is Brep b)
+                if (doc.Objects.FindId(nextAB).Geometry is Brep b)
                 {
                     double x = AreaMassProperties.Compute(b).Centroid.X;
 
-                    int regionIndex = result4.Count;
-                    for (int k = 0; k < result4.Count; k++)
+                    int regionIndex = boundaries.Count;
+                    for (int k = 0; k < boundaries.Count; k++)
                     {
                         // A panel goes to the first boundary to its right, and anything past the
                         // last boundary goes to the extra column. For example, with boundaries 100
                         // and 400, X of 250 goes to column 1.
-                        if (x < result4[k])
+                        if (x < boundaries[k])
                         {
                             regionIndex = k;
                             break;
@@ -891,9 +888,9 @@ namespace CurveTools
             columns = columns.Where(nextEle => nextEle.Count > 0).ToList();
             // The out copy keeps the column order from before the Y sort, because the columns are
             // sorted in place afterwards.
-            _lstguid_Cluster_4 = columns.Select(nextlstRes => new List<string>(nextlstRes)).ToList();
+            columnsBeforeSort = columns.Select(nextlstRes => new List<string>(nextlstRes)).ToList();
 
-            System.Comparison<string> byCentroidY = CompareByCentroidY(_RD);
+            System.Comparison<string> byCentroidY = CompareByCentroidY(doc);
             foreach (List<string> column in columns)
             {
                 column.Sort(byCentroidY);
