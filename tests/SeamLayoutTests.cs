@@ -221,7 +221,7 @@ namespace Tests
             Assert.Equal(20000, layout.GetOffset(), 6);
         }
 
-        // Rotate2 turns a piece's seam segments, trim curves and extra curves with its body, as Translate3 moves them.
+        // Rotate turns a piece's seam segments, trim curves and extra curves with its body, as Translate moves them.
         [Fact]
         public void RotatingAPieceTurnsItsSegmentsTrimCurvesAndExtraCurvesWithIt()
         {
@@ -230,7 +230,7 @@ namespace Tests
             piece.Segments.Add(new CurveItem(new LineCurve(new Point3d(0, 0, 0), new Point3d(100, 0, 0))) { Anchor = new Point3d(50, 0, 0) });
             piece.TrimCurves.Add(new LineCurve(new Point3d(0, 1, 0), new Point3d(100, 1, 0)));
             piece.ExtraCurves.Add(new LineCurve(new Point3d(0, -1, 0), new Point3d(100, -1, 0)));
-            piece.Rotate2(Math.PI / 2, Point3d.Origin);
+            piece.Rotate(Math.PI / 2, Point3d.Origin);
             // A quarter turn about the origin: the bottom edge now runs up the y axis.
             Assert.True(piece.Segments[0].Geometry.PointAtEnd.DistanceTo(new Point3d(0, 100, 0)) < 1e-9);
             Assert.True(piece.Segments[0].Anchor.DistanceTo(new Point3d(0, 50, 0)) < 1e-9);

@@ -74,7 +74,7 @@ namespace CurveTools
         /// Every move stays in the XY plane. Segments, extra curves, trim curves and curve items
         /// are skipped if their list is null.
         /// </summary>
-        public void Translate3(double dx, double dy)
+        public void Translate(double dx, double dy)
         {
             if (Body() != null) Body().Translate(dx, dy, 0f);
             for (int i = 0; i < Outline.Count; i++)
@@ -123,7 +123,7 @@ namespace CurveTools
         /// The rotation is about the world Z axis through origin. The angle is in radians, as
         /// RhinoCommon expects.
         /// </summary>
-        public void Rotate2(double angle, Point3d origin)
+        public void Rotate(double angle, Point3d origin)
         {
             Body().Rotate(angle, new Vector3d(0f, 0f, 1f), origin);
             for (int i = 0; i < this.Outline.Count; i++)

@@ -773,7 +773,7 @@ namespace CurveTools
         {
             for (int i = 0; i < GetPieces().Count; i++)
             {
-                GetPieces()[i].Translate3(first, second);
+                GetPieces()[i].Translate(first, second);
             }
 
             for (int i = 0; i < JoinedBreps.Count; i++)
@@ -957,8 +957,8 @@ namespace CurveTools
                             // Piece i is aligned onto piece i+1, and every earlier piece 0..i
                             // moves with it, so pieces already aligned to each other stay joined
                             // as the chain grows to the right.
-                            GetPieces()[j].Rotate2(siteMoveXY[i].Elapsed, siteMoveXY[i].Position);
-                            GetPieces()[j].Translate3(siteMoveXY[i].Velocity.X, siteMoveXY[i].Velocity.Y);
+                            GetPieces()[j].Rotate(siteMoveXY[i].Elapsed, siteMoveXY[i].Position);
+                            GetPieces()[j].Translate(siteMoveXY[i].Velocity.X, siteMoveXY[i].Velocity.Y);
                         }
                     }
                 }

@@ -551,7 +551,7 @@ namespace CurveTools
         {
             for (int i = 0; i < Pieces2().Count; i++)
             {
-                Pieces2()[i].Translate3(dx, dy);
+                Pieces2()[i].Translate(dx, dy);
             }
             for (int j = 0; j < JoinedBreps.Count; j++)
             {
@@ -655,8 +655,8 @@ namespace CurveTools
                 {
                     for (int j = 0; j <= i; j++)
                     {
-                        Pieces2()[j].Rotate2(poses[i].Elapsed, poses[i].Position);
-                        Pieces2()[j].Translate3(poses[i].Velocity.X, poses[i].Velocity.Y - gap);
+                        Pieces2()[j].Rotate(poses[i].Elapsed, poses[i].Position);
+                        Pieces2()[j].Translate(poses[i].Velocity.X, poses[i].Velocity.Y - gap);
                     }
                 }
                 return true;
@@ -945,7 +945,7 @@ namespace CurveTools
                         // their centroid.
                         Vector3d shift = Pieces2()[j].Body().GetBoundingBox(true).PointAt(0.5, 0.5, 0.5) - center;
                         shift *= 1.9;
-                        Pieces2()[j].Translate3(shift.X, shift.Y);
+                        Pieces2()[j].Translate(shift.X, shift.Y);
                     }
                 }
             }
