@@ -192,14 +192,14 @@ namespace Tests
             piece.LoadAll(new List<string> { Panel(0), Panel(1) }, Color.Red);
             piece.Build();
             Assert.Equal(Color.Red, ColorOf(0));
-            Assert.Equal(3, OffsetAt(piece.Pieces2(), 0, 50, out _));
-            Assert.Equal(3, OffsetAt(piece.Pieces2(), 200, 50, out _));
-            Assert.Equal(7, OffsetAt(piece.Pieces2(), 50, 100, out CurveItem2 valued));
+            Assert.Equal(3, OffsetAt(piece.Pieces(), 0, 50, out _));
+            Assert.Equal(3, OffsetAt(piece.Pieces(), 200, 50, out _));
+            Assert.Equal(7, OffsetAt(piece.Pieces(), 50, 100, out CurveItem2 valued));
             Assert.True(valued.IsPaired && valued.IsFlagged());
-            Assert.Equal(0, OffsetAt(piece.Pieces2(), 150, 0, out _));
+            Assert.Equal(0, OffsetAt(piece.Pieces(), 150, 0, out _));
             Brep joined = Assert.Single(piece.JoinedBreps);
             Assert.Equal(20000, piece.Offset2(), 6);
-            Assert.True(piece.Origin2().DistanceTo(new Point3d(100, 50, 0)) < 1e-6);
+            Assert.True(piece.Origin().DistanceTo(new Point3d(100, 50, 0)) < 1e-6);
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace CurveTools
 
     /// <summary>
     /// Groups loaded panel surfaces and guide curves, turns them into BrepProfile pieces, tags
-    /// their edges, and joins them. Instances order by the X of their anchor, so set Anchor2 (Build
+    /// their edges, and joins them. Instances order by the X of their anchor, so set Anchor (Build
     /// does this) before sorting a list of assemblers.
     /// </summary>
     public class PieceAssembler : IComparable<PieceAssembler>
@@ -109,16 +109,16 @@ namespace CurveTools
         /// </summary>
         public int CompareTo(PieceAssembler other)
         {
-            double x = Anchor2().X;
-            return x.CompareTo(other.Anchor2().X);
+            double x = Anchor().X;
+            return x.CompareTo(other.Anchor().X);
         }
 
-        public Point3d Origin2()
+        public Point3d Origin()
         {
             return origin;
         }
 
-        public void Origin2(Point3d value)
+        public void Origin(Point3d value)
         {
             origin = value;
         }
@@ -133,12 +133,12 @@ namespace CurveTools
             offset = value;
         }
 
-        public Point3d Anchor2()
+        public Point3d Anchor()
         {
             return anchor;
         }
 
-        public void Anchor2(Point3d value)
+        public void Anchor(Point3d value)
         {
             anchor = value;
         }
@@ -163,12 +163,12 @@ namespace CurveTools
             sourceBreps = value;
         }
 
-        public List<BrepProfile> Pieces2()
+        public List<BrepProfile> Pieces()
         {
             return pieces;
         }
 
-        public void Pieces2(List<BrepProfile> value)
+        public void Pieces(List<BrepProfile> value)
         {
             pieces = value;
         }
@@ -183,12 +183,12 @@ namespace CurveTools
             workCurves = value;
         }
 
-        public List<Curve> ProjectionCurves2()
+        public List<Curve> ProjectionCurves()
         {
             return projectionCurves;
         }
 
-        public void ProjectionCurves2(List<Curve> value)
+        public void ProjectionCurves(List<Curve> value)
         {
             projectionCurves = value;
         }
@@ -253,42 +253,42 @@ namespace CurveTools
             isFlipped = value;
         }
 
-        public List<Curve> BoundaryCurves2()
+        public List<Curve> BoundaryCurves()
         {
             return boundaryCurves;
         }
 
-        public void BoundaryCurves2(List<Curve> value)
+        public void BoundaryCurves(List<Curve> value)
         {
             boundaryCurves = value;
         }
 
-        public List<Curve> InnerCurves2()
+        public List<Curve> InnerCurves()
         {
             return innerCurves;
         }
 
-        public void InnerCurves2(List<Curve> value)
+        public void InnerCurves(List<Curve> value)
         {
             innerCurves = value;
         }
 
-        public List<Curve> OuterCurves2()
+        public List<Curve> OuterCurves()
         {
             return outerCurves;
         }
 
-        public void OuterCurves2(List<Curve> value)
+        public void OuterCurves(List<Curve> value)
         {
             outerCurves = value;
         }
 
-        public List<Curve> ExtraCurves2()
+        public List<Curve> ExtraCurves()
         {
             return extraCurves;
         }
 
-        public void ExtraCurves2(List<Curve> value)
+        public void ExtraCurves(List<Curve> value)
         {
             extraCurves = value;
         }
@@ -326,7 +326,7 @@ namespace CurveTools
         }
 
         /// <summary>
-        /// Order matters. CreatePieces fills Pieces2, the sort inside SetAnchorFromFirstPiece
+        /// Order matters. CreatePieces fills Pieces, the sort inside SetAnchorFromFirstPiece
         /// reorders it, and then edges are classified and the pieces joined. Calling Build twice
         /// appends a second set of pieces to the existing list. With no piece, Build returns false.
         /// </summary>
@@ -340,7 +340,7 @@ namespace CurveTools
             AssignNearPoints();
             // Edges are tested against all curves before the valued curves. An edge that overlaps
             // both gets the selected flag with Tolerance2 as its offset, never the valued offset.
-            ClassifyEdges(Pieces2(), Source.ValuedCurves, Source.AllCurves);
+            ClassifyEdges(Pieces(), Source.ValuedCurves, Source.AllCurves);
             JoinPieces();
             return true;
         }
@@ -461,11 +461,11 @@ namespace CurveTools
         public List<Curve> CollectAllCurves()
         {
             List<Curve> result = new List<Curve>();
-            for (int i = 0; i < Pieces2().Count; i++)
+            for (int i = 0; i < Pieces().Count; i++)
             {
-                for (int j = 0; j < Pieces2()[i].Outline.Count; j++)
+                for (int j = 0; j < Pieces()[i].Outline.Count; j++)
                 {
-                    result.Add(Pieces2()[i].Outline[j]);
+                    result.Add(Pieces()[i].Outline[j]);
                 }
             }
             return result;
@@ -482,32 +482,32 @@ namespace CurveTools
             {
                 BrepProfile profile = new BrepProfile(SourceBreps()[i]);
                 profile.IsClosed = true;
-                Pieces2().Add(profile);
+                Pieces().Add(profile);
             }
-            for (int c = 0; c < ProjectionCurves2().Count; c++)
+            for (int c = 0; c < ProjectionCurves().Count; c++)
             {
-                for (int p = 0; p < Pieces2().Count; p++)
+                for (int p = 0; p < Pieces().Count; p++)
                 {
                     // A pull may return no curves. AddRange then adds nothing, so a piece can end
                     // up with no outline curves.
-                    Curve[] pulled = ProjectionCurves2()[c].PullToBrepFace(Pieces2()[p].Body().Faces[0], 0.01);
-                    Pieces2()[p].Outline.AddRange(pulled);
+                    Curve[] pulled = ProjectionCurves()[c].PullToBrepFace(Pieces()[p].Body().Faces[0], 0.01);
+                    Pieces()[p].Outline.AddRange(pulled);
                 }
             }
         }
 
         /// <summary>
-        /// Returns false when Pieces2 is empty. The anchor is the center of the bounding box of the
+        /// Returns false when Pieces is empty. The anchor is the center of the bounding box of the
         /// piece that sorts first under BrepProfile's ordering.
         /// </summary>
         private bool SetAnchorFromFirstPiece()
         {
-            if (Pieces2().Count == 0)
+            if (Pieces().Count == 0)
             {
                 return false;
             }
-            Pieces2().Sort();
-            Anchor2(Pieces2()[0].Body().GetBoundingBox(true).PointAt(0.5, 0.5, 0.5));
+            Pieces().Sort();
+            Anchor(Pieces()[0].Body().GetBoundingBox(true).PointAt(0.5, 0.5, 0.5));
             return true;
         }
 
@@ -515,13 +515,13 @@ namespace CurveTools
         {
             // Builds a new combined list so the four source lists are not changed. The order is
             // boundary, inner, extra, outer.
-            List<Curve> curves = new List<Curve>(BoundaryCurves2());
-            curves.AddRange(InnerCurves2());
-            curves.AddRange(ExtraCurves2());
-            curves.AddRange(OuterCurves2());
-            for (int i = 0; i < Pieces2().Count; i++)
+            List<Curve> curves = new List<Curve>(BoundaryCurves());
+            curves.AddRange(InnerCurves());
+            curves.AddRange(ExtraCurves());
+            curves.AddRange(OuterCurves());
+            for (int i = 0; i < Pieces().Count; i++)
             {
-                Pieces2()[i].CollectNearPoints(curves);
+                Pieces()[i].CollectNearPoints(curves);
             }
         }
 
@@ -531,27 +531,27 @@ namespace CurveTools
         /// </summary>
         private bool AlignPieces()
         {
-            if (Pieces2().Count < 2)
+            if (Pieces().Count < 2)
             {
                 return false;
             }
             StartPoints = new List<Point3d>();
             EndPoints = new List<Point3d>();
             List<PoseSample> poses = new List<PoseSample>();
-            for (int i = 1; i < Pieces2().Count; i++)
+            for (int i = 1; i < Pieces().Count; i++)
             {
-                PoseSample pose = ComputePose(Pieces2()[i].VertexPoints, Pieces2()[i - 1].VertexPoints);
+                PoseSample pose = ComputePose(Pieces()[i].VertexPoints, Pieces()[i - 1].VertexPoints);
                 poses.Add(pose);
             }
             ApplyPoses(poses);
             return true;
         }
 
-        public void Translate2(double dx, double dy)
+        public void Translate(double dx, double dy)
         {
-            for (int i = 0; i < Pieces2().Count; i++)
+            for (int i = 0; i < Pieces().Count; i++)
             {
-                Pieces2()[i].Translate(dx, dy);
+                Pieces()[i].Translate(dx, dy);
             }
             for (int j = 0; j < JoinedBreps.Count; j++)
             {
@@ -649,14 +649,14 @@ namespace CurveTools
         private bool ApplyPoses(List<PoseSample> poses)
         {
             double gap = 1.0;
-            if (poses.Count + 1 == Pieces2().Count)
+            if (poses.Count + 1 == Pieces().Count)
             {
                 for (int i = 0; i < poses.Count; i++)
                 {
                     for (int j = 0; j <= i; j++)
                     {
-                        Pieces2()[j].Rotate(poses[i].Elapsed, poses[i].Position);
-                        Pieces2()[j].Translate(poses[i].Velocity.X, poses[i].Velocity.Y - gap);
+                        Pieces()[j].Rotate(poses[i].Elapsed, poses[i].Position);
+                        Pieces()[j].Translate(poses[i].Velocity.X, poses[i].Velocity.Y - gap);
                     }
                 }
                 return true;
@@ -667,15 +667,15 @@ namespace CurveTools
         /// <summary>
         /// The join tolerance of 10 is fixed and far looser than the matching tolerances used
         /// elsewhere. The centroid and area are recorded only when everything joins into a single
-        /// brep. Otherwise Origin2 and Offset2 keep their earlier values.
+        /// brep. Otherwise Origin and Offset2 keep their earlier values.
         /// </summary>
         private void JoinPieces()
         {
             JoinedBreps = new List<Brep>();
             List<Brep> bodies = new List<Brep>();
-            for (int i = 0; i < Pieces2().Count; i++)
+            for (int i = 0; i < Pieces().Count; i++)
             {
-                bodies.Add(Pieces2()[i].Body());
+                bodies.Add(Pieces()[i].Body());
             }
             foreach (Brep joined in Brep.JoinBreps(bodies, 10.0))
             {
@@ -683,7 +683,7 @@ namespace CurveTools
             }
             if (JoinedBreps.Count == 1)
             {
-                Origin2(AreaMassProperties.Compute(JoinedBreps[0]).Centroid);
+                Origin(AreaMassProperties.Compute(JoinedBreps[0]).Centroid);
                 Offset2(JoinedBreps[0].GetArea());
             }
         }
@@ -691,24 +691,24 @@ namespace CurveTools
         private List<Curve> ClassifyBoundaryCurves()
         {
             List<Curve> result = new List<Curve>();
-            for (int i = 0; i < Pieces2().Count; i++)
+            for (int i = 0; i < Pieces().Count; i++)
             {
                 // Naked edges are first joined into loops at 0.1, then reduced by the piece's near
                 // points. This means CollectNearPoints has to run before this call.
-                List<Curve> unique = CurveHelpers.ExtractUniqueCurves(new List<Curve>(Curve.JoinCurves(Pieces2()[i].Body().DuplicateNakedEdgeCurves(true, false), 0.1)), Pieces2()[i].NearPoints);
+                List<Curve> unique = CurveHelpers.ExtractUniqueCurves(new List<Curve>(Curve.JoinCurves(Pieces()[i].Body().DuplicateNakedEdgeCurves(true, false), 0.1)), Pieces()[i].NearPoints);
                 result.AddRange(unique);
                 for (int j = 0; j < unique.Count; j++)
                 {
                     CurveItem item = new CurveItem(unique[j]);
                     // The outer test runs only when the boundary and inner test finds nothing, so
                     // an item that matches there keeps its default outer flag.
-                    if (!CheckBoundaryOverlap(BoundaryCurves2(), InnerCurves2(), item))
+                    if (!CheckBoundaryOverlap(BoundaryCurves(), InnerCurves(), item))
                     {
-                        CheckOuterOverlap(OuterCurves2(), item);
+                        CheckOuterOverlap(OuterCurves(), item);
                     }
-                    Pieces2()[i].Segments.Add(item);
+                    Pieces()[i].Segments.Add(item);
                 }
-                Pieces2()[i].OffsetBoundaryCurves(Tolerance2(), Spacing2());
+                Pieces()[i].OffsetBoundaryCurves(Tolerance2(), Spacing2());
             }
             return result;
         }
@@ -806,10 +806,10 @@ namespace CurveTools
                 for (int i = 0; i < entries.Length; i++)
                 {
                     string value = doc.Strings.GetValue(section, entries[i]);
-                    ProjectionCurves2().Add((Curve)doc.Objects.FindId(new Guid(value)).Geometry);
+                    ProjectionCurves().Add((Curve)doc.Objects.FindId(new Guid(value)).Geometry);
                     values.Add(value);
                 }
-                ProjectionCurves2().AddRange(Source.ResultCurves);
+                ProjectionCurves().AddRange(Source.ResultCurves);
                 return true;
             }
             catch
@@ -831,23 +831,23 @@ namespace CurveTools
                 string section = StringTable.GetCachedString021();
                 string[] entries = doc.Strings.GetEntryNames(section);
                 List<string> values = new List<string>();
-                BoundaryCurves2(new List<Curve>());
+                BoundaryCurves(new List<Curve>());
                 for (int i = 0; i < entries.Length; i++)
                 {
                     string value = doc.Strings.GetValue(section, entries[i]);
                     doc.Objects.Hide(new Guid(value), true);
-                    BoundaryCurves2().Add((Curve)doc.Objects.FindId(new Guid(value)).Geometry);
+                    BoundaryCurves().Add((Curve)doc.Objects.FindId(new Guid(value)).Geometry);
                     values.Add(value);
                 }
                 section = StringTable.GetCachedString023();
                 entries = doc.Strings.GetEntryNames(section);
                 values = new List<string>();
-                InnerCurves2(new List<Curve>());
+                InnerCurves(new List<Curve>());
                 for (int j = 0; j < entries.Length; j++)
                 {
                     string value = doc.Strings.GetValue(section, entries[j]);
                     doc.Objects.Hide(new Guid(value), true);
-                    InnerCurves2().Add((Curve)doc.Objects.FindId(new Guid(value)).Geometry);
+                    InnerCurves().Add((Curve)doc.Objects.FindId(new Guid(value)).Geometry);
                     values.Add(value);
                 }
                 return true;
@@ -870,24 +870,24 @@ namespace CurveTools
                 string section = StringTable.GetCachedString380();
                 string[] entries = doc.Strings.GetEntryNames(section);
                 List<string> values = new List<string>();
-                OuterCurves2(new List<Curve>());
+                OuterCurves(new List<Curve>());
                 for (int i = 0; i < entries.Length; i++)
                 {
                     string value = doc.Strings.GetValue(section, entries[i]);
                     doc.Objects.Hide(new Guid(value), true);
                     Curve curve = (Curve)doc.Objects.FindId(new Guid(value)).Geometry;
-                    OuterCurves2().Add(curve);
+                    OuterCurves().Add(curve);
                     values.Add(value);
                 }
                 section = StringTable.GetCachedString027();
                 entries = doc.Strings.GetEntryNames(section);
                 values = new List<string>();
-                ExtraCurves2(new List<Curve>());
+                ExtraCurves(new List<Curve>());
                 for (int j = 0; j < entries.Length; j++)
                 {
                     string value = doc.Strings.GetValue(section, entries[j]);
                     doc.Objects.Hide(new Guid(value), true);
-                    ExtraCurves2().Add((Curve)doc.Objects.FindId(new Guid(value)).Geometry);
+                    ExtraCurves().Add((Curve)doc.Objects.FindId(new Guid(value)).Geometry);
                     values.Add(value);
                 }
                 return true;
@@ -925,12 +925,12 @@ namespace CurveTools
             double weightedX = 0.0;
             double weightedY = 0.0;
             double totalArea = 0.0;
-            if (Pieces2().Count > 1)
+            if (Pieces().Count > 1)
             {
-                for (int i = 0; i < Pieces2().Count; i++)
+                for (int i = 0; i < Pieces().Count; i++)
                 {
-                    Point3d centroid = AreaMassProperties.Compute(Pieces2()[i].Body()).Centroid;
-                    double area = Pieces2()[i].Body().GetArea();
+                    Point3d centroid = AreaMassProperties.Compute(Pieces()[i].Body()).Centroid;
+                    double area = Pieces()[i].Body().GetArea();
                     weightedX += area * centroid.X;
                     weightedY += area * centroid.Y;
                     totalArea += area;
@@ -938,14 +938,14 @@ namespace CurveTools
                 if (totalArea > 0.0)
                 {
                     Point3d center = new Point3d(weightedX / totalArea, weightedY / totalArea, 0.0);
-                    for (int j = 0; j < Pieces2().Count; j++)
+                    for (int j = 0; j < Pieces().Count; j++)
                     {
                         // The shift is measured from the bounding-box center rather than the area
                         // centroid, so pieces that are not symmetric do not scale exactly about
                         // their centroid.
-                        Vector3d shift = Pieces2()[j].Body().GetBoundingBox(true).PointAt(0.5, 0.5, 0.5) - center;
+                        Vector3d shift = Pieces()[j].Body().GetBoundingBox(true).PointAt(0.5, 0.5, 0.5) - center;
                         shift *= 1.9;
-                        Pieces2()[j].Translate(shift.X, shift.Y);
+                        Pieces()[j].Translate(shift.X, shift.Y);
                     }
                 }
             }

@@ -340,19 +340,19 @@ namespace CurveTools
 
                         Point3d boundaryPoint = Point3d.Unset;
                         Curve boundaryCrv = null;
-                        if (i < piece.BoundaryCurves2().Count)
+                        if (i < piece.BoundaryCurves().Count)
                         {
-                            boundaryCrv = piece.BoundaryCurves2()[i];
+                            boundaryCrv = piece.BoundaryCurves()[i];
                             // Takes the upper end, by Y, of the boundary curve.
                             boundaryPoint = boundaryCrv.PointAtStart.Y > boundaryCrv.PointAtEnd.Y ? boundaryCrv.PointAtStart : boundaryCrv.PointAtEnd;
                         }
 
                         Curve currentCrv = null;
                         Point3d topleft = Point3d.Unset;
-                        if (j < piece.InnerCurves2().Count)
+                        if (j < piece.InnerCurves().Count)
                         {
                             //next contour 
-                            currentCrv = piece.InnerCurves2()[j];
+                            currentCrv = piece.InnerCurves()[j];
                             topleft = currentCrv.PointAtStart.Y > currentCrv.PointAtEnd.Y ? currentCrv.PointAtStart : currentCrv.PointAtEnd;
                         }
                         Point3d position;
@@ -430,17 +430,17 @@ namespace CurveTools
 
                         //pull the direction line onto each piece face
 
-                        for (int k = 0; k < piece.Pieces2().Count; k++)
+                        for (int k = 0; k < piece.Pieces().Count; k++)
                         {
-                            if (piece.Pieces2()[k].Body().Faces.Count > 0)
+                            if (piece.Pieces()[k].Body().Faces.Count > 0)
                             {
                                 // Only the first face of each sub-brep is used, with a pull
                                 // tolerance of 0.01. Only the first pulled segment is kept, on the
                                 // piece and in the result.
-                                var pulled = Curve.PullToBrepFace(directionLine, piece.Pieces2()[k].Body().Faces[0], .01);
+                                var pulled = Curve.PullToBrepFace(directionLine, piece.Pieces()[k].Body().Faces[0], .01);
                                 if (pulled.Length > 0)
                                 {
-                                    piece.Pieces2()[k].Outline.Add(pulled[0]);
+                                    piece.Pieces()[k].Outline.Add(pulled[0]);
                                     dividers.Add(pulled[0]);
                                 }
 

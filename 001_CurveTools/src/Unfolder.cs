@@ -392,13 +392,13 @@ namespace CurveTools {
       }
 
       /// <summary>
-      /// Only the profiles from Pieces2 are gathered, each with its own outline.
+      /// Only the profiles from Pieces are gathered, each with its own outline.
       /// </summary>
       private System.Collections.Generic.List<CurveItem> CollectCurves(PieceAssembler _assembler, out System.Collections.Generic.List<CurveItem> _outline)
       {
          System.Collections.Generic.List<CurveItem> _result = new System.Collections.Generic.List<CurveItem>();
          _outline = new System.Collections.Generic.List<CurveItem>();
-         foreach (var _profile in _assembler.Pieces2())
+         foreach (var _profile in _assembler.Pieces())
          {
             var _items = this.CollectCurves(_profile, out var _profileOutline);
             _outline.AddRange(_profileOutline);
@@ -616,7 +616,7 @@ namespace CurveTools {
 
          for (var i = 0; i < pieces.Count; i++)
          {
-            pieces[i].Translate2(0, _shift);
+            pieces[i].Translate(0, _shift);
          }
 
          this.ComputeCenter(out var _centerX, out var _centerY);
@@ -648,11 +648,11 @@ namespace CurveTools {
          }
          for (var i = 0; i < pieces.Count; i++)
          {
-            var _direction = new Rhino.Geometry.Vector3d(pieces[i].Origin2() - _center);
+            var _direction = new Rhino.Geometry.Vector3d(pieces[i].Origin() - _center);
             var _distance = _direction.Length;
             _direction.Unitize();
 
-            pieces[i].Translate2(_direction.X * pieceScaleX * _distance, _direction.Y * pieceScaleY * _distance);
+            pieces[i].Translate(_direction.X * pieceScaleX * _distance, _direction.Y * pieceScaleY * _distance);
          }
          // Centring runs only after every piece has been spread, so it sees the final piece
          // positions.
@@ -719,8 +719,8 @@ namespace CurveTools {
             {
                for (var i = 0; i < _pieceList.Count; i++)
                {
-                  _sumX += _pieceList[i].Origin2().X * _pieceList[i].Offset2();
-                  _sumY += _pieceList[i].Origin2().Y * _pieceList[i].Offset2();
+                  _sumX += _pieceList[i].Origin().X * _pieceList[i].Offset2();
+                  _sumY += _pieceList[i].Origin().Y * _pieceList[i].Offset2();
                   _totalWeight += _pieceList[i].Offset2();
                }
                if (_totalWeight > 0)
