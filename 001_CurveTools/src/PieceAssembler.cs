@@ -193,62 +193,62 @@ namespace CurveTools
             projectionCurves = value;
         }
 
-        public List<Curve> Seams2()
+        public List<Curve> Seams()
         {
             return seams;
         }
 
-        public void Seams2(List<Curve> value)
+        public void Seams(List<Curve> value)
         {
             seams = value;
         }
 
-        public List<Curve> Rails2()
+        public List<Curve> Rails()
         {
             return rails;
         }
 
-        public void Rails2(List<Curve> value)
+        public void Rails(List<Curve> value)
         {
             rails = value;
         }
 
-        public List<Curve> Sections2()
+        public List<Curve> Sections()
         {
             return sections;
         }
 
-        public void Sections2(List<Curve> value)
+        public void Sections(List<Curve> value)
         {
             sections = value;
         }
 
-        public List<Curve> Frames2()
+        public List<Curve> Frames()
         {
             return frames;
         }
 
-        public void Frames2(List<Curve> value)
+        public void Frames(List<Curve> value)
         {
             frames = value;
         }
 
-        public List<Curve> Caps2()
+        public List<Curve> Caps()
         {
             return caps;
         }
 
-        public void Caps2(List<Curve> value)
+        public void Caps(List<Curve> value)
         {
             caps = value;
         }
 
-        public bool IsFlipped2()
+        public bool IsFlipped()
         {
             return isFlipped;
         }
 
-        public void IsFlipped2(bool value)
+        public void IsFlipped(bool value)
         {
             isFlipped = value;
         }
