@@ -188,7 +188,7 @@ namespace Tests
             var source = new SectionBuilder(new List<double> { 3, 5 });
             source.Load();
             var piece = new PieceAssembler(source);
-            piece.Tolerance2(3);
+            piece.PrimaryOffset(3);
             piece.LoadAll(new List<string> { Panel(0), Panel(1) }, Color.Red);
             piece.Build();
             Assert.Equal(Color.Red, ColorOf(0));

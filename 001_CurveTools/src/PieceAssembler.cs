@@ -92,9 +92,9 @@ namespace CurveTools
 
         private List<Curve> extraCurves = new List<Curve>();
 
-        private double tolerance;
+        private double primaryOffset;
 
-        private double spacing;
+        private double secondaryOffset;
 
         public List<Guid> ObjectIds = new List<Guid>();
 
@@ -293,24 +293,24 @@ namespace CurveTools
             extraCurves = value;
         }
 
-        public double Tolerance2()
+        public double PrimaryOffset()
         {
-            return tolerance;
+            return primaryOffset;
         }
 
-        public void Tolerance2(double value)
+        public void PrimaryOffset(double value)
         {
-            tolerance = value;
+            primaryOffset = value;
         }
 
-        public double Spacing2()
+        public double SecondaryOffset()
         {
-            return spacing;
+            return secondaryOffset;
         }
 
-        public void Spacing2(double value)
+        public void SecondaryOffset(double value)
         {
-            spacing = value;
+            secondaryOffset = value;
         }
 
         /// <summary>
@@ -339,7 +339,7 @@ namespace CurveTools
             }
             AssignNearPoints();
             // Edges are tested against all curves before the valued curves. An edge that overlaps
-            // both gets the selected flag with Tolerance2 as its offset, never the valued offset.
+            // both gets the selected flag with PrimaryOffset as its offset, never the valued offset.
             ClassifyEdges(Pieces(), Source.ValuedCurves, Source.AllCurves);
             JoinPieces();
             return true;
@@ -348,7 +348,7 @@ namespace CurveTools
         /// <summary>
         /// Rebuilds each profile's CurveItems from its naked edges. Every edge gets exactly one
         /// item, flagged, in this order of preference: an overlap with allCurves (offset
-        /// Tolerance2), an overlap with a valued curve (that curve's offset), or a plain item with
+        /// PrimaryOffset), an overlap with a valued curve (that curve's offset), or a plain item with
         /// offset 0.
         /// </summary>
         private void ClassifyEdges(List<BrepProfile> profiles, List<CurveItem2> valuedCurves, List<Curve> allCurves)
@@ -372,7 +372,7 @@ namespace CurveTools
                             item = new CurveItem2(edge);
                             item.IsSelected = true;
                             item.IsFlagged(true);
-                            item.Offset(Tolerance2());
+                            item.Offset(PrimaryOffset());
                             // This runs once for each edge that matches, so a profile with several
                             // matching edges gathers near points from allCurves several times.
                             profile.CollectNearPoints(allCurves);
@@ -411,7 +411,7 @@ namespace CurveTools
         /// <summary>
         /// Only the first intersection event of each curve is tested for an overlap longer than 20.
         /// Later overlaps with the same curve are ignored. The flag is overwritten on every call,
-        /// and the end parameter is set to Spacing2 whether or not an overlap is found.
+        /// and the end parameter is set to SecondaryOffset whether or not an overlap is found.
         /// </summary>
         private bool CheckOuterOverlap(List<Curve> curves, CurveItem item)
         {
@@ -425,13 +425,13 @@ namespace CurveTools
                 }
             }
             item.IsFlagged = overlaps;
-            item.EndParameter = Spacing2();
+            item.EndParameter = SecondaryOffset();
             return overlaps;
         }
 
         /// <summary>
         /// Same test as CheckOuterOverlap, but over the boundary and inner lists together, and it
-        /// sets the merged flag and the start parameter to Tolerance2. With both lists empty the
+        /// sets the merged flag and the start parameter to PrimaryOffset. With both lists empty the
         /// result is false.
         /// </summary>
         private bool CheckBoundaryOverlap(List<Curve> boundary, List<Curve> inner, CurveItem item)
@@ -454,7 +454,7 @@ namespace CurveTools
                 }
             }
             item.IsMerged = overlaps;
-            item.StartParameter = Tolerance2();
+            item.StartParameter = PrimaryOffset();
             return overlaps;
         }
 
@@ -708,7 +708,7 @@ namespace CurveTools
                     }
                     Pieces()[i].Segments.Add(item);
                 }
-                Pieces()[i].OffsetBoundaryCurves(Tolerance2(), Spacing2());
+                Pieces()[i].OffsetBoundaryCurves(PrimaryOffset(), SecondaryOffset());
             }
             return result;
         }

@@ -682,7 +682,7 @@ namespace CurveTools
             foreach (ColoredGroup group in coloredGroups)
             {
                 PieceAssembler piece = new PieceAssembler(builder);
-                piece.Tolerance2(offsetValues[0]);
+                piece.PrimaryOffset(offsetValues[0]);
                 if (piece.LoadAll(group.Ids, group.Color) && piece.Build())
                 {
                     pieces.Add(piece);

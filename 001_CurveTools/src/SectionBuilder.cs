@@ -195,7 +195,7 @@ namespace CurveTools
         {
             PieceAssembler piece = new PieceAssembler(this);
             // Each piece is built from the ids of one section group.
-            piece.Tolerance2(0.0);
+            piece.PrimaryOffset(0.0);
             piece.LoadAll(ids, default(Color));
             piece.Build();
             return piece;
