@@ -337,12 +337,12 @@ namespace CurveTools
             // Order matters: pieces must exist before sorting, edges are classified on sorted
             // pieces, alignment precedes joining, and connecting lines are taken from final
             // positions.
-            BrepLowerCurves();
-            jigen();
-            CreateOffsetCurvesTeizutei(GetPieces(), GetSegments(), GetSourceCurves());
-            setSisey();
-            BrepSet();
-            joinHighCurve();
+            CreatePieces();
+            SetCentroidFromFirstPiece();
+            ClassifyEdges(GetPieces(), GetSegments(), GetSourceCurves());
+            AlignPieces();
+            JoinPieces();
+            CreateConnectingLines();
             return true;
         }
 
@@ -399,7 +399,7 @@ namespace CurveTools
             return prevSiteUpperCurves;
         }
 
-        private void CreateOffsetCurvesTeizutei(List<BrepProfile> preParcels, List<CurveItem2> serialNumbers, List<Curve> teizutei)
+        private void ClassifyEdges(List<BrepProfile> preParcels, List<CurveItem2> serialNumbers, List<Curve> allCurves)
         {
             // 5.0 is the distance tolerance and 0.1 the overlap threshold shared by every edge
             // test below.
@@ -440,7 +440,7 @@ namespace CurveTools
                             // Side edges take the spacing from the first height, or 0 when no
                             // heights were given.
                             serialNumber.Offset(this.GetSpacing());
-                            preParcel.CollectNearPoints(teizutei);
+                            preParcel.CollectNearPoints(allCurves);
                             break;
                         }
                     }
@@ -677,7 +677,7 @@ namespace CurveTools
             return shitaCurve;
         }
 
-        private void BrepLowerCurves()
+        private void CreatePieces()
         {
             for (int i = 0; i < GetSourceBreps().Count; i++)
             {
@@ -738,7 +738,7 @@ namespace CurveTools
             }
         }
 
-        private bool jigen()
+        private bool SetCentroidFromFirstPiece()
         {
             // Pieces are sorted by their own comparer, and the layout's centroid is taken from the
             // first piece's bounding-box centre; this fails on an empty piece list.
@@ -747,7 +747,7 @@ namespace CurveTools
             return true;
         }
 
-        private bool setSisey()
+        private bool AlignPieces()
         {
             if (GetPieces().Count < 2)
             {
@@ -760,7 +760,7 @@ namespace CurveTools
 
             for (int i = 1; i < GetPieces().Count; i++)
             {
-                PoseSample result = CalculateLineIntersection(GetPieces()[i].VertexPoints, GetPieces()[i - 1].VertexPoints); // find move
+                PoseSample result = ComputePose(GetPieces()[i].VertexPoints, GetPieces()[i - 1].VertexPoints); // find move
                 siteMoveXY.Add(result);
             }
 
@@ -805,7 +805,7 @@ namespace CurveTools
             return this.GetAnchor();
         }
 
-        private PoseSample CalculateLineIntersection(List<Point3d> site1, List<Point3d> site2)
+        private PoseSample ComputePose(List<Point3d> site1, List<Point3d> site2)
         {
             PoseSample newline = new PoseSample();
             var crosses = BuildSegments(site1, site2);
@@ -816,7 +816,7 @@ namespace CurveTools
                 EdgeSegment max, min;
                 GetMaxAndMinCrossPoints(crosses, out max, out min);
 
-                newline = CalculateTranslationVector2(max, min);
+                newline = ComputePose(max, min);
             }
             else
             {
@@ -826,7 +826,7 @@ namespace CurveTools
             return newline;
         }
 
-        private void joinHighCurve()
+        private void CreateConnectingLines()
         {
             SetExtras(new List<Curve>());
             // With one piece there is no pair and Extras stays empty; it is replaced by a new list
@@ -917,7 +917,7 @@ namespace CurveTools
             min = crosses[firstIndex];
         }
 
-        private PoseSample CalculateTranslationVector2(EdgeSegment max, EdgeSegment min)
+        private PoseSample ComputePose(EdgeSegment max, EdgeSegment min)
         {
             PoseSample move = new PoseSample();
             // If both matched segments are under half the model tolerance the pieces already
@@ -967,7 +967,7 @@ namespace CurveTools
             return false;
         }
 
-        private void BrepSet()
+        private void JoinPieces()
         {
             JoinedBreps = new List<Brep>();
             List<Brep> mergedBreps = new List<Brep>();
@@ -1017,7 +1017,7 @@ namespace CurveTools
 
         private List<Curve> AdjustSiteLowerCurve()
         {
-            leftLowerCurvesAdjust();
+            SetEndFlags();
             List<Curve> lowerCurves = AdjustAllSiteLowerCurves();
             List<Curve> adjustedCurves = new List<Curve>();
 
@@ -1038,7 +1038,7 @@ namespace CurveTools
             return adjustedCurves;
         }
 
-        private void leftLowerCurvesAdjust()
+        private void SetEndFlags()
         {
             this.SetHasStart(false);
             this.SetHasEnd(false);
