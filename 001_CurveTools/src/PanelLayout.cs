@@ -346,7 +346,7 @@ namespace CurveTools
             return true;
         }
 
-        private List<Curve> CreateSideCurvesTeizutei(List<Curve> teizutei, List<Curve> lowerCurves, List<Curve> upperCurves, List<BrepProfile> preParceles)
+        private List<Curve> CreateSideCurves(List<Curve> remainingCurves, List<Curve> lowerCurves, List<Curve> upperCurves, List<BrepProfile> preParceles)
         {
             List<Point3d> siteCentroidList = new List<Point3d>();
             List<Curve> prevSiteLowerCurves = new List<Curve>();
@@ -373,14 +373,14 @@ namespace CurveTools
             second.ClosestPoint(left, out double t2);
             Point3d closestPoint = second.PointAt(t2);
             // The first upper curve is a side curve only when its point nearest the leftmost
-            // centroid lies further left; otherwise it is added to teizutei.
+            // centroid lies further left; otherwise it is added to remainingCurves.
             if (closestPoint.X < left.X)
             {
                 prevSiteUpperCurves.Add(second);
             }
             else
             {
-                teizutei.Add(second);
+                remainingCurves.Add(second);
             }
 
             fourth.ClosestPoint(right, out double t4);
@@ -391,7 +391,7 @@ namespace CurveTools
             }
             else
             {
-                teizutei.Add(fourth);
+                remainingCurves.Add(fourth);
             }
 
             prevSiteUpperCurves.AddRange(prevSiteLowerCurves);
@@ -410,15 +410,15 @@ namespace CurveTools
             List<Curve> rightCurves = this.ExtractMatchingCurves(preParcels, this.GetSections(), tol, overlap);
 
             // Both lists are sorted by X in place; the leftmost profile curve and the rightmost
-            // section curve are left out of _tmp.
+            // section curve are left out of remainingCurves.
             this.JoinCurvesUntilPreParcels(leftCurves, out var remainingLeftCurves);
             this.JoinCurvesFromEnd(rightCurves, out var remainingRightCurves);
 
-            List<Curve> _tmp = new List<Curve>();
-            _tmp.AddRange(remainingLeftCurves);
-            _tmp.AddRange(remainingRightCurves);
+            List<Curve> remainingCurves = new List<Curve>();
+            remainingCurves.AddRange(remainingLeftCurves);
+            remainingCurves.AddRange(remainingRightCurves);
 
-            List<Curve> sideCurves = this.CreateSideCurvesTeizutei(_tmp, leftCurves, rightCurves, preParcels);
+            List<Curve> sideCurves = this.CreateSideCurves(remainingCurves, leftCurves, rightCurves, preParcels);
 
             // Each naked outer edge is tagged by its first match in priority order: side curve,
             // then remaining profile or section curve, then an earlier segment whose offset it
@@ -430,9 +430,9 @@ namespace CurveTools
                 foreach (var ex in externalCurves)
                 {
                     CurveItem2 serialNumber = null;
-                    foreach (var cutt in sideCurves)
+                    foreach (var sideCurve in sideCurves)
                     {
-                        if (CurveHelpers.HasOverlapLength(ex, cutt, tol, overlap))
+                        if (CurveHelpers.HasOverlapLength(ex, sideCurve, tol, overlap))
                         {
                             serialNumber = new CurveItem2(ex);
                             serialNumber.IsSelected = true;
@@ -447,9 +447,9 @@ namespace CurveTools
 
                     if (serialNumber == null)
                     {
-                        foreach (var enc in _tmp)
+                        foreach (var remaining in remainingCurves)
                         {
-                            if (CurveHelpers.HasOverlapLength(ex, enc, tol, overlap))
+                            if (CurveHelpers.HasOverlapLength(ex, remaining, tol, overlap))
                             {
                                 serialNumber = new CurveItem2(ex);
                                 serialNumber.IsHidden = true;
