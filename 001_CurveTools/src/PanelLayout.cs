@@ -570,11 +570,11 @@ namespace CurveTools
             return false;
         }
 
-        private List<Curve> CreateOffsetCurvesTeizutei(List<Curve> curves, List<Curve> upperCurves, out List<CurveItem> teizutei)
+        private List<Curve> BlendConsecutiveCurves(List<Curve> curves, List<Curve> upperCurves, out List<CurveItem> blendedItems)
         {
-            List<Curve> curves1 = new List<Curve>();
+            List<Curve> blendedCurves = new List<Curve>();
             double overlap = 0.2;
-            List<Curve> shuseikou = new List<Curve>();
+            List<Curve> corrected = new List<Curve>();
             List<Curve> joinedCurves = SortAndOrientCurves(curves);
             double minimumDistance = 100;
 
@@ -600,37 +600,37 @@ namespace CurveTools
                     point = curveA.PointAtStart;
                     if (point.DistanceTo(curveB.PointAtEnd) < minimumDistance)
                     {
-                        curveA = TrimeStart(curveA, overlap);
-                        curveB = TrimeStart(curveB, 1d - overlap);
+                        curveA = SplitKeepLonger(curveA, overlap);
+                        curveB = SplitKeepLonger(curveB, 1d - overlap);
                     }
                     else
                     {
-                        curveA = TrimeStart(curveA, 1d - overlap);
-                        curveB = TrimeStart(curveB, overlap);
+                        curveA = SplitKeepLonger(curveA, 1d - overlap);
+                        curveB = SplitKeepLonger(curveB, overlap);
                     }
 
                     // A tangent blend joins the end of A to the start of B.
                     Curve curveC = Curve.CreateBlendCurve(curveA, curveA.Domain[1], false, BlendContinuity.Tangency, curveB, curveB.Domain[0], true, BlendContinuity.Tangency);
-                    curves1.Add(curveA);
-                    curves1.Add(curveB);
-                    curves1.Add(curveC);
+                    blendedCurves.Add(curveA);
+                    blendedCurves.Add(curveB);
+                    blendedCurves.Add(curveC);
                 }
             }
 
-            List<Curve> resultCurves = CurveHelpers.ExtractUniqueCurves(curves1, upperCurves);
+            List<Curve> resultCurves = CurveHelpers.ExtractUniqueCurves(blendedCurves, upperCurves);
 
-            teizutei = new List<CurveItem>();
+            blendedItems = new List<CurveItem>();
             for (int i = 0; i < resultCurves.Count; i++)
             {
                 CurveItem item = new CurveItem(resultCurves[i]);
                 item.IsConflict = true;
-                teizutei.Add(item);
+                blendedItems.Add(item);
             }
 
-            return shuseikou;
+            return corrected;
         }
 
-        private static Curve TrimeStart(Curve curve, double ratio)
+        private static Curve SplitKeepLonger(Curve curve, double ratio)
         {
             Curve result = null;
             // Splits at the given fraction of arc length and keeps the longer part; returns null
