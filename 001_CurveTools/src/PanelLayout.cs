@@ -27,7 +27,7 @@ namespace CurveTools
         private double _spacing;
         private double _tolerance = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
         private List<Brep> _surfaces = new List<Brep>();
-        private List<BrepProfile> _preP = new List<BrepProfile>();
+        private List<BrepProfile> _pieces = new List<BrepProfile>();
         private List<Curve> _lowerCurves = new List<Curve>(), _guides = new List<Curve>();
         public List<Point3d> StartPoints = new List<Point3d>();
         public List<Point3d> EndPoints = new List<Point3d>();
@@ -126,12 +126,12 @@ namespace CurveTools
 
         public List<BrepProfile> GetPieces()
         {
-            return _preP;
+            return _pieces;
         }
 
         public void SetPieces(List<BrepProfile> pieces)
         {
-            _preP = pieces;
+            _pieces = pieces;
         }
 
         private List<Curve> GetLowerCurves()
@@ -325,10 +325,10 @@ namespace CurveTools
         }
 
         // Rhinoオブジェクトの選択をし、保存する
-        public bool LoadObjects(List<string> SaveSurfaceID, Color color)
+        public bool LoadObjects(List<string> surfaceIds, Color color)
         {
-            bool success = SaveCurveID(SaveSurfaceID, color);
-            success &= SaveCurve();
+            bool success = LoadBreps(surfaceIds, color);
+            success &= LoadGuides();
             return success;
         }
 
@@ -666,15 +666,15 @@ namespace CurveTools
 
         public List<Curve> CollectAllCurves()
         {
-            List<Curve> shitaCurve = new List<Curve>();
+            List<Curve> result = new List<Curve>();
             for (int i = 0; i < GetPieces().Count; i++)
             {
                 for (int j = 0; j < GetPieces()[i].Outline.Count; j++)
                 {
-                    shitaCurve.Add(GetPieces()[i].Outline[j]);
+                    result.Add(GetPieces()[i].Outline[j]);
                 }
             }
-            return shitaCurve;
+            return result;
         }
 
         private void CreatePieces()
@@ -1153,7 +1153,7 @@ namespace CurveTools
             return results;
         }
 
-        private bool SaveCurveID(List<string> surfaceIds, Color c)
+        private bool LoadBreps(List<string> surfaceIds, Color c)
         {
             RhinoDoc d = RhinoDoc.ActiveDoc;
             ObjectAttributes attributes = new ObjectAttributes();
@@ -1193,7 +1193,7 @@ namespace CurveTools
             return true;
         }
 
-        private bool SaveCurve()
+        private bool LoadGuides()
         {
             RhinoDoc d = RhinoDoc.ActiveDoc;
             string s = StringTable.GetCachedString019();
