@@ -175,7 +175,7 @@ namespace Tests
             .Select(k => RhinoDoc.ActiveDoc.Objects.FindId(Guid.Parse(RhinoDoc.ActiveDoc.Strings.GetValue("475", k))))
             .Where(o => o != null).Select(o => (Curve)o.Geometry).ToList();
 
-        private static double OffsetAt(IEnumerable<BrepProfile> profiles, double x, double y, out CurveItem2 item)
+        private static double OffsetAt(IEnumerable<BrepProfile> profiles, double x, double y, out ValuedCurve item)
         {
             item = profiles.SelectMany(p => p.CurveItems()).Single(c => c.Curve().PointAtNormalizedLength(0.5).DistanceTo(new Point3d(x, y, 0)) < 1e-6);
             return item.Offset();
@@ -194,7 +194,7 @@ namespace Tests
             Assert.Equal(Color.Red, ColorOf(0));
             Assert.Equal(3, OffsetAt(piece.Pieces(), 0, 50, out _));
             Assert.Equal(3, OffsetAt(piece.Pieces(), 200, 50, out _));
-            Assert.Equal(7, OffsetAt(piece.Pieces(), 50, 100, out CurveItem2 valued));
+            Assert.Equal(7, OffsetAt(piece.Pieces(), 50, 100, out ValuedCurve valued));
             Assert.True(valued.IsPaired && valued.IsFlagged());
             Assert.Equal(0, OffsetAt(piece.Pieces(), 150, 0, out _));
             Brep joined = Assert.Single(piece.JoinedBreps);
@@ -211,9 +211,9 @@ namespace Tests
             var layout = new PanelLayout(null, source, new List<double> { 2 });
             Assert.True(layout.LoadObjects(new List<string> { Panel(0), Panel(1) }, Color.Blue));
             layout.Build();
-            Assert.Equal(2, OffsetAt(layout.GetPieces(), 0, 50, out CurveItem2 side));
+            Assert.Equal(2, OffsetAt(layout.GetPieces(), 0, 50, out ValuedCurve side));
             Assert.True(side.IsSelected && side.IsFlagged());
-            OffsetAt(layout.GetPieces(), 200, 50, out CurveItem2 inner);
+            OffsetAt(layout.GetPieces(), 200, 50, out ValuedCurve inner);
             Assert.True(inner.IsHidden && !inner.IsFlagged());
             Assert.Equal(7, OffsetAt(layout.GetPieces(), 150, 100, out _));
             Assert.Equal(0, OffsetAt(layout.GetPieces(), 150, 0, out _));

@@ -21,7 +21,7 @@ namespace CurveTools
         private List<Point3d> nearPoints = new List<Point3d>();
         private List<CurveItem> segments = new List<CurveItem>();
 
-        private List<CurveItem2> curveItems = new List<CurveItem2>();
+        private List<ValuedCurve> curveItems = new List<ValuedCurve>();
 
         private List<Curve> extraCurves = new List<Curve>();
         private List<Curve> trimCurves = new List<Curve>();
@@ -49,8 +49,8 @@ namespace CurveTools
             get { return segments; }
             set { segments = value; }
         }
-        public List<CurveItem2> CurveItems() { return curveItems; }
-        public void CurveItems(List<CurveItem2> value) { curveItems = value; }
+        public List<ValuedCurve> CurveItems() { return curveItems; }
+        public void CurveItems(List<ValuedCurve> value) { curveItems = value; }
         public List<Curve> ExtraCurves { get { return extraCurves; } set { extraCurves = value; } }
         public List<Curve> TrimCurves { get { return trimCurves; } set { trimCurves = value; } }
         public BrepProfile(Brep brep)
@@ -404,7 +404,7 @@ namespace CurveTools
         }
     }
 
-    public class CurveItem2
+    public class ValuedCurve
     {
         private Curve curve;
         private double offset;
@@ -438,7 +438,7 @@ namespace CurveTools
             get { return isHidden; }
             internal set { isHidden = value; }
         }
-        public CurveItem2(Curve source)
+        public ValuedCurve(Curve source)
         {
             // The curve is duplicated, so moving or rotating this item leaves the source curve
             // unchanged.

@@ -36,7 +36,7 @@ namespace CurveTools
         private List<Curve> _outlines = new List<Curve>(), _trims = new List<Curve>();
         private List<Curve> _extras = new List<Curve>(), _rails = new List<Curve>();
         private List<Guid> _ids = new List<Guid>();
-        private List<CurveItem2> _serialNumbers = new List<CurveItem2>();
+        private List<ValuedCurve> _serialNumbers = new List<ValuedCurve>();
         private List<Curve> _results = new List<Curve>();
         private List<Curve> _profiles = new List<Curve>();
         private List<Curve> _sections = new List<Curve>();
@@ -254,12 +254,12 @@ namespace CurveTools
             _sourceCurves = curves;
         }
 
-        public List<CurveItem2> GetSegments()
+        public List<ValuedCurve> GetSegments()
         {
             return _serialNumbers;
         }
 
-        public void SetSegments(List<CurveItem2> segments)
+        public void SetSegments(List<ValuedCurve> segments)
         {
             _serialNumbers = segments;
         }
@@ -399,7 +399,7 @@ namespace CurveTools
             return prevSiteUpperCurves;
         }
 
-        private void ClassifyEdges(List<BrepProfile> preParcels, List<CurveItem2> serialNumbers, List<Curve> allCurves)
+        private void ClassifyEdges(List<BrepProfile> preParcels, List<ValuedCurve> serialNumbers, List<Curve> allCurves)
         {
             // 5.0 is the distance tolerance and 0.1 the overlap threshold shared by every edge
             // test below.
@@ -429,12 +429,12 @@ namespace CurveTools
                 preParcel.CurveItems().Clear();
                 foreach (var ex in externalCurves)
                 {
-                    CurveItem2 serialNumber = null;
+                    ValuedCurve serialNumber = null;
                     foreach (var sideCurve in sideCurves)
                     {
                         if (CurveHelpers.HasOverlapLength(ex, sideCurve, tol, overlap))
                         {
-                            serialNumber = new CurveItem2(ex);
+                            serialNumber = new ValuedCurve(ex);
                             serialNumber.IsSelected = true;
                             serialNumber.IsFlagged(true);
                             // Side edges take the spacing from the first height, or 0 when no
@@ -451,7 +451,7 @@ namespace CurveTools
                         {
                             if (CurveHelpers.HasOverlapLength(ex, remaining, tol, overlap))
                             {
-                                serialNumber = new CurveItem2(ex);
+                                serialNumber = new ValuedCurve(ex);
                                 serialNumber.IsHidden = true;
                                 serialNumber.IsFlagged(false);
                                 serialNumber.Offset(0d);
@@ -466,7 +466,7 @@ namespace CurveTools
                         {
                             if (CurveHelpers.HasOverlapLength(ex, serial.Curve(), tol, overlap))
                             {
-                                serialNumber = new CurveItem2(ex);
+                                serialNumber = new ValuedCurve(ex);
                                 serialNumber.IsPaired = true;
                                 serialNumber.IsFlagged(true);
                                 serialNumber.Offset(serial.Offset());
@@ -481,7 +481,7 @@ namespace CurveTools
                     }
                     else
                     {
-                        CurveItem2 defaultSerialNumber = new CurveItem2(ex);
+                        ValuedCurve defaultSerialNumber = new ValuedCurve(ex);
                         defaultSerialNumber.Offset(0d);
                         defaultSerialNumber.IsFlagged(true);
                         preParcel.CurveItems().Add(defaultSerialNumber);

@@ -351,7 +351,7 @@ namespace CurveTools
         /// PrimaryOffset), an overlap with a valued curve (that curve's offset), or a plain item with
         /// offset 0.
         /// </summary>
-        private void ClassifyEdges(List<BrepProfile> profiles, List<CurveItem2> valuedCurves, List<Curve> allCurves)
+        private void ClassifyEdges(List<BrepProfile> profiles, List<ValuedCurve> valuedCurves, List<Curve> allCurves)
         {
             // An edge counts as matching only if it runs alongside a curve for at least 20 units
             // within 0.1 of it. These are fixed absolute values and do not follow the model
@@ -364,12 +364,12 @@ namespace CurveTools
                 profile.CurveItems().Clear();
                 foreach (Curve edge in edges)
                 {
-                    CurveItem2 item = null;
+                    ValuedCurve item = null;
                     foreach (Curve candidate in allCurves)
                     {
                         if (CurveHelpers.HasOverlapLength(edge, candidate, minLength, maxDistance))
                         {
-                            item = new CurveItem2(edge);
+                            item = new ValuedCurve(edge);
                             item.IsSelected = true;
                             item.IsFlagged(true);
                             item.Offset(PrimaryOffset());
@@ -381,11 +381,11 @@ namespace CurveTools
                     }
                     if (item == null)
                     {
-                        foreach (CurveItem2 valued in valuedCurves)
+                        foreach (ValuedCurve valued in valuedCurves)
                         {
                             if (CurveHelpers.HasOverlapLength(edge, valued.Curve(), minLength, maxDistance))
                             {
-                                item = new CurveItem2(edge);
+                                item = new ValuedCurve(edge);
                                 item.IsPaired = true;
                                 item.IsFlagged(true);
                                 item.Offset(valued.Offset());
@@ -399,7 +399,7 @@ namespace CurveTools
                     }
                     else
                     {
-                        CurveItem2 plain = new CurveItem2(edge);
+                        ValuedCurve plain = new ValuedCurve(edge);
                         plain.Offset(0.0);
                         plain.IsFlagged(true);
                         profile.CurveItems().Add(plain);

@@ -964,7 +964,7 @@ namespace CurveTools
         {
             public List<string> Ids { get; set; }
             public List<Curve> Curves { get; set; }
-            public List<CurveItem2> Segments { get; set; }
+            public List<ValuedCurve> Segments { get; set; }
             public Color Color { get; set; }
 
             public PanelGroup()

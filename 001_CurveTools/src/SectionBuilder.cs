@@ -25,7 +25,7 @@ namespace CurveTools
         public List<Curve> MarkedCurves { get; set; } = new List<Curve>();
         public List<Curve> TertiaryCurves { get; set; } = new List<Curve>();
         public List<Curve> ExtraCurves { get; set; } = new List<Curve>();
-        public List<CurveItem2> ValuedCurves { get; set; } = new List<CurveItem2>();
+        public List<ValuedCurve> ValuedCurves { get; set; } = new List<ValuedCurve>();
         public List<double> Weights { get; set; } = new List<double>();
         public List<Curve> ResultCurves { get; internal set; } = new List<Curve>();
 
@@ -120,7 +120,7 @@ namespace CurveTools
                 var docId = StringTable.GetCachedString380();
 
                 string[] strArray = doc1.Strings.GetEntryNames(docId);
-                this.ValuedCurves = new List<CurveItem2>();
+                this.ValuedCurves = new List<ValuedCurve>();
                 for (int j = 0; j < strArray.Length; j++)
                 {
                     string str3 = doc1.Strings.GetValue(docId, strArray[j]);
@@ -130,7 +130,7 @@ namespace CurveTools
                     {
                         continue;
                     }
-                    var item = new CurveItem2(curve1);
+                    var item = new ValuedCurve(curve1);
                     item.IsPaired = true;
                     item.Offset(value);
                     ValuedCurves.Add(item);

@@ -131,7 +131,7 @@ namespace CurveTools {
 
          System.Collections.Generic.List<CurveItem> _result = new System.Collections.Generic.List<CurveItem>();
          _outline = new System.Collections.Generic.List<CurveItem>();
-         System.Collections.Generic.List<CurveItem2> _offsetItems = new System.Collections.Generic.List<CurveItem2>();
+         System.Collections.Generic.List<ValuedCurve> _offsetItems = new System.Collections.Generic.List<ValuedCurve>();
          System.Collections.Generic.List<Rhino.Geometry.Curve> _plainCurves = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
          System.Collections.Generic.List<Rhino.Geometry.Curve> _joined = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
          System.Collections.Generic.List<double> _offsets = new System.Collections.Generic.List<double>();
@@ -184,7 +184,7 @@ namespace CurveTools {
          foreach (double _offset in _offsets.Distinct())
          {
             var _group = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
-            foreach (CurveItem2 _candidate in _offsetItems)
+            foreach (ValuedCurve _candidate in _offsetItems)
             {
                if (_candidate.Offset() == _offset)
                   _group.Add(_candidate.Curve());
@@ -260,7 +260,7 @@ namespace CurveTools {
          // polycurve would not match one of them.
          var _edges = ExplodePolyCurves(new System.Collections.Generic.List<Rhino.Geometry.Curve>(_brep.DuplicateNakedEdgeCurves(true, false)));
 
-         var _flagged = new System.Collections.Generic.List<CurveItem2>();
+         var _flagged = new System.Collections.Generic.List<ValuedCurve>();
          foreach (var _profile in _profiles)
          {
             foreach (var _curveItem in _profile.CurveItems())
@@ -415,7 +415,7 @@ namespace CurveTools {
       {
          _outline = new System.Collections.Generic.List<CurveItem>();
          System.Collections.Generic.List<CurveItem> _result = new System.Collections.Generic.List<CurveItem>();
-         System.Collections.Generic.List<CurveItem2> _offsetItems = new System.Collections.Generic.List<CurveItem2>();
+         System.Collections.Generic.List<ValuedCurve> _offsetItems = new System.Collections.Generic.List<ValuedCurve>();
          System.Collections.Generic.List<Rhino.Geometry.Curve> _plainCurves = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
          System.Collections.Generic.List<Rhino.Geometry.Curve> _joined = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
          System.Collections.Generic.List<double> _offsets = new System.Collections.Generic.List<double>();
@@ -456,7 +456,7 @@ namespace CurveTools {
          foreach (double _offset in _offsets.Distinct())
          {
             var _group = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
-            foreach (CurveItem2 _candidate in _offsetItems)
+            foreach (ValuedCurve _candidate in _offsetItems)
             {
                if (_candidate.Offset() == _offset)
                   _group.Add(_candidate.Curve());
