@@ -36,7 +36,7 @@ namespace CurveTools
         private List<Curve> _outlines = new List<Curve>(), _trims = new List<Curve>();
         private List<Curve> _extras = new List<Curve>(), _rails = new List<Curve>();
         private List<Guid> _ids = new List<Guid>();
-        private List<ValuedCurve> _serialNumbers = new List<ValuedCurve>();
+        private List<ValuedCurve> _valuedCurves = new List<ValuedCurve>();
         private List<Curve> _results = new List<Curve>();
         private List<Curve> _profiles = new List<Curve>();
         private List<Curve> _sections = new List<Curve>();
@@ -49,7 +49,7 @@ namespace CurveTools
             SetSourceCurves(pu.AllCurves);
             SetProfiles(pu.PrimaryCurves);
             SetSections(pu.SecondaryCurves);
-            SetSegments(pu.ValuedCurves);
+            SetValuedCurves(pu.ValuedCurves);
             SetResults(pu.ExtraCurves);
 
             SetHeights(heights);
@@ -254,14 +254,14 @@ namespace CurveTools
             _sourceCurves = curves;
         }
 
-        public List<ValuedCurve> GetSegments()
+        public List<ValuedCurve> GetValuedCurves()
         {
-            return _serialNumbers;
+            return _valuedCurves;
         }
 
-        public void SetSegments(List<ValuedCurve> segments)
+        public void SetValuedCurves(List<ValuedCurve> valuedCurves)
         {
-            _serialNumbers = segments;
+            _valuedCurves = valuedCurves;
         }
 
         public List<Curve> GetResults()
@@ -339,7 +339,7 @@ namespace CurveTools
             // positions.
             CreatePieces();
             SetCentroidFromFirstPiece();
-            ClassifyEdges(GetPieces(), GetSegments(), GetSourceCurves());
+            ClassifyEdges(GetPieces(), GetValuedCurves(), GetSourceCurves());
             AlignPieces();
             JoinPieces();
             CreateConnectingLines();
@@ -399,7 +399,7 @@ namespace CurveTools
             return prevSiteUpperCurves;
         }
 
-        private void ClassifyEdges(List<BrepProfile> preParcels, List<ValuedCurve> serialNumbers, List<Curve> allCurves)
+        private void ClassifyEdges(List<BrepProfile> preParcels, List<ValuedCurve> valuedCurves, List<Curve> allCurves)
         {
             // 5.0 is the distance tolerance and 0.1 the overlap threshold shared by every edge
             // test below.
@@ -462,14 +462,14 @@ namespace CurveTools
 
                     if (serialNumber == null)
                     {
-                        foreach (var serial in serialNumbers)
+                        foreach (var valued in valuedCurves)
                         {
-                            if (CurveHelpers.HasOverlapLength(ex, serial.Curve(), tol, overlap))
+                            if (CurveHelpers.HasOverlapLength(ex, valued.Curve(), tol, overlap))
                             {
                                 serialNumber = new ValuedCurve(ex);
                                 serialNumber.IsPaired = true;
                                 serialNumber.IsFlagged(true);
-                                serialNumber.Offset(serial.Offset());
+                                serialNumber.Offset(valued.Offset());
                                 break;
                             }
                         }
