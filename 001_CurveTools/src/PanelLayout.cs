@@ -928,14 +928,14 @@ namespace CurveTools
                 return move;
             }
 
-            // Velocity moves min's end onto min's start, Position is the rotation centre, and
-            // Elapsed is the angle turning the end-side span onto the start-side span.
-            move.Velocity = min.StartPoint() - min.EndPoint();
+            // Translation moves min's end onto min's start, Center is the rotation centre, and
+            // Angle is the angle turning the end-side span onto the start-side span.
+            move.Translation = min.StartPoint() - min.EndPoint();
             Vector3d startVector = max.StartPoint() - min.StartPoint();
             Vector3d endVector = max.EndPoint() - min.EndPoint();
             double angle = AngleBetweenVectors(endVector, startVector);
-            move.Elapsed = angle;
-            move.Position = min.EndPoint();
+            move.Angle = angle;
+            move.Center = min.EndPoint();
             return move;
         }
 
@@ -957,8 +957,8 @@ namespace CurveTools
                             // Piece i is aligned onto piece i+1, and every earlier piece 0..i
                             // moves with it, so pieces already aligned to each other stay joined
                             // as the chain grows to the right.
-                            GetPieces()[j].Rotate(siteMoveXY[i].Elapsed, siteMoveXY[i].Position);
-                            GetPieces()[j].Translate(siteMoveXY[i].Velocity.X, siteMoveXY[i].Velocity.Y);
+                            GetPieces()[j].Rotate(siteMoveXY[i].Angle, siteMoveXY[i].Center);
+                            GetPieces()[j].Translate(siteMoveXY[i].Translation.X, siteMoveXY[i].Translation.Y);
                         }
                     }
                 }

@@ -631,12 +631,12 @@ namespace CurveTools
                 pose.IsValid = true;
                 return pose;
             }
-            pose.Velocity = lower.StartPoint() - lower.EndPoint();
+            pose.Translation = lower.StartPoint() - lower.EndPoint();
             Vector3d startDirection = upper.StartPoint() - lower.StartPoint();
             Vector3d endDirection = upper.EndPoint() - lower.EndPoint();
             double angle = AngleBetween(endDirection, startDirection);
-            pose.Elapsed = angle;
-            pose.Position = lower.EndPoint();
+            pose.Angle = angle;
+            pose.Center = lower.EndPoint();
             return pose;
         }
 
@@ -655,8 +655,8 @@ namespace CurveTools
                 {
                     for (int j = 0; j <= i; j++)
                     {
-                        Pieces()[j].Rotate(poses[i].Elapsed, poses[i].Position);
-                        Pieces()[j].Translate(poses[i].Velocity.X, poses[i].Velocity.Y - gap);
+                        Pieces()[j].Rotate(poses[i].Angle, poses[i].Center);
+                        Pieces()[j].Translate(poses[i].Translation.X, poses[i].Translation.Y - gap);
                     }
                 }
                 return true;

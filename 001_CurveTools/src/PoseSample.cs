@@ -10,8 +10,8 @@ namespace CurveTools
     public struct PoseSample
     {
         public bool IsValid;
-        public Vector3d Velocity;
-        public double Elapsed;
-        public Point3d Position;
+        public Vector3d Translation;
+        public double Angle;
+        public Point3d Center;
     }
 }
