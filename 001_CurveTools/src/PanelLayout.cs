@@ -929,7 +929,7 @@ namespace CurveTools
             }
 
             // Translation moves min's end onto min's start, Center is the rotation centre, and
-            // Angle is the angle turning the end-side span onto the start-side span.
+            // Angle turns the end-side span onto the start-side span.
             move.Translation = min.StartPoint() - min.EndPoint();
             Vector3d startVector = max.StartPoint() - min.StartPoint();
             Vector3d endVector = max.EndPoint() - min.EndPoint();
