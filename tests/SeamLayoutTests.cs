@@ -198,7 +198,7 @@ namespace Tests
             Assert.True(valued.IsPaired && valued.IsFlagged());
             Assert.Equal(0, OffsetAt(piece.Pieces(), 150, 0, out _));
             Brep joined = Assert.Single(piece.JoinedBreps);
-            Assert.Equal(20000, piece.Offset2(), 6);
+            Assert.Equal(20000, piece.Area(), 6);
             Assert.True(piece.Origin().DistanceTo(new Point3d(100, 50, 0)) < 1e-6);
         }
 
@@ -218,7 +218,7 @@ namespace Tests
             Assert.Equal(7, OffsetAt(layout.GetPieces(), 150, 100, out _));
             Assert.Equal(0, OffsetAt(layout.GetPieces(), 150, 0, out _));
             Assert.Single(layout.JoinedBreps);
-            Assert.Equal(20000, layout.GetOffset(), 6);
+            Assert.Equal(20000, layout.GetArea(), 6);
         }
 
         // Rotate turns a piece's seam segments, trim curves and extra curves with its body, as Translate moves them.

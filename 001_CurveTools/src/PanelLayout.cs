@@ -16,7 +16,7 @@ namespace CurveTools
 
         public SectionBuilder Input;
         private Point3d _anchor;
-        private double _offset;
+        private double _area;
         private Point3d _centroid;
         private bool _hasStart;
         private bool _hasEnd;
@@ -84,14 +84,14 @@ namespace CurveTools
             _anchor = anchor;
         }
 
-        public double GetOffset()
+        public double GetArea()
         {
-            return _offset;
+            return _area;
         }
 
-        public void SetOffset(double offset)
+        public void SetArea(double area)
         {
-            _offset = offset;
+            _area = area;
         }
 
         public Point3d GetCentroid()
@@ -984,12 +984,12 @@ namespace CurveTools
                 this.JoinedBreps.Add(mergedBrep);
             }
 
-            // Anchor and Offset, the area, are set only when the join yields a single brep;
+            // Anchor and Area are set only when the join yields a single brep;
             // otherwise they keep earlier values.
             if (this.JoinedBreps.Count == 1)
             {
                 this.SetAnchor(this.JoinedBreps[0].GetBoundingBox(true).PointAt(0.5, 0.5, 0.5));
-                this.SetOffset(this.JoinedBreps[0].GetArea());
+                this.SetArea(this.JoinedBreps[0].GetArea());
             }
         }
 

@@ -52,7 +52,7 @@ namespace CurveTools
 
         private Point3d origin;
 
-        private double offset;
+        private double area;
 
         private Point3d anchor;
 
@@ -123,14 +123,14 @@ namespace CurveTools
             origin = value;
         }
 
-        public double Offset2()
+        public double Area()
         {
-            return offset;
+            return area;
         }
 
-        public void Offset2(double value)
+        public void Area(double value)
         {
-            offset = value;
+            area = value;
         }
 
         public Point3d Anchor()
@@ -667,7 +667,7 @@ namespace CurveTools
         /// <summary>
         /// The join tolerance of 10 is fixed and far looser than the matching tolerances used
         /// elsewhere. The centroid and area are recorded only when everything joins into a single
-        /// brep. Otherwise Origin and Offset2 keep their earlier values.
+        /// brep. Otherwise Origin and Area keep their earlier values.
         /// </summary>
         private void JoinPieces()
         {
@@ -684,7 +684,7 @@ namespace CurveTools
             if (JoinedBreps.Count == 1)
             {
                 Origin(AreaMassProperties.Compute(JoinedBreps[0]).Centroid);
-                Offset2(JoinedBreps[0].GetArea());
+                Area(JoinedBreps[0].GetArea());
             }
         }
 

@@ -683,7 +683,7 @@ namespace CurveTools {
 
 
       /// <summary>
-      /// Only the first non-null list is used. Each anchor is weighted by its offset value. If the
+      /// Only the first non-null list is used. Each anchor is weighted by its area. If the
       /// list is empty or its weights sum to zero or less, the centre stays at 0,0, and the
       /// returned weight, which is zero or negative, then counts toward the caller's total.
       /// </summary>
@@ -699,10 +699,10 @@ namespace CurveTools {
             {
                for (var i = 0; i < _panelList.Count; i++)
                {
-                  _sumX += _panelList[i].GetAnchor().X * _panelList[i].GetOffset();
-                  _sumY += _panelList[i].GetAnchor().Y * _panelList[i].GetOffset();
+                  _sumX += _panelList[i].GetAnchor().X * _panelList[i].GetArea();
+                  _sumY += _panelList[i].GetAnchor().Y * _panelList[i].GetArea();
 
-                  _totalWeight += _panelList[i].GetOffset();
+                  _totalWeight += _panelList[i].GetArea();
                }
                if (_totalWeight > 0)
                {
@@ -719,9 +719,9 @@ namespace CurveTools {
             {
                for (var i = 0; i < _pieceList.Count; i++)
                {
-                  _sumX += _pieceList[i].Origin().X * _pieceList[i].Offset2();
-                  _sumY += _pieceList[i].Origin().Y * _pieceList[i].Offset2();
-                  _totalWeight += _pieceList[i].Offset2();
+                  _sumX += _pieceList[i].Origin().X * _pieceList[i].Area();
+                  _sumY += _pieceList[i].Origin().Y * _pieceList[i].Area();
+                  _totalWeight += _pieceList[i].Area();
                }
                if (_totalWeight > 0)
                {
