@@ -47,8 +47,8 @@ namespace CurveTools {
          if (_size != null && _size.Count > 1)
          {
             Size = _size;
-            sizeA = (double)Size[0];
-            sizeB = (double)Size[1];
+            sizeA = Size[0];
+            sizeB = Size[1];
          }
          Panels = _panels;
          pieces = _pieces;
@@ -127,7 +127,7 @@ namespace CurveTools {
       {
          Rhino.Geometry.Brep _brep = null;
          if (_panel.JoinedBreps.Count > 0)
-            _brep = (Rhino.Geometry.Brep)_panel.JoinedBreps[0];
+            _brep = _panel.JoinedBreps[0];
 
          System.Collections.Generic.List<CurveItem> _result = new System.Collections.Generic.List<CurveItem>();
          _outline = new System.Collections.Generic.List<CurveItem>();
