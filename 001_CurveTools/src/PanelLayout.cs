@@ -760,8 +760,7 @@ namespace CurveTools
 
             for (int i = 1; i < GetPieces().Count; i++)
             {
-                PoseSample result = ComputePose(GetPieces()[i].VertexPoints, GetPieces()[i - 1].VertexPoints); // find move
-                siteMoveXY.Add(result);
+                siteMoveXY.Add(ComputePose(GetPieces()[i].VertexPoints, GetPieces()[i - 1].VertexPoints)); // find move
             }
 
             TranslateSites(siteMoveXY);
@@ -933,8 +932,7 @@ namespace CurveTools
             move.Translation = min.StartPoint() - min.EndPoint();
             Vector3d startVector = max.StartPoint() - min.StartPoint();
             Vector3d endVector = max.EndPoint() - min.EndPoint();
-            double angle = AngleBetweenVectors(endVector, startVector);
-            move.Angle = angle;
+            move.Angle = AngleBetweenVectors(endVector, startVector);
             move.Center = min.EndPoint();
             return move;
         }

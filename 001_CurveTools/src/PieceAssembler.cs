@@ -109,8 +109,7 @@ namespace CurveTools
         /// </summary>
         public int CompareTo(PieceAssembler other)
         {
-            double x = Anchor().X;
-            return x.CompareTo(other.Anchor().X);
+            return Anchor().X.CompareTo(other.Anchor().X);
         }
 
         public Point3d Origin()
@@ -540,8 +539,7 @@ namespace CurveTools
             List<PoseSample> poses = new List<PoseSample>();
             for (int i = 1; i < Pieces().Count; i++)
             {
-                PoseSample pose = ComputePose(Pieces()[i].VertexPoints, Pieces()[i - 1].VertexPoints);
-                poses.Add(pose);
+                poses.Add(ComputePose(Pieces()[i].VertexPoints, Pieces()[i - 1].VertexPoints));
             }
             ApplyPoses(poses);
             return true;
@@ -634,8 +632,7 @@ namespace CurveTools
             pose.Translation = lower.StartPoint() - lower.EndPoint();
             Vector3d startDirection = upper.StartPoint() - lower.StartPoint();
             Vector3d endDirection = upper.EndPoint() - lower.EndPoint();
-            double angle = AngleBetween(endDirection, startDirection);
-            pose.Angle = angle;
+            pose.Angle = AngleBetween(endDirection, startDirection);
             pose.Center = lower.EndPoint();
             return pose;
         }
@@ -875,8 +872,7 @@ namespace CurveTools
                 {
                     string value = doc.Strings.GetValue(section, entries[i]);
                     doc.Objects.Hide(new Guid(value), true);
-                    Curve curve = (Curve)doc.Objects.FindId(new Guid(value)).Geometry;
-                    OuterCurves().Add(curve);
+                    OuterCurves().Add((Curve)doc.Objects.FindId(new Guid(value)).Geometry);
                     values.Add(value);
                 }
                 section = StringTable.GetCachedString027();
