@@ -175,7 +175,7 @@ namespace Tests
             .Select(k => RhinoDoc.ActiveDoc.Objects.FindId(Guid.Parse(RhinoDoc.ActiveDoc.Strings.GetValue("475", k))))
             .Where(o => o != null).Select(o => (Curve)o.Geometry).ToList();
 
-        private static double OffsetAt(IEnumerable<BrepProfile> profiles, double x, double y, out CurveItem2 item)
+        private static double OffsetAt(IEnumerable<BrepProfile> profiles, double x, double y, out ValuedCurve item)
         {
             item = profiles.SelectMany(p => p.CurveItems()).Single(c => c.Curve().PointAtNormalizedLength(0.5).DistanceTo(new Point3d(x, y, 0)) < 1e-6);
             return item.Offset();
@@ -188,18 +188,18 @@ namespace Tests
             var source = new SectionBuilder(new List<double> { 3, 5 });
             source.Load();
             var piece = new PieceAssembler(source);
-            piece.Tolerance2(3);
+            piece.PrimaryOffset(3);
             piece.LoadAll(new List<string> { Panel(0), Panel(1) }, Color.Red);
             piece.Build();
             Assert.Equal(Color.Red, ColorOf(0));
-            Assert.Equal(3, OffsetAt(piece.Pieces2(), 0, 50, out _));
-            Assert.Equal(3, OffsetAt(piece.Pieces2(), 200, 50, out _));
-            Assert.Equal(7, OffsetAt(piece.Pieces2(), 50, 100, out CurveItem2 valued));
+            Assert.Equal(3, OffsetAt(piece.Pieces(), 0, 50, out _));
+            Assert.Equal(3, OffsetAt(piece.Pieces(), 200, 50, out _));
+            Assert.Equal(7, OffsetAt(piece.Pieces(), 50, 100, out ValuedCurve valued));
             Assert.True(valued.IsPaired && valued.IsFlagged());
-            Assert.Equal(0, OffsetAt(piece.Pieces2(), 150, 0, out _));
+            Assert.Equal(0, OffsetAt(piece.Pieces(), 150, 0, out _));
             Brep joined = Assert.Single(piece.JoinedBreps);
-            Assert.Equal(20000, piece.Offset2(), 6);
-            Assert.True(piece.Origin2().DistanceTo(new Point3d(100, 50, 0)) < 1e-6);
+            Assert.Equal(20000, piece.Area(), 6);
+            Assert.True(piece.Origin().DistanceTo(new Point3d(100, 50, 0)) < 1e-6);
         }
 
         [Fact]
@@ -211,17 +211,17 @@ namespace Tests
             var layout = new PanelLayout(null, source, new List<double> { 2 });
             Assert.True(layout.LoadObjects(new List<string> { Panel(0), Panel(1) }, Color.Blue));
             layout.Build();
-            Assert.Equal(2, OffsetAt(layout.GetPieces(), 0, 50, out CurveItem2 side));
+            Assert.Equal(2, OffsetAt(layout.GetPieces(), 0, 50, out ValuedCurve side));
             Assert.True(side.IsSelected && side.IsFlagged());
-            OffsetAt(layout.GetPieces(), 200, 50, out CurveItem2 inner);
+            OffsetAt(layout.GetPieces(), 200, 50, out ValuedCurve inner);
             Assert.True(inner.IsHidden && !inner.IsFlagged());
             Assert.Equal(7, OffsetAt(layout.GetPieces(), 150, 100, out _));
             Assert.Equal(0, OffsetAt(layout.GetPieces(), 150, 0, out _));
             Assert.Single(layout.JoinedBreps);
-            Assert.Equal(20000, layout.GetOffset(), 6);
+            Assert.Equal(20000, layout.GetArea(), 6);
         }
 
-        // Rotate2 turns a piece's seam segments, trim curves and extra curves with its body, as Translate3 moves them.
+        // Rotate turns a piece's seam segments, trim curves and extra curves with its body, as Translate moves them.
         [Fact]
         public void RotatingAPieceTurnsItsSegmentsTrimCurvesAndExtraCurvesWithIt()
         {
@@ -230,7 +230,7 @@ namespace Tests
             piece.Segments.Add(new CurveItem(new LineCurve(new Point3d(0, 0, 0), new Point3d(100, 0, 0))) { Anchor = new Point3d(50, 0, 0) });
             piece.TrimCurves.Add(new LineCurve(new Point3d(0, 1, 0), new Point3d(100, 1, 0)));
             piece.ExtraCurves.Add(new LineCurve(new Point3d(0, -1, 0), new Point3d(100, -1, 0)));
-            piece.Rotate2(Math.PI / 2, Point3d.Origin);
+            piece.Rotate(Math.PI / 2, Point3d.Origin);
             // A quarter turn about the origin: the bottom edge now runs up the y axis.
             Assert.True(piece.Segments[0].Geometry.PointAtEnd.DistanceTo(new Point3d(0, 100, 0)) < 1e-9);
             Assert.True(piece.Segments[0].Anchor.DistanceTo(new Point3d(0, 50, 0)) < 1e-9);

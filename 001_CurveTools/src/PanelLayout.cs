@@ -16,7 +16,7 @@ namespace CurveTools
 
         public SectionBuilder Input;
         private Point3d _anchor;
-        private double _offset;
+        private double _area;
         private Point3d _centroid;
         private bool _hasStart;
         private bool _hasEnd;
@@ -27,7 +27,7 @@ namespace CurveTools
         private double _spacing;
         private double _tolerance = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
         private List<Brep> _surfaces = new List<Brep>();
-        private List<BrepProfile> _preP = new List<BrepProfile>();
+        private List<BrepProfile> _pieces = new List<BrepProfile>();
         private List<Curve> _lowerCurves = new List<Curve>(), _guides = new List<Curve>();
         public List<Point3d> StartPoints = new List<Point3d>();
         public List<Point3d> EndPoints = new List<Point3d>();
@@ -36,7 +36,7 @@ namespace CurveTools
         private List<Curve> _outlines = new List<Curve>(), _trims = new List<Curve>();
         private List<Curve> _extras = new List<Curve>(), _rails = new List<Curve>();
         private List<Guid> _ids = new List<Guid>();
-        private List<CurveItem2> _serialNumbers = new List<CurveItem2>();
+        private List<ValuedCurve> _valuedCurves = new List<ValuedCurve>();
         private List<Curve> _results = new List<Curve>();
         private List<Curve> _profiles = new List<Curve>();
         private List<Curve> _sections = new List<Curve>();
@@ -49,7 +49,7 @@ namespace CurveTools
             SetSourceCurves(pu.AllCurves);
             SetProfiles(pu.PrimaryCurves);
             SetSections(pu.SecondaryCurves);
-            SetSegments(pu.ValuedCurves);
+            SetValuedCurves(pu.ValuedCurves);
             SetResults(pu.ExtraCurves);
 
             SetHeights(heights);
@@ -84,14 +84,14 @@ namespace CurveTools
             _anchor = anchor;
         }
 
-        public double GetOffset()
+        public double GetArea()
         {
-            return _offset;
+            return _area;
         }
 
-        public void SetOffset(double offset)
+        public void SetArea(double area)
         {
-            _offset = offset;
+            _area = area;
         }
 
         public Point3d GetCentroid()
@@ -126,12 +126,12 @@ namespace CurveTools
 
         public List<BrepProfile> GetPieces()
         {
-            return _preP;
+            return _pieces;
         }
 
         public void SetPieces(List<BrepProfile> pieces)
         {
-            _preP = pieces;
+            _pieces = pieces;
         }
 
         private List<Curve> GetLowerCurves()
@@ -254,14 +254,14 @@ namespace CurveTools
             _sourceCurves = curves;
         }
 
-        public List<CurveItem2> GetSegments()
+        public List<ValuedCurve> GetValuedCurves()
         {
-            return _serialNumbers;
+            return _valuedCurves;
         }
 
-        public void SetSegments(List<CurveItem2> segments)
+        public void SetValuedCurves(List<ValuedCurve> valuedCurves)
         {
-            _serialNumbers = segments;
+            _valuedCurves = valuedCurves;
         }
 
         public List<Curve> GetResults()
@@ -325,10 +325,10 @@ namespace CurveTools
         }
 
         // Rhinoオブジェクトの選択をし、保存する
-        public bool LoadObjects(List<string> SaveSurfaceID, Color color)
+        public bool LoadObjects(List<string> surfaceIds, Color color)
         {
-            bool success = SaveCurveID(SaveSurfaceID, color);
-            success &= SaveCurve();
+            bool success = LoadBreps(surfaceIds, color);
+            success &= LoadGuides();
             return success;
         }
 
@@ -337,16 +337,16 @@ namespace CurveTools
             // Order matters: pieces must exist before sorting, edges are classified on sorted
             // pieces, alignment precedes joining, and connecting lines are taken from final
             // positions.
-            BrepLowerCurves();
-            jigen();
-            CreateOffsetCurvesTeizutei(GetPieces(), GetSegments(), GetSourceCurves());
-            setSisey();
-            BrepSet();
-            joinHighCurve();
+            CreatePieces();
+            SetCentroidFromFirstPiece();
+            ClassifyEdges(GetPieces(), GetValuedCurves(), GetSourceCurves());
+            AlignPieces();
+            JoinPieces();
+            CreateConnectingLines();
             return true;
         }
 
-        private List<Curve> CreateSideCurvesTeizutei(List<Curve> teizutei, List<Curve> lowerCurves, List<Curve> upperCurves, List<BrepProfile> preParceles)
+        private List<Curve> CreateSideCurves(List<Curve> remainingCurves, List<Curve> lowerCurves, List<Curve> upperCurves, List<BrepProfile> preParceles)
         {
             List<Point3d> siteCentroidList = new List<Point3d>();
             List<Curve> prevSiteLowerCurves = new List<Curve>();
@@ -373,14 +373,14 @@ namespace CurveTools
             second.ClosestPoint(left, out double t2);
             Point3d closestPoint = second.PointAt(t2);
             // The first upper curve is a side curve only when its point nearest the leftmost
-            // centroid lies further left; otherwise it is added to teizutei.
+            // centroid lies further left; otherwise it is added to remainingCurves.
             if (closestPoint.X < left.X)
             {
                 prevSiteUpperCurves.Add(second);
             }
             else
             {
-                teizutei.Add(second);
+                remainingCurves.Add(second);
             }
 
             fourth.ClosestPoint(right, out double t4);
@@ -391,7 +391,7 @@ namespace CurveTools
             }
             else
             {
-                teizutei.Add(fourth);
+                remainingCurves.Add(fourth);
             }
 
             prevSiteUpperCurves.AddRange(prevSiteLowerCurves);
@@ -399,7 +399,7 @@ namespace CurveTools
             return prevSiteUpperCurves;
         }
 
-        private void CreateOffsetCurvesTeizutei(List<BrepProfile> preParcels, List<CurveItem2> serialNumbers, List<Curve> teizutei)
+        private void ClassifyEdges(List<BrepProfile> preParcels, List<ValuedCurve> valuedCurves, List<Curve> allCurves)
         {
             // 5.0 is the distance tolerance and 0.1 the overlap threshold shared by every edge
             // test below.
@@ -410,15 +410,15 @@ namespace CurveTools
             List<Curve> rightCurves = this.ExtractMatchingCurves(preParcels, this.GetSections(), tol, overlap);
 
             // Both lists are sorted by X in place; the leftmost profile curve and the rightmost
-            // section curve are left out of _tmp.
+            // section curve are left out of remainingCurves.
             this.JoinCurvesUntilPreParcels(leftCurves, out var remainingLeftCurves);
             this.JoinCurvesFromEnd(rightCurves, out var remainingRightCurves);
 
-            List<Curve> _tmp = new List<Curve>();
-            _tmp.AddRange(remainingLeftCurves);
-            _tmp.AddRange(remainingRightCurves);
+            List<Curve> remainingCurves = new List<Curve>();
+            remainingCurves.AddRange(remainingLeftCurves);
+            remainingCurves.AddRange(remainingRightCurves);
 
-            List<Curve> sideCurves = this.CreateSideCurvesTeizutei(_tmp, leftCurves, rightCurves, preParcels);
+            List<Curve> sideCurves = this.CreateSideCurves(remainingCurves, leftCurves, rightCurves, preParcels);
 
             // Each naked outer edge is tagged by its first match in priority order: side curve,
             // then remaining profile or section curve, then an earlier segment whose offset it
@@ -429,29 +429,29 @@ namespace CurveTools
                 preParcel.CurveItems().Clear();
                 foreach (var ex in externalCurves)
                 {
-                    CurveItem2 serialNumber = null;
-                    foreach (var cutt in sideCurves)
+                    ValuedCurve serialNumber = null;
+                    foreach (var sideCurve in sideCurves)
                     {
-                        if (CurveHelpers.HasOverlapLength(ex, cutt, tol, overlap))
+                        if (CurveHelpers.HasOverlapLength(ex, sideCurve, tol, overlap))
                         {
-                            serialNumber = new CurveItem2(ex);
+                            serialNumber = new ValuedCurve(ex);
                             serialNumber.IsSelected = true;
                             serialNumber.IsFlagged(true);
                             // Side edges take the spacing from the first height, or 0 when no
                             // heights were given.
                             serialNumber.Offset(this.GetSpacing());
-                            preParcel.CollectNearPoints(teizutei);
+                            preParcel.CollectNearPoints(allCurves);
                             break;
                         }
                     }
 
                     if (serialNumber == null)
                     {
-                        foreach (var enc in _tmp)
+                        foreach (var remaining in remainingCurves)
                         {
-                            if (CurveHelpers.HasOverlapLength(ex, enc, tol, overlap))
+                            if (CurveHelpers.HasOverlapLength(ex, remaining, tol, overlap))
                             {
-                                serialNumber = new CurveItem2(ex);
+                                serialNumber = new ValuedCurve(ex);
                                 serialNumber.IsHidden = true;
                                 serialNumber.IsFlagged(false);
                                 serialNumber.Offset(0d);
@@ -462,14 +462,14 @@ namespace CurveTools
 
                     if (serialNumber == null)
                     {
-                        foreach (var serial in serialNumbers)
+                        foreach (var valued in valuedCurves)
                         {
-                            if (CurveHelpers.HasOverlapLength(ex, serial.Curve(), tol, overlap))
+                            if (CurveHelpers.HasOverlapLength(ex, valued.Curve(), tol, overlap))
                             {
-                                serialNumber = new CurveItem2(ex);
+                                serialNumber = new ValuedCurve(ex);
                                 serialNumber.IsPaired = true;
                                 serialNumber.IsFlagged(true);
-                                serialNumber.Offset(serial.Offset());
+                                serialNumber.Offset(valued.Offset());
                                 break;
                             }
                         }
@@ -481,7 +481,7 @@ namespace CurveTools
                     }
                     else
                     {
-                        CurveItem2 defaultSerialNumber = new CurveItem2(ex);
+                        ValuedCurve defaultSerialNumber = new ValuedCurve(ex);
                         defaultSerialNumber.Offset(0d);
                         defaultSerialNumber.IsFlagged(true);
                         preParcel.CurveItems().Add(defaultSerialNumber);
@@ -570,11 +570,11 @@ namespace CurveTools
             return false;
         }
 
-        private List<Curve> CreateOffsetCurvesTeizutei(List<Curve> curves, List<Curve> upperCurves, out List<CurveItem> teizutei)
+        private List<Curve> BlendConsecutiveCurves(List<Curve> curves, List<Curve> upperCurves, out List<CurveItem> blendedItems)
         {
-            List<Curve> curves1 = new List<Curve>();
+            List<Curve> blendedCurves = new List<Curve>();
             double overlap = 0.2;
-            List<Curve> shuseikou = new List<Curve>();
+            List<Curve> corrected = new List<Curve>();
             List<Curve> joinedCurves = SortAndOrientCurves(curves);
             double minimumDistance = 100;
 
@@ -600,37 +600,37 @@ namespace CurveTools
                     point = curveA.PointAtStart;
                     if (point.DistanceTo(curveB.PointAtEnd) < minimumDistance)
                     {
-                        curveA = TrimeStart(curveA, overlap);
-                        curveB = TrimeStart(curveB, 1d - overlap);
+                        curveA = SplitKeepLonger(curveA, overlap);
+                        curveB = SplitKeepLonger(curveB, 1d - overlap);
                     }
                     else
                     {
-                        curveA = TrimeStart(curveA, 1d - overlap);
-                        curveB = TrimeStart(curveB, overlap);
+                        curveA = SplitKeepLonger(curveA, 1d - overlap);
+                        curveB = SplitKeepLonger(curveB, overlap);
                     }
 
                     // A tangent blend joins the end of A to the start of B.
                     Curve curveC = Curve.CreateBlendCurve(curveA, curveA.Domain[1], false, BlendContinuity.Tangency, curveB, curveB.Domain[0], true, BlendContinuity.Tangency);
-                    curves1.Add(curveA);
-                    curves1.Add(curveB);
-                    curves1.Add(curveC);
+                    blendedCurves.Add(curveA);
+                    blendedCurves.Add(curveB);
+                    blendedCurves.Add(curveC);
                 }
             }
 
-            List<Curve> resultCurves = CurveHelpers.ExtractUniqueCurves(curves1, upperCurves);
+            List<Curve> resultCurves = CurveHelpers.ExtractUniqueCurves(blendedCurves, upperCurves);
 
-            teizutei = new List<CurveItem>();
+            blendedItems = new List<CurveItem>();
             for (int i = 0; i < resultCurves.Count; i++)
             {
                 CurveItem item = new CurveItem(resultCurves[i]);
                 item.IsConflict = true;
-                teizutei.Add(item);
+                blendedItems.Add(item);
             }
 
-            return shuseikou;
+            return corrected;
         }
 
-        private static Curve TrimeStart(Curve curve, double ratio)
+        private static Curve SplitKeepLonger(Curve curve, double ratio)
         {
             Curve result = null;
             // Splits at the given fraction of arc length and keeps the longer part; returns null
@@ -666,18 +666,18 @@ namespace CurveTools
 
         public List<Curve> CollectAllCurves()
         {
-            List<Curve> shitaCurve = new List<Curve>();
+            List<Curve> result = new List<Curve>();
             for (int i = 0; i < GetPieces().Count; i++)
             {
                 for (int j = 0; j < GetPieces()[i].Outline.Count; j++)
                 {
-                    shitaCurve.Add(GetPieces()[i].Outline[j]);
+                    result.Add(GetPieces()[i].Outline[j]);
                 }
             }
-            return shitaCurve;
+            return result;
         }
 
-        private void BrepLowerCurves()
+        private void CreatePieces()
         {
             for (int i = 0; i < GetSourceBreps().Count; i++)
             {
@@ -738,7 +738,7 @@ namespace CurveTools
             }
         }
 
-        private bool jigen()
+        private bool SetCentroidFromFirstPiece()
         {
             // Pieces are sorted by their own comparer, and the layout's centroid is taken from the
             // first piece's bounding-box centre; this fails on an empty piece list.
@@ -747,7 +747,7 @@ namespace CurveTools
             return true;
         }
 
-        private bool setSisey()
+        private bool AlignPieces()
         {
             if (GetPieces().Count < 2)
             {
@@ -760,8 +760,7 @@ namespace CurveTools
 
             for (int i = 1; i < GetPieces().Count; i++)
             {
-                PoseSample result = CalculateLineIntersection(GetPieces()[i].VertexPoints, GetPieces()[i - 1].VertexPoints); // find move
-                siteMoveXY.Add(result);
+                siteMoveXY.Add(ComputePose(GetPieces()[i].VertexPoints, GetPieces()[i - 1].VertexPoints)); // find move
             }
 
             TranslateSites(siteMoveXY);
@@ -773,7 +772,7 @@ namespace CurveTools
         {
             for (int i = 0; i < GetPieces().Count; i++)
             {
-                GetPieces()[i].Translate3(first, second);
+                GetPieces()[i].Translate(first, second);
             }
 
             for (int i = 0; i < JoinedBreps.Count; i++)
@@ -805,7 +804,7 @@ namespace CurveTools
             return this.GetAnchor();
         }
 
-        private PoseSample CalculateLineIntersection(List<Point3d> site1, List<Point3d> site2)
+        private PoseSample ComputePose(List<Point3d> site1, List<Point3d> site2)
         {
             PoseSample newline = new PoseSample();
             var crosses = BuildSegments(site1, site2);
@@ -816,7 +815,7 @@ namespace CurveTools
                 EdgeSegment max, min;
                 GetMaxAndMinCrossPoints(crosses, out max, out min);
 
-                newline = CalculateTranslationVector2(max, min);
+                newline = ComputePose(max, min);
             }
             else
             {
@@ -826,7 +825,7 @@ namespace CurveTools
             return newline;
         }
 
-        private void joinHighCurve()
+        private void CreateConnectingLines()
         {
             SetExtras(new List<Curve>());
             // With one piece there is no pair and Extras stays empty; it is replaced by a new list
@@ -917,7 +916,7 @@ namespace CurveTools
             min = crosses[firstIndex];
         }
 
-        private PoseSample CalculateTranslationVector2(EdgeSegment max, EdgeSegment min)
+        private PoseSample ComputePose(EdgeSegment max, EdgeSegment min)
         {
             PoseSample move = new PoseSample();
             // If both matched segments are under half the model tolerance the pieces already
@@ -928,14 +927,13 @@ namespace CurveTools
                 return move;
             }
 
-            // Velocity moves min's end onto min's start, Position is the rotation centre, and
-            // Elapsed is the angle turning the end-side span onto the start-side span.
-            move.Velocity = min.StartPoint() - min.EndPoint();
+            // Translation moves min's end onto min's start, Center is the rotation centre, and
+            // Angle turns the end-side span onto the start-side span.
+            move.Translation = min.StartPoint() - min.EndPoint();
             Vector3d startVector = max.StartPoint() - min.StartPoint();
             Vector3d endVector = max.EndPoint() - min.EndPoint();
-            double angle = AngleBetweenVectors(endVector, startVector);
-            move.Elapsed = angle;
-            move.Position = min.EndPoint();
+            move.Angle = AngleBetweenVectors(endVector, startVector);
+            move.Center = min.EndPoint();
             return move;
         }
 
@@ -957,8 +955,8 @@ namespace CurveTools
                             // Piece i is aligned onto piece i+1, and every earlier piece 0..i
                             // moves with it, so pieces already aligned to each other stay joined
                             // as the chain grows to the right.
-                            GetPieces()[j].Rotate2(siteMoveXY[i].Elapsed, siteMoveXY[i].Position);
-                            GetPieces()[j].Translate3(siteMoveXY[i].Velocity.X, siteMoveXY[i].Velocity.Y);
+                            GetPieces()[j].Rotate(siteMoveXY[i].Angle, siteMoveXY[i].Center);
+                            GetPieces()[j].Translate(siteMoveXY[i].Translation.X, siteMoveXY[i].Translation.Y);
                         }
                     }
                 }
@@ -967,7 +965,7 @@ namespace CurveTools
             return false;
         }
 
-        private void BrepSet()
+        private void JoinPieces()
         {
             JoinedBreps = new List<Brep>();
             List<Brep> mergedBreps = new List<Brep>();
@@ -984,12 +982,12 @@ namespace CurveTools
                 this.JoinedBreps.Add(mergedBrep);
             }
 
-            // Anchor and Offset, the area, are set only when the join yields a single brep;
+            // Anchor and Area are set only when the join yields a single brep;
             // otherwise they keep earlier values.
             if (this.JoinedBreps.Count == 1)
             {
                 this.SetAnchor(this.JoinedBreps[0].GetBoundingBox(true).PointAt(0.5, 0.5, 0.5));
-                this.SetOffset(this.JoinedBreps[0].GetArea());
+                this.SetArea(this.JoinedBreps[0].GetArea());
             }
         }
 
@@ -1017,7 +1015,7 @@ namespace CurveTools
 
         private List<Curve> AdjustSiteLowerCurve()
         {
-            leftLowerCurvesAdjust();
+            SetEndFlags();
             List<Curve> lowerCurves = AdjustAllSiteLowerCurves();
             List<Curve> adjustedCurves = new List<Curve>();
 
@@ -1038,7 +1036,7 @@ namespace CurveTools
             return adjustedCurves;
         }
 
-        private void leftLowerCurvesAdjust()
+        private void SetEndFlags()
         {
             this.SetHasStart(false);
             this.SetHasEnd(false);
@@ -1153,7 +1151,7 @@ namespace CurveTools
             return results;
         }
 
-        private bool SaveCurveID(List<string> surfaceIds, Color c)
+        private bool LoadBreps(List<string> surfaceIds, Color c)
         {
             RhinoDoc d = RhinoDoc.ActiveDoc;
             ObjectAttributes attributes = new ObjectAttributes();
@@ -1193,7 +1191,7 @@ namespace CurveTools
             return true;
         }
 
-        private bool SaveCurve()
+        private bool LoadGuides()
         {
             RhinoDoc d = RhinoDoc.ActiveDoc;
             string s = StringTable.GetCachedString019();

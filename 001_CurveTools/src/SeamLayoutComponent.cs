@@ -679,7 +679,7 @@ namespace CurveTools
             foreach (ColoredGroup group in coloredGroups)
             {
                 PieceAssembler piece = new PieceAssembler(builder);
-                piece.Tolerance2(offsetValues[0]);
+                piece.PrimaryOffset(offsetValues[0]);
                 if (piece.LoadAll(group.Ids, group.Color) && piece.Build())
                 {
                     pieces.Add(piece);
@@ -961,7 +961,7 @@ namespace CurveTools
         {
             public List<string> Ids { get; set; }
             public List<Curve> Curves { get; set; }
-            public List<CurveItem2> Segments { get; set; }
+            public List<ValuedCurve> Segments { get; set; }
             public Color Color { get; set; }
 
             public PanelGroup()

@@ -25,7 +25,7 @@ namespace CurveTools
         public List<Curve> MarkedCurves { get; set; } = new List<Curve>();
         public List<Curve> TertiaryCurves { get; set; } = new List<Curve>();
         public List<Curve> ExtraCurves { get; set; } = new List<Curve>();
-        public List<CurveItem2> ValuedCurves { get; set; } = new List<CurveItem2>();
+        public List<ValuedCurve> ValuedCurves { get; set; } = new List<ValuedCurve>();
         public List<double> Weights { get; set; } = new List<double>();
         public List<Curve> ResultCurves { get; internal set; } = new List<Curve>();
 
@@ -120,7 +120,7 @@ namespace CurveTools
                 var docId = StringTable.GetCachedString380();
 
                 string[] strArray = doc.Strings.GetEntryNames(docId);
-                this.ValuedCurves = new List<CurveItem2>();
+                this.ValuedCurves = new List<ValuedCurve>();
                 for (int j = 0; j < strArray.Length; j++)
                 {
                     string id = doc.Strings.GetValue(docId, strArray[j]);
@@ -130,7 +130,7 @@ namespace CurveTools
                     {
                         continue;
                     }
-                    var item = new CurveItem2(curve);
+                    var item = new ValuedCurve(curve);
                     item.IsPaired = true;
                     item.Offset(value);
                     ValuedCurves.Add(item);
@@ -195,7 +195,7 @@ namespace CurveTools
         {
             PieceAssembler piece = new PieceAssembler(this);
             // Each piece is built from the ids of one section group.
-            piece.Tolerance2(0.0);
+            piece.PrimaryOffset(0.0);
             piece.LoadAll(ids, default(Color));
             piece.Build();
             return piece;
@@ -340,19 +340,19 @@ namespace CurveTools
 
                         Point3d boundaryPoint = Point3d.Unset;
                         Curve boundaryCrv = null;
-                        if (i < piece.BoundaryCurves2().Count)
+                        if (i < piece.BoundaryCurves().Count)
                         {
-                            boundaryCrv = piece.BoundaryCurves2()[i];
+                            boundaryCrv = piece.BoundaryCurves()[i];
                             // Takes the upper end, by Y, of the boundary curve.
                             boundaryPoint = boundaryCrv.PointAtStart.Y > boundaryCrv.PointAtEnd.Y ? boundaryCrv.PointAtStart : boundaryCrv.PointAtEnd;
                         }
 
                         Curve currentCrv = null;
                         Point3d topleft = Point3d.Unset;
-                        if (j < piece.InnerCurves2().Count)
+                        if (j < piece.InnerCurves().Count)
                         {
                             //next contour 
-                            currentCrv = piece.InnerCurves2()[j];
+                            currentCrv = piece.InnerCurves()[j];
                             topleft = currentCrv.PointAtStart.Y > currentCrv.PointAtEnd.Y ? currentCrv.PointAtStart : currentCrv.PointAtEnd;
                         }
                         Point3d position;
@@ -430,17 +430,17 @@ namespace CurveTools
 
                         //pull the direction line onto each piece face
 
-                        for (int k = 0; k < piece.Pieces2().Count; k++)
+                        for (int k = 0; k < piece.Pieces().Count; k++)
                         {
-                            if (piece.Pieces2()[k].Body().Faces.Count > 0)
+                            if (piece.Pieces()[k].Body().Faces.Count > 0)
                             {
                                 // Only the first face of each sub-brep is used, with a pull
                                 // tolerance of 0.01. Only the first pulled segment is kept, on the
                                 // piece and in the result.
-                                var pulled = Curve.PullToBrepFace(directionLine, piece.Pieces2()[k].Body().Faces[0], .01);
+                                var pulled = Curve.PullToBrepFace(directionLine, piece.Pieces()[k].Body().Faces[0], .01);
                                 if (pulled.Length > 0)
                                 {
-                                    piece.Pieces2()[k].Outline.Add(pulled[0]);
+                                    piece.Pieces()[k].Outline.Add(pulled[0]);
                                     dividers.Add(pulled[0]);
                                 }
 

@@ -47,8 +47,8 @@ namespace CurveTools {
          if (_size != null && _size.Count > 1)
          {
             Size = _size;
-            sizeA = (double)Size[0];
-            sizeB = (double)Size[1];
+            sizeA = Size[0];
+            sizeB = Size[1];
          }
          Panels = _panels;
          pieces = _pieces;
@@ -127,11 +127,11 @@ namespace CurveTools {
       {
          Rhino.Geometry.Brep _brep = null;
          if (_panel.JoinedBreps.Count > 0)
-            _brep = (Rhino.Geometry.Brep)_panel.JoinedBreps[0];
+            _brep = _panel.JoinedBreps[0];
 
          System.Collections.Generic.List<CurveItem> _result = new System.Collections.Generic.List<CurveItem>();
          _outline = new System.Collections.Generic.List<CurveItem>();
-         System.Collections.Generic.List<CurveItem2> _offsetItems = new System.Collections.Generic.List<CurveItem2>();
+         System.Collections.Generic.List<ValuedCurve> _offsetItems = new System.Collections.Generic.List<ValuedCurve>();
          System.Collections.Generic.List<Rhino.Geometry.Curve> _plainCurves = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
          System.Collections.Generic.List<Rhino.Geometry.Curve> _joined = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
          System.Collections.Generic.List<double> _offsets = new System.Collections.Generic.List<double>();
@@ -184,7 +184,7 @@ namespace CurveTools {
          foreach (double _offset in _offsets.Distinct())
          {
             var _group = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
-            foreach (CurveItem2 _candidate in _offsetItems)
+            foreach (ValuedCurve _candidate in _offsetItems)
             {
                if (_candidate.Offset() == _offset)
                   _group.Add(_candidate.Curve());
@@ -260,7 +260,7 @@ namespace CurveTools {
          // polycurve would not match one of them.
          var _edges = ExplodePolyCurves(new System.Collections.Generic.List<Rhino.Geometry.Curve>(_brep.DuplicateNakedEdgeCurves(true, false)));
 
-         var _flagged = new System.Collections.Generic.List<CurveItem2>();
+         var _flagged = new System.Collections.Generic.List<ValuedCurve>();
          foreach (var _profile in _profiles)
          {
             foreach (var _curveItem in _profile.CurveItems())
@@ -392,13 +392,13 @@ namespace CurveTools {
       }
 
       /// <summary>
-      /// Only the profiles from Pieces2 are gathered, each with its own outline.
+      /// Only the profiles from Pieces are gathered, each with its own outline.
       /// </summary>
       private System.Collections.Generic.List<CurveItem> CollectCurves(PieceAssembler _assembler, out System.Collections.Generic.List<CurveItem> _outline)
       {
          System.Collections.Generic.List<CurveItem> _result = new System.Collections.Generic.List<CurveItem>();
          _outline = new System.Collections.Generic.List<CurveItem>();
-         foreach (var _profile in _assembler.Pieces2())
+         foreach (var _profile in _assembler.Pieces())
          {
             var _items = this.CollectCurves(_profile, out var _profileOutline);
             _outline.AddRange(_profileOutline);
@@ -415,7 +415,7 @@ namespace CurveTools {
       {
          _outline = new System.Collections.Generic.List<CurveItem>();
          System.Collections.Generic.List<CurveItem> _result = new System.Collections.Generic.List<CurveItem>();
-         System.Collections.Generic.List<CurveItem2> _offsetItems = new System.Collections.Generic.List<CurveItem2>();
+         System.Collections.Generic.List<ValuedCurve> _offsetItems = new System.Collections.Generic.List<ValuedCurve>();
          System.Collections.Generic.List<Rhino.Geometry.Curve> _plainCurves = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
          System.Collections.Generic.List<Rhino.Geometry.Curve> _joined = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
          System.Collections.Generic.List<double> _offsets = new System.Collections.Generic.List<double>();
@@ -456,7 +456,7 @@ namespace CurveTools {
          foreach (double _offset in _offsets.Distinct())
          {
             var _group = new System.Collections.Generic.List<Rhino.Geometry.Curve>();
-            foreach (CurveItem2 _candidate in _offsetItems)
+            foreach (ValuedCurve _candidate in _offsetItems)
             {
                if (_candidate.Offset() == _offset)
                   _group.Add(_candidate.Curve());
@@ -616,7 +616,7 @@ namespace CurveTools {
 
          for (var i = 0; i < pieces.Count; i++)
          {
-            pieces[i].Translate2(0, _shift);
+            pieces[i].Translate(0, _shift);
          }
 
          this.ComputeCenter(out var _centerX, out var _centerY);
@@ -648,11 +648,11 @@ namespace CurveTools {
          }
          for (var i = 0; i < pieces.Count; i++)
          {
-            var _direction = new Rhino.Geometry.Vector3d(pieces[i].Origin2() - _center);
+            var _direction = new Rhino.Geometry.Vector3d(pieces[i].Origin() - _center);
             var _distance = _direction.Length;
             _direction.Unitize();
 
-            pieces[i].Translate2(_direction.X * pieceScaleX * _distance, _direction.Y * pieceScaleY * _distance);
+            pieces[i].Translate(_direction.X * pieceScaleX * _distance, _direction.Y * pieceScaleY * _distance);
          }
          // Centring runs only after every piece has been spread, so it sees the final piece
          // positions.
@@ -683,7 +683,7 @@ namespace CurveTools {
 
 
       /// <summary>
-      /// Only the first non-null list is used. Each anchor is weighted by its offset value. If the
+      /// Only the first non-null list is used. Each anchor is weighted by its area. If the
       /// list is empty or its weights sum to zero or less, the centre stays at 0,0, and the
       /// returned weight, which is zero or negative, then counts toward the caller's total.
       /// </summary>
@@ -699,10 +699,10 @@ namespace CurveTools {
             {
                for (var i = 0; i < _panelList.Count; i++)
                {
-                  _sumX += _panelList[i].GetAnchor().X * _panelList[i].GetOffset();
-                  _sumY += _panelList[i].GetAnchor().Y * _panelList[i].GetOffset();
+                  _sumX += _panelList[i].GetAnchor().X * _panelList[i].GetArea();
+                  _sumY += _panelList[i].GetAnchor().Y * _panelList[i].GetArea();
 
-                  _totalWeight += _panelList[i].GetOffset();
+                  _totalWeight += _panelList[i].GetArea();
                }
                if (_totalWeight > 0)
                {
@@ -719,9 +719,9 @@ namespace CurveTools {
             {
                for (var i = 0; i < _pieceList.Count; i++)
                {
-                  _sumX += _pieceList[i].Origin2().X * _pieceList[i].Offset2();
-                  _sumY += _pieceList[i].Origin2().Y * _pieceList[i].Offset2();
-                  _totalWeight += _pieceList[i].Offset2();
+                  _sumX += _pieceList[i].Origin().X * _pieceList[i].Area();
+                  _sumY += _pieceList[i].Origin().Y * _pieceList[i].Area();
+                  _totalWeight += _pieceList[i].Area();
                }
                if (_totalWeight > 0)
                {
