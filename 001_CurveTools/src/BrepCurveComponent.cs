@@ -113,7 +113,7 @@ namespace CurveTools
                 GetData();
                 // Every non-null max1 curve must carry that user string in a form double.Parse
                 // accepts under the current culture; a missing value or bad text throws and aborts
-                // the whole solve. Null curves are skipped, as Lay1 skips them.
+                // the whole solve. Null curves are skipped, as ReplaceHiddenCurves skips them.
                 for (int i = 0; i < this.max1Curves.Count; i++)
                 {
                     if (max1Curves[i] != null)
@@ -155,7 +155,7 @@ namespace CurveTools
             }
             /// <summary>
             /// Support breps go to the cutter section and key, with colours alternating by index in
-            /// Lay2.
+            /// ReplaceBrepsAlternating.
             /// </summary>
             private void SetSupport()
             {
@@ -164,7 +164,7 @@ namespace CurveTools
                 string className = this.cutterLayer;
                 string className_1 = this.cutterLayerKey;
                 List<Brep> breps = this.supportBreps;
-                Lay2(wireDensity, color, className, className_1, breps);
+                ReplaceBrepsAlternating(wireDensity, color, className, className_1, breps);
             }
 
             private void AddBreps()
@@ -176,7 +176,7 @@ namespace CurveTools
                 List<Brep> breps = this.orgBrep;
                 // The base breps are placed before levels is rounded, so rounding only affects the
                 // stored string.
-                Lay1(wireDensity, color, className, className_1, breps);
+                ReplaceBreps(wireDensity, color, className, className_1, breps);
                 //roundup to 3 decimal
                 this.levels = Math.Round(levels, 3);
                 doc.Strings.SetString(StringTable.GetCachedString503(), StringTable.GetCachedString504(), levels.ToString());
@@ -188,7 +188,7 @@ namespace CurveTools
                 string className = this.strMax1;
                 string className_1 = this.strMax1_1;
                 List<Curve> curves = this.levelCurves;
-                Lay3(wireDensity, color, className, className_1, curves);
+                ReplaceCurves(wireDensity, color, className, className_1, curves);
             }
             private void AddMax2Curves()
             {
@@ -198,8 +198,8 @@ namespace CurveTools
                 string className_1 = this.strMax2_2;
                 // The max2 and max3 sets are stored under separate sections, so replacing one
                 // never deletes objects of the other.
-                Lay1(wireDensity, color, className, className_1, this.max2Curves);
-                Lay1(wireDensity, color, this.strMax3, this.strMax3_3, this.max3Curves);
+                ReplaceHiddenCurves(wireDensity, color, className, className_1, this.max2Curves);
+                ReplaceHiddenCurves(wireDensity, color, this.strMax3, this.strMax3_3, this.max3Curves);
             }
             private void AddMinCurves()
             {
@@ -209,14 +209,14 @@ namespace CurveTools
                 string className_1 = this.strMin_1;
                 // The max1 curves are stored under the min section names and minCurves under the
                 // index section names.
-                Lay1(wireDensity, color, className, className_1, this.max1Curves);
-                Lay1(wireDensity, color, this.strIndex, this.strIndex_1, this.minCurves);
+                ReplaceHiddenCurves(wireDensity, color, className, className_1, this.max1Curves);
+                ReplaceHiddenCurves(wireDensity, color, this.strIndex, this.strIndex_1, this.minCurves);
             }
             /// <summary>
-            /// Replaces the curves recorded under section nameMax: deletes the old ids, adds the
+            /// Replaces the curves recorded under section stringLocation: deletes the old ids, adds the
             /// non-null curves hidden, then rewrites the id keys.
             /// </summary>
-            private void Lay1(int wireDensity, Color color, string nameMax, string nameLevel, List<Curve> listCurve)
+            private void ReplaceHiddenCurves(int wireDensity, Color color, string stringLocation, string stringName, List<Curve> listCurve)
             {
                 ObjectAttributes atts = new ObjectAttributes();
                 atts.ObjectColor = color;
@@ -225,12 +225,12 @@ namespace CurveTools
 
                 // Ids come from earlier runs; objects the user has already deleted can still be
                 // listed here.
-                List<Guid> indicesMax = CurveHelpers.LoadGuidsFromDocument(nameMax, doc);
-                if (indicesMax.Count > 0)
+                List<Guid> guids = CurveHelpers.LoadGuidsFromDocument(stringLocation, doc);
+                if (guids.Count > 0)
                 {
-                    Lay5(indicesMax);
+                    DeleteRhinoItem(guids);
                 }
-                indicesMax = new List<Guid>();
+                guids = new List<Guid>();
                 for (int i = 0; i < listCurve.Count; i++)
                 {
                     Curve c = listCurve[i];
@@ -239,57 +239,57 @@ namespace CurveTools
                     if (c != null)
                     {
                         Guid gm = doc.Objects.Add(c, atts);
-                        // Curves placed by this overload start hidden; Lay5 shows them again
+                        // Curves placed by this overload start hidden; DeleteRhinoItem shows them again
                         // before deleting.
                         doc.Objects.Hide(gm, true);
-                        indicesMax.Add(gm);
+                        guids.Add(gm);
                     }
                 }
-                Lay1(indicesMax, nameMax, nameLevel);
+                SaveGuidsToDocument(guids, stringLocation, stringName);
             }
             /// <summary>
             /// Same replace cycle for breps, left visible.
             /// </summary>
-            private void Lay1(int wireDensity, Color color, string nameMax, string nameLevel, List<Brep> Breps)
+            private void ReplaceBreps(int wireDensity, Color color, string stringLocation, string stringName, List<Brep> Breps)
             {
                 ObjectAttributes atts = new ObjectAttributes();
                 atts.ObjectColor = color;
                 atts.WireDensity = wireDensity;
                 atts.ColorSource = ObjectColorSource.ColorFromObject;
-                List<Guid> indicesMax = CurveHelpers.LoadGuidsFromDocument(nameMax, doc);
-                if (indicesMax.Count > 0)
+                List<Guid> guids = CurveHelpers.LoadGuidsFromDocument(stringLocation, doc);
+                if (guids.Count > 0)
                 {
-                    Lay5(indicesMax);
+                    DeleteRhinoItem(guids);
                 }
-                indicesMax = new List<Guid>();
+                guids = new List<Guid>();
                 for (int i = 0; i < Breps.Count; i++)
                 {
                     Brep b = Breps[i];
                     if (b != null)
                     {
                         Guid gm = doc.Objects.Add(b, atts);
-                        indicesMax.Add(gm);
+                        guids.Add(gm);
                     }
                 }
-                Lay1(indicesMax, nameMax, nameLevel);
+                SaveGuidsToDocument(guids, stringLocation, stringName);
             }
             /// <summary>
-            /// Like the brep Lay1, but even indices take the given colour and odd indices light
+            /// Like ReplaceBreps, but even indices take the given colour and odd indices light
             /// blue, e.g. index 0 orange-red, 1 light blue, 2 orange-red.
             /// </summary>
-            private void Lay2(int wireDensity, Color color, string nameMax, string nameLevel, List<Brep> Breps)
+            private void ReplaceBrepsAlternating(int wireDensity, Color color, string stringLocation, string stringName, List<Brep> Breps)
             {
                 ObjectAttributes atts = new ObjectAttributes();
                 atts.ObjectColor = color;
                 Color color2 = Color.LightBlue;
                 atts.WireDensity = wireDensity;
                 atts.ColorSource = ObjectColorSource.ColorFromObject;
-                List<Guid> indicesMax = CurveHelpers.LoadGuidsFromDocument(nameMax, doc);
-                if (indicesMax.Count > 0)
+                List<Guid> guids = CurveHelpers.LoadGuidsFromDocument(stringLocation, doc);
+                if (guids.Count > 0)
                 {
-                    Lay5(indicesMax);
+                    DeleteRhinoItem(guids);
                 }
-                indicesMax = new List<Guid>();
+                guids = new List<Guid>();
                 for (int i = 0; i < Breps.Count; i++)
                 {
                     // Alternation goes by input index, so a skipped null still advances the colour
@@ -306,43 +306,43 @@ namespace CurveTools
                     if (b != null)
                     {
                         Guid gm = doc.Objects.Add(b, atts);
-                        indicesMax.Add(gm);
+                        guids.Add(gm);
                     }
                 }
-                Lay1(indicesMax, nameMax, nameLevel);
+                SaveGuidsToDocument(guids, stringLocation, stringName);
             }
             /// <summary>
-            /// Same replace cycle as the curve Lay1, except the new curves are left visible.
+            /// Same replace cycle as ReplaceHiddenCurves, except the new curves are left visible.
             /// </summary>
-            private void Lay3(int wireDensity, Color color, string nameMax, string nameLevel, List<Curve> crvs)
+            private void ReplaceCurves(int wireDensity, Color color, string stringLocation, string stringName, List<Curve> crvs)
             {
                 ObjectAttributes atts = new ObjectAttributes();
                 atts.ObjectColor = color;
                 atts.WireDensity = wireDensity;
                 atts.ColorSource = ObjectColorSource.ColorFromObject;
 
-                List<Guid> indicesMax = CurveHelpers.LoadGuidsFromDocument(nameMax, doc);
-                if (indicesMax.Count > 0)
+                List<Guid> guids = CurveHelpers.LoadGuidsFromDocument(stringLocation, doc);
+                if (guids.Count > 0)
                 {
-                    Lay5(indicesMax);
+                    DeleteRhinoItem(guids);
                 }
-                indicesMax = new List<Guid>();
+                guids = new List<Guid>();
                 for (int i = 0; i < crvs.Count; i++)
                 {
                     Curve c = crvs[i];
                     if (c != null)
                     {
                         Guid gm = doc.Objects.Add(c, atts);
-                        indicesMax.Add(gm);
+                        guids.Add(gm);
                     }
                 }
-                Lay1(indicesMax, nameMax, nameLevel);
+                SaveGuidsToDocument(guids, stringLocation, stringName);
             }
-            private void Lay5(List<Guid> guids)
+            private void DeleteRhinoItem(List<Guid> guids)
             {
                 for (int i = 0; i < guids.Count; i++)
                 {
-                    // Showing before deleting handles objects that Lay1 added hidden.
+                    // Showing before deleting handles objects that ReplaceHiddenCurves added hidden.
                     doc.Objects.Show(guids[i], true);
                     doc.Objects.Delete(guids[i], true);
                 }
@@ -351,32 +351,32 @@ namespace CurveTools
             /// Clears every key in section name, then writes one key per id as prefix plus index,
             /// e.g. prefix "L" with three ids gives L0, L1, L2.
             /// </summary>
-            public void Lay1(List<Guid> curveIndices, string name, string indexStringKey)
+            public void SaveGuidsToDocument(List<Guid> guids, string stringLocation, string stringName)
             {
                 RhinoDoc doc = RhinoDoc.ActiveDoc;
                 // Clearing first stops keys from a longer earlier run lingering, e.g. L3 would
                 // otherwise remain after a run that stores three ids.
-                Lay5(name);
-                if (curveIndices.Count > 0)
+                DeleteDocString(stringLocation);
+                if (guids.Count > 0)
                 {
-                    for (int i = 0; i < curveIndices.Count; i++)
+                    for (int i = 0; i < guids.Count; i++)
                     {
-                        string key = (indexStringKey + i.ToString());
-                        doc.Strings.SetString(name, key, curveIndices[i].ToString());
+                        string key = (stringName + i.ToString());
+                        doc.Strings.SetString(stringLocation, key, guids[i].ToString());
                     }
                 }
             }
 
-            private void Lay5(string className)
+            private void DeleteDocString(string stringLocation)
             {
                 RhinoDoc doc = RhinoDoc.ActiveDoc;
                 // Deleting a section's keys one by one leaves the section empty.
-                string[] keys = doc.Strings.GetEntryNames(className);
+                string[] keys = doc.Strings.GetEntryNames(stringLocation);
                 if (keys.Length > 0)
                 {
                     for (int i = 0; i < keys.Length; i++)
                     {
-                        doc.Strings.Delete(className, keys[i]);
+                        doc.Strings.Delete(stringLocation, keys[i]);
                     }
                 }
             }
