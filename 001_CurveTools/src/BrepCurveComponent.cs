@@ -161,22 +161,16 @@ namespace CurveTools
             {
                 int wireDensity = -1;
                 Color color = Color.OrangeRed;
-                string className = this.cutterLayer;
-                string className_1 = this.cutterLayerKey;
-                List<Brep> breps = this.supportBreps;
-                ReplaceBrepsAlternating(wireDensity, color, className, className_1, breps);
+                ReplaceBrepsAlternating(wireDensity, color, this.cutterLayer, this.cutterLayerKey, this.supportBreps);
             }
 
             private void AddBreps()
             {
                 int wireDensity = -1;
                 Color color = Color.DarkSlateGray;
-                string className = this.strBase;
-                string className_1 = this.strLevel;
-                List<Brep> breps = this.orgBrep;
                 // The base breps are placed before levels is rounded, so rounding only affects the
                 // stored string.
-                ReplaceBreps(wireDensity, color, className, className_1, breps);
+                ReplaceBreps(wireDensity, color, this.strBase, this.strLevel, this.orgBrep);
                 //roundup to 3 decimal
                 this.levels = Math.Round(levels, 3);
                 doc.Strings.SetString(StringTable.GetCachedString503(), StringTable.GetCachedString504(), levels.ToString());
@@ -185,31 +179,24 @@ namespace CurveTools
             {
                 int wireDensity = -1;
                 Color color = Color.FromArgb(255, 0, 255, 0);
-                string className = this.strMax1;
-                string className_1 = this.strMax1_1;
-                List<Curve> curves = this.levelCurves;
-                ReplaceCurves(wireDensity, color, className, className_1, curves);
+                ReplaceCurves(wireDensity, color, this.strMax1, this.strMax1_1, this.levelCurves);
             }
             private void AddMax2Curves()
             {
                 int wireDensity = -1;
                 Color color = Color.Black;
-                string className = this.strMax2;
-                string className_1 = this.strMax2_2;
                 // The max2 and max3 sets are stored under separate sections, so replacing one
                 // never deletes objects of the other.
-                ReplaceHiddenCurves(wireDensity, color, className, className_1, this.max2Curves);
+                ReplaceHiddenCurves(wireDensity, color, this.strMax2, this.strMax2_2, this.max2Curves);
                 ReplaceHiddenCurves(wireDensity, color, this.strMax3, this.strMax3_3, this.max3Curves);
             }
             private void AddMinCurves()
             {
                 int wireDensity = -1;
                 Color color = Color.Black;
-                string className = this.strMin;
-                string className_1 = this.strMin_1;
                 // The max1 curves are stored under the min section names and minCurves under the
                 // index section names.
-                ReplaceHiddenCurves(wireDensity, color, className, className_1, this.max1Curves);
+                ReplaceHiddenCurves(wireDensity, color, this.strMin, this.strMin_1, this.max1Curves);
                 ReplaceHiddenCurves(wireDensity, color, this.strIndex, this.strIndex_1, this.minCurves);
             }
             /// <summary>
