@@ -70,12 +70,12 @@ namespace CurveTools
             // A single open curve is closed through its own extended self intersection instead.
             if (crvs.Count == 1)
             {
-                return Split_extend(crvs[0], gap);
+                return FillGaps(crvs[0], gap);
             }
 
-            List<Curve> extendedCurves = extendALl(crvs, orgcrvs, gap, extend01);
+            List<Curve> extendedCurves = ExtendAndTrimCurves(crvs, orgcrvs, gap, extend01);
 
-            List<Point3d> intendedPointDistances = IntersectionsSorted(extendedCurves);
+            List<Point3d> intendedPointDistances = JunctionPoints(extendedCurves);
 
 
             // With no junction where three or more parts meet, the trimmed curves are just joined
@@ -87,7 +87,7 @@ namespace CurveTools
                 tempCurves01_list.AddRange(tempCurves01);
                 return tempCurves01_list;
             }
-            return Split_intendedDistancess(extendedCurves, orgcrvs, intendedPointDistances);
+            return ExtractCurves(extendedCurves, orgcrvs, intendedPointDistances);
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace CurveTools
         /// <param name="crvs">list of linear curves</param>
         /// <param name="len"></param>
         /// <returns></returns>
-        private static List<Curve> extendALl(List<Curve> crvs, List<Curve> orgcrvs, double len = 500, bool extend01 = true)
+        private static List<Curve> ExtendAndTrimCurves(List<Curve> crvs, List<Curve> orgcrvs, double len = 500, bool extend01 = true)
         {
             List<Curve> extendedCurves = new List<Curve>();
 
@@ -108,7 +108,7 @@ namespace CurveTools
                 // 450 straight units, otherwise the original is extended straight by len.
                 if (extend01 == true)
                 {
-                    crvs[i] = ecl(crvs[i], 50, 450);
+                    crvs[i] = ExtendKeepingOriginal(crvs[i], 50, 450);
                 }
                 else
                 {
@@ -144,7 +144,7 @@ namespace CurveTools
                 // fewer curves than the input.
                 if (pointSFromOtherCurves.Count >= 2)
                 {
-                    Curve c = J(crvs[i], pointSFromOtherCurves);
+                    Curve c = TrimExtendCurve(crvs[i], pointSFromOtherCurves);
                     extendedCurves.Add(c);
                 }
 
@@ -158,7 +158,7 @@ namespace CurveTools
         /// </summary>
         /// <param name="curves"></param>
         /// <returns></returns>
-        private static List<Point3d> IntersectionsSorted(List<Curve> curves)
+        private static List<Point3d> JunctionPoints(List<Curve> curves)
         {
             List<Point3d> pointSFromOtherCurves = new List<Point3d>();
 
@@ -180,7 +180,7 @@ namespace CurveTools
                         if (item.IsPoint)
                         {
                             Point3d pt = item.PointA;
-                            int counts = ExtendCountIntersection(curves, pt, 0.01);
+                            int counts = IntersectionCount(curves, pt, 0.01);
 
                             //keep only points where at least three curve parts meet
                             if (counts >= 3)
@@ -201,7 +201,7 @@ namespace CurveTools
         /// more parts, those overlapping an original curve by the ratio; at smaller ones, all
         /// touching parts; plus every part with no end on a junction.
         /// </summary>
-        private static List<Curve> Split_intendedDistancess(List<Curve> extendedCrvs, List<Curve> orgcrvs, List<Point3d> intendedPointDistances)
+        private static List<Curve> ExtractCurves(List<Curve> extendedCrvs, List<Curve> orgcrvs, List<Point3d> intendedPointDistances)
         {
             List<Curve> tempCurves02 = SplitAll(extendedCrvs, intendedPointDistances);
 
@@ -209,12 +209,12 @@ namespace CurveTools
 
             foreach (Point3d ri in intendedPointDistances)
             {
-                List<int> indices = FetchCurveIndexNeighboursToCurve(tempCurves02, ri, 0.01);
+                List<int> indices = CurveIndicesAtPoint(tempCurves02, ri, 0.01);
                 if (indices.Count >= 3)
                 {
                     foreach (int ii in indices)
                     {
-                        if (OverLapp(tempCurves02[ii], orgcrvs, 0.15))
+                        if (OverlapsByRatio(tempCurves02[ii], orgcrvs, 0.15))
                         {
                             rems.Add(ii);
                         }
@@ -228,7 +228,7 @@ namespace CurveTools
 
             for (int j = 0; j < tempCurves02.Count; j++)
             {
-                if (FetchCurveIndexNeighboursToCurve(tempCurves02[j], intendedPointDistances, 0.01) == false)
+                if (PointConnectedToEnd(tempCurves02[j], intendedPointDistances, 0.01) == false)
                 {
                     rems.Add(j);
                 }
@@ -251,7 +251,7 @@ namespace CurveTools
         /// True when some overlap with an original curve has a length ratio to crv1 above unitt,
         /// e.g. an overlap of 20 on a part of length 100 gives 0.2 &gt; 0.15.
         /// </summary>
-        private static bool OverLapp(Curve crv1, List<Curve> crvs, double unitt = .15)
+        private static bool OverlapsByRatio(Curve crv1, List<Curve> crvs, double unitt = .15)
         {
             foreach (Curve c in crvs)
             {
@@ -289,7 +289,7 @@ namespace CurveTools
         /// <param name="curves"></param>
         /// <param name="pointP"></param>
         /// <returns></returns>
-        private static int ExtendCountIntersection(List<Curve> curves, Point3d pointP, double tolerance = .01)
+        private static int IntersectionCount(List<Curve> curves, Point3d pointP, double tolerance = .01)
         {
             int count = 0;
             List<Curve> swtiched = curves;
@@ -319,7 +319,7 @@ namespace CurveTools
         /// <param name="pts">intersection points</param>
         /// <param name="tolerance"></param>
         /// <returns></returns>
-        private static bool FetchCurveIndexNeighboursToCurve(Curve crv, List<Point3d> pts, double tolerance = 0.01)
+        private static bool PointConnectedToEnd(Curve crv, List<Point3d> pts, double tolerance = 0.01)
         {
             // Matches only curve ends, not interior points.
             for (int i = 0; i < pts.Count; i++)
@@ -340,7 +340,7 @@ namespace CurveTools
         /// <param name="pt">intersection point</param>
         /// <param name="tolerance"></param>
         /// <returns></returns>
-        private static List<int> FetchCurveIndexNeighboursToCurve(List<Curve> crvs, Point3d pt, double tolerance = 0.01)
+        private static List<int> CurveIndicesAtPoint(List<Curve> crvs, Point3d pt, double tolerance = 0.01)
         {
             List<int> indices = new List<int>();
             for (int i = 0; i < crvs.Count; i++)
@@ -408,7 +408,7 @@ namespace CurveTools
         /// <param name="curve"></param>
         /// <param name="intersections"></param>
         /// <returns></returns>
-        private static List<Curve> Fetecher(Curve curve, List<Point3d> intersections)
+        private static List<Curve> SplitAtAllPoints(Curve curve, List<Point3d> intersections)
         {
             List<Curve> parts = new List<Curve>();
 
@@ -434,7 +434,7 @@ namespace CurveTools
         /// <param name="intersections"></param>
         /// intersection points recieved from extended curves
         /// <returns></returns>
-        private static Curve J(Curve SrfCrv, List<Point3d> intersections)
+        private static Curve TrimExtendCurve(Curve SrfCrv, List<Point3d> intersections)
         {
             Curve midCurve = null;
             if (intersections.Count >= 2)
@@ -470,7 +470,7 @@ namespace CurveTools
                     ss.Add(start);
                     ss.Add(end);
 
-                    List<Curve> theCccurvesOnTheSrfCCrv = Fetecher(SrfCrv, ss);
+                    List<Curve> theCccurvesOnTheSrfCCrv = SplitAtAllPoints(SrfCrv, ss);
                     bool foundCurve = false;
                     // A part ending at the two extremes in either direction is taken; if none
                     // does, the whole curve is returned.
@@ -514,7 +514,7 @@ namespace CurveTools
         /// <param name="extendL"></param>
         /// <param name="space"></param>
         /// <returns></returns>
-        private static Curve ecl(Curve SrfCrv, double extendL, double space)
+        private static Curve ExtendKeepingOriginal(Curve SrfCrv, double extendL, double space)
         {
             Point3d pstart = SrfCrv.PointAtStart;
             Point3d pend = SrfCrv.PointAtEnd;
@@ -550,7 +550,7 @@ namespace CurveTools
         /// <param name="SrfCrv"></param>
         /// <param name="gapLength"></param>
         /// <returns></returns>
-        private static List<Curve> Split_extend(Curve SrfCrv, double gapLength)
+        private static List<Curve> FillGaps(Curve SrfCrv, double gapLength)
         {
             List<Curve> joinedCurves = new List<Curve>();
 
