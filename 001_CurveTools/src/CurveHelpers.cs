@@ -237,7 +237,7 @@ namespace CurveTools
         /// smoothly by distance and straight by extend. The result does not keep the original
         /// curve's exact shape.
         /// </summary>
-        private static Curve OffsetCurve(Curve thisItem, double distance, double extend)
+        private static Curve RebuildAndExtend(Curve thisItem, double distance, double extend)
         {
             return ((Curve)thisItem.Rebuild(50, thisItem.Degree, true)).Extend(CurveEnd.Both, distance, CurveExtensionStyle.Smooth).Extend(CurveEnd.Both, extend, CurveExtensionStyle.Line);
         }
@@ -248,7 +248,7 @@ namespace CurveTools
         /// end, and these are joined back onto the original curve. If the join does not yield one
         /// curve, the original curve is returned.
         /// </summary>
-        private static Curve OffsetCurve2(Curve thisItem, double distance, double extend)
+        private static Curve ExtendKeepingOriginal(Curve thisItem, double distance, double extend)
         {
             Point3d start = thisItem.PointAtStart;
             Point3d end = thisItem.PointAtEnd;
@@ -285,7 +285,7 @@ namespace CurveTools
                 // With boolExtend set, each curve is grown by fixed amounts (50 smooth, then 450
                 // straight), and the extend argument is not used. Otherwise prevCrvs[i] is
                 // extended, so prevCrvs must have at least as many items as edgeCrvs.
-                if (boolExtend) { edgeCrvs[i] = OffsetCurve2(edgeCrvs[i], 50, 450); }
+                if (boolExtend) { edgeCrvs[i] = ExtendKeepingOriginal(edgeCrvs[i], 50, 450); }
                 else { edgeCrvs[i] = prevCrvs[i].Extend(CurveEnd.Both, extend, CurveExtensionStyle.Line); }
             }
             for (int i = 0; i < edgeCrvs.Count; i++)
@@ -572,7 +572,7 @@ namespace CurveTools
                 return FillGaps(curves[0], maxDistance);
             }
             List<Curve> extendedCurves = ExtendAndTrimCurves(curves, pullCurves, maxDistance, extendToSurface);
-            List<Point3d> intersectPts = Intersections2(extendedCurves);
+            List<Point3d> intersectPts = JunctionPoints(extendedCurves);
 
             // With no junction where three curves meet, the trimmed curves are simply joined.
             if (intersectPts.Count == 0)
@@ -615,7 +615,7 @@ namespace CurveTools
         /// are first extended by 20 so that near misses at the ends still meet. A point is kept
         /// only where at least three curve pieces end within 0.01 of it.
         /// </summary>
-        private static List<Point3d> Intersections2(List<Curve> curves)
+        private static List<Point3d> JunctionPoints(List<Curve> curves)
         {
             List<Point3d> interPts = new List<Point3d>();
             for (int k = 0; k < curves.Count; k++)
@@ -679,12 +679,12 @@ namespace CurveTools
             List<Curve> neighborCurves;
             foreach (Point3d i in points)
             {
-                List<int> tempI = ComparePoints(currentCurves, i);
+                List<int> tempI = CurveIndicesAtPoint(currentCurves, i);
                 if (tempI.Count >= 3)
                 {
                     foreach (int j in tempI)
                     {
-                        if (PointConnectedToEnd(currentCurves[j], pullCurves, 0.15))
+                        if (OverlapsByRatio(currentCurves[j], pullCurves, 0.15))
                         {
                             usedIndices.Add(j);
                         }
@@ -718,7 +718,7 @@ namespace CurveTools
             }
             return new List<Curve>(Curve.JoinCurves(neighborCurves, 0.5));
         }
-        static List<int> ComparePoints(List<Curve> curves, Point3d p, double tol = 0.01)
+        static List<int> CurveIndicesAtPoint(List<Curve> curves, Point3d p, double tol = 0.01)
         {
             List<int> records = new List<int>();
             for (int i = 0; i < curves.Count; i++)
@@ -742,7 +742,7 @@ namespace CurveTools
         /// <param name="curves"></param>
         /// <param name="ratio"></param>
         /// <returns></returns>
-        static bool PointConnectedToEnd(Curve thisCurve, List<Curve> curves, double ratio = 0.15)
+        static bool OverlapsByRatio(Curve thisCurve, List<Curve> curves, double ratio = 0.15)
         {
             foreach (Curve c in curves)
             {
@@ -905,7 +905,7 @@ namespace CurveTools
                     List<Point3d> pts2 = new List<Point3d>(2);
                     pts2.Add(start);
                     pts2.Add(end);
-                    List<Curve> tempCrvs = TrimmedCurveWithPoint(curve, pts2);
+                    List<Curve> tempCrvs = SplitAtAllPoints(curve, pts2);
                     bool isTransformed = false;
                     // A split piece may run in either direction between the two points, so both
                     // orientations are accepted. If several pieces match, the last one wins.
@@ -962,7 +962,7 @@ namespace CurveTools
         /// Splits at the projection of every point, however far the point is from the curve. Unlike
         /// SplitCurveAtPoints, there is no distance filter.
         /// </summary>
-        static List<Curve> TrimmedCurveWithPoint(Curve curve, List<Point3d> points)
+        static List<Curve> SplitAtAllPoints(Curve curve, List<Point3d> points)
         {
             List<Curve> curves = new List<Curve>();
             List<double> tList = new List<double>();
