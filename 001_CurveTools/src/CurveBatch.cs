@@ -212,7 +212,7 @@ namespace CurveTools
             //3. Display/Bake as white curves.
 
 
-            CurveHelpers.AddBreps
+            CurveHelpers.AddCurves
                 (
                  Color.White,
                  temporaryCurves2

@@ -34,7 +34,7 @@ namespace CurveTools
         /// Draw a list of curves in Rhino
         /// </summary>
         /// <param name="col"> display color </param>
-        public static void AddBreps(Color col, List<Curve> allCurves)
+        public static void AddCurves(Color col, List<Curve> allCurves)
         {
             RhinoDoc doc = RhinoDoc.ActiveDoc;
             ObjectAttributes objAtt = new ObjectAttributes();
@@ -203,7 +203,7 @@ namespace CurveTools
         /// </summary>
         /// <param name="col"> display color</param>
         /// <param name="points"> a list of points to draw</param>
-        public static void AddBreps(Color col, List<Point3d> points)
+        public static void AddPoints(Color col, List<Point3d> points)
         {
             RhinoDoc doc = RhinoDoc.ActiveDoc;
             ObjectAttributes objAtt = new ObjectAttributes();
