@@ -75,19 +75,19 @@ namespace CurveTools
 
             List<Curve> extendedCurves = ExtendAndTrimCurves(crvs, orgcrvs, gap, extend01);
 
-            List<Point3d> intendedPointDistances = JunctionPoints(extendedCurves);
+            List<Point3d> junctionPoints = JunctionPoints(extendedCurves);
 
 
             // With no junction where three or more parts meet, the trimmed curves are just joined
             // as they are.
-            if (intendedPointDistances.Count == 0)
+            if (junctionPoints.Count == 0)
             {
                 Curve[] tempCurves01 = Curve.JoinCurves(extendedCurves);
                 List<Curve> tempCurves01_list = new List<Curve>();
                 tempCurves01_list.AddRange(tempCurves01);
                 return tempCurves01_list;
             }
-            return ExtractCurves(extendedCurves, orgcrvs, intendedPointDistances);
+            return ExtractCurves(extendedCurves, orgcrvs, junctionPoints);
         }
 
         /// <summary>
@@ -201,13 +201,13 @@ namespace CurveTools
         /// more parts, those overlapping an original curve by the ratio; at smaller ones, all
         /// touching parts; plus every part with no end on a junction.
         /// </summary>
-        private static List<Curve> ExtractCurves(List<Curve> extendedCrvs, List<Curve> orgcrvs, List<Point3d> intendedPointDistances)
+        private static List<Curve> ExtractCurves(List<Curve> extendedCrvs, List<Curve> orgcrvs, List<Point3d> junctionPoints)
         {
-            List<Curve> tempCurves02 = SplitAll(extendedCrvs, intendedPointDistances);
+            List<Curve> tempCurves02 = SplitAll(extendedCrvs, junctionPoints);
 
             HashSet<int> rems = new HashSet<int>();
 
-            foreach (Point3d ri in intendedPointDistances)
+            foreach (Point3d ri in junctionPoints)
             {
                 List<int> indices = CurveIndicesAtPoint(tempCurves02, ri, 0.01);
                 if (indices.Count >= 3)
@@ -228,7 +228,7 @@ namespace CurveTools
 
             for (int j = 0; j < tempCurves02.Count; j++)
             {
-                if (PointConnectedToEnd(tempCurves02[j], intendedPointDistances, 0.01) == false)
+                if (PointConnectedToEnd(tempCurves02[j], junctionPoints, 0.01) == false)
                 {
                     rems.Add(j);
                 }
@@ -236,22 +236,22 @@ namespace CurveTools
 
 
 
-            List<Curve> parts02_NoPlug = new List<Curve>();
+            List<Curve> keptParts = new List<Curve>();
 
             foreach (int i in rems)
             {
-                parts02_NoPlug.Add(tempCurves02[i]);
+                keptParts.Add(tempCurves02[i]);
             }
             // Parts are joined with a 0.5 tolerance, looser than the 0.01 used to match ends.
-            return new List<Curve>(Curve.JoinCurves(parts02_NoPlug, 0.5));
+            return new List<Curve>(Curve.JoinCurves(keptParts, 0.5));
         }
 
 
         /// <summary>
-        /// True when some overlap with an original curve has a length ratio to crv1 above unitt,
+        /// True when some overlap with an original curve has a length ratio to crv1 above the given ratio,
         /// e.g. an overlap of 20 on a part of length 100 gives 0.2 &gt; 0.15.
         /// </summary>
-        private static bool OverlapsByRatio(Curve crv1, List<Curve> crvs, double unitt = .15)
+        private static bool OverlapsByRatio(Curve crv1, List<Curve> crvs, double ratio = .15)
         {
             foreach (Curve c in crvs)
             {
@@ -266,7 +266,7 @@ namespace CurveTools
                             // length, so curved overlaps count as shorter.
                             double L01 = item.PointA.DistanceTo(item.PointA2);
                             double L02 = crv1.GetLength();
-                            if (Math.Min(L01, L02) / Math.Max(L01, L02) > unitt)
+                            if (Math.Min(L01, L02) / Math.Max(L01, L02) > ratio)
                             {
                                 return true;
                             }
@@ -292,10 +292,9 @@ namespace CurveTools
         private static int IntersectionCount(List<Curve> curves, Point3d pointP, double tolerance = .01)
         {
             int count = 0;
-            List<Curve> swtiched = curves;
             // only curves within tolerance
-            List<Point3d> lsApoints = new List<Point3d>(); lsApoints.Add(pointP);
-            List<Curve> xs = SplitAll(swtiched, lsApoints);
+            List<Point3d> points = new List<Point3d>(); points.Add(pointP);
+            List<Curve> xs = SplitAll(curves, points);
 
             foreach (var x in xs)
             {
@@ -445,49 +444,49 @@ namespace CurveTools
                 double s = double.MaxValue, e = double.MinValue;
                 for (int i = 0; i < intersections.Count; i++)
                 {
-                    double ptAt_srfCrv;
+                    double t;
 
-                    SrfCrv.ClosestPoint(intersections[i], out ptAt_srfCrv);
+                    SrfCrv.ClosestPoint(intersections[i], out t);
 
-                    if (ptAt_srfCrv < s)
+                    if (t < s)
                     {
                         //closest(s) 
-                        s = ptAt_srfCrv;
+                        s = t;
                         start = intersections[i];
                     }
 
-                    if (ptAt_srfCrv > e)
+                    if (t > e)
                     {
                         //longest(e) 
-                        e = ptAt_srfCrv;
+                        e = t;
                         end = intersections[i];
                     }
                 }
 
                 if (end.IsValid && start.IsValid)
                 {
-                    List<Point3d> ss = new List<Point3d>(2);
-                    ss.Add(start);
-                    ss.Add(end);
+                    List<Point3d> ends = new List<Point3d>(2);
+                    ends.Add(start);
+                    ends.Add(end);
 
-                    List<Curve> theCccurvesOnTheSrfCCrv = SplitAtAllPoints(SrfCrv, ss);
+                    List<Curve> parts = SplitAtAllPoints(SrfCrv, ends);
                     bool foundCurve = false;
                     // A part ending at the two extremes in either direction is taken; if none
                     // does, the whole curve is returned.
-                    for (int i = 0; i < theCccurvesOnTheSrfCCrv.Count; i++)
+                    for (int i = 0; i < parts.Count; i++)
                     {
                         // st to start- end to end
-                        if (theCccurvesOnTheSrfCCrv[i].PointAtStart.DistanceTo(start) < .1 &&
-                        theCccurvesOnTheSrfCCrv[i].PointAtEnd.DistanceTo(end) < .1)
+                        if (parts[i].PointAtStart.DistanceTo(start) < .1 &&
+                        parts[i].PointAtEnd.DistanceTo(end) < .1)
                         {
-                            midCurve = theCccurvesOnTheSrfCCrv[i];
+                            midCurve = parts[i];
                             foundCurve = true;
                         }
                         //st to end - end to start
-                        else if (theCccurvesOnTheSrfCCrv[i].PointAtStart.DistanceTo(end) < .1 &&
-                        theCccurvesOnTheSrfCCrv[i].PointAtEnd.DistanceTo(start) < .1)
+                        else if (parts[i].PointAtStart.DistanceTo(end) < .1 &&
+                        parts[i].PointAtEnd.DistanceTo(start) < .1)
                         {
-                            midCurve = theCccurvesOnTheSrfCCrv[i];
+                            midCurve = parts[i];
                             foundCurve = true;
                         }
 
@@ -569,11 +568,11 @@ namespace CurveTools
             if (pts.Count > 0)
             {
                 Point3d p = pts[0];
-                Curve CR = SrfCrv.Extend(CurveEnd.Both, CurveExtensionStyle.Line, p);
+                Curve closedCurve = SrfCrv.Extend(CurveEnd.Both, CurveExtensionStyle.Line, p);
                 // MakeClosed closes only ends within 0.5 of each other; its result is not checked,
                 // so an open curve can still be returned.
-                CR.MakeClosed(0.5);
-                joinedCurves.Add(CR);
+                closedCurve.MakeClosed(0.5);
+                joinedCurves.Add(closedCurve);
             }
             return joinedCurves;
         }
