@@ -16,10 +16,10 @@ namespace CurveTools
         #region std
         #region section level 
         /// <summary>
-        /// With extend01 false, joins using the smooth-plus-line extension first and retries with
-        /// plain line extension if any result stays open.
+        /// With lineExtensionOnly false, joins using the smooth-plus-line extension first and
+        /// retries with plain line extension if any result stays open.
         /// </summary>
-        public static List<Curve> JoinGaps(List<Curve> crvs, double gap = 500, bool extend01 = false)
+        public static List<Curve> JoinGaps(List<Curve> crvs, double gap = 500, bool lineExtensionOnly = false)
         {
             // One closed curve is already an outline and is returned unchanged.
             if (crvs.Count == 1 && crvs[0].IsClosed == true)
@@ -31,7 +31,7 @@ namespace CurveTools
             // retry extends from orgcrvs rather than the already extended curves.
             List<Curve> orgcrvs = new List<Curve>(crvs);
 
-            if (extend01 == true)
+            if (lineExtensionOnly == true)
             {
                 return JoinGaps(crvs, orgcrvs, gap, false);
             }
@@ -63,9 +63,9 @@ namespace CurveTools
         /// Section level with extension
         /// </summary>
         /// <param name="gap"></param>
-        /// <param name="extend01"></param>
+        /// <param name="smoothExtension"></param>
         /// <returns></returns>
-        private static List<Curve> JoinGaps(List<Curve> crvs, List<Curve> orgcrvs, double gap, bool extend01)
+        private static List<Curve> JoinGaps(List<Curve> crvs, List<Curve> orgcrvs, double gap, bool smoothExtension)
         {
             // A single open curve is closed through its own extended self intersection instead.
             if (crvs.Count == 1)
@@ -73,7 +73,7 @@ namespace CurveTools
                 return FillGaps(crvs[0], gap);
             }
 
-            List<Curve> extendedCurves = ExtendAndTrimCurves(crvs, orgcrvs, gap, extend01);
+            List<Curve> extendedCurves = ExtendAndTrimCurves(crvs, orgcrvs, gap, smoothExtension);
 
             List<Point3d> junctionPoints = JunctionPoints(extendedCurves);
 
@@ -96,7 +96,7 @@ namespace CurveTools
         /// <param name="crvs">list of linear curves</param>
         /// <param name="len"></param>
         /// <returns></returns>
-        private static List<Curve> ExtendAndTrimCurves(List<Curve> crvs, List<Curve> orgcrvs, double len = 500, bool extend01 = true)
+        private static List<Curve> ExtendAndTrimCurves(List<Curve> crvs, List<Curve> orgcrvs, double len = 500, bool smoothExtension = true)
         {
             List<Curve> extendedCurves = new List<Curve>();
 
@@ -104,9 +104,9 @@ namespace CurveTools
             //create space at all extremeties
             for (int i = 0; i < crvs.Count; i++)
             {
-                // Overwrites the caller's list entries; extend01 rebuilds and adds 50 smooth plus
-                // 450 straight units, otherwise the original is extended straight by len.
-                if (extend01 == true)
+                // Overwrites the caller's list entries; smoothExtension rebuilds and adds 50 smooth
+                // plus 450 straight units, otherwise the original is extended straight by len.
+                if (smoothExtension == true)
                 {
                     crvs[i] = ExtendKeepingOriginal(crvs[i], 50, 450);
                 }
