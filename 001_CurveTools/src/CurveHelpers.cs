@@ -67,8 +67,7 @@ namespace CurveTools
             objAtt.ObjectColor = col;
             objAtt.WireDensity = -1;
             objAtt.ColorSource = ObjectColorSource.ColorFromObject;
-            Curve thisCrvs = crv;
-            Add2Doc(doc, objAtt, thisCrvs);
+            Add2Doc(doc, objAtt, crv);
             doc.Views.Redraw();
         }
 
@@ -165,9 +164,7 @@ namespace CurveTools
             // further away.
             v *= factor;
             Point3d pt = new Point3d(-100000, -100000, -100000);
-            Point3d point = p;
-            Vector3d vec = v;
-            Line line1 = new Line(point, vec);
+            Line line1 = new Line(p, v);
             CurveIntersections CrvIntrsctns = Intersection.CurveLine(crv, line1, 0.01, 0.1);
             if (CrvIntrsctns != null)
             {
@@ -239,7 +236,7 @@ namespace CurveTools
         /// </summary>
         private static Curve RebuildAndExtend(Curve thisItem, double distance, double extend)
         {
-            return ((Curve)thisItem.Rebuild(50, thisItem.Degree, true)).Extend(CurveEnd.Both, distance, CurveExtensionStyle.Smooth).Extend(CurveEnd.Both, extend, CurveExtensionStyle.Line);
+            return thisItem.Rebuild(50, thisItem.Degree, true).Extend(CurveEnd.Both, distance, CurveExtensionStyle.Smooth).Extend(CurveEnd.Both, extend, CurveExtensionStyle.Line);
         }
 
         /// <summary>
@@ -252,7 +249,7 @@ namespace CurveTools
         {
             Point3d start = thisItem.PointAtStart;
             Point3d end = thisItem.PointAtEnd;
-            Curve start1 = ((Curve)thisItem.Rebuild(100, thisItem.Degree, true)).Extend(CurveEnd.Both, distance, CurveExtensionStyle.Smooth);
+            Curve start1 = thisItem.Rebuild(100, thisItem.Degree, true).Extend(CurveEnd.Both, distance, CurveExtensionStyle.Smooth);
             start1 = start1.Extend(CurveEnd.Both, extend, CurveExtensionStyle.Line);
             // The original end points are projected onto the extended copy. This finds where the
             // tails begin, so the tails can be cut off without overlapping the original span.
@@ -650,10 +647,9 @@ namespace CurveTools
         private static int IntersectionCount(List<Curve> curves, Point3d p, double mindistance = 0.01)
         {
             int count = 0;
-            List<Curve> targets = curves;
             List<Point3d> points = new List<Point3d>();
             points.Add(p);
-            foreach (Curve item in ExtractUniqueCurves(targets, points))
+            foreach (Curve item in ExtractUniqueCurves(curves, points))
             {
                 double t = 0;
                 if (item.ClosestPoint(p, out t))
