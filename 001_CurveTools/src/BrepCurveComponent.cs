@@ -87,19 +87,19 @@ namespace CurveTools
             string strBase = StringTable.GetCachedString017();
             string strLevel = StringTable.GetCachedString496();
             string strMax1 = StringTable.GetCachedString019();
-            string strMax1_1 = StringTable.GetCachedString497();
+            string strMax1Key = StringTable.GetCachedString497();
             string strMax2 = StringTable.GetCachedString021();
-            string strMax2_2 = StringTable.GetCachedString498();
+            string strMax2Key = StringTable.GetCachedString498();
             /// <summary>
-            /// Shares its key prefix with strMax2_2, so the max2 and max3 sets write keys with the
+            /// Shares its key prefix with strMax2Key, so the max2 and max3 sets write keys with the
             /// same prefix under different sections.
             /// </summary>
             string strMax3 = StringTable.GetCachedString023();
-            string strMax3_3 = StringTable.GetCachedString498();
+            string strMax3Key = StringTable.GetCachedString498();
             string strMin = StringTable.GetCachedString380();
-            string strMin_1 = StringTable.GetCachedString499();
+            string strMinKey = StringTable.GetCachedString499();
             string strIndex = StringTable.GetCachedString027();
-            string strIndex_1 = StringTable.GetCachedString500();
+            string strIndexKey = StringTable.GetCachedString500();
             public string cutterLayer = StringTable.GetCachedString501();
             public string cutterLayerKey = StringTable.GetCachedString502();
             /// <summary>
@@ -179,7 +179,7 @@ namespace CurveTools
             {
                 int wireDensity = -1;
                 Color color = Color.FromArgb(255, 0, 255, 0);
-                ReplaceCurves(wireDensity, color, this.strMax1, this.strMax1_1, this.levelCurves);
+                ReplaceCurves(wireDensity, color, this.strMax1, this.strMax1Key, this.levelCurves);
             }
             private void AddMax2Curves()
             {
@@ -187,8 +187,8 @@ namespace CurveTools
                 Color color = Color.Black;
                 // The max2 and max3 sets are stored under separate sections, so replacing one
                 // never deletes objects of the other.
-                ReplaceHiddenCurves(wireDensity, color, this.strMax2, this.strMax2_2, this.max2Curves);
-                ReplaceHiddenCurves(wireDensity, color, this.strMax3, this.strMax3_3, this.max3Curves);
+                ReplaceHiddenCurves(wireDensity, color, this.strMax2, this.strMax2Key, this.max2Curves);
+                ReplaceHiddenCurves(wireDensity, color, this.strMax3, this.strMax3Key, this.max3Curves);
             }
             private void AddMinCurves()
             {
@@ -196,8 +196,8 @@ namespace CurveTools
                 Color color = Color.Black;
                 // The max1 curves are stored under the min section names and minCurves under the
                 // index section names.
-                ReplaceHiddenCurves(wireDensity, color, this.strMin, this.strMin_1, this.max1Curves);
-                ReplaceHiddenCurves(wireDensity, color, this.strIndex, this.strIndex_1, this.minCurves);
+                ReplaceHiddenCurves(wireDensity, color, this.strMin, this.strMinKey, this.max1Curves);
+                ReplaceHiddenCurves(wireDensity, color, this.strIndex, this.strIndexKey, this.minCurves);
             }
             /// <summary>
             /// Replaces the curves recorded under section stringLocation: deletes the old ids, adds the
