@@ -16,10 +16,10 @@ namespace CurveTools
         #region std
         #region section level 
         /// <summary>
-        /// With extend01 false, joins using the smooth-plus-line extension first and retries with
-        /// plain line extension if any result stays open.
+        /// With lineExtensionOnly false, joins using the smooth-plus-line extension first and
+        /// retries with plain line extension if any result stays open.
         /// </summary>
-        public static List<Curve> JoinGaps(List<Curve> crvs, double gap = 500, bool extend01 = false)
+        public static List<Curve> JoinGaps(List<Curve> crvs, double gap = 500, bool lineExtensionOnly = false)
         {
             // One closed curve is already an outline and is returned unchanged.
             if (crvs.Count == 1 && crvs[0].IsClosed == true)
@@ -31,7 +31,7 @@ namespace CurveTools
             // retry extends from orgcrvs rather than the already extended curves.
             List<Curve> orgcrvs = new List<Curve>(crvs);
 
-            if (extend01 == true)
+            if (lineExtensionOnly == true)
             {
                 return JoinGaps(crvs, orgcrvs, gap, false);
             }
@@ -63,31 +63,31 @@ namespace CurveTools
         /// Section level with extension
         /// </summary>
         /// <param name="gap"></param>
-        /// <param name="extend01"></param>
+        /// <param name="smoothExtension"></param>
         /// <returns></returns>
-        private static List<Curve> JoinGaps(List<Curve> crvs, List<Curve> orgcrvs, double gap, bool extend01)
+        private static List<Curve> JoinGaps(List<Curve> crvs, List<Curve> orgcrvs, double gap, bool smoothExtension)
         {
             // A single open curve is closed through its own extended self intersection instead.
             if (crvs.Count == 1)
             {
-                return Split_extend(crvs[0], gap);
+                return FillGaps(crvs[0], gap);
             }
 
-            List<Curve> extendedCurves = extendALl(crvs, orgcrvs, gap, extend01);
+            List<Curve> extendedCurves = ExtendAndTrimCurves(crvs, orgcrvs, gap, smoothExtension);
 
-            List<Point3d> intendedPointDistances = IntersectionsSorted(extendedCurves);
+            List<Point3d> junctionPoints = JunctionPoints(extendedCurves);
 
 
             // With no junction where three or more parts meet, the trimmed curves are just joined
             // as they are.
-            if (intendedPointDistances.Count == 0)
+            if (junctionPoints.Count == 0)
             {
                 Curve[] tempCurves01 = Curve.JoinCurves(extendedCurves);
                 List<Curve> tempCurves01_list = new List<Curve>();
                 tempCurves01_list.AddRange(tempCurves01);
                 return tempCurves01_list;
             }
-            return Split_intendedDistancess(extendedCurves, orgcrvs, intendedPointDistances);
+            return ExtractCurves(extendedCurves, orgcrvs, junctionPoints);
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace CurveTools
         /// <param name="crvs">list of linear curves</param>
         /// <param name="len"></param>
         /// <returns></returns>
-        private static List<Curve> extendALl(List<Curve> crvs, List<Curve> orgcrvs, double len = 500, bool extend01 = true)
+        private static List<Curve> ExtendAndTrimCurves(List<Curve> crvs, List<Curve> orgcrvs, double len = 500, bool smoothExtension = true)
         {
             List<Curve> extendedCurves = new List<Curve>();
 
@@ -104,11 +104,11 @@ namespace CurveTools
             //create space at all extremeties
             for (int i = 0; i < crvs.Count; i++)
             {
-                // Overwrites the caller's list entries; extend01 rebuilds and adds 50 smooth plus
-                // 450 straight units, otherwise the original is extended straight by len.
-                if (extend01 == true)
+                // Overwrites the caller's list entries; smoothExtension rebuilds and adds 50 smooth
+                // plus 450 straight units, otherwise the original is extended straight by len.
+                if (smoothExtension == true)
                 {
-                    crvs[i] = ecl(crvs[i], 50, 450);
+                    crvs[i] = ExtendKeepingOriginal(crvs[i], 50, 450);
                 }
                 else
                 {
@@ -144,7 +144,7 @@ namespace CurveTools
                 // fewer curves than the input.
                 if (pointSFromOtherCurves.Count >= 2)
                 {
-                    Curve c = J(crvs[i], pointSFromOtherCurves);
+                    Curve c = TrimExtendCurve(crvs[i], pointSFromOtherCurves);
                     extendedCurves.Add(c);
                 }
 
@@ -158,7 +158,7 @@ namespace CurveTools
         /// </summary>
         /// <param name="curves"></param>
         /// <returns></returns>
-        private static List<Point3d> IntersectionsSorted(List<Curve> curves)
+        private static List<Point3d> JunctionPoints(List<Curve> curves)
         {
             List<Point3d> pointSFromOtherCurves = new List<Point3d>();
 
@@ -180,7 +180,7 @@ namespace CurveTools
                         if (item.IsPoint)
                         {
                             Point3d pt = item.PointA;
-                            int counts = ExtendCountIntersection(curves, pt, 0.01);
+                            int counts = IntersectionCount(curves, pt, 0.01);
 
                             //keep only points where at least three curve parts meet
                             if (counts >= 3)
@@ -201,20 +201,20 @@ namespace CurveTools
         /// more parts, those overlapping an original curve by the ratio; at smaller ones, all
         /// touching parts; plus every part with no end on a junction.
         /// </summary>
-        private static List<Curve> Split_intendedDistancess(List<Curve> extendedCrvs, List<Curve> orgcrvs, List<Point3d> intendedPointDistances)
+        private static List<Curve> ExtractCurves(List<Curve> extendedCrvs, List<Curve> orgcrvs, List<Point3d> junctionPoints)
         {
-            List<Curve> tempCurves02 = SplitAll(extendedCrvs, intendedPointDistances);
+            List<Curve> tempCurves02 = SplitAll(extendedCrvs, junctionPoints);
 
             HashSet<int> rems = new HashSet<int>();
 
-            foreach (Point3d ri in intendedPointDistances)
+            foreach (Point3d ri in junctionPoints)
             {
-                List<int> indices = FetchCurveIndexNeighboursToCurve(tempCurves02, ri, 0.01);
+                List<int> indices = CurveIndicesAtPoint(tempCurves02, ri, 0.01);
                 if (indices.Count >= 3)
                 {
                     foreach (int ii in indices)
                     {
-                        if (OverLapp(tempCurves02[ii], orgcrvs, 0.15))
+                        if (OverlapsByRatio(tempCurves02[ii], orgcrvs, 0.15))
                         {
                             rems.Add(ii);
                         }
@@ -228,7 +228,7 @@ namespace CurveTools
 
             for (int j = 0; j < tempCurves02.Count; j++)
             {
-                if (FetchCurveIndexNeighboursToCurve(tempCurves02[j], intendedPointDistances, 0.01) == false)
+                if (PointConnectedToEnd(tempCurves02[j], junctionPoints, 0.01) == false)
                 {
                     rems.Add(j);
                 }
@@ -236,22 +236,22 @@ namespace CurveTools
 
 
 
-            List<Curve> parts02_NoPlug = new List<Curve>();
+            List<Curve> keptParts = new List<Curve>();
 
             foreach (int i in rems)
             {
-                parts02_NoPlug.Add(tempCurves02[i]);
+                keptParts.Add(tempCurves02[i]);
             }
             // Parts are joined with a 0.5 tolerance, looser than the 0.01 used to match ends.
-            return new List<Curve>(Curve.JoinCurves(parts02_NoPlug, 0.5));
+            return new List<Curve>(Curve.JoinCurves(keptParts, 0.5));
         }
 
 
         /// <summary>
-        /// True when some overlap with an original curve has a length ratio to crv1 above unitt,
+        /// True when some overlap with an original curve has a length ratio to crv1 above the given ratio,
         /// e.g. an overlap of 20 on a part of length 100 gives 0.2 &gt; 0.15.
         /// </summary>
-        private static bool OverLapp(Curve crv1, List<Curve> crvs, double unitt = .15)
+        private static bool OverlapsByRatio(Curve crv1, List<Curve> crvs, double ratio = .15)
         {
             foreach (Curve c in crvs)
             {
@@ -266,7 +266,7 @@ namespace CurveTools
                             // length, so curved overlaps count as shorter.
                             double L01 = item.PointA.DistanceTo(item.PointA2);
                             double L02 = crv1.GetLength();
-                            if (Math.Min(L01, L02) / Math.Max(L01, L02) > unitt)
+                            if (Math.Min(L01, L02) / Math.Max(L01, L02) > ratio)
                             {
                                 return true;
                             }
@@ -289,13 +289,12 @@ namespace CurveTools
         /// <param name="curves"></param>
         /// <param name="pointP"></param>
         /// <returns></returns>
-        private static int ExtendCountIntersection(List<Curve> curves, Point3d pointP, double tolerance = .01)
+        private static int IntersectionCount(List<Curve> curves, Point3d pointP, double tolerance = .01)
         {
             int count = 0;
-            List<Curve> swtiched = curves;
             // only curves within tolerance
-            List<Point3d> lsApoints = new List<Point3d>(); lsApoints.Add(pointP);
-            List<Curve> xs = SplitAll(swtiched, lsApoints);
+            List<Point3d> points = new List<Point3d>(); points.Add(pointP);
+            List<Curve> xs = SplitAll(curves, points);
 
             foreach (var x in xs)
             {
@@ -319,7 +318,7 @@ namespace CurveTools
         /// <param name="pts">intersection points</param>
         /// <param name="tolerance"></param>
         /// <returns></returns>
-        private static bool FetchCurveIndexNeighboursToCurve(Curve crv, List<Point3d> pts, double tolerance = 0.01)
+        private static bool PointConnectedToEnd(Curve crv, List<Point3d> pts, double tolerance = 0.01)
         {
             // Matches only curve ends, not interior points.
             for (int i = 0; i < pts.Count; i++)
@@ -340,7 +339,7 @@ namespace CurveTools
         /// <param name="pt">intersection point</param>
         /// <param name="tolerance"></param>
         /// <returns></returns>
-        private static List<int> FetchCurveIndexNeighboursToCurve(List<Curve> crvs, Point3d pt, double tolerance = 0.01)
+        private static List<int> CurveIndicesAtPoint(List<Curve> crvs, Point3d pt, double tolerance = 0.01)
         {
             List<int> indices = new List<int>();
             for (int i = 0; i < crvs.Count; i++)
@@ -408,7 +407,7 @@ namespace CurveTools
         /// <param name="curve"></param>
         /// <param name="intersections"></param>
         /// <returns></returns>
-        private static List<Curve> Fetecher(Curve curve, List<Point3d> intersections)
+        private static List<Curve> SplitAtAllPoints(Curve curve, List<Point3d> intersections)
         {
             List<Curve> parts = new List<Curve>();
 
@@ -434,7 +433,7 @@ namespace CurveTools
         /// <param name="intersections"></param>
         /// intersection points recieved from extended curves
         /// <returns></returns>
-        private static Curve J(Curve SrfCrv, List<Point3d> intersections)
+        private static Curve TrimExtendCurve(Curve SrfCrv, List<Point3d> intersections)
         {
             Curve midCurve = null;
             if (intersections.Count >= 2)
@@ -445,49 +444,49 @@ namespace CurveTools
                 double s = double.MaxValue, e = double.MinValue;
                 for (int i = 0; i < intersections.Count; i++)
                 {
-                    double ptAt_srfCrv;
+                    double t;
 
-                    SrfCrv.ClosestPoint(intersections[i], out ptAt_srfCrv);
+                    SrfCrv.ClosestPoint(intersections[i], out t);
 
-                    if (ptAt_srfCrv < s)
+                    if (t < s)
                     {
                         //closest(s) 
-                        s = ptAt_srfCrv;
+                        s = t;
                         start = intersections[i];
                     }
 
-                    if (ptAt_srfCrv > e)
+                    if (t > e)
                     {
                         //longest(e) 
-                        e = ptAt_srfCrv;
+                        e = t;
                         end = intersections[i];
                     }
                 }
 
                 if (end.IsValid && start.IsValid)
                 {
-                    List<Point3d> ss = new List<Point3d>(2);
-                    ss.Add(start);
-                    ss.Add(end);
+                    List<Point3d> ends = new List<Point3d>(2);
+                    ends.Add(start);
+                    ends.Add(end);
 
-                    List<Curve> theCccurvesOnTheSrfCCrv = Fetecher(SrfCrv, ss);
+                    List<Curve> parts = SplitAtAllPoints(SrfCrv, ends);
                     bool foundCurve = false;
                     // A part ending at the two extremes in either direction is taken; if none
                     // does, the whole curve is returned.
-                    for (int i = 0; i < theCccurvesOnTheSrfCCrv.Count; i++)
+                    for (int i = 0; i < parts.Count; i++)
                     {
                         // st to start- end to end
-                        if (theCccurvesOnTheSrfCCrv[i].PointAtStart.DistanceTo(start) < .1 &&
-                        theCccurvesOnTheSrfCCrv[i].PointAtEnd.DistanceTo(end) < .1)
+                        if (parts[i].PointAtStart.DistanceTo(start) < .1 &&
+                        parts[i].PointAtEnd.DistanceTo(end) < .1)
                         {
-                            midCurve = theCccurvesOnTheSrfCCrv[i];
+                            midCurve = parts[i];
                             foundCurve = true;
                         }
                         //st to end - end to start
-                        else if (theCccurvesOnTheSrfCCrv[i].PointAtStart.DistanceTo(end) < .1 &&
-                        theCccurvesOnTheSrfCCrv[i].PointAtEnd.DistanceTo(start) < .1)
+                        else if (parts[i].PointAtStart.DistanceTo(end) < .1 &&
+                        parts[i].PointAtEnd.DistanceTo(start) < .1)
                         {
-                            midCurve = theCccurvesOnTheSrfCCrv[i];
+                            midCurve = parts[i];
                             foundCurve = true;
                         }
 
@@ -514,7 +513,7 @@ namespace CurveTools
         /// <param name="extendL"></param>
         /// <param name="space"></param>
         /// <returns></returns>
-        private static Curve ecl(Curve SrfCrv, double extendL, double space)
+        private static Curve ExtendKeepingOriginal(Curve SrfCrv, double extendL, double space)
         {
             Point3d pstart = SrfCrv.PointAtStart;
             Point3d pend = SrfCrv.PointAtEnd;
@@ -550,7 +549,7 @@ namespace CurveTools
         /// <param name="SrfCrv"></param>
         /// <param name="gapLength"></param>
         /// <returns></returns>
-        private static List<Curve> Split_extend(Curve SrfCrv, double gapLength)
+        private static List<Curve> FillGaps(Curve SrfCrv, double gapLength)
         {
             List<Curve> joinedCurves = new List<Curve>();
 
@@ -569,11 +568,11 @@ namespace CurveTools
             if (pts.Count > 0)
             {
                 Point3d p = pts[0];
-                Curve CR = SrfCrv.Extend(CurveEnd.Both, CurveExtensionStyle.Line, p);
+                Curve closedCurve = SrfCrv.Extend(CurveEnd.Both, CurveExtensionStyle.Line, p);
                 // MakeClosed closes only ends within 0.5 of each other; its result is not checked,
                 // so an open curve can still be returned.
-                CR.MakeClosed(0.5);
-                joinedCurves.Add(CR);
+                closedCurve.MakeClosed(0.5);
+                joinedCurves.Add(closedCurve);
             }
             return joinedCurves;
         }
