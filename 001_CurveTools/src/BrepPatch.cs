@@ -36,7 +36,7 @@ namespace CurveTools
     /// caps and the four corners move; all other geometry stays put. SecondBrep must be non-null,
     /// but either cap may be null.
     /// </summary>
-    public void Translate4(double x, double y)
+    public void Translate(double x, double y)
     {
       SecondBrep.Translate(x, y, 0);
       for (int i = 0; i < SideCurves.Count; i++)
@@ -57,10 +57,10 @@ namespace CurveTools
     }
 
     /// <summary>
-    /// Turns the same items as Translate4 about the vertical axis through centre. RhinoCommon takes
+    /// Turns the same items as Translate about the vertical axis through centre. RhinoCommon takes
     /// the angle in radians, counterclockwise seen from +Z.
     /// </summary>
-    public void Rotate3(double angle, Point3d centre)
+    public void Rotate(double angle, Point3d centre)
     {
       SecondBrep.Rotate(angle, new Vector3d(0, 0, 1), centre);
       for (int i = 0; i < SideCurves.Count; i++)

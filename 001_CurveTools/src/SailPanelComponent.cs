@@ -1752,11 +1752,11 @@ namespace CurveTools
                     {
                         // Moves panel 0 so that its CornerC sits at the origin before it is
                         // rotated about that corner.
-                        panelBuilders[0].Translate4(
+                        panelBuilders[0].Translate(
                                 -panelBuilders[index].CornerC.X,
                                 -panelBuilders[index].CornerC.Y
                         );
-                        panelBuilders[0].Rotate3(
+                        panelBuilders[0].Rotate(
                                 zzz,
                                 panelBuilders[0].CornerC
                         );
@@ -1765,14 +1765,14 @@ namespace CurveTools
                     // For panel 0 this adds the layout offset. For later panels startPoint holds
                     // the shift computed in the previous pass, which brings their CornerA onto the
                     // previous panel's CornerC.
-                    panelBuilders[index].Translate4(
+                    panelBuilders[index].Translate(
                             startPoint.X,
                             startPoint.Y
                     );
                     if (index != 0)
                     {
                         Point3d vertivalPoint = panelBuilders[index].CornerA;
-                        panelBuilders[index].Rotate3(
+                        panelBuilders[index].Rotate(
                                 temp_ang,
                                 vertivalPoint
                         );
@@ -1822,7 +1822,7 @@ namespace CurveTools
                 double zzz = calculationForAngles(up1, up12);
                 for (int index = 0; index < panelBuilders.Count; index++)
                 {
-                    panelBuilders[index].Rotate3(zzz, panelBuilders[0].CornerC);
+                    panelBuilders[index].Rotate(zzz, panelBuilders[0].CornerC);
                 }
             }
 
