@@ -29,7 +29,7 @@ namespace CurveTools
     public List<bool> ReversedFlags = new List<bool>();
 
     public List<Curve> Trims = new List<Curve>();
-    public bool IsClosed, IsFlipped;
+    public bool IsFirst, IsLast;
 
     /// <summary>
     /// Shifts within the XY plane by (x, y), leaving Z unchanged. Only SecondBrep, SideCurves, both

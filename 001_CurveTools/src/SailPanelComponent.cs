@@ -1421,7 +1421,7 @@ namespace CurveTools
 
             /// <summary>
             /// Sets which seam curves border each panel. Panel 0 has only a lead and is marked
-            /// closed, the last panel has only a spine and is marked flipped, and middle panels
+            /// first, the last panel has only a spine and is marked last, and middle panels
             /// have both. This assumes there is at least one more sampler than the highest panel
             /// index used as a lead.
             /// </summary>
@@ -1432,12 +1432,12 @@ namespace CurveTools
                     if (brepIndex == 0)
                     {
                         panelBuilders[0].Lead = samplers[brepIndex].Curve;
-                        panelBuilders[0].IsClosed = true;
+                        panelBuilders[0].IsFirst = true;
                     }
                     else if (brepIndex == panelBuilders.Count - 1)
                     {
                         panelBuilders[brepIndex].Spine = samplers[brepIndex - 1].Curve;
-                        panelBuilders[brepIndex].IsFlipped = true;
+                        panelBuilders[brepIndex].IsLast = true;
                     }
                     else
                     {
@@ -1620,21 +1620,21 @@ namespace CurveTools
                 BrepPatch patch = panelBuilders[index];
                 List<Point3d> corners = new List<Point3d>();
                 // The corner order here decides the mapping below. Spine start and end become
-                // CornerA and CornerB, and Lead start and end become CornerC and CornerD. A closed
-                // panel has only C and D, and a flipped panel only A and B.
-                if (!patch.IsClosed && !patch.IsFlipped)
+                // CornerA and CornerB, and Lead start and end become CornerC and CornerD. The first
+                // panel has only C and D, and the last panel only A and B.
+                if (!patch.IsFirst && !patch.IsLast)
                 {
                     corners.Add(patch.Spine.PointAtStart);
                     corners.Add(patch.Spine.PointAtEnd);
                     corners.Add(patch.Lead.PointAtStart);
                     corners.Add(patch.Lead.PointAtEnd);
                 }
-                else if (patch.IsClosed)
+                else if (patch.IsFirst)
                 {
                     corners.Add(patch.Lead.PointAtStart);
                     corners.Add(patch.Lead.PointAtEnd);
                 }
-                else if (patch.IsFlipped)
+                else if (patch.IsLast)
                 {
                     corners.Add(patch.Spine.PointAtStart);
                     corners.Add(patch.Spine.PointAtEnd);
@@ -1701,7 +1701,7 @@ namespace CurveTools
                     }
                 }
 
-                if (!patch.IsClosed && !patch.IsFlipped)
+                if (!patch.IsFirst && !patch.IsLast)
                 {
                     if (unrolledCorners.Count >= 4)
                     {
@@ -1711,7 +1711,7 @@ namespace CurveTools
                         patch.CornerD = unrolledCorners[3];
                     }
                 }
-                else if (patch.IsClosed)
+                else if (patch.IsFirst)
                 {
                     if (unrolledCorners.Count >= 2)
                     {
@@ -1719,7 +1719,7 @@ namespace CurveTools
                         patch.CornerD = unrolledCorners[1];
                     }
                 }
-                else if (patch.IsFlipped && unrolledCorners.Count >= 2)
+                else if (patch.IsLast && unrolledCorners.Count >= 2)
                 {
                     patch.CornerA = unrolledCorners[0];
                     patch.CornerB = unrolledCorners[1];
@@ -1865,7 +1865,7 @@ namespace CurveTools
             }
 
             /// <summary>
-            /// A closed panel has only upper corners, so no seam edge. A flipped panel has only
+            /// The first panel has only upper corners, so no seam edge. The last panel has only
             /// lower corners, so no upper edge. Other panels need all four matched vertices.
             /// </summary>
             private void SampleClipJasIndividual(
@@ -1882,12 +1882,12 @@ namespace CurveTools
                 BrepVertex end_1 = null;
                 BrepVertex start_2 = null;
                 BrepVertex end_2 = null;
-                if (br_instance.IsClosed && useVertexList_t.Count >= 2)
+                if (br_instance.IsFirst && useVertexList_t.Count >= 2)
                 {
                     start_1 = useVertexList_t[0];
                     end_1 = useVertexList_t[1];
                 }
-                else if (br_instance.IsFlipped && useVertexList_t.Count >= 2)
+                else if (br_instance.IsLast && useVertexList_t.Count >= 2)
                 {
                     start_2 = useVertexList_t[0];
                     end_2 = useVertexList_t[1];
@@ -1901,7 +1901,7 @@ namespace CurveTools
                 }
 
                 int RLUpper = -1;
-                if (br_instance.IsFlipped)
+                if (br_instance.IsLast)
                 {
                     ltt = null;
                 }
@@ -1911,7 +1911,7 @@ namespace CurveTools
                 }
 
                 int RLLower = -1;
-                if (br_instance.IsClosed)
+                if (br_instance.IsFirst)
                 {
                     seamCurve = null;
                 }
@@ -1931,12 +1931,12 @@ namespace CurveTools
             {
                 List<BrepVertex> temp_t = new List<BrepVertex>();
                 List<Point3d> point = new List<Point3d>();
-                if (br_instance.IsClosed)
+                if (br_instance.IsFirst)
                 {
                     point.Add(br_instance.CornerC);
                     point.Add(br_instance.CornerD);
                 }
-                else if (br_instance.IsFlipped)
+                else if (br_instance.IsLast)
                 {
                     point.Add(br_instance.CornerA);
                     point.Add(br_instance.CornerB);
@@ -1973,7 +1973,7 @@ namespace CurveTools
             }
 
             /// <summary>
-            /// For closed and flipped panels, picks the other edge at the start vertex. The loop
+            /// For the first and last panels, picks the other edge at the start vertex. The loop
             /// leaves the last index that differs from the shared one, which for a two-edge vertex
             /// is the single other edge. For a full panel, the edge shared by the two start
             /// vertices is used.
@@ -1985,7 +1985,7 @@ namespace CurveTools
                     int RLLower)
             {
                 Curve joinCurve = null;
-                if (br_instance.IsFlipped)
+                if (br_instance.IsLast)
                 {
                     if (RLLower != -1)
                     {
@@ -2001,7 +2001,7 @@ namespace CurveTools
                         br_instance.SetIndex(edgeIndex);
                     }
                 }
-                else if (br_instance.IsClosed)
+                else if (br_instance.IsFirst)
                 {
                     if (RLUpper != -1)
                     {

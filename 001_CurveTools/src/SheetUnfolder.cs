@@ -468,10 +468,10 @@ namespace CurveTools
                 {
                     oi.EndCurves.Add(GetParts()[i].Edges[j].DuplicateCurve());
                 }
-                // TrimFirst comes from IsClosed and TrimSecond from IsFlipped; later steps use
+                // TrimFirst comes from IsFirst and TrimSecond from IsLast; later steps use
                 // these flags to pick which end-center points and rays are built.
-                oi.TrimFirst = GetParts()[i].IsClosed;
-                oi.TrimSecond = GetParts()[i].IsFlipped;
+                oi.TrimFirst = GetParts()[i].IsFirst;
+                oi.TrimSecond = GetParts()[i].IsLast;
                 GetTrimmers().Add(oi);
             }
             // Later rules overwrite earlier ones, so only the last Extend rule and the last Trim
