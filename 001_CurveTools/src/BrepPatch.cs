@@ -21,9 +21,9 @@ namespace CurveTools
     public List<Curve> Sections = new List<Curve>(), Edges = new List<Curve>();
 
     public List<bool> SeamFlags = new List<bool>();
-    private List<bool> flags = new List<bool>();
-    private int index;
-    private Curve curve;
+    private List<bool> guideFlags = new List<bool>();
+    private int luffEdgeIndex;
+    private Curve luffEdge;
     private List<double> weights = new List<double>();
     public List<bool> ClosedFlags = new List<bool>();
     public List<bool> ReversedFlags = new List<bool>();
@@ -82,36 +82,36 @@ namespace CurveTools
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public List<bool> GetFlags()
+    public List<bool> GetGuideFlags()
     {
-      return flags;
+      return guideFlags;
     }
     [System.Runtime.CompilerServices.SpecialName]
-    public void SetFlags(List<bool> value)
+    public void SetGuideFlags(List<bool> value)
     {
-      flags = value;
-    }
-
-    [System.Runtime.CompilerServices.SpecialName]
-    public int GetIndex()
-    {
-      return index;
-    }
-    [System.Runtime.CompilerServices.SpecialName]
-    internal void SetIndex(int value)
-    {
-      index = value;
+      guideFlags = value;
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public Curve GetCurve()
+    public int GetLuffEdgeIndex()
     {
-      return curve;
+      return luffEdgeIndex;
     }
     [System.Runtime.CompilerServices.SpecialName]
-    public void SetCurve(Curve value)
+    internal void SetLuffEdgeIndex(int value)
     {
-      curve = value;
+      luffEdgeIndex = value;
+    }
+
+    [System.Runtime.CompilerServices.SpecialName]
+    public Curve GetLuffEdge()
+    {
+      return luffEdge;
+    }
+    [System.Runtime.CompilerServices.SpecialName]
+    public void SetLuffEdge(Curve value)
+    {
+      luffEdge = value;
     }
 
     [System.Runtime.CompilerServices.SpecialName]

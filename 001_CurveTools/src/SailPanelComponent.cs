@@ -693,7 +693,7 @@ namespace CurveTools
 
             /// <summary>
             /// Sorts one boundary by its seam flag. Flagged boundaries become trims and seam
-            /// curves, lengthened by 2, or by 500 when their flag from GetFlags is set. They also
+            /// curves, lengthened by 2, or by 500 when their flag from GetGuideFlags is set. They also
             /// become outer curves lengthened by 2, and both carry the weight and reversed flag as
             /// user strings. Unflagged boundaries go to outer unchanged.
             /// </summary>
@@ -707,7 +707,7 @@ namespace CurveTools
                     if (i < panelBuilders[index].SideCurves.Count)
                     {
                         Curve c1 = panelBuilders[index].SideCurves[i].Extend(CurveEnd.Both, seamExtension, CurveExtensionStyle.Line);
-                        if (panelBuilders[index].GetFlags()[i])
+                        if (panelBuilders[index].GetGuideFlags()[i])
                         {
                             c1 = panelBuilders[index].SideCurves[i].Extend(CurveEnd.Both, outerExtend, CurveExtensionStyle.Line);
                         }
@@ -1325,7 +1325,7 @@ namespace CurveTools
                                     panelBuilders[index].Boundaries.Add(cc);
                                     panelBuilders[index].SeamFlags.Add(reversed);
                                     panelBuilders[index].GetWeights().Add(tolerance);
-                                    panelBuilders[index].GetFlags().Add(true);
+                                    panelBuilders[index].GetGuideFlags().Add(true);
                                     panelBuilders[index].ClosedFlags.Add(trim);
                                     panelBuilders[index].ReversedFlags.Add(extend);
                                 }
@@ -1389,7 +1389,7 @@ namespace CurveTools
                                 // read here without a bounds check.
                                 panelBuilders[brepIndex].SeamFlags.Add(UserLineMovable[i]);
                                 panelBuilders[brepIndex].GetWeights().Add(anagePower);
-                                panelBuilders[brepIndex].GetFlags().Add(false);
+                                panelBuilders[brepIndex].GetGuideFlags().Add(false);
                                 panelBuilders[brepIndex].ClosedFlags.Add(false);
                                 panelBuilders[brepIndex].ReversedFlags.Add(false);
                                 // Movable lines of type 0 or of any type other than 1 to 3 are
@@ -1521,10 +1521,10 @@ namespace CurveTools
                     for (int i = 0; i < panelBuilders.Count; i++)
                     {
                         Curve trimCurve = null;
-                        if (panelBuilders[i].GetCurve() != null)
+                        if (panelBuilders[i].GetLuffEdge() != null)
                         {
                             double depth = luffFlatteners[i];
-                            Curve edge = panelBuilders[i].GetCurve();
+                            Curve edge = panelBuilders[i].GetLuffEdge();
                             Point3d start = edge.PointAtStart;
                             Point3d end = edge.PointAtEnd;
                             Curve chord = new LineCurve(start, end);
@@ -1859,7 +1859,7 @@ namespace CurveTools
                     if (rtt != null)
                     {
                         rttCurve_list.Add(rtt);
-                        panelBuilders[i].SetCurve(rtt.DuplicateCurve());
+                        panelBuilders[i].SetLuffEdge(rtt.DuplicateCurve());
                     }
                 }
             }
@@ -1998,7 +1998,7 @@ namespace CurveTools
                             }
                         }
                         joinCurve = br_instance.SecondBrep.Edges[start_2.EdgeIndices()[edgeIndex]];
-                        br_instance.SetIndex(edgeIndex);
+                        br_instance.SetLuffEdgeIndex(edgeIndex);
                     }
                 }
                 else if (br_instance.IsFirst)
@@ -2014,14 +2014,14 @@ namespace CurveTools
                             }
                         }
                         joinCurve = br_instance.SecondBrep.Edges[start_1.EdgeIndices()[edgeIndex]];
-                        br_instance.SetIndex(edgeIndex);
+                        br_instance.SetLuffEdgeIndex(edgeIndex);
                     }
                 }
                 else
                 {
                     int edgeIndex;
                     joinCurve = findSharedEdge(br_instance, start_2, start_1, out edgeIndex);
-                    br_instance.SetIndex(edgeIndex);
+                    br_instance.SetLuffEdgeIndex(edgeIndex);
                 }
 
                 return joinCurve?.DuplicateCurve();
