@@ -159,9 +159,9 @@ namespace CurveTools
             DA.SetDataList(StringTable.GetCachedString366(), solver.PanelEdgeCurves);
             DA.SetDataList(StringTable.GetCachedString363(), solver.FlatBreps);
             DA.SetDataList(StringTable.GetCachedString021(), seamEdge_list);
-            DA.SetDataList(StringTable.GetCachedString023(), lttCurve_list);
+            DA.SetDataList(StringTable.GetCachedString023(), upperEdge_list);
             DA.SetDataList(StringTable.GetCachedString384(), outerCurve_list);
-            DA.SetDataList(StringTable.GetCachedString386(), rttCurve_list);
+            DA.SetDataList(StringTable.GetCachedString386(), luffEdge_list);
             DA.SetDataList(StringTable.GetCachedString392(), solver.ProfileCurves);
             DA.SetDataList(StringTable.GetCachedString394(), solver.ProfilePoints);
             DA.SetDataList(StringTable.GetCachedString396(), solver.SeamOutlines);
@@ -275,9 +275,9 @@ namespace CurveTools
         private static List<Curve> seamcurve_list = new List<Curve>();
         private static List<Curve> outerCurve_list = new List<Curve>();
         private static List<Curve> outer = new List<Curve>();
-        private static List<Curve> lttCurve_list = new List<Curve>();
+        private static List<Curve> upperEdge_list = new List<Curve>();
         private static List<Curve> seamEdge_list = new List<Curve>();
-        private static List<Curve> rttCurve_list = new List<Curve>();
+        private static List<Curve> luffEdge_list = new List<Curve>();
         private static bool earlier_reload_button = false;
 
         public class PanelSolver
@@ -1833,15 +1833,15 @@ namespace CurveTools
             private void ExtractEdges()
             {
                 seamEdge_list = new List<Curve>();
-                lttCurve_list = new List<Curve>();
-                rttCurve_list = new List<Curve>();
+                upperEdge_list = new List<Curve>();
+                luffEdge_list = new List<Curve>();
                 for (int i = 0; i < panelBuilders.Count; i++)
                 {
-                    SampleClipJasIndividual(
+                    FindPanelEdges(
                             panelBuilders[i],
                             out Curve seamCurve,
-                            out Curve ltt,
-                            out Curve rtt
+                            out Curve upperEdge,
+                            out Curve luffEdge
                     );
 
                     if (seamCurve != null)
@@ -1850,16 +1850,16 @@ namespace CurveTools
                         panelBuilders[i].Sections.Add(seamCurve);
                     }
 
-                    if (ltt != null)
+                    if (upperEdge != null)
                     {
-                        lttCurve_list.Add(ltt);
-                        panelBuilders[i].Edges.Add(ltt);
+                        upperEdge_list.Add(upperEdge);
+                        panelBuilders[i].Edges.Add(upperEdge);
                     }
 
-                    if (rtt != null)
+                    if (luffEdge != null)
                     {
-                        rttCurve_list.Add(rtt);
-                        panelBuilders[i].SetLuffEdge(rtt.DuplicateCurve());
+                        luffEdge_list.Add(luffEdge);
+                        panelBuilders[i].SetLuffEdge(luffEdge.DuplicateCurve());
                     }
                 }
             }
@@ -1868,15 +1868,14 @@ namespace CurveTools
             /// The first panel has only upper corners, so no seam edge. The last panel has only
             /// lower corners, so no upper edge. Other panels need all four matched vertices.
             /// </summary>
-            private void SampleClipJasIndividual(
+            private void FindPanelEdges(
                     BrepPatch br_instance,
                     out Curve seamCurve,
-                    out Curve ltt,
-                    out Curve rtt
+                    out Curve upperEdge,
+                    out Curve luffEdge
             )
             {
-                BrepVertexList accentList = br_instance.SecondBrep.Vertices;
-                List<BrepVertex> useVertexList_t = GetVertex(br_instance, accentList);
+                List<BrepVertex> useVertexList_t = GetVertex(br_instance, br_instance.SecondBrep.Vertices);
 
                 BrepVertex start_1 = null;
                 BrepVertex end_1 = null;
@@ -1903,11 +1902,11 @@ namespace CurveTools
                 int RLUpper = -1;
                 if (br_instance.IsLast)
                 {
-                    ltt = null;
+                    upperEdge = null;
                 }
                 else
                 {
-                    ltt = findSharedEdge(br_instance, start_1, end_1, out RLUpper);
+                    upperEdge = findSharedEdge(br_instance, start_1, end_1, out RLUpper);
                 }
 
                 int RLLower = -1;
@@ -1920,7 +1919,7 @@ namespace CurveTools
                     seamCurve = findSharedEdge(br_instance, start_2, end_2, out RLLower);
                 }
 
-                rtt = cutOutJoinCurve(br_instance, start_1, start_2, RLUpper, RLLower);
+                luffEdge = cutOutJoinCurve(br_instance, start_1, start_2, RLUpper, RLLower);
             }
 
             /// <summary>
