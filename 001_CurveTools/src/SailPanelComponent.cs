@@ -1950,21 +1950,20 @@ namespace CurveTools
                 for (int j = 0; j < point.Count; j++)
                 {
                     double minLength = double.MaxValue;
-                    int country = -1;
+                    int nearest = -1;
                     for (int i = 0; i < vertices_t.Count; i++)
                     {
-                        Point3d de = vertices_t[i].Location;
-                        double temp_length = point[j].DistanceTo(de);
-                        if (temp_length < minLength)
+                        double distance = point[j].DistanceTo(vertices_t[i].Location);
+                        if (distance < minLength)
                         {
-                            minLength = temp_length;
-                            country = i;
+                            minLength = distance;
+                            nearest = i;
                         }
                     }
 
-                    if (country != -1)
+                    if (nearest != -1)
                     {
-                        temp_t.Add(vertices_t[country]);
+                        temp_t.Add(vertices_t[nearest]);
                     }
                 }
 
