@@ -1738,13 +1738,13 @@ namespace CurveTools
                 Point3d startPoint = startPoints[0] + new Point3d(0, -8000, 0);
                 double angle = 0;
                 double deviation = 0;
-                double temp_ang = 0;
-                double temp_user_x = 0;
-                double temp_user_y = 0;
+                double nextAngle = 0;
+                double shiftX = 0;
+                double shiftY = 0;
                 // deviation is 0, so arg_main is 0 and mainVect is +X.
                 double arg_main = -deviation * panelBuilders.Count / 2 + 0;
                 Vector3d mainVect = new Vector3d(Math.Cos(arg_main / radiansToDegrees), Math.Sin(arg_main / radiansToDegrees), 0);
-                double zzz = calculationForAngles(mainVect, panelBuilders[0].CornerD - panelBuilders[0].CornerC);
+                double firstAngle = calculationForAngles(mainVect, panelBuilders[0].CornerD - panelBuilders[0].CornerC);
 
                 for (int index = 0; index < panelBuilders.Count; index++)
                 {
@@ -1757,7 +1757,7 @@ namespace CurveTools
                                 -panelBuilders[index].CornerC.Y
                         );
                         panelBuilders[0].Rotate(
-                                zzz,
+                                firstAngle,
                                 panelBuilders[0].CornerC
                         );
                     }
@@ -1771,32 +1771,31 @@ namespace CurveTools
                     );
                     if (index != 0)
                     {
-                        Point3d vertivalPoint = panelBuilders[index].CornerA;
                         panelBuilders[index].Rotate(
-                                temp_ang,
-                                vertivalPoint
+                                nextAngle,
+                                panelBuilders[index].CornerA
                         );
                     }
 
                     if (index != panelBuilders.Count - 1)
                     {
-                        Point3d flow = panelBuilders[index].CornerC;
-                        Point3d ssss = panelBuilders[index].CornerD;
-                        Point3d ed = panelBuilders[index + 1].CornerA;
-                        Point3d end2 = panelBuilders[index + 1].CornerB;
+                        Point3d cornerC = panelBuilders[index].CornerC;
+                        Point3d cornerD = panelBuilders[index].CornerD;
+                        Point3d nextCornerA = panelBuilders[index + 1].CornerA;
+                        Point3d nextCornerB = panelBuilders[index + 1].CornerB;
                         // The shift is computed from the previous panel's CornerC after that panel
                         // was placed, and the next panel's CornerA before it is moved. The
                         // difference is exactly the move that joins the two corners.
-                        temp_user_x = flow.X - ed.X;
-                        temp_user_y = flow.Y - ed.Y;
-                        startPoint = new Point3d(temp_user_x, temp_user_y, 0);
-                        Vector3d up11 = new Vector3d(ssss - flow);
-                        Vector3d up22 = new Vector3d(end2 - ed);
+                        shiftX = cornerC.X - nextCornerA.X;
+                        shiftY = cornerC.Y - nextCornerA.Y;
+                        startPoint = new Point3d(shiftX, shiftY, 0);
+                        Vector3d edgeCD = cornerD - cornerC;
+                        Vector3d nextEdgeAB = nextCornerB - nextCornerA;
                         // The result is the angle from the C→D edge of this panel to the A→B edge
                         // of the next one. Rotating the next panel by its negative about CornerA
                         // makes the two shared edges line up.
-                        angle = calculationForAngles(up11, up22);
-                        temp_ang = deviation / radiansToDegrees - angle;
+                        angle = calculationForAngles(edgeCD, nextEdgeAB);
+                        nextAngle = deviation / radiansToDegrees - angle;
                     }
                 }
 
@@ -1816,13 +1815,13 @@ namespace CurveTools
                 }
                 Point3d s = panelBuilders[0].CornerC;
                 Point3d e = panelBuilders[panelBuilders.Count - 1].CornerA;
-                Vector3d up1 = s - e;
-                up1.Unitize();
-                Vector3d up12 = new Vector3d(1, 0, 0);
-                double zzz = calculationForAngles(up1, up12);
+                Vector3d chain = s - e;
+                chain.Unitize();
+                Vector3d xAxis = new Vector3d(1, 0, 0);
+                double chainAngle = calculationForAngles(chain, xAxis);
                 for (int index = 0; index < panelBuilders.Count; index++)
                 {
-                    panelBuilders[index].Rotate(zzz, panelBuilders[0].CornerC);
+                    panelBuilders[index].Rotate(chainAngle, panelBuilders[0].CornerC);
                 }
             }
 
