@@ -1263,7 +1263,7 @@ namespace CurveTools
             private List<Curve> PullCurvesToPanels()
             {
                 panelCurves = new List<Curve>();
-                double ko = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
+                double modelTolerance = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
                 panelBuilders = new List<BrepPatch>();
                 for (int index = 0; index < cutBreps.Count; index++)
                 {
@@ -1274,15 +1274,15 @@ namespace CurveTools
                     panelBuilders.Add(br_instance);
                     for (int i = 0; i < unrollInputs.Count; i++)
                     {
-                        Curve linedup = unrollInputs[i].GuideCurve;
-                        if (linedup != null)
+                        Curve guide = unrollInputs[i].GuideCurve;
+                        if (guide != null)
                         {
-                            Curve[] ctrimC = linedup.PullToBrepFace(panelBreps[index].Faces[0], ko);
+                            Curve[] pulled = guide.PullToBrepFace(panelBreps[index].Faces[0], modelTolerance);
                             bool reversed = unrollInputs[i].Reversed;
                             bool trim = unrollInputs[i].Trim;
                             bool extend = unrollInputs[i].Extend;
                             double tolerance = unrollInputs[i].Tolerance;
-                            foreach (Curve c in ctrimC)
+                            foreach (Curve c in pulled)
                             {
                                 Curve cc;
                                 // One unit is trimmed off the start of pieces on the first panel
@@ -1363,22 +1363,22 @@ namespace CurveTools
                         Curve dup = UserLines[i].DuplicateCurve();
                         dup.Translate(0, 0, -1000);
                         Brep srf = Surface.CreateExtrusion(dup, new Vector3d(0, 0, 3000)).ToBrep();
-                        double ko = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
+                        double modelTolerance = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
                         Curve[] curveDs;
                         Point3d[] pointDs;
-                        Intersection.BrepBrep(tempBrep, srf, ko, out curveDs, out pointDs);
+                        Intersection.BrepBrep(tempBrep, srf, modelTolerance, out curveDs, out pointDs);
                         // If no tension is given for a line, 5 is used. If no type is given, type
                         // 0 is used.
-                        double anagePower = 5;
-                        int pullNum = 0;
+                        double tension = 5;
+                        int lineType = 0;
                         if (i < UserLineTensions.Count)
                         {
-                            anagePower = UserLineTensions[i];
+                            tension = UserLineTensions[i];
                         }
 
                         if (i < UserLineTypes.Count)
                         {
-                            pullNum = UserLineTypes[i];
+                            lineType = UserLineTypes[i];
                         }
                         foreach (Curve c in curveDs)
                         {
@@ -1388,7 +1388,7 @@ namespace CurveTools
                                 // UserLineMovable must have an entry for every user line. It is
                                 // read here without a bounds check.
                                 panelBuilders[brepIndex].SeamFlags.Add(UserLineMovable[i]);
-                                panelBuilders[brepIndex].GetWeights().Add(anagePower);
+                                panelBuilders[brepIndex].GetWeights().Add(tension);
                                 panelBuilders[brepIndex].GetGuideFlags().Add(false);
                                 panelBuilders[brepIndex].ClosedFlags.Add(false);
                                 panelBuilders[brepIndex].ReversedFlags.Add(false);
@@ -1396,15 +1396,15 @@ namespace CurveTools
                                 // still boundaries, but they appear in none of the output lists.
                                 if (UserLineMovable[i])
                                 {
-                                    if (pullNum == 1)
+                                    if (lineType == 1)
                                     {
                                         MovingCurves.Add(c);
                                     }
-                                    else if (pullNum == 2)
+                                    else if (lineType == 2)
                                     {
                                         Break1Curves.Add(c);
                                     }
-                                    else if (pullNum == 3)
+                                    else if (lineType == 3)
                                     {
                                         Break2Curves.Add(c);
                                     }
