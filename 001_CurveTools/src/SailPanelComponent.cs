@@ -85,10 +85,10 @@ namespace CurveTools
             bool reload_button = false;
             DA.GetData(StringTable.GetCachedString335(), ref reload_button);
             buttonAction = ButtonIn(reload_button);
-            if (!documentOpened)
+            if (!openHandlerAdded)
             {
-                RhinoDoc.EndOpenDocument += ReloadActiveObject;
-                documentOpened = true;
+                RhinoDoc.EndOpenDocument += ResetHeightOnOpen;
+                openHandlerAdded = true;
             }
             MinHeight = 1.0;
             if (CurrentHeight < MinHeight)
@@ -237,7 +237,7 @@ namespace CurveTools
         /// <summary>
         /// Opening a document starts the height search from the default again.
         /// </summary>
-        private void ReloadActiveObject(object sender, DocumentOpenEventArgs e)
+        private void ResetHeightOnOpen(object sender, DocumentOpenEventArgs e)
         {
             CurrentHeight = DefaultHeight;
         }
@@ -265,7 +265,7 @@ namespace CurveTools
         public static double DefaultHeight = 250;
         public static double MinHeight = 51;
         public static double CurrentHeight = DefaultHeight;
-        public static bool documentOpened = false;
+        public static bool openHandlerAdded = false;
         /// <summary>
         /// BuildBreps and the edge step fill these lists, and SetOutputs returns them. A run that
         /// does not trim returns the previous run's lists.
@@ -289,7 +289,7 @@ namespace CurveTools
             private Curve sailShape;
             private Surface cutterSurface;
             private bool hasAnchor;
-            public bool showBoom;
+            public bool reloadButton;
             private bool hasUserLines;
             private bool rebuildLoft;
             private double boomCutout;
@@ -416,7 +416,7 @@ namespace CurveTools
                     dataAccess.GetDataList(StringTable.GetCachedString333(), UserLines);
                 }
                 hasUserLines = UserLines.Count != 0;
-                dataAccess.GetData(StringTable.GetCachedString335(), ref showBoom);
+                dataAccess.GetData(StringTable.GetCachedString335(), ref reloadButton);
                 dataAccess.GetData(StringTable.GetCachedString337(), ref rebuildLoft);
                 if (hasUserLines)
                 {
