@@ -674,13 +674,13 @@ namespace CurveTools
                         isStartPointInside = true;
                     }
 
-                    bool ieEndPointInside = false;
+                    bool isEndPointInside = false;
                     if (dup.ClosestPoint(ee).DistanceTo(ee) < 0.001)
                     {
-                        ieEndPointInside = true;
+                        isEndPointInside = true;
                     }
 
-                    if (isStartPointInside || ieEndPointInside)
+                    if (isStartPointInside || isEndPointInside)
                     {
                         return false;
                     }
@@ -699,8 +699,8 @@ namespace CurveTools
             /// </summary>
             private void divisionToSeamAndOuter(int index, int i, List<Curve> seamcurve_list2, List<Curve> outerCurve_list)
             {
-                double extender = 2;
-                double outerExtend = 500;
+                double outerExtension = 2;
+                double guideExtension = 500;
 
                 if (panelBuilders[index].SeamFlags[i])
                 {
@@ -709,10 +709,10 @@ namespace CurveTools
                         Curve c1 = panelBuilders[index].SideCurves[i].Extend(CurveEnd.Both, seamExtension, CurveExtensionStyle.Line);
                         if (panelBuilders[index].GetGuideFlags()[i])
                         {
-                            c1 = panelBuilders[index].SideCurves[i].Extend(CurveEnd.Both, outerExtend, CurveExtensionStyle.Line);
+                            c1 = panelBuilders[index].SideCurves[i].Extend(CurveEnd.Both, guideExtension, CurveExtensionStyle.Line);
                         }
 
-                        Curve c2 = panelBuilders[index].SideCurves[i].Extend(CurveEnd.Both, extender, CurveExtensionStyle.Line);
+                        Curve c2 = panelBuilders[index].SideCurves[i].Extend(CurveEnd.Both, outerExtension, CurveExtensionStyle.Line);
                         panelBuilders[index].Trims.Add(c1);
                         seamcurve_list2.Add(c1);
                         c1.SetUserString(StringTable.GetCachedString472(), panelBuilders[index].GetWeights()[i].ToString());
