@@ -658,8 +658,8 @@ namespace CurveTools
             /// </summary>
             private bool curveIntersectWithBrepEdges(Curve c, Brep brep)
             {
-                Point3d s = new Point3d(c.PointAtStart);
-                Point3d e = new Point3d(c.PointAtEnd);
+                Point3d s = c.PointAtStart;
+                Point3d e = c.PointAtEnd;
                 Brep dup = brep.DuplicateBrep();
                 Transform planarTransform = Rhino.Geometry.Transform.PlanarProjection(Plane.WorldXY);
                 Point3d ss = planarTransform * s;
@@ -833,7 +833,7 @@ namespace CurveTools
             {
                 if (useCurves)
                 {
-                    luffApex = new Point3d(startPoints[0]);
+                    luffApex = startPoints[0];
                     luffApex += new Point3d(1, -1, 0);
                     Curve luff;
                     if (!rebuildLoft)
@@ -1110,7 +1110,7 @@ namespace CurveTools
                 double radius = center.DistanceTo(point);
                 // The normal is the center→point direction turned 90° about Z. The circle plane
                 // therefore contains that direction and, for a horizontal direction, world Z too.
-                Vector3d normal = new Vector3d(point - center);
+                Vector3d normal = point - center;
                 normal.Rotate(Math.PI / 2, new Vector3d(0, 0, 1));
                 Plane plane = new Plane(center, normal);
                 Circle circle = new Circle(plane, center, radius);
@@ -2099,8 +2099,8 @@ namespace CurveTools
             /// </summary>
             private double calculationForAngles(Vector3d first, Vector3d second)
             {
-                Vector3d firstUnit = new Vector3d(first);
-                Vector3d secondUnit = new Vector3d(second);
+                Vector3d firstUnit = first;
+                Vector3d secondUnit = second;
                 firstUnit.Unitize();
                 secondUnit.Unitize();
                 double firstAngle = Math.Atan2(firstUnit.Y, firstUnit.X);
