@@ -697,7 +697,7 @@ namespace CurveTools
             /// become outer curves lengthened by 2, and both carry the weight and reversed flag as
             /// user strings. Unflagged boundaries go to outer unchanged.
             /// </summary>
-            private void divisionToSeamAndOuter(int index, int i, List<Curve> seamcurve_list2, List<Curve> outerCurve_list)
+            private void divisionToSeamAndOuter(int index, int i, List<Curve> seamCurves, List<Curve> outerCurves)
             {
                 double outerExtension = 2;
                 double guideExtension = 500;
@@ -714,12 +714,12 @@ namespace CurveTools
 
                         Curve c2 = panelBuilders[index].SideCurves[i].Extend(CurveEnd.Both, outerExtension, CurveExtensionStyle.Line);
                         panelBuilders[index].Trims.Add(c1);
-                        seamcurve_list2.Add(c1);
+                        seamCurves.Add(c1);
                         c1.SetUserString(StringTable.GetCachedString472(), panelBuilders[index].GetWeights()[i].ToString());
                         c1.SetUserString(StringTable.GetCachedString473(), panelBuilders[index].ReversedFlags[i].ToString());
                         c2.SetUserString(StringTable.GetCachedString472(), panelBuilders[index].GetWeights()[i].ToString());
                         c2.SetUserString(StringTable.GetCachedString473(), panelBuilders[index].ReversedFlags[i].ToString());
-                        outerCurve_list.Add(c2);
+                        outerCurves.Add(c2);
                     }
                 }
                 else
