@@ -21,22 +21,22 @@ namespace CurveTools
     public List<Curve> Sections = new List<Curve>(), Edges = new List<Curve>();
 
     public List<bool> SeamFlags = new List<bool>();
-    private List<bool> flags = new List<bool>();
-    private int index;
-    private Curve curve;
+    private List<bool> guideFlags = new List<bool>();
+    private int luffEdgeIndex;
+    private Curve luffEdge;
     private List<double> weights = new List<double>();
     public List<bool> ClosedFlags = new List<bool>();
     public List<bool> ReversedFlags = new List<bool>();
 
     public List<Curve> Trims = new List<Curve>();
-    public bool IsClosed, IsFlipped;
+    public bool IsFirst, IsLast;
 
     /// <summary>
     /// Shifts within the XY plane by (x, y), leaving Z unchanged. Only SecondBrep, SideCurves, both
     /// caps and the four corners move; all other geometry stays put. SecondBrep must be non-null,
     /// but either cap may be null.
     /// </summary>
-    public void Translate4(double x, double y)
+    public void Translate(double x, double y)
     {
       SecondBrep.Translate(x, y, 0);
       for (int i = 0; i < SideCurves.Count; i++)
@@ -57,10 +57,10 @@ namespace CurveTools
     }
 
     /// <summary>
-    /// Turns the same items as Translate4 about the vertical axis through centre. RhinoCommon takes
+    /// Turns the same items as Translate about the vertical axis through centre. RhinoCommon takes
     /// the angle in radians, counterclockwise seen from +Z.
     /// </summary>
-    public void Rotate3(double angle, Point3d centre)
+    public void Rotate(double angle, Point3d centre)
     {
       SecondBrep.Rotate(angle, new Vector3d(0, 0, 1), centre);
       for (int i = 0; i < SideCurves.Count; i++)
@@ -82,36 +82,36 @@ namespace CurveTools
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public List<bool> GetFlags()
+    public List<bool> GetGuideFlags()
     {
-      return flags;
+      return guideFlags;
     }
     [System.Runtime.CompilerServices.SpecialName]
-    public void SetFlags(List<bool> value)
+    public void SetGuideFlags(List<bool> value)
     {
-      flags = value;
-    }
-
-    [System.Runtime.CompilerServices.SpecialName]
-    public int GetIndex()
-    {
-      return index;
-    }
-    [System.Runtime.CompilerServices.SpecialName]
-    internal void SetIndex(int value)
-    {
-      index = value;
+      guideFlags = value;
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public Curve GetCurve()
+    public int GetLuffEdgeIndex()
     {
-      return curve;
+      return luffEdgeIndex;
     }
     [System.Runtime.CompilerServices.SpecialName]
-    public void SetCurve(Curve value)
+    internal void SetLuffEdgeIndex(int value)
     {
-      curve = value;
+      luffEdgeIndex = value;
+    }
+
+    [System.Runtime.CompilerServices.SpecialName]
+    public Curve GetLuffEdge()
+    {
+      return luffEdge;
+    }
+    [System.Runtime.CompilerServices.SpecialName]
+    public void SetLuffEdge(Curve value)
+    {
+      luffEdge = value;
     }
 
     [System.Runtime.CompilerServices.SpecialName]

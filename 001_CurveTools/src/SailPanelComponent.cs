@@ -85,10 +85,10 @@ namespace CurveTools
             bool reload_button = false;
             DA.GetData(StringTable.GetCachedString335(), ref reload_button);
             buttonAction = ButtonIn(reload_button);
-            if (!documentOpened)
+            if (!openHandlerAdded)
             {
-                RhinoDoc.EndOpenDocument += ReloadActiveObject;
-                documentOpened = true;
+                RhinoDoc.EndOpenDocument += ResetHeightOnOpen;
+                openHandlerAdded = true;
             }
             MinHeight = 1.0;
             if (CurrentHeight < MinHeight)
@@ -159,9 +159,9 @@ namespace CurveTools
             DA.SetDataList(StringTable.GetCachedString366(), solver.PanelEdgeCurves);
             DA.SetDataList(StringTable.GetCachedString363(), solver.FlatBreps);
             DA.SetDataList(StringTable.GetCachedString021(), seamEdge_list);
-            DA.SetDataList(StringTable.GetCachedString023(), lttCurve_list);
+            DA.SetDataList(StringTable.GetCachedString023(), upperEdge_list);
             DA.SetDataList(StringTable.GetCachedString384(), outerCurve_list);
-            DA.SetDataList(StringTable.GetCachedString386(), rttCurve_list);
+            DA.SetDataList(StringTable.GetCachedString386(), luffEdge_list);
             DA.SetDataList(StringTable.GetCachedString392(), solver.ProfileCurves);
             DA.SetDataList(StringTable.GetCachedString394(), solver.ProfilePoints);
             DA.SetDataList(StringTable.GetCachedString396(), solver.SeamOutlines);
@@ -237,7 +237,7 @@ namespace CurveTools
         /// <summary>
         /// Opening a document starts the height search from the default again.
         /// </summary>
-        private void ReloadActiveObject(object sender, DocumentOpenEventArgs e)
+        private void ResetHeightOnOpen(object sender, DocumentOpenEventArgs e)
         {
             CurrentHeight = DefaultHeight;
         }
@@ -265,7 +265,7 @@ namespace CurveTools
         public static double DefaultHeight = 250;
         public static double MinHeight = 51;
         public static double CurrentHeight = DefaultHeight;
-        public static bool documentOpened = false;
+        public static bool openHandlerAdded = false;
         /// <summary>
         /// BuildBreps and the edge step fill these lists, and SetOutputs returns them. A run that
         /// does not trim returns the previous run's lists.
@@ -275,9 +275,9 @@ namespace CurveTools
         private static List<Curve> seamcurve_list = new List<Curve>();
         private static List<Curve> outerCurve_list = new List<Curve>();
         private static List<Curve> outer = new List<Curve>();
-        private static List<Curve> lttCurve_list = new List<Curve>();
+        private static List<Curve> upperEdge_list = new List<Curve>();
         private static List<Curve> seamEdge_list = new List<Curve>();
-        private static List<Curve> rttCurve_list = new List<Curve>();
+        private static List<Curve> luffEdge_list = new List<Curve>();
         private static bool earlier_reload_button = false;
 
         public class PanelSolver
@@ -289,7 +289,7 @@ namespace CurveTools
             private Curve sailShape;
             private Surface cutterSurface;
             private bool hasAnchor;
-            public bool showBoom;
+            public bool reloadButton;
             private bool hasUserLines;
             private bool rebuildLoft;
             private double boomCutout;
@@ -416,7 +416,7 @@ namespace CurveTools
                     dataAccess.GetDataList(StringTable.GetCachedString333(), UserLines);
                 }
                 hasUserLines = UserLines.Count != 0;
-                dataAccess.GetData(StringTable.GetCachedString335(), ref showBoom);
+                dataAccess.GetData(StringTable.GetCachedString335(), ref reloadButton);
                 dataAccess.GetData(StringTable.GetCachedString337(), ref rebuildLoft);
                 if (hasUserLines)
                 {
@@ -658,8 +658,8 @@ namespace CurveTools
             /// </summary>
             private bool curveIntersectWithBrepEdges(Curve c, Brep brep)
             {
-                Point3d s = new Point3d(c.PointAtStart);
-                Point3d e = new Point3d(c.PointAtEnd);
+                Point3d s = c.PointAtStart;
+                Point3d e = c.PointAtEnd;
                 Brep dup = brep.DuplicateBrep();
                 Transform planarTransform = Rhino.Geometry.Transform.PlanarProjection(Plane.WorldXY);
                 Point3d ss = planarTransform * s;
@@ -674,13 +674,13 @@ namespace CurveTools
                         isStartPointInside = true;
                     }
 
-                    bool ieEndPointInside = false;
+                    bool isEndPointInside = false;
                     if (dup.ClosestPoint(ee).DistanceTo(ee) < 0.001)
                     {
-                        ieEndPointInside = true;
+                        isEndPointInside = true;
                     }
 
-                    if (isStartPointInside || ieEndPointInside)
+                    if (isStartPointInside || isEndPointInside)
                     {
                         return false;
                     }
@@ -693,33 +693,33 @@ namespace CurveTools
 
             /// <summary>
             /// Sorts one boundary by its seam flag. Flagged boundaries become trims and seam
-            /// curves, lengthened by 2, or by 500 when their flag from GetFlags is set. They also
+            /// curves, lengthened by 2, or by 500 when their flag from GetGuideFlags is set. They also
             /// become outer curves lengthened by 2, and both carry the weight and reversed flag as
             /// user strings. Unflagged boundaries go to outer unchanged.
             /// </summary>
-            private void divisionToSeamAndOuter(int index, int i, List<Curve> seamcurve_list2, List<Curve> outerCurve_list)
+            private void divisionToSeamAndOuter(int index, int i, List<Curve> seamCurves, List<Curve> outerCurves)
             {
-                double extender = 2;
-                double outerExtend = 500;
+                double outerExtension = 2;
+                double guideExtension = 500;
 
                 if (panelBuilders[index].SeamFlags[i])
                 {
                     if (i < panelBuilders[index].SideCurves.Count)
                     {
                         Curve c1 = panelBuilders[index].SideCurves[i].Extend(CurveEnd.Both, seamExtension, CurveExtensionStyle.Line);
-                        if (panelBuilders[index].GetFlags()[i])
+                        if (panelBuilders[index].GetGuideFlags()[i])
                         {
-                            c1 = panelBuilders[index].SideCurves[i].Extend(CurveEnd.Both, outerExtend, CurveExtensionStyle.Line);
+                            c1 = panelBuilders[index].SideCurves[i].Extend(CurveEnd.Both, guideExtension, CurveExtensionStyle.Line);
                         }
 
-                        Curve c2 = panelBuilders[index].SideCurves[i].Extend(CurveEnd.Both, extender, CurveExtensionStyle.Line);
+                        Curve c2 = panelBuilders[index].SideCurves[i].Extend(CurveEnd.Both, outerExtension, CurveExtensionStyle.Line);
                         panelBuilders[index].Trims.Add(c1);
-                        seamcurve_list2.Add(c1);
+                        seamCurves.Add(c1);
                         c1.SetUserString(StringTable.GetCachedString472(), panelBuilders[index].GetWeights()[i].ToString());
                         c1.SetUserString(StringTable.GetCachedString473(), panelBuilders[index].ReversedFlags[i].ToString());
                         c2.SetUserString(StringTable.GetCachedString472(), panelBuilders[index].GetWeights()[i].ToString());
                         c2.SetUserString(StringTable.GetCachedString473(), panelBuilders[index].ReversedFlags[i].ToString());
-                        outerCurve_list.Add(c2);
+                        outerCurves.Add(c2);
                     }
                 }
                 else
@@ -833,7 +833,7 @@ namespace CurveTools
             {
                 if (useCurves)
                 {
-                    luffApex = new Point3d(startPoints[0]);
+                    luffApex = startPoints[0];
                     luffApex += new Point3d(1, -1, 0);
                     Curve luff;
                     if (!rebuildLoft)
@@ -1110,7 +1110,7 @@ namespace CurveTools
                 double radius = center.DistanceTo(point);
                 // The normal is the center→point direction turned 90° about Z. The circle plane
                 // therefore contains that direction and, for a horizontal direction, world Z too.
-                Vector3d normal = new Vector3d(point - center);
+                Vector3d normal = point - center;
                 normal.Rotate(Math.PI / 2, new Vector3d(0, 0, 1));
                 Plane plane = new Plane(center, normal);
                 Circle circle = new Circle(plane, center, radius);
@@ -1263,7 +1263,7 @@ namespace CurveTools
             private List<Curve> PullCurvesToPanels()
             {
                 panelCurves = new List<Curve>();
-                double ko = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
+                double modelTolerance = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
                 panelBuilders = new List<BrepPatch>();
                 for (int index = 0; index < cutBreps.Count; index++)
                 {
@@ -1274,15 +1274,15 @@ namespace CurveTools
                     panelBuilders.Add(br_instance);
                     for (int i = 0; i < unrollInputs.Count; i++)
                     {
-                        Curve linedup = unrollInputs[i].GuideCurve;
-                        if (linedup != null)
+                        Curve guide = unrollInputs[i].GuideCurve;
+                        if (guide != null)
                         {
-                            Curve[] ctrimC = linedup.PullToBrepFace(panelBreps[index].Faces[0], ko);
+                            Curve[] pulled = guide.PullToBrepFace(panelBreps[index].Faces[0], modelTolerance);
                             bool reversed = unrollInputs[i].Reversed;
                             bool trim = unrollInputs[i].Trim;
                             bool extend = unrollInputs[i].Extend;
                             double tolerance = unrollInputs[i].Tolerance;
-                            foreach (Curve c in ctrimC)
+                            foreach (Curve c in pulled)
                             {
                                 Curve cc;
                                 // One unit is trimmed off the start of pieces on the first panel
@@ -1325,7 +1325,7 @@ namespace CurveTools
                                     panelBuilders[index].Boundaries.Add(cc);
                                     panelBuilders[index].SeamFlags.Add(reversed);
                                     panelBuilders[index].GetWeights().Add(tolerance);
-                                    panelBuilders[index].GetFlags().Add(true);
+                                    panelBuilders[index].GetGuideFlags().Add(true);
                                     panelBuilders[index].ClosedFlags.Add(trim);
                                     panelBuilders[index].ReversedFlags.Add(extend);
                                 }
@@ -1363,22 +1363,22 @@ namespace CurveTools
                         Curve dup = UserLines[i].DuplicateCurve();
                         dup.Translate(0, 0, -1000);
                         Brep srf = Surface.CreateExtrusion(dup, new Vector3d(0, 0, 3000)).ToBrep();
-                        double ko = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
+                        double modelTolerance = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
                         Curve[] curveDs;
                         Point3d[] pointDs;
-                        Intersection.BrepBrep(tempBrep, srf, ko, out curveDs, out pointDs);
+                        Intersection.BrepBrep(tempBrep, srf, modelTolerance, out curveDs, out pointDs);
                         // If no tension is given for a line, 5 is used. If no type is given, type
                         // 0 is used.
-                        double anagePower = 5;
-                        int pullNum = 0;
+                        double tension = 5;
+                        int lineType = 0;
                         if (i < UserLineTensions.Count)
                         {
-                            anagePower = UserLineTensions[i];
+                            tension = UserLineTensions[i];
                         }
 
                         if (i < UserLineTypes.Count)
                         {
-                            pullNum = UserLineTypes[i];
+                            lineType = UserLineTypes[i];
                         }
                         foreach (Curve c in curveDs)
                         {
@@ -1388,23 +1388,23 @@ namespace CurveTools
                                 // UserLineMovable must have an entry for every user line. It is
                                 // read here without a bounds check.
                                 panelBuilders[brepIndex].SeamFlags.Add(UserLineMovable[i]);
-                                panelBuilders[brepIndex].GetWeights().Add(anagePower);
-                                panelBuilders[brepIndex].GetFlags().Add(false);
+                                panelBuilders[brepIndex].GetWeights().Add(tension);
+                                panelBuilders[brepIndex].GetGuideFlags().Add(false);
                                 panelBuilders[brepIndex].ClosedFlags.Add(false);
                                 panelBuilders[brepIndex].ReversedFlags.Add(false);
                                 // Movable lines of type 0 or of any type other than 1 to 3 are
                                 // still boundaries, but they appear in none of the output lists.
                                 if (UserLineMovable[i])
                                 {
-                                    if (pullNum == 1)
+                                    if (lineType == 1)
                                     {
                                         MovingCurves.Add(c);
                                     }
-                                    else if (pullNum == 2)
+                                    else if (lineType == 2)
                                     {
                                         Break1Curves.Add(c);
                                     }
-                                    else if (pullNum == 3)
+                                    else if (lineType == 3)
                                     {
                                         Break2Curves.Add(c);
                                     }
@@ -1421,7 +1421,7 @@ namespace CurveTools
 
             /// <summary>
             /// Sets which seam curves border each panel. Panel 0 has only a lead and is marked
-            /// closed, the last panel has only a spine and is marked flipped, and middle panels
+            /// first, the last panel has only a spine and is marked last, and middle panels
             /// have both. This assumes there is at least one more sampler than the highest panel
             /// index used as a lead.
             /// </summary>
@@ -1432,12 +1432,12 @@ namespace CurveTools
                     if (brepIndex == 0)
                     {
                         panelBuilders[0].Lead = samplers[brepIndex].Curve;
-                        panelBuilders[0].IsClosed = true;
+                        panelBuilders[0].IsFirst = true;
                     }
                     else if (brepIndex == panelBuilders.Count - 1)
                     {
                         panelBuilders[brepIndex].Spine = samplers[brepIndex - 1].Curve;
-                        panelBuilders[brepIndex].IsFlipped = true;
+                        panelBuilders[brepIndex].IsLast = true;
                     }
                     else
                     {
@@ -1521,10 +1521,10 @@ namespace CurveTools
                     for (int i = 0; i < panelBuilders.Count; i++)
                     {
                         Curve trimCurve = null;
-                        if (panelBuilders[i].GetCurve() != null)
+                        if (panelBuilders[i].GetLuffEdge() != null)
                         {
                             double depth = luffFlatteners[i];
-                            Curve edge = panelBuilders[i].GetCurve();
+                            Curve edge = panelBuilders[i].GetLuffEdge();
                             Point3d start = edge.PointAtStart;
                             Point3d end = edge.PointAtEnd;
                             Curve chord = new LineCurve(start, end);
@@ -1620,21 +1620,21 @@ namespace CurveTools
                 BrepPatch patch = panelBuilders[index];
                 List<Point3d> corners = new List<Point3d>();
                 // The corner order here decides the mapping below. Spine start and end become
-                // CornerA and CornerB, and Lead start and end become CornerC and CornerD. A closed
-                // panel has only C and D, and a flipped panel only A and B.
-                if (!patch.IsClosed && !patch.IsFlipped)
+                // CornerA and CornerB, and Lead start and end become CornerC and CornerD. The first
+                // panel has only C and D, and the last panel only A and B.
+                if (!patch.IsFirst && !patch.IsLast)
                 {
                     corners.Add(patch.Spine.PointAtStart);
                     corners.Add(patch.Spine.PointAtEnd);
                     corners.Add(patch.Lead.PointAtStart);
                     corners.Add(patch.Lead.PointAtEnd);
                 }
-                else if (patch.IsClosed)
+                else if (patch.IsFirst)
                 {
                     corners.Add(patch.Lead.PointAtStart);
                     corners.Add(patch.Lead.PointAtEnd);
                 }
-                else if (patch.IsFlipped)
+                else if (patch.IsLast)
                 {
                     corners.Add(patch.Spine.PointAtStart);
                     corners.Add(patch.Spine.PointAtEnd);
@@ -1701,7 +1701,7 @@ namespace CurveTools
                     }
                 }
 
-                if (!patch.IsClosed && !patch.IsFlipped)
+                if (!patch.IsFirst && !patch.IsLast)
                 {
                     if (unrolledCorners.Count >= 4)
                     {
@@ -1711,7 +1711,7 @@ namespace CurveTools
                         patch.CornerD = unrolledCorners[3];
                     }
                 }
-                else if (patch.IsClosed)
+                else if (patch.IsFirst)
                 {
                     if (unrolledCorners.Count >= 2)
                     {
@@ -1719,7 +1719,7 @@ namespace CurveTools
                         patch.CornerD = unrolledCorners[1];
                     }
                 }
-                else if (patch.IsFlipped && unrolledCorners.Count >= 2)
+                else if (patch.IsLast && unrolledCorners.Count >= 2)
                 {
                     patch.CornerA = unrolledCorners[0];
                     patch.CornerB = unrolledCorners[1];
@@ -1738,13 +1738,13 @@ namespace CurveTools
                 Point3d startPoint = startPoints[0] + new Point3d(0, -8000, 0);
                 double angle = 0;
                 double deviation = 0;
-                double temp_ang = 0;
-                double temp_user_x = 0;
-                double temp_user_y = 0;
+                double nextAngle = 0;
+                double shiftX = 0;
+                double shiftY = 0;
                 // deviation is 0, so arg_main is 0 and mainVect is +X.
                 double arg_main = -deviation * panelBuilders.Count / 2 + 0;
                 Vector3d mainVect = new Vector3d(Math.Cos(arg_main / radiansToDegrees), Math.Sin(arg_main / radiansToDegrees), 0);
-                double zzz = calculationForAngles(mainVect, panelBuilders[0].CornerD - panelBuilders[0].CornerC);
+                double firstAngle = calculationForAngles(mainVect, panelBuilders[0].CornerD - panelBuilders[0].CornerC);
 
                 for (int index = 0; index < panelBuilders.Count; index++)
                 {
@@ -1752,12 +1752,12 @@ namespace CurveTools
                     {
                         // Moves panel 0 so that its CornerC sits at the origin before it is
                         // rotated about that corner.
-                        panelBuilders[0].Translate4(
+                        panelBuilders[0].Translate(
                                 -panelBuilders[index].CornerC.X,
                                 -panelBuilders[index].CornerC.Y
                         );
-                        panelBuilders[0].Rotate3(
-                                zzz,
+                        panelBuilders[0].Rotate(
+                                firstAngle,
                                 panelBuilders[0].CornerC
                         );
                     }
@@ -1765,38 +1765,37 @@ namespace CurveTools
                     // For panel 0 this adds the layout offset. For later panels startPoint holds
                     // the shift computed in the previous pass, which brings their CornerA onto the
                     // previous panel's CornerC.
-                    panelBuilders[index].Translate4(
+                    panelBuilders[index].Translate(
                             startPoint.X,
                             startPoint.Y
                     );
                     if (index != 0)
                     {
-                        Point3d vertivalPoint = panelBuilders[index].CornerA;
-                        panelBuilders[index].Rotate3(
-                                temp_ang,
-                                vertivalPoint
+                        panelBuilders[index].Rotate(
+                                nextAngle,
+                                panelBuilders[index].CornerA
                         );
                     }
 
                     if (index != panelBuilders.Count - 1)
                     {
-                        Point3d flow = panelBuilders[index].CornerC;
-                        Point3d ssss = panelBuilders[index].CornerD;
-                        Point3d ed = panelBuilders[index + 1].CornerA;
-                        Point3d end2 = panelBuilders[index + 1].CornerB;
+                        Point3d cornerC = panelBuilders[index].CornerC;
+                        Point3d cornerD = panelBuilders[index].CornerD;
+                        Point3d nextCornerA = panelBuilders[index + 1].CornerA;
+                        Point3d nextCornerB = panelBuilders[index + 1].CornerB;
                         // The shift is computed from the previous panel's CornerC after that panel
                         // was placed, and the next panel's CornerA before it is moved. The
                         // difference is exactly the move that joins the two corners.
-                        temp_user_x = flow.X - ed.X;
-                        temp_user_y = flow.Y - ed.Y;
-                        startPoint = new Point3d(temp_user_x, temp_user_y, 0);
-                        Vector3d up11 = new Vector3d(ssss - flow);
-                        Vector3d up22 = new Vector3d(end2 - ed);
+                        shiftX = cornerC.X - nextCornerA.X;
+                        shiftY = cornerC.Y - nextCornerA.Y;
+                        startPoint = new Point3d(shiftX, shiftY, 0);
+                        Vector3d edgeCD = cornerD - cornerC;
+                        Vector3d nextEdgeAB = nextCornerB - nextCornerA;
                         // The result is the angle from the C→D edge of this panel to the A→B edge
                         // of the next one. Rotating the next panel by its negative about CornerA
                         // makes the two shared edges line up.
-                        angle = calculationForAngles(up11, up22);
-                        temp_ang = deviation / radiansToDegrees - angle;
+                        angle = calculationForAngles(edgeCD, nextEdgeAB);
+                        nextAngle = deviation / radiansToDegrees - angle;
                     }
                 }
 
@@ -1816,13 +1815,13 @@ namespace CurveTools
                 }
                 Point3d s = panelBuilders[0].CornerC;
                 Point3d e = panelBuilders[panelBuilders.Count - 1].CornerA;
-                Vector3d up1 = s - e;
-                up1.Unitize();
-                Vector3d up12 = new Vector3d(1, 0, 0);
-                double zzz = calculationForAngles(up1, up12);
+                Vector3d chain = s - e;
+                chain.Unitize();
+                Vector3d xAxis = new Vector3d(1, 0, 0);
+                double chainAngle = calculationForAngles(chain, xAxis);
                 for (int index = 0; index < panelBuilders.Count; index++)
                 {
-                    panelBuilders[index].Rotate3(zzz, panelBuilders[0].CornerC);
+                    panelBuilders[index].Rotate(chainAngle, panelBuilders[0].CornerC);
                 }
             }
 
@@ -1833,15 +1832,15 @@ namespace CurveTools
             private void ExtractEdges()
             {
                 seamEdge_list = new List<Curve>();
-                lttCurve_list = new List<Curve>();
-                rttCurve_list = new List<Curve>();
+                upperEdge_list = new List<Curve>();
+                luffEdge_list = new List<Curve>();
                 for (int i = 0; i < panelBuilders.Count; i++)
                 {
-                    SampleClipJasIndividual(
+                    FindPanelEdges(
                             panelBuilders[i],
                             out Curve seamCurve,
-                            out Curve ltt,
-                            out Curve rtt
+                            out Curve upperEdge,
+                            out Curve luffEdge
                     );
 
                     if (seamCurve != null)
@@ -1850,44 +1849,43 @@ namespace CurveTools
                         panelBuilders[i].Sections.Add(seamCurve);
                     }
 
-                    if (ltt != null)
+                    if (upperEdge != null)
                     {
-                        lttCurve_list.Add(ltt);
-                        panelBuilders[i].Edges.Add(ltt);
+                        upperEdge_list.Add(upperEdge);
+                        panelBuilders[i].Edges.Add(upperEdge);
                     }
 
-                    if (rtt != null)
+                    if (luffEdge != null)
                     {
-                        rttCurve_list.Add(rtt);
-                        panelBuilders[i].SetCurve(rtt.DuplicateCurve());
+                        luffEdge_list.Add(luffEdge);
+                        panelBuilders[i].SetLuffEdge(luffEdge.DuplicateCurve());
                     }
                 }
             }
 
             /// <summary>
-            /// A closed panel has only upper corners, so no seam edge. A flipped panel has only
+            /// The first panel has only upper corners, so no seam edge. The last panel has only
             /// lower corners, so no upper edge. Other panels need all four matched vertices.
             /// </summary>
-            private void SampleClipJasIndividual(
+            private void FindPanelEdges(
                     BrepPatch br_instance,
                     out Curve seamCurve,
-                    out Curve ltt,
-                    out Curve rtt
+                    out Curve upperEdge,
+                    out Curve luffEdge
             )
             {
-                BrepVertexList accentList = br_instance.SecondBrep.Vertices;
-                List<BrepVertex> useVertexList_t = GetVertex(br_instance, accentList);
+                List<BrepVertex> useVertexList_t = GetVertex(br_instance, br_instance.SecondBrep.Vertices);
 
                 BrepVertex start_1 = null;
                 BrepVertex end_1 = null;
                 BrepVertex start_2 = null;
                 BrepVertex end_2 = null;
-                if (br_instance.IsClosed && useVertexList_t.Count >= 2)
+                if (br_instance.IsFirst && useVertexList_t.Count >= 2)
                 {
                     start_1 = useVertexList_t[0];
                     end_1 = useVertexList_t[1];
                 }
-                else if (br_instance.IsFlipped && useVertexList_t.Count >= 2)
+                else if (br_instance.IsLast && useVertexList_t.Count >= 2)
                 {
                     start_2 = useVertexList_t[0];
                     end_2 = useVertexList_t[1];
@@ -1901,17 +1899,17 @@ namespace CurveTools
                 }
 
                 int RLUpper = -1;
-                if (br_instance.IsFlipped)
+                if (br_instance.IsLast)
                 {
-                    ltt = null;
+                    upperEdge = null;
                 }
                 else
                 {
-                    ltt = findSharedEdge(br_instance, start_1, end_1, out RLUpper);
+                    upperEdge = findSharedEdge(br_instance, start_1, end_1, out RLUpper);
                 }
 
                 int RLLower = -1;
-                if (br_instance.IsClosed)
+                if (br_instance.IsFirst)
                 {
                     seamCurve = null;
                 }
@@ -1920,7 +1918,7 @@ namespace CurveTools
                     seamCurve = findSharedEdge(br_instance, start_2, end_2, out RLLower);
                 }
 
-                rtt = cutOutJoinCurve(br_instance, start_1, start_2, RLUpper, RLLower);
+                luffEdge = cutOutJoinCurve(br_instance, start_1, start_2, RLUpper, RLLower);
             }
 
             /// <summary>
@@ -1931,12 +1929,12 @@ namespace CurveTools
             {
                 List<BrepVertex> temp_t = new List<BrepVertex>();
                 List<Point3d> point = new List<Point3d>();
-                if (br_instance.IsClosed)
+                if (br_instance.IsFirst)
                 {
                     point.Add(br_instance.CornerC);
                     point.Add(br_instance.CornerD);
                 }
-                else if (br_instance.IsFlipped)
+                else if (br_instance.IsLast)
                 {
                     point.Add(br_instance.CornerA);
                     point.Add(br_instance.CornerB);
@@ -1951,21 +1949,20 @@ namespace CurveTools
                 for (int j = 0; j < point.Count; j++)
                 {
                     double minLength = double.MaxValue;
-                    int country = -1;
+                    int nearest = -1;
                     for (int i = 0; i < vertices_t.Count; i++)
                     {
-                        Point3d de = vertices_t[i].Location;
-                        double temp_length = point[j].DistanceTo(de);
-                        if (temp_length < minLength)
+                        double distance = point[j].DistanceTo(vertices_t[i].Location);
+                        if (distance < minLength)
                         {
-                            minLength = temp_length;
-                            country = i;
+                            minLength = distance;
+                            nearest = i;
                         }
                     }
 
-                    if (country != -1)
+                    if (nearest != -1)
                     {
-                        temp_t.Add(vertices_t[country]);
+                        temp_t.Add(vertices_t[nearest]);
                     }
                 }
 
@@ -1973,7 +1970,7 @@ namespace CurveTools
             }
 
             /// <summary>
-            /// For closed and flipped panels, picks the other edge at the start vertex. The loop
+            /// For the first and last panels, picks the other edge at the start vertex. The loop
             /// leaves the last index that differs from the shared one, which for a two-edge vertex
             /// is the single other edge. For a full panel, the edge shared by the two start
             /// vertices is used.
@@ -1985,7 +1982,7 @@ namespace CurveTools
                     int RLLower)
             {
                 Curve joinCurve = null;
-                if (br_instance.IsFlipped)
+                if (br_instance.IsLast)
                 {
                     if (RLLower != -1)
                     {
@@ -1998,10 +1995,10 @@ namespace CurveTools
                             }
                         }
                         joinCurve = br_instance.SecondBrep.Edges[start_2.EdgeIndices()[edgeIndex]];
-                        br_instance.SetIndex(edgeIndex);
+                        br_instance.SetLuffEdgeIndex(edgeIndex);
                     }
                 }
-                else if (br_instance.IsClosed)
+                else if (br_instance.IsFirst)
                 {
                     if (RLUpper != -1)
                     {
@@ -2014,14 +2011,14 @@ namespace CurveTools
                             }
                         }
                         joinCurve = br_instance.SecondBrep.Edges[start_1.EdgeIndices()[edgeIndex]];
-                        br_instance.SetIndex(edgeIndex);
+                        br_instance.SetLuffEdgeIndex(edgeIndex);
                     }
                 }
                 else
                 {
                     int edgeIndex;
                     joinCurve = findSharedEdge(br_instance, start_2, start_1, out edgeIndex);
-                    br_instance.SetIndex(edgeIndex);
+                    br_instance.SetLuffEdgeIndex(edgeIndex);
                 }
 
                 return joinCurve?.DuplicateCurve();
@@ -2102,8 +2099,8 @@ namespace CurveTools
             /// </summary>
             private double calculationForAngles(Vector3d first, Vector3d second)
             {
-                Vector3d firstUnit = new Vector3d(first);
-                Vector3d secondUnit = new Vector3d(second);
+                Vector3d firstUnit = first;
+                Vector3d secondUnit = second;
                 firstUnit.Unitize();
                 secondUnit.Unitize();
                 double firstAngle = Math.Atan2(firstUnit.Y, firstUnit.X);
