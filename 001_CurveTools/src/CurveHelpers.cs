@@ -1104,7 +1104,7 @@ namespace CurveTools
         }
         #endregion
         #region Store Geometry In Document
-        public static void AddBrepsToLayer(Color col, string matName, string layerName, List<PolylineCurve> plines, string relativeLayer = "", int wiredensity = -1)
+        public static void AddToLayer(Color col, string matName, string layerName, List<PolylineCurve> plines, string relativeLayer = "", int wiredensity = -1)
         {
             RhinoDoc doc = RhinoDoc.ActiveDoc;
             ObjectAttributes objAtt = new ObjectAttributes();
@@ -1144,7 +1144,7 @@ namespace CurveTools
             SaveGuidsToDocument(Guids, matName, layerName);
             RhinoDoc.ActiveDoc.Views.Redraw();
         }
-        public static void AddBrepsToLayer(Color col, string matName, string layerName, List<Point3d> points, string relativeLayer = "", int wiredensity = -1)
+        public static void AddToLayer(Color col, string matName, string layerName, List<Point3d> points, string relativeLayer = "", int wiredensity = -1)
         {
             RhinoDoc doc = RhinoDoc.ActiveDoc;
             ObjectAttributes objAtt = new ObjectAttributes();
@@ -1174,7 +1174,7 @@ namespace CurveTools
             SaveGuidsToDocument(Guids, matName, layerName);
             RhinoDoc.ActiveDoc.Views.Redraw();
         }
-        public static void AddBrepsToLayer(Color col, string matName, string layerName, List<Curve> crvs, string relativeLayer = "", int wiredensity = -1)
+        public static void AddToLayer(Color col, string matName, string layerName, List<Curve> crvs, string relativeLayer = "", int wiredensity = -1)
         {
             RhinoDoc doc = RhinoDoc.ActiveDoc;
             ObjectAttributes objAtt = new ObjectAttributes();
@@ -1208,7 +1208,7 @@ namespace CurveTools
             // curves.
             SaveGuidsToDocument(Guids, matName, layerName);
         }
-        public static void AddBrepsToLayer(Color col, string matName, string layerName, List<Brep> crvs, string relativeLayer = "", int wiredensity = -1)
+        public static void AddToLayer(Color col, string matName, string layerName, List<Brep> crvs, string relativeLayer = "", int wiredensity = -1)
         {
             RhinoDoc doc = RhinoDoc.ActiveDoc;
             ObjectAttributes objAtt = new ObjectAttributes();
@@ -1241,7 +1241,7 @@ namespace CurveTools
             SaveGuidsToDocument(Guids, matName, layerName);
             RhinoDoc.ActiveDoc.Views.Redraw();
         }
-        public static void AddBrepsToLayer(Color col, string matName, string layerName, List<LineCurve> crvs, string relativeLayer = "", int wiredensity = -1)
+        public static void AddToLayer(Color col, string matName, string layerName, List<LineCurve> crvs, string relativeLayer = "", int wiredensity = -1)
         {
             RhinoDoc doc = RhinoDoc.ActiveDoc;
             ObjectAttributes objAtt = new ObjectAttributes();

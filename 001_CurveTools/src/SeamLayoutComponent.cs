@@ -793,8 +793,8 @@ namespace CurveTools
 
             foreach (Guid nextAB in lstguid)
             {
-                Rhino.DocObjects.RhinoObject _RO = doc.Objects.FindId(nextAB);
-                if (_RO != null && _RO.Geometry is Brep b)
+                Rhino.DocObjects.RhinoObject obj = doc.Objects.FindId(nextAB);
+                if (obj != null && obj.Geometry is Brep b)
                 {
                     AreaMassProperties amp = AreaMassProperties.Compute(b);
                     if (amp != null)

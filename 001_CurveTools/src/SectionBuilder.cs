@@ -181,7 +181,7 @@ namespace CurveTools
             }
 
             var dividers = CreateDividerCurves(distances, pieces);
-            CurveHelpers.AddBrepsToLayer(Color.Pink, StringTable.GetCachedString475(), StringTable.GetCachedString476(), dividers, StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(Color.Pink, StringTable.GetCachedString475(), StringTable.GetCachedString476(), dividers, StringTable.GetCachedString279(), -1);
 
 
             // The dividers also go into ExtraCurves, so a later call in the same session sees them

@@ -302,12 +302,12 @@ namespace CurveTools
             // in place.
             List<Curve> crvs_origin = new List<Curve>() { other_axe };
 
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.Black, StringTable.GetCachedString477(), StringTable.GetCachedString478(), crvs_origin, StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.Black, StringTable.GetCachedString477(), StringTable.GetCachedString478(), crvs_origin, StringTable.GetCachedString279(), -1);
 
             pur_curve_trans_all.Translate(0, -sp, 0);
 
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.Black, StringTable.GetCachedString479(), StringTable.GetCachedString478(), intersections_result, StringTable.GetCachedString279(), -1);
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.Black, StringTable.GetCachedString480(), StringTable.GetCachedString478(), new List<Curve>() { pur_curve_trans_all }, StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.Black, StringTable.GetCachedString479(), StringTable.GetCachedString478(), intersections_result, StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.Black, StringTable.GetCachedString480(), StringTable.GetCachedString478(), new List<Curve>() { pur_curve_trans_all }, StringTable.GetCachedString279(), -1);
 
             return intersections_new;
         }
@@ -428,12 +428,12 @@ namespace CurveTools
                 // more, to interpolate at degree 3.
                 Curve curv_trans = Curve.CreateInterpolatedCurve(red_list, 3, CurveKnotStyle.Chord);
                 Curve curv_tras_1 = Curve.CreateInterpolatedCurve(black_list, 3, CurveKnotStyle.Chord);
-                CurveHelpers.AddBrepsToLayer(System.Drawing.Color.White, StringTable.GetCachedString481(), StringTable.GetCachedString478(), new List<Curve>() { curv_trans, curv_tras_1 }, StringTable.GetCachedString279(), -1);
-                CurveHelpers.AddBrepsToLayer(System.Drawing.Color.White, StringTable.GetCachedString482(), StringTable.GetCachedString478(), cr_black, StringTable.GetCachedString279(), -1);
+                CurveHelpers.AddToLayer(System.Drawing.Color.White, StringTable.GetCachedString481(), StringTable.GetCachedString478(), new List<Curve>() { curv_trans, curv_tras_1 }, StringTable.GetCachedString279(), -1);
+                CurveHelpers.AddToLayer(System.Drawing.Color.White, StringTable.GetCachedString482(), StringTable.GetCachedString478(), cr_black, StringTable.GetCachedString279(), -1);
             }
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.White, StringTable.GetCachedString483(), StringTable.GetCachedString484(), new List<Curve>() { ll }, StringTable.GetCachedString279(), -1);
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.White, StringTable.GetCachedString485(), StringTable.GetCachedString478(), sep, StringTable.GetCachedString279(), -1);
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.Purple, StringTable.GetCachedString486(), StringTable.GetCachedString487(), x_b, StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.White, StringTable.GetCachedString483(), StringTable.GetCachedString484(), new List<Curve>() { ll }, StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.White, StringTable.GetCachedString485(), StringTable.GetCachedString478(), sep, StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.Purple, StringTable.GetCachedString486(), StringTable.GetCachedString487(), x_b, StringTable.GetCachedString279(), -1);
 
         }
 
@@ -450,29 +450,29 @@ namespace CurveTools
         {
             for (int i = 0; i < GetParts().Count; i++)
             {
-                BrepEdgeTrimmer oi = new BrepEdgeTrimmer();
-                oi.FirstBrep = GetParts()[i].SecondBrep.DuplicateBrep();
+                BrepEdgeTrimmer trimmer = new BrepEdgeTrimmer();
+                trimmer.FirstBrep = GetParts()[i].SecondBrep.DuplicateBrep();
                 for (int j = 0; j < GetParts()[i].CapCurves.Count; j++)
                 {
-                    oi.EdgeCurves.Add(GetParts()[i].CapCurves[j].DuplicateCurve());
+                    trimmer.EdgeCurves.Add(GetParts()[i].CapCurves[j].DuplicateCurve());
                 }
                 for (int j = 0; j < GetParts()[i].Profiles.Count; j++)
                 {
-                    oi.OuterCurves.Add(GetParts()[i].Profiles[j].DuplicateCurve());
+                    trimmer.OuterCurves.Add(GetParts()[i].Profiles[j].DuplicateCurve());
                 }
                 for (int j = 0; j < GetParts()[i].Sections.Count; j++)
                 {
-                    oi.StartCurves.Add(GetParts()[i].Sections[j].DuplicateCurve());
+                    trimmer.StartCurves.Add(GetParts()[i].Sections[j].DuplicateCurve());
                 }
                 for (int j = 0; j < GetParts()[i].Edges.Count; j++)
                 {
-                    oi.EndCurves.Add(GetParts()[i].Edges[j].DuplicateCurve());
+                    trimmer.EndCurves.Add(GetParts()[i].Edges[j].DuplicateCurve());
                 }
                 // TrimFirst comes from IsFirst and TrimSecond from IsLast; later steps use
                 // these flags to pick which end-center points and rays are built.
-                oi.TrimFirst = GetParts()[i].IsFirst;
-                oi.TrimSecond = GetParts()[i].IsLast;
-                GetTrimmers().Add(oi);
+                trimmer.TrimFirst = GetParts()[i].IsFirst;
+                trimmer.TrimSecond = GetParts()[i].IsLast;
+                GetTrimmers().Add(trimmer);
             }
             // Later rules overwrite earlier ones, so only the last Extend rule and the last Trim
             // rule take effect. A rule with both flags counts only as Extend.
@@ -1043,11 +1043,11 @@ namespace CurveTools
         private void DrawOverview(double sp)
         {
 
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.White, StringTable.GetCachedString488(), StringTable.GetCachedString487(), GetStartPoints(), StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.White, StringTable.GetCachedString488(), StringTable.GetCachedString487(), GetStartPoints(), StringTable.GetCachedString279(), -1);
 
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.White, StringTable.GetCachedString489(), StringTable.GetCachedString487(), GetEndPoints(), StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.White, StringTable.GetCachedString489(), StringTable.GetCachedString487(), GetEndPoints(), StringTable.GetCachedString279(), -1);
 
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.White, StringTable.GetCachedString490(), StringTable.GetCachedString484(), GetRayLines(), StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.White, StringTable.GetCachedString490(), StringTable.GetCachedString484(), GetRayLines(), StringTable.GetCachedString279(), -1);
 
             List<Curve> cr = new List<Curve>(); ;
             List<Curve> cr1 = new List<Curve>();
@@ -1071,9 +1071,9 @@ namespace CurveTools
                 br.Translate(0, n_sp, 0);
                 brs.Add(br);
             }
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.Purple, StringTable.GetCachedString491(), StringTable.GetCachedString484(), cr, StringTable.GetCachedString279(), -1);
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.Blue, StringTable.GetCachedString492(), StringTable.GetCachedString484(), cr1, StringTable.GetCachedString279(), -1);
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.Black, StringTable.GetCachedString493(), StringTable.GetCachedString484(), brs, StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.Purple, StringTable.GetCachedString491(), StringTable.GetCachedString484(), cr, StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.Blue, StringTable.GetCachedString492(), StringTable.GetCachedString484(), cr1, StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.Black, StringTable.GetCachedString493(), StringTable.GetCachedString484(), brs, StringTable.GetCachedString279(), -1);
 
             Curve startSeam = InterpolateThroughPoints(GetStartPoints(), extendStart, extendEnd, startTangentA, endTangentA, extendDivisions);
             Curve endSeam = InterpolateThroughPoints(GetEndPoints(), trimStart, trimEnd, startTangentB, endTangentB, trimDivisions);
@@ -1082,10 +1082,10 @@ namespace CurveTools
             shiftedStartSeam.Translate(0, -sp, 0);
             List<Curve> seamCurves = new List<Curve>() { startSeam, endSeam, shiftedStartSeam };
             SetReferenceCurve(endSeam.DuplicateCurve());
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.Black, StringTable.GetCachedString494(), StringTable.GetCachedString484(), seamCurves, StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.Black, StringTable.GetCachedString494(), StringTable.GetCachedString484(), seamCurves, StringTable.GetCachedString279(), -1);
             List<Point3d> diameterPoints = DiameterPoints(endSeam, GetEndPoints());
             SetTargetPoints(diameterPoints);
-            CurveHelpers.AddBrepsToLayer(System.Drawing.Color.BlueViolet, StringTable.GetCachedString495(), StringTable.GetCachedString487(), diameterPoints, StringTable.GetCachedString279(), -1);
+            CurveHelpers.AddToLayer(System.Drawing.Color.BlueViolet, StringTable.GetCachedString495(), StringTable.GetCachedString487(), diameterPoints, StringTable.GetCachedString279(), -1);
         }
         /// <summary>
         /// Uses the end tangents with degree 3 when either parameter differs from the -1000
