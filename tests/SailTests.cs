@@ -110,12 +110,12 @@ namespace Tests
             Assert.Equal(3, Out<Curve>(c, 6).Count);
             // Its samples go to no seam, nor do those of a row 1 with one value, which leaves the luff seam's flags alone.
             c = Solve(true, (131 + 36 + 2, 75), (131 + 36 + 3, 75), (131 + 36 + 4, 0));
-            Assert.All(Out<CurveSampler>(c, 13).SelectMany(s => s.Entries), e => Assert.True(e.Count < 3, "seam " + e.Count));
+            Assert.All(Out<CurveSampler>(c, 13).SelectMany(s => s.Entries), e => Assert.True(e.SeamIndex < 3, "seam " + e.SeamIndex));
             c = Solve(true, (143, 0), (145, 0), (146, 0), (147, 0), (148, 0));
             List<UnrollInput> seams = Out<UnrollInput>(c, 14);
             Assert.Equal(3, seams.Count);
             Assert.True(seams[0].IsPlanar && seams[0].KeepEnds);
-            Assert.Single(Out<CurveSampler>(c, 13)[0].Entries, e => e.Count == 0);
+            Assert.Single(Out<CurveSampler>(c, 13)[0].Entries, e => e.SeamIndex == 0);
         }
 
         [Fact]

@@ -427,64 +427,64 @@ namespace CurveTools
             {
                 var externalCurves = preParcel.Body().DuplicateNakedEdgeCurves(true, false); // exclude holes
                 preParcel.CurveItems().Clear();
-                foreach (var ex in externalCurves)
+                foreach (var edge in externalCurves)
                 {
-                    ValuedCurve serialNumber = null;
+                    ValuedCurve item = null;
                     foreach (var sideCurve in sideCurves)
                     {
-                        if (CurveHelpers.HasOverlapLength(ex, sideCurve, tol, overlap))
+                        if (CurveHelpers.HasOverlapLength(edge, sideCurve, tol, overlap))
                         {
-                            serialNumber = new ValuedCurve(ex);
-                            serialNumber.IsSelected = true;
-                            serialNumber.IsFlagged(true);
+                            item = new ValuedCurve(edge);
+                            item.IsSelected = true;
+                            item.IsFlagged(true);
                             // Side edges take the spacing from the first height, or 0 when no
                             // heights were given.
-                            serialNumber.Offset(this.GetSpacing());
+                            item.Offset(this.GetSpacing());
                             preParcel.CollectNearPoints(allCurves);
                             break;
                         }
                     }
 
-                    if (serialNumber == null)
+                    if (item == null)
                     {
                         foreach (var remaining in remainingCurves)
                         {
-                            if (CurveHelpers.HasOverlapLength(ex, remaining, tol, overlap))
+                            if (CurveHelpers.HasOverlapLength(edge, remaining, tol, overlap))
                             {
-                                serialNumber = new ValuedCurve(ex);
-                                serialNumber.IsHidden = true;
-                                serialNumber.IsFlagged(false);
-                                serialNumber.Offset(0d);
+                                item = new ValuedCurve(edge);
+                                item.IsHidden = true;
+                                item.IsFlagged(false);
+                                item.Offset(0d);
                                 break;
                             }
                         }
                     }
 
-                    if (serialNumber == null)
+                    if (item == null)
                     {
                         foreach (var valued in valuedCurves)
                         {
-                            if (CurveHelpers.HasOverlapLength(ex, valued.Curve(), tol, overlap))
+                            if (CurveHelpers.HasOverlapLength(edge, valued.Curve(), tol, overlap))
                             {
-                                serialNumber = new ValuedCurve(ex);
-                                serialNumber.IsPaired = true;
-                                serialNumber.IsFlagged(true);
-                                serialNumber.Offset(valued.Offset());
+                                item = new ValuedCurve(edge);
+                                item.IsPaired = true;
+                                item.IsFlagged(true);
+                                item.Offset(valued.Offset());
                                 break;
                             }
                         }
                     }
 
-                    if (serialNumber != null)
+                    if (item != null)
                     {
-                        preParcel.CurveItems().Add(serialNumber);
+                        preParcel.CurveItems().Add(item);
                     }
                     else
                     {
-                        ValuedCurve defaultSerialNumber = new ValuedCurve(ex);
-                        defaultSerialNumber.Offset(0d);
-                        defaultSerialNumber.IsFlagged(true);
-                        preParcel.CurveItems().Add(defaultSerialNumber);
+                        ValuedCurve plain = new ValuedCurve(edge);
+                        plain.Offset(0d);
+                        plain.IsFlagged(true);
+                        preParcel.CurveItems().Add(plain);
                     }
                 }
             }

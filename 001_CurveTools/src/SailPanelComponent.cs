@@ -1036,7 +1036,7 @@ namespace CurveTools
                     {
                         for (int k = 0; k < samplers[j].Entries.Count; k++)
                         {
-                            if (samplers[j].Entries[k].Count == i)
+                            if (samplers[j].Entries[k].SeamIndex == i)
                             {
                                 Point3d point = samplers[j].Curve.PointAtLength(samplers[j].Entries[k].Length);
                                 unrollInputs[i].Points.Add(point);

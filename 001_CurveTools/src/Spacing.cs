@@ -4,11 +4,11 @@ using Rhino.Geometry;
 namespace CurveTools
 {
     /// <summary>
-    /// Default instance has zero length and zero count; fields carry no range checks.
+    /// Default instance has zero length and seam index zero; fields carry no range checks.
     /// </summary>
     public struct Spacing
     {
         public double Length;
-        public int Count;
+        public int SeamIndex;
     }
 }

@@ -161,7 +161,7 @@ namespace CurveTools
             Spacing data;
             data = new Spacing();
             data.Length = AnchorLength;
-            data.Count = 0;
+            data.SeamIndex = 0;
 
             Entries.Add(data);
             return p;
@@ -192,7 +192,7 @@ namespace CurveTools
             _data = new Spacing();
             _data.Length = measure;
             // The caller's seam index is stored in Count. The anchor entry always uses 0.
-            _data.Count = seamIndex;
+            _data.SeamIndex = seamIndex;
 
             Entries.Add(_data);
 
