@@ -191,7 +191,7 @@ namespace CurveTools
             Spacing _data;
             _data = new Spacing();
             _data.Length = measure;
-            // The caller's seam index is stored in Count. The anchor entry always uses 0.
+            // The caller's seam index is stored in SeamIndex. The anchor entry always uses 0.
             _data.SeamIndex = seamIndex;
 
             Entries.Add(_data);
