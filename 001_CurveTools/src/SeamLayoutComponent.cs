@@ -94,14 +94,14 @@ namespace CurveTools
             HideStoredLayers();
             SailData sl = CurveHelpers.GetSailData(DA);
 
-            List<string> i1_Extrudable_Allbrep = new List<string>();
-            DA.GetDataList<string>(StringTable.GetCachedString410(), i1_Extrudable_Allbrep);
-            bool i2_Reset = false;
-            DA.GetData(StringTable.GetCachedString412(), ref i2_Reset);
-            bool i3_Redo = false;
-            DA.GetData(StringTable.GetCachedString414(), ref i3_Redo);
-            List<bool> i4_sliders = new List<bool>();
-            DA.GetDataList<bool>(StringTable.GetCachedString416(), i4_sliders);
+            List<string> brepIds = new List<string>();
+            DA.GetDataList<string>(StringTable.GetCachedString410(), brepIds);
+            bool reset = false;
+            DA.GetData(StringTable.GetCachedString412(), ref reset);
+            bool redo = false;
+            DA.GetData(StringTable.GetCachedString414(), ref redo);
+            List<bool> sliders = new List<bool>();
+            DA.GetDataList<bool>(StringTable.GetCachedString416(), sliders);
             List<double> offsetValues = new List<double>();
             offsetValues.Add(sl.BattenSeamOffset);
             offsetValues.Add(sl.VerticalSeamOffset);
@@ -125,19 +125,19 @@ namespace CurveTools
             DA.GetData(StringTable.GetCachedString426(), ref clear);
             List<Curve> groupCurves = new List<Curve>();
             DA.GetDataList<Curve>(StringTable.GetCachedString396(), groupCurves);
-            int status = ResolveAction(i2_Reset, i3_Redo, i4_sliders, subtract, offsetValues, group, clear, cluster, extract);
+            int status = ResolveAction(reset, redo, sliders, subtract, offsetValues, group, clear, cluster, extract);
 
             if (status == 0)
             {
-                if (i1_Extrudable_Allbrep.Count > 0)
+                if (brepIds.Count > 0)
                 {
                     PanelGroup gc = new PanelGroup();
-                    gc.Ids = new List<string>(i1_Extrudable_Allbrep);
+                    gc.Ids = new List<string>(brepIds);
                     gc.Curves = new List<Curve>(groupCurves);
                     // groupPalette holds nine colors and the index cycles 0 to 8, so a palette
                     // with fewer than nine entries would throw here.
                     gc.Color = groupPalette[groupColorIndex];
-                    Set_Color(i1_Extrudable_Allbrep, gc.Color);
+                    Set_Color(brepIds, gc.Color);
                     // Cycles through the nine colors: after index 8 the next group gets index 0
                     // again, so the tenth group repeats the first color.
                     if (groupColorIndex < 8)
@@ -212,7 +212,7 @@ namespace CurveTools
             }
             else if (status == 4)
             {
-                AddColoredGroup(i1_Extrudable_Allbrep);
+                AddColoredGroup(brepIds);
             }
             else if (status == 5)
             {
