@@ -860,20 +860,20 @@ namespace CurveTools
 
         /// <summary>
         /// Offsets the curve to both sides and returns the piece whose midpoint is farthest from
-        /// spt. If the offsets yield nothing, final_1[0] throws.
+        /// spt. If the offsets yield nothing, candidates[0] throws.
         /// </summary>
         private Curve FarthestOffsetCurve(double radius, Curve c1, Point3d spt, double tol)
         {
-            List<Curve> final_1;
-            UnrollApi.OffsetCurves(c1, out final_1, tol, radius);
-            List<Curve> inter_2;
-            UnrollApi.OffsetCurves(c1, out inter_2, tol, -radius);
-            final_1.AddRange(inter_2);
+            List<Curve> candidates;
+            UnrollApi.OffsetCurves(c1, out candidates, tol, radius);
+            List<Curve> otherSide;
+            UnrollApi.OffsetCurves(c1, out otherSide, tol, -radius);
+            candidates.AddRange(otherSide);
             int result = 0;
             double max = 0;
-            for (int i = 0; i < final_1.Count; i++)
+            for (int i = 0; i < candidates.Count; i++)
             {
-                Point3d pt_test = final_1[i].PointAtNormalizedLength(0.5);
+                Point3d pt_test = candidates[i].PointAtNormalizedLength(0.5);
                 double highest_dist = pt_test.DistanceTo(spt);
                 if (highest_dist > max)
                 {
@@ -881,7 +881,7 @@ namespace CurveTools
                     result = i;
                 }
             }
-            return final_1[result];
+            return candidates[result];
         }
 
         /// <summary>
@@ -935,42 +935,42 @@ namespace CurveTools
         /// </summary>
         private void ApplyFlangeRotations()
         {
-            bool axe_1 = false;
+            bool hasFlange = false;
             for (int i = 0; i < GetFlangeWidths().Count; i++)
             {
                 if (GetFlangeWidths()[i] != 0)
                 {
-                    axe_1 = true;
+                    hasFlange = true;
                 }
             }
             // The values passed to FilterByMask must match the mask count plus one, or the list is
             // empty and nothing rotates.
-            List<double> axe_2 = FilterByMask(GetFlangeWidths());
-            if (axe_1)
+            List<double> widths = FilterByMask(GetFlangeWidths());
+            if (hasFlange)
             {
-                List<Point3d> thread_1 = new List<Point3d>(GetStartPoints());
-                List<Point3d> thread_2 = new List<Point3d>(GetEndPoints());
-                List<LineCurve> thread_3 = new List<LineCurve>(GetRayLines());
-                List<Point3d> rep_f = new List<Point3d>();
-                List<Point3d> rep_s = new List<Point3d>();
-                List<LineCurve> rep_t = new List<LineCurve>();
-                List<double> modifier = new List<double>(axe_2);
-                for (int i = 0; i < axe_2.Count; i++)
+                List<Point3d> starts = new List<Point3d>(GetStartPoints());
+                List<Point3d> ends = new List<Point3d>(GetEndPoints());
+                List<LineCurve> rays = new List<LineCurve>(GetRayLines());
+                List<Point3d> rotatedStarts = new List<Point3d>();
+                List<Point3d> rotatedEnds = new List<Point3d>();
+                List<LineCurve> rotatedRays = new List<LineCurve>();
+                List<double> modifier = new List<double>(widths);
+                for (int i = 0; i < widths.Count; i++)
                 {
-                    RotateRemaining(thread_1, thread_2, thread_3, modifier);
-                    if (thread_2.Count >= 1)
+                    RotateRemaining(starts, ends, rays, modifier);
+                    if (ends.Count >= 1)
                     {                        
-                        rep_s.Add(thread_2[0]);
-                        rep_f.Add(thread_1[0]);
-                        rep_t.Add(thread_3[0]);
+                        rotatedEnds.Add(ends[0]);
+                        rotatedStarts.Add(starts[0]);
+                        rotatedRays.Add(rays[0]);
                     }
                 }
-                rep_s.Insert(0, GetEndPoints()[0]);
-                rep_f.Insert(0, GetStartPoints()[0]);
-                rep_t.Insert(0, GetRayLines()[0]);
-                SetStartPoints(rep_f);
-                SetEndPoints(rep_s);
-                SetRayLines(rep_t);
+                rotatedEnds.Insert(0, GetEndPoints()[0]);
+                rotatedStarts.Insert(0, GetStartPoints()[0]);
+                rotatedRays.Insert(0, GetRayLines()[0]);
+                SetStartPoints(rotatedStarts);
+                SetEndPoints(rotatedEnds);
+                SetRayLines(rotatedRays);
             }
         }
         /// <summary>
